@@ -1,0 +1,44 @@
+using UnityEngine;
+
+public class BlendAnimSeq_Lose : MonoBehaviour
+{
+	private float time = 0;
+	private int index = 0;
+	private string[] animationList = {	"Death", 
+										"Recovery", 
+										"Idle"};
+	private float[] blendTime = {		0.3f, 
+										0.3f, 
+										2f};
+	private float[] timeScale = {		1,
+										1, 
+										1};
+	private float[] sequenceTime = {	0,
+										10, 
+										14};
+	
+	void Awake()
+	{
+	}
+	
+	void Update()
+	{
+		time+=Time.deltaTime;
+		
+		if(time>sequenceTime[index])
+		{
+			animation.CrossFadeQueued(animationList[index],blendTime[index],QueueMode.PlayNow);
+			Time.timeScale = timeScale[index];
+			++index;
+			
+			if(index >= animationList.Length)
+			{
+				enabled = false;
+				
+				index = 0;
+				time = 0;
+			}
+		}
+	}
+}
+// End of BlendAnimSeq_Lose.cs

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Placeholder panel type; all behaviour comes from NBUIMenuPanel.
+/// </summary>
+public class CharacterPanelPlaceholder : NBUIMenuPanel {
+	
+}

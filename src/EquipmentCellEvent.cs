@@ -1,0 +1,7 @@
+/// <summary>
+/// Identifies which equipment part a cell event concerns.
+/// </summary>
+public struct EquipmentCellEvent
+{
+	public Equipment.Part partType;
+}

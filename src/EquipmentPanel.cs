@@ -1,0 +1,18 @@
+using UnityEngine;
+using NetDimension.NGUI.UI;
+
+
+/// <summary>
+/// Menu panel with no behaviour of its own; Start and Update are empty.
+/// </summary>
+public class EquipmentPanel : NBUIMenuPanel
+{
+	void Start()
+	{
+	}
+	
+	
+	void Update()
+	{
+	}
+}

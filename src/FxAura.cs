@@ -1,0 +1,52 @@
+using UnityEngine;
+
+/// <summary>
+/// While enabled, switches every player material to the tint shader with the aura colour.
+/// </summary>
+public class FxAura : PlayerBuffFx
+{
+	public Shader m_tintShader;
+
+	private Shader m_defaultShader;
+
+	public Color m_auraTintColor = Color.white;
+
+	public FxAura()
+	{
+	}
+
+	protected override void OnEnable()
+	{
+		base.OnEnable();
+		if (null == this.m_tintShader || null == this.player)
+		{
+			return;
+		}
+		// Only the first material's shader is saved, and OnDisable gives that shader back to every
+		// material.
+		this.m_defaultShader = this.player.renderer.material.shader;
+		for (int i = 0; i < (int)this.player.renderer.materials.Length; i++)
+		{
+			Material material = this.player.renderer.materials[i];
+			material.shader = this.m_tintShader;
+			if (material.HasProperty("_TintColor"))
+			{
+				material.SetColor("_TintColor", this.m_auraTintColor);
+			}
+		}
+	}
+
+	protected override void OnDisable()
+	{
+		base.OnDisable();
+		if (null == this.m_tintShader || null == this.player)
+		{
+			return;
+		}
+		for (int i = 0; i < (int)this.player.renderer.materials.Length; i++)
+		{
+			Material material = this.player.renderer.materials[i];
+			material.shader = this.m_defaultShader;
+		}
+	}
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+using NetDimension;
+
+/// <summary>
+/// Singleton component with no members of its own.
+/// </summary>
+public class JobManager : SingletonComponent<JobManager>
+{
+}

@@ -1,0 +1,55 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+
+public class NBContainerUtil
+{
+    public static T RandomElement<T> (T[] p_list)
+    {
+        if (p_list == null || p_list.Length == 0)
+        {
+            Dbg.LogWarn("Cannot random from the empty list: " + p_list, Dbg.NBLogType.COMMON_WARNING);
+
+            return default(T);
+        }
+
+        // The int overload of Random.Range excludes the upper bound, so every index from 0 to
+        // Length-1 can be picked.
+        return p_list[UnityEngine.Random.Range(0, p_list.Length)];
+    }
+
+    public static T RandomElement<T> (List<T> p_list)
+    {
+        if (p_list == null || p_list.Count == 0)
+        {
+            Dbg.LogWarn("Cannot random from the empty list: " + p_list, Dbg.NBLogType.COMMON_WARNING);
+
+            return default(T);
+        }
+
+        return p_list[UnityEngine.Random.Range(0, p_list.Count)];
+    }
+
+    /// <summary>
+    /// Matches by the found element being non-null, so a match on a null or value-type default is
+    /// reported as not contained.
+    /// </summary>
+    public static bool IsContain<T> (T[] p_array, T p_value)
+    {
+        return Find<T>(p_array, p_value) != null;
+    }
+
+    public static T Find<T> (T[] p_array, T p_value)
+    {
+        return Array.Find<T>(p_array, delegate (T content)
+        {
+            // Throws if the array holds a null element, since Equals is called on it.
+            return content.Equals(p_value);
+        });
+    }
+
+    public static bool IsNullOrEmpty<T> (T[] p_array)
+    {
+        return p_array == null || !(p_array.Length > 0);
+    }
+}

@@ -1,0 +1,39 @@
+using UnityEngine;
+
+/// <summary>
+/// Pause tab whose sprite follows the tabbed state.
+/// </summary>
+public class PauseSettingsTabBtn : MonoBehaviour {
+	// Public Members
+	[SerializeField] private UISprite	m_tabTexture;
+	[SerializeField] private UILabel	m_tabLabel;
+	
+	[SerializeField]	private Color		m_tabbedColor;
+	[SerializeField]	private Color		m_untabbedColor;
+	
+	// Property
+	public bool m_Tabbed{
+        get {return m_tabbed;}
+        set { 
+			// The sprite changes only when the value changes. Since m_tabbed starts false, setting
+			// false first leaves the sprite as authored.
+			if(m_tabbed != value){
+				m_tabbed = value;
+				
+				m_tabTexture.spriteName	= (m_tabbed) ? "pause/btn_tab_down" : "pause/btn_tab";
+			}
+		}
+    }
+	
+	// Private members
+	private bool m_tabbed;
+	
+	// Use this for initialization
+	void Start () {
+
+	}
+	
+	// Update is called once per frame
+	void Update () {
+	}
+}

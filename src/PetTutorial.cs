@@ -1,0 +1,6 @@
+/// <summary>
+/// This class implements the pet animation tutorial.
+/// </summary>
+public class PetTutorial : Tutorial
+{
+}

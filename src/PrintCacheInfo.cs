@@ -1,0 +1,7 @@
+using UnityEngine;
+
+/// <summary>
+/// Has no members, so attaching it changes no behaviour.
+/// </summary>
+public class PrintCacheInfo : MonoBehaviour {
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class WingDragonDamageLogic : MonsterDamageLogic
+{
+    protected override void Awake()
+    {
+        base.Awake();
+    }
+}

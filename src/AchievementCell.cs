@@ -1,7 +1,5 @@
 using UnityEngine;
 using System;
-using NetDimension.NiceJSON;
-using NetDimension.Util;
 
 public class AchievementCell : NBUIGridCell<AchievementManager.AchievementItem>
 {

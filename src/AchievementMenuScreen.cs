@@ -1,7 +1,4 @@
 using UnityEngine;
-using NetDimension.NiceJSON;
-using NetDimension.Util;
-using NetDimension.NiceJSON.MiniJSON;
 
 public class AchievementMenuScreen : NBUIMenuScreen
 {

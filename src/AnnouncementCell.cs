@@ -1,9 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using Holoville.HOTween;
-using Holoville.HOTween.Core;
-using Holoville.HOTween.Plugins.Core;
-using Holoville.HOTween.Plugins;
 using Models;
 
 /// <summary>

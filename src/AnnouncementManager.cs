@@ -1,5 +1,4 @@
 using UnityEngine;
-using NetDimension.NJson;
 using Models;
 
 /// <summary>

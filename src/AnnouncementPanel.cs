@@ -1,8 +1,4 @@
 using UnityEngine;
-using Holoville.HOTween;
-using Holoville.HOTween.Core;
-using Holoville.HOTween.Plugins.Core;
-using Holoville.HOTween.Plugins;
 using Models;
 
 /// <summary>

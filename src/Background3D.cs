@@ -1,7 +1,5 @@
 using UnityEngine;
 
-using DragonTamerProtocol;
-using SmartLocalization;
 
 public class Background3D : MonoBehaviour{
 	

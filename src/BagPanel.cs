@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using NetDimension.NGUI.UI;
 
 /// <summary>
 /// Bag screen panel that opens the shared inventory on enable and forwards its cancel and equip

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using ItemEnum;
+using Chest = ItemEnum.Chest;
 
 public class BattleCompleteScreen : MonoBehaviour
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using UnityEngine;
-using Services;
 using ServiceCalls;
 
 public class BattleManager : SingletonComponent<BattleManager>
@@ -1341,7 +1340,7 @@ public class BattleManager : SingletonComponent<BattleManager>
 		bool needSaveGameData = false;
 		SaveData.MsData gameData = SingletonComponent<SaveData>.Instance.GameData;
 		DungeonManager dungeonManager = SingletonComponent<DungeonManager>.Instance;
-		if (dungeonManager.BattleType == Battle.Type.DungeonStory)
+		if (dungeonManager.BattleType == Battle.Type.Dungeon)
 		{
 			int actIndex = 0;
 			// The act is stored as text. If it does not parse, neither LastAct rule is applied.

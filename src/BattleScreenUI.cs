@@ -1,5 +1,4 @@
 using UnityEngine;
-using NetDimension.NubeeUtility;
 using System;
 
 /// <summary>
@@ -794,7 +793,7 @@ public class BattleScreenUI : SingletonComponent<BattleScreenUI>
 		
 		// The fifth argument is 0 for this paid retry path and 1 for the friend-invite path in
 		// SNSRetry; each path has its own success and failure callbacks.
-		m_services.RetryBattle(m_services.NubeeId, m_services.DeviceId, p_dungeonKey, 
+		m_services.RetryBattle(m_services.ValladorId, m_services.DeviceId, p_dungeonKey, 
 		                       p_battleIndex, 0, m_retryRequestID.ToString(),
 		                       OnRetrySucceeded, OnRetryFailed);
 
@@ -874,7 +873,7 @@ public class BattleScreenUI : SingletonComponent<BattleScreenUI>
 		
 		// Reuses m_retryRequestID without creating a new one, so a repeat after a failure sends
 		// the same ID as the first attempt.
-		m_services.RetryBattle(m_services.NubeeId, m_services.DeviceId, p_dungeonKey, 
+		m_services.RetryBattle(m_services.ValladorId, m_services.DeviceId, p_dungeonKey, 
 		                       p_battleIndex, 1, m_retryRequestID.ToString(),
 		                       OnSNSRetrySuccess, OnSNSRetryFailed);
 
@@ -1346,7 +1345,7 @@ public class BattleScreenUI : SingletonComponent<BattleScreenUI>
 	/// </summary>
 	/// <param name="p_show">whether to show the FX</param>
 	/// <param name="p_cameraFinishCallback">Camera finish callback.</param>
-	public void ShowFeedbackFx(bool p_show, CameraFx.Callback p_cameraFinishCallback)
+	public void ShowFeedbackFx(bool p_show, CameraFx.Callback p_cameraFinishCallback = null)
 	{
 		if (m_fxFeedback.gameObject.active == p_show)
 		{
@@ -1849,7 +1848,7 @@ public class BattleScreenUI : SingletonComponent<BattleScreenUI>
 					p_popupCtrl.ShowDodgeHintPopup(UIPopupController.DodgeHintType.Directions, OnDodgeHintClosed);	
 				}
 			}
-			else if (p_atkZone == MonsterAttack.Zone.All && m_player.CurrentState == Player.State.Block)
+			else if (p_atkZone == MonsterAttack.Zone.Center && m_player.CurrentState == Player.State.Block)
 			{
 				Time.timeScale = 0.0f;
 				p_popupCtrl.ShowDodgeHintPopup(UIPopupController.DodgeHintType.StraightAttack, OnDodgeHintClosed);	

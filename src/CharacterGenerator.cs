@@ -854,7 +854,7 @@ public class CharacterGenerator : Singleton<CharacterGenerator>
         BundleDownloadHandle handle = dlc.GetAssetBundle(baseLocation, baseLocation,
                                         (h) =>
                                         {
-                                            GameObject baseModel = (GameObject)GameObject.Instantiate(h.LoadMainAsset());
+                                            GameObject baseModel = (GameObject)GameObject.Instantiate((GameObject)h.LoadMainAsset());
                                             // Instantiated before the bundle is unloaded.
                                             dlc.Unload(baseLocation, baseLocation, false);
 

@@ -645,7 +645,7 @@ public class CharacterInfoPanel : NBUIMenuPanel
         m_lightningValue.text = Mathf.CeilToInt(m_playerData.GetResistanceAgainst(Element.Type.Lightning)).ToString();
         m_metalValue.text = Mathf.CeilToInt(m_playerData.GetResistanceAgainst(Element.Type.Metal)).ToString();
 		
-        ItemDetails skillItemData = m_playerData.Equipments[(int)Equipment.Part.SkillAssist].itemDetails;
+        ItemDetails skillItemData = m_playerData.Equipments[(int)Equipment.Part.Weapon].itemDetails;
 		
         // A skill assist is shown only for a real, non-base item. Otherwise the labels are hidden
         // and a "no skill" text is shown instead.
@@ -1003,7 +1003,7 @@ public class CharacterInfoPanel : NBUIMenuPanel
             return;
         }
         
-        Hashtable unlockedPets = m_playerData.details.unlockedPets;
+        IDictionary unlockedPets = m_playerData.details.unlockedPets;
         // With zero or one unlocked pet there is nothing to cycle to.
         if (unlockedPets.Count <= 1)
         {

@@ -2,9 +2,6 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 
-using NetDimension.NGUI.UI;
-using BestHTTP;
-using LitJson;
 
 
 /// <summary>

@@ -1,7 +1,5 @@
 using UnityEngine;
 
-using DragonTamerProtocol;
-using SmartLocalization;
 
 /// <summary>
 /// Holds the scene's disabled lighting colours and the ambient light, and moves the camera or other

@@ -1,5 +1,4 @@
 using UnityEngine;
-using NetDimension;
 
 /*
     - 5 : Social Gacha , 6 : Premium Gacha

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Linq;
-using NetDimension;
 
 /*
     - 5 : Social Gacha , 6 : Premium Gacha

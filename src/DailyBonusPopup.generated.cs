@@ -1,8 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using Services.Api;
-using Services.Response;
-using NetDimension;
 using Models;
 
 /// <summary>

@@ -1,9 +1,6 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
-using Services.Api;
-using Services.Response;
-using NetDimension;
 using Models;
 
 /// <summary>

@@ -3,7 +3,6 @@ using System.Collections;
 using System;
 using System.Collections.Generic;
 using Models;
-using NetDimension;
 using ServiceCalls;
 
 /// <summary>
@@ -390,7 +389,7 @@ public class DailyManager : SingletonComponent<DailyManager>
 		switch(p_data.TypeId)
 		{
 			// Item
-			case (int)ItemEnum.RewardType.ITEM:
+			case (int)Models.DailyBonusData.Type.Item:
 			{
 				if (p_data.Item == "DODOBO_FEATHER")
 				{
@@ -412,7 +411,7 @@ public class DailyManager : SingletonComponent<DailyManager>
 			}
 			
 			// IGC
-			case (int)ItemEnum.RewardType.IGC:
+			case (int)Models.DailyBonusData.Type.IGC:
 			{
 				int amount = 0;
 				if(int.TryParse(p_data.Item, out amount))
@@ -439,7 +438,7 @@ public class DailyManager : SingletonComponent<DailyManager>
 			}
 			
 			// Diamond
-			case (int)ItemEnum.RewardType.DIAMOND:
+			case (int)Models.DailyBonusData.Type.PC:
 			{
 				int amount = 0;
 				if(int.TryParse(p_data.Item, out amount))

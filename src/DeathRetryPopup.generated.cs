@@ -1,6 +1,4 @@
 using UnityEngine;
-using Services.Api;
-using Services.Response;
 
 public class DeathRetryPopup : MonoBehaviour {
   public GameObject m_giveupButton;

@@ -1,6 +1,4 @@
 using UnityEngine;
-using Services.Api;
-using Services.Response;
 
 public class DeathRetrySNSPopup : MonoBehaviour {
   public GameObject fbButton;

@@ -96,7 +96,7 @@ public class DodgeSystem : SingletonComponent<DodgeSystem> {
         // overrides the result.
         if (p_atk.zone != MonsterAttack.Zone.None &&
             p_atk.zone != MonsterAttack.Zone.Area) {
-            ret = p_atk.zone == MonsterAttack.Zone.All ||
+            ret = p_atk.zone == MonsterAttack.Zone.Center ||
                 p_atk.zone == ((MonsterAttack.Zone)p_dodgeDir + 1);
             // Windows are set in seconds and converted to normalized time. A 0.4 second start on a
             // 2 second clip gives 0.2.

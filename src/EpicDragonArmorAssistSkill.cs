@@ -83,7 +83,7 @@ public class EpicDragonArmorAssistSkill : FriendAssistNormalAttack, ArmorSetSkil
 
         // Find the existing burn logic.
         if (null == m_flameLogic) {
-            m_flameLogic = FlameLogic.FindOrCreateFlameLogic<MonsterFlameLogic>();
+            m_flameLogic = FlameLogic.FindOrCreateFlameLogic<MonsterFlameLogic>() as MonsterFlameLogic;
         }
 
         if (null != m_flameLogic) {

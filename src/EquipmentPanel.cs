@@ -1,5 +1,4 @@
 using UnityEngine;
-using NetDimension.NGUI.UI;
 
 
 /// <summary>

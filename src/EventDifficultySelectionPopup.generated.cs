@@ -1,7 +1,4 @@
 using UnityEngine;
-using Services.Api;
-using Services.Response;
-using NetDimension;
 /// <summary>
 /// For event map only feature
 /// </summary>

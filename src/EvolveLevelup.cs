@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using NetDimension.NGUI.UI;
 
 /// <summary>
 /// Evolve success sequence: plays a FusionFX animation sized to the material count, then shows a

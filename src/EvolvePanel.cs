@@ -4,8 +4,6 @@ using System.Collections;
 using System.Linq;
 
 using UnityEngine;
-using NetDimension.EasyLocalization;
-using NetDimension.NanoBlock;
 
 /// <summary>
 /// Evolve screen: the player picks a base item, the left pane lists its catalysts, the right pane

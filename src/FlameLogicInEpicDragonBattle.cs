@@ -44,7 +44,7 @@ public class FlameLogicInEpicDragonBattle : BattleLogic
 
     void OnPhaseChange(EpicDragonAI.Phase p_phase)
     {
-        if (p_phase == EpicDragonAI.Phase.FINAL || p_phase == EpicDragonAI.Phase.Tired) {
+        if (p_phase == EpicDragonAI.Phase.FINAL || p_phase == EpicDragonAI.Phase.GROUND) {
             BurnOut();
         }
     }

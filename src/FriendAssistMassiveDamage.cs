@@ -1,5 +1,4 @@
 using UnityEngine;
-using NetDimension.NanoBird;
 
 /// <summary>
 /// Assist that deals the friend's assist value straight to the monster as one critical hit,

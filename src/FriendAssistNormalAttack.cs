@@ -1,5 +1,4 @@
 using UnityEngine;
-using NetDimension.NanoBird;
 
 /// <summary>
 /// Assist that sends one skill-type hit from the friend through the normal monster hit path.

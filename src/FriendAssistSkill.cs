@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections;
-using NetDimension.NanoBird;
 
 /// <summary>
 /// Base for friend assists: checks that the skill can fire, plays its cutscene, then runs the

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections;
-using NetDimension.NanoBird;
 
 /// <summary>
 /// Assist that stuns the monster for the friend's assist value, in the units StunMonster takes.

@@ -3,7 +3,8 @@ using System.Collections;
 using System.Collections.Generic;
 using Models;
 
-using Services;
+using ServiceHandle = Services.ServiceHandle;
+using ConnectionResults = Services.ConnectionResults;
 using ServiceCalls;
 
 public class FriendSelectPanel : NBUIMenuPanel {

@@ -823,7 +823,7 @@ public class FusionPanel : NBUIMenuPanel
 		if (evt.eventType == ItemSelectEventType.ITEM_CANCEL)
 		{
 		}
-		else if (evt.eventType == ItemSelectEventType.ITEM_SELECT)
+		else if (evt.eventType == ItemSelectEventType.ITEM_FUSION)
 		{
 			if (!evt.multipleSelection)
 			{

@@ -169,7 +169,7 @@ public class FusionTutorial : Tutorial
 
     void OnInventoryOk(InventoryPanel.PanelType type)
     {
-        if (type == InventoryPanel.PanelType.NORMAL)
+        if (type == InventoryPanel.PanelType.FUSION_BASEITEM)
         {       
             // The same "click_ok" step is reported separately for the base item (NORMAL panel) and
             // for the materials (FUSION panel).
@@ -209,7 +209,7 @@ public class FusionTutorial : Tutorial
             return;
         }
 
-        if (type != InventoryPanel.PanelType.FUSION && type != InventoryPanel.PanelType.NORMAL)
+        if (type != InventoryPanel.PanelType.FUSION && type != InventoryPanel.PanelType.FUSION_BASEITEM)
         {
             return;
         }
@@ -425,7 +425,7 @@ public class FusionTutorial : Tutorial
         if (m_inventory != null)
         {
             var inventoryType = m_inventory.panelType;
-            if (inventoryType == InventoryPanel.PanelType.NORMAL)
+            if (inventoryType == InventoryPanel.PanelType.FUSION_BASEITEM)
             {
                 AnalyticsManager.FirstInstallEvents("tut_selectHellish");
             }

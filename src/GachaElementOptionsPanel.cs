@@ -1,9 +1,9 @@
 using System.Collections.Generic;
 using System.Collections;
 using UnityEngine;
-using Services;
+using ServiceHandle = Services.ServiceHandle;
+using ConnectionResults = Services.ConnectionResults;
 using ServiceCalls;
-using Dbg = NBDebug;
 
 /// <summary>
 /// Options panel for the elemental draw event: plays single or batch draws and routes timeouts,

@@ -77,7 +77,7 @@ public class GachaManager : SingletonComponent<GachaManager>
     /// <param name='p_fail'>
     /// Fail callback.
     /// </param>
-    public void PlayElementSingleGacha(GachaCallback p_success, GachaCallback p_fail, bool p_isTutorial, bool p_isRetry)
+    public void PlayElementSingleGacha(GachaCallback p_success, GachaCallback p_fail, bool p_isTutorial, bool p_isRetry = false)
     {
         // GetEventById returns null when no active event has this id, and PlayGachaEvent then
         // calls the fail callback with a null handle.
@@ -94,7 +94,7 @@ public class GachaManager : SingletonComponent<GachaManager>
     /// <param name='p_fail'>
     /// Fail callback.
     /// </param>
-    public void PlayElementMultiGacha(GachaCallback p_success, GachaCallback p_fail, bool p_isTutorial, bool p_isRetry)
+    public void PlayElementMultiGacha(GachaCallback p_success, GachaCallback p_fail, bool p_isTutorial, bool p_isRetry = false)
     {
         PlayGachaEvent(GetEventById((int)GachaID.ElementMulti),p_success,p_fail, p_isTutorial,p_isRetry);
 	}
@@ -136,7 +136,7 @@ public class GachaManager : SingletonComponent<GachaManager>
     /// <param name='p_fail'>
     /// Fail callback.
     /// </param>
-    public void PlaySocialGacha(GachaCallback p_success, GachaCallback p_fail, bool p_isTutorial, bool p_isRetry)
+    public void PlaySocialGacha(GachaCallback p_success, GachaCallback p_fail, bool p_isTutorial, bool p_isRetry = false)
     {
         PlayGachaEvent(GetEventById((int)GachaID.Social),p_success,p_fail, p_isTutorial,p_isRetry);
 	}
@@ -150,12 +150,12 @@ public class GachaManager : SingletonComponent<GachaManager>
     /// <param name='p_fail'>
     /// Fail callback.
     /// </param>
-    public void PlaySocialMultiGacha(GachaCallback p_success, GachaCallback p_fail, bool p_isTutorial, bool p_isRetry)
+    public void PlaySocialMultiGacha(GachaCallback p_success, GachaCallback p_fail, bool p_isTutorial, bool p_isRetry = false)
     {
         PlayGachaEvent(GetEventById((int)GachaID.SocialMulti),p_success,p_fail, p_isTutorial,p_isRetry);
 	}
 
-    public void PlayLuckyGacha(GachaCallback p_success, GachaCallback p_fail, bool p_isTutorial, bool p_isRetry)
+    public void PlayLuckyGacha(GachaCallback p_success, GachaCallback p_fail, bool p_isTutorial = false, bool p_isRetry = false)
     {
         PlayGachaEvent(GetEventById((int)GachaID.LuckyGacha), p_success, p_fail, p_isTutorial, p_isRetry);
     }
@@ -517,7 +517,7 @@ public class GachaManager : SingletonComponent<GachaManager>
     private void OnGachaSuccess( Services.ServiceHandle p_handle )
     {
         // Got the result data.
-        GachaResult result = (GachaResult)p_handle.returnValue;
+        Models.GachaResult result = (Models.GachaResult)p_handle.returnValue;
         PlayerData pd = SingletonComponent<PlayerDataManager>.Instance.GetPlayerData();
         if (result.characterDetails != null)
         {

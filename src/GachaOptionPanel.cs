@@ -1,6 +1,5 @@
 using UnityEngine;
 using ServiceCalls;
-using Services;
 using Models;
 
 // this is the base class for UI panels invoked from the gacha menu panel

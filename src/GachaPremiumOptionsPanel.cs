@@ -2,7 +2,8 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using ServiceCalls;
-using Services;
+using ServiceHandle = Services.ServiceHandle;
+using ConnectionResults = Services.ConnectionResults;
 using UnityEngine;
 
 /// <summary>

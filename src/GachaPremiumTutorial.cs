@@ -111,7 +111,7 @@ public class GachaPremiumTutorial : Tutorial
     private void OnGachaPremiumTypeSelected(GachaPremiumOptionsPanel.PremiumOptions type)
     {
         // Only the single pull advances; other premium options do nothing.
-        if (type == GachaPremiumOptionsPanel.PremiumOptions.SINGLE_PULL)
+        if (type == GachaPremiumOptionsPanel.PremiumOptions.GACHA)
         {
             TryAdvance("click_epic_treasure_1");
         }

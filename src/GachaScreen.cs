@@ -2,7 +2,8 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 using ServiceCalls;
-using Services;
+using ServiceHandle = Services.ServiceHandle;
+using ConnectionResults = Services.ConnectionResults;
 using Models;
 
 /// <summary>
@@ -703,7 +704,7 @@ public class GachaScreen : NBUIMenuScreen
         UIPopupController.SetAllInputsEnabled(false);
         socialSection.SetActiveRecursively(true);
 
-        GachaResult gachaResult = (GachaResult)serviceHandle.returnValue;
+        Models.GachaResult gachaResult = (Models.GachaResult)serviceHandle.returnValue;
         if (gachaResult == null)
         {
             Dbg.LogError("OnPlaySocialGachaSuccess result is null");
@@ -752,7 +753,7 @@ public class GachaScreen : NBUIMenuScreen
         UIPopupController.SetAllInputsEnabled(false);
         socialSection.SetActiveRecursively(true);
 
-        GachaResult gachaResult = (GachaResult)serviceHandle.returnValue;
+        Models.GachaResult gachaResult = (Models.GachaResult)serviceHandle.returnValue;
 
         if (gachaResult.characterDetails != null)
         {
@@ -798,7 +799,7 @@ public class GachaScreen : NBUIMenuScreen
 
         if (serviceHandle == null)
         {
-            UIPopupController.Instance.ShowServerGenericError(EnableGachaButtons);
+            UIPopupController.Instance.ShowServerGenericError(() => EnableGachaButtons());
             return;
         }
 
@@ -831,13 +832,13 @@ public class GachaScreen : NBUIMenuScreen
             case ServiceResponseCodes.EXCEPTION_NOT_ENOUGH_CURRENCY:
 				UIPopupController.Instance.ShowOKPopupMSG("common_prompt_social_gacha_failed_header",
 														  "not_enough_social_ticket",
-                                                          EnableGachaButtons);
+                                                          () => EnableGachaButtons());
                 break;
 
             default:
                 UIPopupController.Instance.ShowMediumPopupMSG("common_prompt_social_gacha_failed_header",
                                                               "[Error:" + serviceHandle.nReturnCode + "] " + NBLocalization.Instance.Get("common_prompt_social_gacha_failed_content"),
-                                                              RetrySingleSocialGacha, EnableGachaButtons);
+                                                              RetrySingleSocialGacha, () => EnableGachaButtons());
                 break;
             }
         }
@@ -1053,7 +1054,7 @@ public class GachaScreen : NBUIMenuScreen
         {
             GachaManager.Instance.IsFromPromotion = false;
             UIPopupController.Instance.ShowLoadingPopupNetWait();
-            NBUIScreen screen = MainMenu.Instance.currScreen;
+            NBUIMenuScreen screen = MainMenu.Instance.currScreen;
             if (screen is GachaScreen)
             {
                 StartCoroutine(DelayGotoEpicGacha());

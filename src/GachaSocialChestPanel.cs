@@ -1,8 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
-using Networking;
 using UnityEngine;
-using WsWWW.Multilanguage;
 using Models;
 
 public class GachaSocialChestPanel : NBUIMenuPanel

@@ -100,7 +100,7 @@ public class GachaTutorial : Tutorial
     private void OnGachaMenuSelected(GachaScreen.Choice chest)
     {
         // Only the common chest advances this tutorial; other choices are ignored.
-        if (chest == GachaScreen.Choice.NORMAL && TryAdvance("click_social_gacha"))
+        if (chest == GachaScreen.Choice.FRIENDSHIP && TryAdvance("click_social_gacha"))
         {
             AnalyticsManager.FirstInstallEvents ("tut_commontreasure");
         }

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using HungerGame;
 using Models;
 using ServiceCalls;
 using UnityEngine;
@@ -138,7 +137,7 @@ public class HolyDiamondsExchangePanel : NBUIMenuPanel
 			return;
 		}
 		
-		GachaEventsInfo gachaData = gachaMgr.GetEventById((int)ServerGachaType.LUCKY); // Lucky Gacha
+		GachaEventsInfo gachaData = gachaMgr.GetEventById((int)GachaManager.GachaID.LuckyGacha); // Lucky Gacha
 		
 		int gachaId = -1;
 		// If the id does not parse, gachaId is expected to stay -1; PlayGacha then treats the
@@ -300,7 +299,7 @@ public class HolyDiamondsExchangePanel : NBUIMenuPanel
 			
 			// Failures are sent to OnExchangeFail, which picks the gacha retry path because the
 			// handle is not an ExchangeHolyDiamonds.
-			gachaMgr.PlayLuckyGacha(new GachaManager.GachaCallback(ReceiveGachaItem), new GachaManager.GachaCallback(OnExchangeFail));
+			gachaMgr.PlayLuckyGacha(new GachaManager.GachaCallback(ReceiveGachaItem), new GachaManager.GachaCallback(p_handle => OnExchangeFail(p_handle)));
 			
 			return true;
 		}
@@ -451,7 +450,7 @@ public class HolyDiamondsExchangePanel : NBUIMenuPanel
 	private void RetryGacha()
 	{
 		GachaManager gachaMgr = SingletonComponent<GachaManager>.Instance;
-		gachaMgr.PlayLuckyGacha(new GachaManager.GachaCallback(ReceiveGachaItem), new GachaManager.GachaCallback(OnExchangeFail), true);
+		gachaMgr.PlayLuckyGacha(new GachaManager.GachaCallback(ReceiveGachaItem), new GachaManager.GachaCallback(p_handle => OnExchangeFail(p_handle)), true);
 	}
 	
 	/// <summary>

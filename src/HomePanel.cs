@@ -247,7 +247,7 @@ public class HomePanel : NBUIMenuPanel
 		// The event button stays locked until the hunt tutorial step is done. A missing
 		// TutorialManager unlocks it.
 		if (SingletonComponent<TutorialManager>.Instance != null &&
-			! SingletonComponent<TutorialManager>.Instance.IsCompleted(Tutorial.State.TutorialHuntStep))
+			! SingletonComponent<TutorialManager>.Instance.IsCompleted(Tutorial.State.Inventory))
 		{
 			m_eventButton.Lock = true;
 		}

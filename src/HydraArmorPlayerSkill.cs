@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
-using NetDimension.NanoBird;
 
 /// <summary>
 /// Hydra set power: at 21% health or less, once per battle, it plays a cutscene, then for 65

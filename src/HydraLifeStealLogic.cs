@@ -1,5 +1,4 @@
 using UnityEngine;
-using NetDimension.NanoBird;
 
 /// <summary>
 /// Hydra life steal works only once all heads are cut off.

@@ -133,7 +133,7 @@ public class InventoryTutorial : Tutorial
                 AnalyticsManager.FirstInstallEvents("tut_bag");
             }
         }
-        else if (menu == CharacterMenuScreen.Menu.STATS)
+        else if (menu == CharacterMenuScreen.Menu.CHARACTER)
         {
             TryAdvance("click_stats");
         }

@@ -177,9 +177,9 @@ public class ItemVisualManager : SingletonComponent<ItemVisualManager>
 		
 		// Types with no sprite get an empty name, so GetElementSprite finds every type below
 		// COUNT.
-		if (m_elementToSpriteName.Count != (int)Element.Type.COUNT)
+		if (m_elementToSpriteName.Count != (int)Element.Type.Max)
 		{
-			for(int e	 = 0; e < (int)Element.Type.COUNT; e++)
+			for(int e	 = 0; e < (int)Element.Type.Max; e++)
 			{
 				Element.Type elementType = (Element.Type)e;
 				if (m_elementToSpriteName.ContainsKey(elementType) == false)

@@ -1,5 +1,4 @@
 using UnityEngine;
-using NetDimension;
 
 /// <summary>
 /// Singleton component with no members of its own.

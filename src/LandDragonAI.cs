@@ -578,7 +578,7 @@ public class LandDragonAI : AIController {
 					Attack();
 				}
 			}
-			else if(m_playerDir != MonsterController.Dir.Comp) {
+			else if(m_playerDir != (int)MonsterController.Dir.Comp) {
 				if(!m_monster.IsTurning()){
 					m_monster.Turn(m_player.transform.position);
 				}
@@ -1081,7 +1081,7 @@ public class LandDragonAI : AIController {
 		int comboCount = Random.Range(1, 4);
 		for(int i=0;i<comboCount;i++){
 			int i2 = Random.Range(0,2);
-			m_comboList.Add(i2 == 0 ? MonsterAttack.Type.Light:MonsterAttack.Type.Medium);
+			m_comboList.Add(i2 == 0 ? MonsterAttack.Type.Weak:MonsterAttack.Type.Heavy);
 		}
 	}
 
@@ -1091,7 +1091,7 @@ public class LandDragonAI : AIController {
 		int mixLen = 1;
 		for(int i=0;i<mixLen;i++){
 			int r = Random.Range(0,2);
-			m_comboList.Add(r==0 ? MonsterAttack.Type.Signature4 : MonsterAttack.Type.Signature2);
+			m_comboList.Add(r==0 ? MonsterAttack.Type.Ranged : MonsterAttack.Type.Signature);
 		}
 	}
 

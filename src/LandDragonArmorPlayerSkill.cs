@@ -1,5 +1,4 @@
 using UnityEngine;
-using NetDimension.NanoBird;
 
 /// <summary>
 /// Land Dragon set power: after its cutscene, each perfect dodge adds charge; bosses get a

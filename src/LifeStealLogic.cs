@@ -1,5 +1,4 @@
 using UnityEngine;
-using NetDimension.NanoBird;
 
 /// <summary>
 /// Heals the player by a percentage of the damage they deal, summed over all life-steal entries

@@ -1,6 +1,3 @@
-using NetDimension.NubeeUtility;
-using NetDimension.NubeeUtility.Json;
-using NDictionary = NetDimension.NubeeUtility.Dictionary;
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
@@ -1804,7 +1801,7 @@ public class MainMenu : UIController
         }
         else
         {
-            if (source == topBar.buttonNubee.gameObject)
+            if (source == topBar.buttonVallador.gameObject)
             {
                 ShowPlayerProfilePopup();
             }
@@ -1923,9 +1920,9 @@ public class MainMenu : UIController
     // Show flash animation for profile button if needed
     private void CheckProfileButtonFlash()
     {
-        if ( null != topBar && topBar.buttonNubee != null) {
+        if ( null != topBar && topBar.buttonVallador != null) {
             bool isFlashing = SingletonComponent<SaveData>.Instance.GameData.NeedUpdateFBName;
-            topBar.buttonNubee.isFlashing = isFlashing;
+            topBar.buttonVallador.isFlashing = isFlashing;
         }
     }
 

@@ -52,7 +52,7 @@ public class ModelFader : MonoBehaviour
 		this.colorPropertyName = "_Color";
 	}
 
-	public void FadeFromCurrentAlpha(float p_to, float p_speed, ModelFader.FadeCallback p_endCallback)
+	public void FadeFromCurrentAlpha(float p_to, float p_speed = 0.5f, ModelFader.FadeCallback p_endCallback = null)
 	{
 		// Starts from full alpha when there is no renderer.
 		float p_from = 1f;
@@ -63,7 +63,7 @@ public class ModelFader : MonoBehaviour
 		this.Fade(p_from, p_to, p_speed, p_endCallback);
 	}
 
-	public void Fade(float p_from, float p_to, float p_speed, ModelFader.FadeCallback p_endCallback)
+	public void Fade(float p_from, float p_to, float p_speed, ModelFader.FadeCallback p_endCallback = null)
 	{
 		Material[] materials = this.renderer.materials;
 		for (int i = 0; i < (int)materials.Length; i++)

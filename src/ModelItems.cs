@@ -691,8 +691,8 @@ public class ItemDetails : IEquipable
 		get
 		{
 			// cannot use IsEquippalbe as wing is also with the EnumPart, prolly to make life easies later on
-			return this.equipment.part == Equipment.Part.Helm || this.equipment.part == Equipment.Part.Legs ||
-				this.equipment.part == Equipment.Part.Shoulders || this.equipment.part == Equipment.Part.Chest;
+			return this.equipment.part == Equipment.Part.Helm || this.equipment.part == Equipment.Part.Pants ||
+				this.equipment.part == Equipment.Part.Shoulder || this.equipment.part == Equipment.Part.Chest;
 		}
 	}
 

@@ -1204,7 +1204,7 @@ public class Monster : StateMachine
         // combo. When nothing matches, it falls back to the Normal list.
         List<string> candidate = m_attackAnimations[(int)p_type];
         List<string> chosen = new List<string>();
-        if( (p_type == MonsterAttack.Type.Normal || p_type == MonsterAttack.Type.Heavy)
+        if( (p_type == MonsterAttack.Type.Weak || p_type == MonsterAttack.Type.Heavy)
             && p_direction != MonsterAttack.Zone.None && p_direction != MonsterAttack.Zone.Max )
         {
             foreach( string item in candidate )
@@ -1223,7 +1223,7 @@ public class Monster : StateMachine
 
         if( chosen.Count == 0 )
         {
-            chosen = m_attackAnimations[(int)MonsterAttack.Type.Normal];
+            chosen = m_attackAnimations[(int)MonsterAttack.Type.Weak];
         }
         return NBContainerUtil.RandomElement(chosen);
     }

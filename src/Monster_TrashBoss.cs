@@ -80,17 +80,17 @@ public class Monster_TrashBoss : Monster
 
 
 		// to change ALL signature and weak to be heavy attack
-		List<string>[] SS = new List<string>[(int)Type.MAXCOUNT];
+		List<string>[] SS = new List<string>[(int)MonsterAttack.Type.Max];
 
-		for (int typeIdx = 0; typeIdx < (int)Type.MAXCOUNT; typeIdx++)
+		for (int typeIdx = 0; typeIdx < (int)MonsterAttack.Type.Max; typeIdx++)
 		{
 			SS[typeIdx] = new List<string>();
 		}
 
-		for (int typeIdx = 0; typeIdx < (int)Type.MAXCOUNT; typeIdx++)
+		for (int typeIdx = 0; typeIdx < (int)MonsterAttack.Type.Max; typeIdx++)
 		{
 			//for TrashBoss, heavy already contains "Special" details
-			if (typeIdx == (int)Type.Heavy)
+			if (typeIdx == (int)MonsterAttack.Type.Heavy)
 				continue;
 
 			foreach (string atk in m_attackAnimations[typeIdx])
@@ -99,16 +99,16 @@ public class Monster_TrashBoss : Monster
 				if (!atk.Contains("Atk_Special_") && !atk.Contains("Att_Special_"))
 					continue;
 
-				m_attackAnimations[(int)Type.Heavy].Add(atk);
+				m_attackAnimations[(int)MonsterAttack.Type.Heavy].Add(atk);
 				SS[typeIdx].Add(atk);
 			}
 		}
 
-		List<string> cur_heavy2 = m_attackAnimations[(int)Type.Heavy];
+		List<string> cur_heavy2 = m_attackAnimations[(int)MonsterAttack.Type.Heavy];
 		cur_heavy2.Sort();
 		
 		//remove from original list
-		for (int typeIdx = 0; typeIdx < (int)Type.MAXCOUNT; typeIdx++)
+		for (int typeIdx = 0; typeIdx < (int)MonsterAttack.Type.Max; typeIdx++)
 		{
 			foreach (string atk in SS[typeIdx])
 			{

@@ -203,7 +203,7 @@ public class NBCacheManager
     /// before the download starts, so a second request for the same name queues its callback
     /// instead of starting another download.
     /// </summary>
-    public void GetFile(string p_szUrl, string p_szDir, string p_szFilename, string p_szMD5, DownloadCallback p_callback, System.Object p_arg1, System.Object p_arg2, int p_nValidPeriod = 14)
+    public void GetFile(string p_szUrl, string p_szDir, string p_szFilename, string p_szMD5, DownloadCallback p_callback, System.Object p_arg1 = null, System.Object p_arg2 = null, int p_nValidPeriod = 14)
     {
         if (p_szUrl == null || p_szFilename == null)
         {

@@ -2,9 +2,9 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 
-public class NBContainerUtil
+public static class NBContainerUtil
 {
-    public static T RandomElement<T> (T[] p_list)
+    public static T RandomElement<T> (this T[] p_list)
     {
         if (p_list == null || p_list.Length == 0)
         {
@@ -18,7 +18,7 @@ public class NBContainerUtil
         return p_list[UnityEngine.Random.Range(0, p_list.Length)];
     }
 
-    public static T RandomElement<T> (List<T> p_list)
+    public static T RandomElement<T> (this List<T> p_list)
     {
         if (p_list == null || p_list.Count == 0)
         {

@@ -128,7 +128,7 @@ public class NBTimer : MonoBehaviour
 		}
 	}
 
-	public void Pause(bool p_pause)
+	public void Pause(bool p_pause = true)
 	{
 		// A timer whose counter is 0 is never re-enabled by unpausing.
 		if (m_counter != 0f)

@@ -1,5 +1,4 @@
 using UnityEngine;
-using NBGDbg;
 
 public class NBUIChangeFont : MonoBehaviour
 {

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using Dbg = NBGDbg.LogUtils;
 
 /// <summary>
 /// Generic 2D UIGrid, support dynamic add/remove items at runtime, you MUST use this class as base class.

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Dbg = NBGDbg.LogUtils;
 
 /// <summary>
 /// This is the generic grid's cell holding data.In most of our UI, it is recommended all 

@@ -1,5 +1,4 @@
 using UnityEngine;
-using NBGDbg;
 
 [AddComponentMenu("Vallador/Localize")]
 [RequireComponent(typeof(UILabel))]

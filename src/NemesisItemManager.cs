@@ -2,7 +2,6 @@ using UnityEngine;
 
 using System;
 
-using Services;
 
 public class NemesisItemManager : SingletonComponent<NemesisItemManager>
 {

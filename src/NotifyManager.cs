@@ -6,8 +6,7 @@ using System.Collections;
 using System.Collections.Generic;
 
 
-using LitJson;
-using Services;
+using ServiceHandle = Services.ServiceHandle;
 
 public class NotifyManager : SingletonComponent<NotifyManager>
 {

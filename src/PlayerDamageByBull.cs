@@ -11,7 +11,7 @@ public class PlayerDamageByBull : PlayerDamageLogic
   protected override void DeterminePlayerReaction()
   {
     MonsterAttack atk = m_monster.CurrentAttack;
-    if (atk != null && atk.zone == MonsterAttack.Zone.Melee)
+    if (atk != null && atk.zone == MonsterAttack.Zone.Center)
     {
       atk.knockSpeed = knockSpeed;
     }

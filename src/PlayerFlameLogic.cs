@@ -1,5 +1,4 @@
 using UnityEngine;
-using NetDimension;
 
 /// <summary>
 /// Flame that damages the player by reusing the monster hit path with a Ranged attack.

@@ -1,7 +1,6 @@
 using UnityEngine;
 
 using Models;
-using Games;
 
 /// <summary>
 /// Sets the icon, text and size of a promotion banner's action button.

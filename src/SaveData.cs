@@ -99,13 +99,13 @@ public class SaveData : SingletonComponent<SaveData>
             // point) and 1000 seconds away. secondsLeftOver = 1000 % 300 = 100. timeElapsed
             // becomes 1000 - 120 = 880. count = 1 + 880 / 300 = 3 points. The counter becomes 120
             // - 100 = 20.
-            long secondsLeftOver = timeElapsed % GLOBAL.GAME_SETTINGS.stamina_reset_time;
+            long secondsLeftOver = timeElapsed % (long)GLOBAL.GAME_SETTINGS.stamina_reset_time;
             timeElapsed -= Mathf.FloorToInt(p_current);
             // The first point is only granted once the time away covers the running counter. Every
             // full reset period after that adds one more point. If the time away is shorter than
             // the counter, for example 60 against 120, timeElapsed is -60. Integer division
             // truncates toward zero, so count is 0 + 0 = 0.
-            long count = (timeElapsed >= 0 ? 1 : 0) + (timeElapsed / GLOBAL.GAME_SETTINGS.stamina_reset_time);
+            long count = (timeElapsed >= 0 ? 1 : 0) + (timeElapsed / (long)GLOBAL.GAME_SETTINGS.stamina_reset_time);
 
             MainMenu.Instance.IncreaseStaminaValue((int)count);
 

@@ -1,4 +1,3 @@
-using NetDimension;
 using UnityEngine;
 
 /// <summary>

@@ -1,5 +1,4 @@
 using UnityEngine;
-using SimpleJSON;
 
 /// <summary>
 /// Codes are compared by their explicit numbers, so never renumber a member. Reordering members is

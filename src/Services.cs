@@ -5,7 +5,6 @@ using System.Text;
 
 using UnityEngine;
 
-using NetDimension.NetWork;
 using ServiceCalls;
 
 public class Services : SingletonComponent<Services>

@@ -1,5 +1,3 @@
-using NetDimension;
-using NetDimension.NubeeManagedLib;
 using ServiceHandle = Services.ServiceHandle;
 using ServiceCalls;
 using System;
@@ -23,7 +21,7 @@ public class SocialManager : SingletonComponent<SocialManager>
 
     public void RefreshFriendsList(int p_offset, SocialCallback p_success, SocialCallback p_fail)
     {
-        ServiceHandle handle = SingletonComponent<Services>.Instance.GetFriendsList(SingletonComponent<Services>.Instance.NubeeId,
+        ServiceHandle handle = SingletonComponent<Services>.Instance.GetFriendsList(SingletonComponent<Services>.Instance.ValladorId,
                                                                                                 SingletonComponent<Services>.Instance.DeviceId,
                                                                                                 p_offset,
                                                                                                 new ServiceHandle.ServiceCompleteCallback(InternalRefreshFriendsListSuccess),
@@ -203,7 +201,7 @@ public class SocialManager : SingletonComponent<SocialManager>
     /// </summary>
     public void RefreshAlliesList(SocialCallback p_success, SocialCallback p_fail)
     {
-        ServiceHandle handle = SingletonComponent<Services>.Instance.GetAlliesList(SingletonComponent<Services>.Instance.NubeeId,
+        ServiceHandle handle = SingletonComponent<Services>.Instance.GetAlliesList(SingletonComponent<Services>.Instance.ValladorId,
                                                                                                 SingletonComponent<Services>.Instance.DeviceId,
                                                                                                 new ServiceHandle.ServiceCompleteCallback(InternalRefreshAlliesListSuccess),
                                                                                                 new ServiceHandle.ServiceErrorCallback(InternalServiceCallFailCb));
@@ -223,7 +221,7 @@ public class SocialManager : SingletonComponent<SocialManager>
         }
 
         m_friendOp = p_nubeeId;
-        ServiceHandle handle = SingletonComponent<Services>.Instance.AddFriend(SingletonComponent<Services>.Instance.NubeeId,
+        ServiceHandle handle = SingletonComponent<Services>.Instance.AddFriend(SingletonComponent<Services>.Instance.ValladorId,
                                                                                                 SingletonComponent<Services>.Instance.DeviceId,
                                                                                                 p_nubeeId,
                                                                                                 p_isStranger,
@@ -245,7 +243,7 @@ public class SocialManager : SingletonComponent<SocialManager>
         }
 
         m_friendOp = p_nubeeId;
-        ServiceHandle handle = SingletonComponent<Services>.Instance.RemoveFriend(SingletonComponent<Services>.Instance.NubeeId,
+        ServiceHandle handle = SingletonComponent<Services>.Instance.RemoveFriend(SingletonComponent<Services>.Instance.ValladorId,
                                                                                                 SingletonComponent<Services>.Instance.DeviceId,
                                                                                                 p_nubeeId,
                                                                                                 new ServiceHandle.ServiceCompleteCallback(InternalRemoveFriendSuccess),
@@ -260,7 +258,7 @@ public class SocialManager : SingletonComponent<SocialManager>
     public void BlockFriend(string p_nubeeId, SocialCallback p_success, SocialCallback p_fail)
     {
         m_friendOp = p_nubeeId;
-        ServiceHandle handle = SingletonComponent<Services>.Instance.BlockFriend(SingletonComponent<Services>.Instance.NubeeId,
+        ServiceHandle handle = SingletonComponent<Services>.Instance.BlockFriend(SingletonComponent<Services>.Instance.ValladorId,
                                                                                                 SingletonComponent<Services>.Instance.DeviceId,
                                                                                                 p_nubeeId,
                                                                                                 new ServiceHandle.ServiceCompleteCallback(InternalBlockFriendSuccess),
@@ -281,7 +279,7 @@ public class SocialManager : SingletonComponent<SocialManager>
         }
 
         m_friendOp = p_nubeeId;
-        ServiceHandle handle = SingletonComponent<Services>.Instance.ApproveFriend(SingletonComponent<Services>.Instance.NubeeId,
+        ServiceHandle handle = SingletonComponent<Services>.Instance.ApproveFriend(SingletonComponent<Services>.Instance.ValladorId,
                                                                                                 SingletonComponent<Services>.Instance.DeviceId,
                                                                                                 p_nubeeId,
                                                                                                 new ServiceHandle.ServiceCompleteCallback(InternalApproveFriendSuccess),
@@ -302,7 +300,7 @@ public class SocialManager : SingletonComponent<SocialManager>
         }
 
         m_friendOp = p_nubeeId;
-        ServiceHandle handle = SingletonComponent<Services>.Instance.DenyFriend(SingletonComponent<Services>.Instance.NubeeId,
+        ServiceHandle handle = SingletonComponent<Services>.Instance.DenyFriend(SingletonComponent<Services>.Instance.ValladorId,
                                                                                                 SingletonComponent<Services>.Instance.DeviceId,
                                                                                                 p_nubeeId,
                                                                                                 new ServiceHandle.ServiceCompleteCallback(InternalDenyFriendSuccess),
@@ -323,7 +321,7 @@ public class SocialManager : SingletonComponent<SocialManager>
         }
 
         m_friendOp = p_friendId;
-        ServiceHandle handle = SingletonComponent<Services>.Instance.SendGift(SingletonComponent<Services>.Instance.NubeeId,
+        ServiceHandle handle = SingletonComponent<Services>.Instance.SendGift(SingletonComponent<Services>.Instance.ValladorId,
                                                                                                 SingletonComponent<Services>.Instance.DeviceId,
                                                                                                 p_friendId, "1",
                                                                                                 new ServiceHandle.ServiceCompleteCallback(InternalGiftSuccessCb),
@@ -339,7 +337,7 @@ public class SocialManager : SingletonComponent<SocialManager>
     {
         for (int i = 0; i < m_list.Count; i++)
         {
-            if (m_list[i].nubeeId == p_nubeeId)
+            if (m_list[i].valladorId == p_nubeeId)
             {
                 return i;
             }
@@ -362,7 +360,7 @@ public class SocialManager : SingletonComponent<SocialManager>
     {
         for (int i = 0; i < m_listPending.Count; i++)
         {
-            if (m_listPending[i].nubeeId == p_nubeeId)
+            if (m_listPending[i].valladorId == p_nubeeId)
             {
                 return i;
             }

@@ -16,7 +16,7 @@ public class SocialNetworkManager : SingletonComponent<SocialNetworkManager>
     /// Each event starts with an empty delegate so it can be raised without a null check even when
     /// nobody has subscribed.
     /// </summary>
-    public static event System.Action OnUserPictureLoaded = delegate() { };
+    public static event System.Action<bool> OnUserPictureLoaded = delegate(bool a) { };
     public static event System.Action<bool> OnLoginCallback = delegate(bool a) {};
     public static event System.Action<bool> OnUserNameUpdated = delegate(bool a) {};
     /// <summary>
@@ -494,7 +494,7 @@ public class SocialNetworkManager : SingletonComponent<SocialNetworkManager>
             return;
         }
 
-        OnUserPictureLoaded();
+        OnUserPictureLoaded(true);
     }
 
     /// <summary>

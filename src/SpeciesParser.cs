@@ -44,8 +44,8 @@ public class SpeciesParser
     /// </summary>
     public static string[] GetSpecieNames()
     {
-        string[] species = new string[(int)MonsterSpecies.Unknown];
-        for (int i = 0; i < (int)MonsterSpecies.Unknown; ++i)
+        string[] species = new string[(int)MonsterSpecies.Max];
+        for (int i = 0; i < (int)MonsterSpecies.Max; ++i)
         {
             MonsterSpecies speciesEnumM = (MonsterSpecies)i;
             string speciesString = speciesEnumM.ToString();

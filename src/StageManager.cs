@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using NetDimension.NBDebugTools;
 
 public class StageManager : SingletonComponent<StageManager> {
     public delegate void PlayerTemplateCB();

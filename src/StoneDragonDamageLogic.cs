@@ -1,4 +1,3 @@
-using NetDimension;
 
 public class StoneDragonDamageLogic : MonsterDamageLogic
 {

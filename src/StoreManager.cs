@@ -1,9 +1,7 @@
 using UnityEngine;
 using System;
 using System.Collections.Generic;
-using WorldOfZaar.Services;
-using WorldOfZaar.ServiceCalls;
-using WorldOfZaar.Models;
+using Models;
 
 public class StoreManager : SingletonComponent<StoreManager>
 {
@@ -332,7 +330,7 @@ public class StoreManager : SingletonComponent<StoreManager>
 
 		retryCount++;
 
-		Dbg.LogError(" STORE : --> OnGetStoreItemFailed <-- " + WorldOfZaar.ServiceCalls.ServiceCallUtils.GetErrorMessage(_handle), Dbg.NBLogType.STORE);
+		Dbg.LogError(" STORE : --> OnGetStoreItemFailed <-- " + ServiceCalls.ServiceCallUtils.GetErrorMessage(_handle), Dbg.NBLogType.STORE);
 	}
 
 #region Update PlayerData
@@ -534,7 +532,7 @@ public class StoreManager : SingletonComponent<StoreManager>
 	void OnBuyStaminaFailed(Services.ServiceHandle _handle, string _error) {
 
 		UIPopupController.Instance.HideLoadingPopup(true);
-		Dbg.LogError("StoreManager::OnBuyStaminaFailed " + WorldOfZaar.ServiceCalls.ServiceCallUtils.GetErrorMessage(_handle), Dbg.NBLogType.STORE);
+		Dbg.LogError("StoreManager::OnBuyStaminaFailed " + ServiceCalls.ServiceCallUtils.GetErrorMessage(_handle), Dbg.NBLogType.STORE);
 
 		// If _handle is null, it's usually because we are unable to be connected to the Server.
 		if (_handle != null) {
@@ -655,7 +653,7 @@ public class StoreManager : SingletonComponent<StoreManager>
 	void OnBuyBattlePointFailed(Services.ServiceHandle _handle, string _error) {
 		
 		UIPopupController.Instance.HideLoadingPopup(true);
-		Dbg.LogError("StoreManager::OnBuyBattlePointFailed " + WorldOfZaar.ServiceCalls.ServiceCallUtils.GetErrorMessage(_handle), Dbg.NBLogType.STORE);
+		Dbg.LogError("StoreManager::OnBuyBattlePointFailed " + ServiceCalls.ServiceCallUtils.GetErrorMessage(_handle), Dbg.NBLogType.STORE);
 		
 		// If _handle is null, it's usually because we are unable to be connected to the Server.
 		if (_handle != null) {
@@ -822,7 +820,7 @@ public class StoreManager : SingletonComponent<StoreManager>
 					// without the fail callback, so the first fail callback is dropped.
 					UIPopupController.Instance.ShowShopBagSlotsFailed("not_enough_premium", new PopupCallback(AutoBuyBagSlots), m_onBagSlotBuyFail);
 				}
-				else if (_handle.nReturnCode == (int)ServiceResponseCodes.EXCEPTION_STORE_INVENTORY_LIMIT) {
+				else if (_handle.nReturnCode == (int)ServiceResponseCodes.EXCEPTION_SHOP_MAX_BAGSLOTS) {
 					UIPopupController.Instance.ShowOKPopupMSG("common_info", "reach_slot_limitation", m_onBagSlotBuyFail);
 				}
 				else {
@@ -1050,7 +1048,7 @@ public class StoreManager : SingletonComponent<StoreManager>
 	
 		UIPopupController.Instance.HideLoadingPopup(true);
 		
-		Dbg.LogError("[StoreManager::OnPurchaseFailed] " + WorldOfZaar.ServiceCalls.ServiceCallUtils.GetErrorMessage(_handle), Dbg.NBLogType.COMMON_ERROR);
+		Dbg.LogError("[StoreManager::OnPurchaseFailed] " + ServiceCalls.ServiceCallUtils.GetErrorMessage(_handle), Dbg.NBLogType.COMMON_ERROR);
 
 		HandleDiamondPurchaseFail(_handle, new PopupCallback(RetryPurchase), new PopupCallback(ShowPreviousDiamondsShop), new PopupCallback(CancelRetryPurchase));
 	}
@@ -1065,7 +1063,7 @@ public class StoreManager : SingletonComponent<StoreManager>
 				JSONObject characterJSON = payload.GetField("character");
 				if (characterJSON != null) {
 					CharacterAccountDetails characterAccountDetails = new CharacterAccountDetails();
-					WorldOfZaar.ServiceCalls.ServiceCallUtils.SetCharacterFromPayload(characterJSON, ref characterAccountDetails);
+					ServiceCalls.ServiceCallUtils.SetCharacterFromPayload(characterJSON, ref characterAccountDetails);
 					//The character object returned in the purchase failed has the expense updated.
 					SingletonComponent<PlayerDataManager>.Instance.SetPlayerData(characterAccountDetails);
 				}
@@ -1087,19 +1085,19 @@ public class StoreManager : SingletonComponent<StoreManager>
 			
 		// Hash failures only offer cancel, while the receipt errors below also offer a retry of
 		// the same receipt.
-		case (int)ServiceResponseCodes.EXCEPTION_STORE_RECEIPT_HASH:	// Hash check failed (Invalid receipt hash)
-		case (int)ServiceResponseCodes.EXCEPTION_AMAZON_API:			// Amazon api specific error codes
+		case (int)ServiceResponseCodes.EXCEPTION_RECEIPT_INVALID_CHECKSUM:	// Hash check failed (Invalid receipt hash)
+		// EXCEPTION_AMAZON_API (Amazon api specific error codes): ServiceResponseCodes has no such code
 			UIPopupController.Instance.ShowOKPopupMSG("common_error", "receipt_hash_invalid", p_cancel);
 			break;
 			
-		case (int)ServiceResponseCodes.EXCEPTION_STORE_DIAMOND_INVALID:	// Diamond value invalid
-		case (int)ServiceResponseCodes.EXCEPTION_STORE_RECEIPT_DUPLICATE:	// Invalid receipt (duplicated)
-		case (int)ServiceResponseCodes.EXCEPTION_STORE_RECEIPT_EXPIRE:	// Invalid receipt (expired)
-		case (int)ServiceResponseCodes.EXCEPTION_STORE_RECEIPT_INVALID:	// Invalid receipt
+		// EXCEPTION_STORE_DIAMOND_INVALID (Diamond value invalid): ServiceResponseCodes has no such code
+		// EXCEPTION_STORE_RECEIPT_DUPLICATE (Invalid receipt (duplicated)): ServiceResponseCodes has no such code
+		case (int)ServiceResponseCodes.EXCEPTION_RECEIPT_CHECKSUM_EXPIRED:	// Invalid receipt (expired)
+		case (int)ServiceResponseCodes.EXCEPTION_STORE_INVALID_RECEIPT:	// Invalid receipt
 			UIPopupController.Instance.ShowMediumPopupMSG("common_error", "receipt_verify_failed_retry", p_retry, p_cancel_n_save_receipt);
 			break;
 		
-		case (int)ServiceResponseCodes.EXCEPTION_STORE_CANCELLED_TRANSACTION: 
+		case (int)ServiceResponseCodes.EXCEPTION_DIAMOND_PURCHASE_CANCELED: 
 			Dbg.LogWarn("We received a Failed Transaction, Validate it with GooglePlayApp anyway.", Dbg.NBLogType.COMMON_WARNING);
 			// The store order is confirmed even though the server rejected the transaction, and
 			// the player is then flagged with isBanFromIAP, which ShowDiamondsShop checks before

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using Models;
 using ServiceCalls;
-using NetDimension.Common;
 
 /// <summary>
 /// Startup scene that drives sign-in, account registration, server start data, patch download and

@@ -172,7 +172,7 @@ public class TestCharacter : MonoBehaviour {
 	// Update is called once per frame
 	private void Update() {
 		
-		if (m_pointer.m_state == Pointer.State.OUTSIDE) return;
+		if (m_pointer.m_state == Pointer.State.None) return;
 		
 		// A new press starts a fresh swipe.
 		if (m_pointer.m_state == Pointer.State.Down) {
@@ -195,7 +195,7 @@ public class TestCharacter : MonoBehaviour {
 				InterpretPointerMoved();
 			}
 		}
-		else if (m_pointer.m_state == Pointer.State.Up || m_pointer.m_state == Pointer.State.OUTSIDE) {
+		else if (m_pointer.m_state == Pointer.State.Up || m_pointer.m_state == Pointer.State.None) {
 
 			m_isInputConsume = false;
 		}

@@ -1,8 +1,4 @@
 using UnityEngine;
-using SmartLocalization;
-using Holoville.HOTween;
-using Holoville.HOTween.Core;
-using Holoville.HOTween.Plugins.Core;
 
 /// <summary>
 /// Tutorial for the third combat: steps advance on battle start, battle end and power-move events,

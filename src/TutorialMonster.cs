@@ -1,5 +1,3 @@
-using Holoville.HOTween;
-using SmartLocalization;
 using UnityEngine;
 
 public class TutorialMonster : Monster

@@ -2,8 +2,6 @@ using UnityEngine;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using NbUIUtilities;
-using Dbg = NBGDbg.LogUtils;
 
 /// <summary>
 /// Lays out clones of the template in a row-major grid under this transform and turns drag

@@ -1330,7 +1330,7 @@ public class UIPopupController : UIController
         m_popupStack.Add(popup);
     }
 
-    public void ShowMediumPopupMSG(string title, string txt, PopupCallback onYes, PopupCallback onNo, PopupCallback onClose = null)
+    public void ShowMediumPopupMSG(string title, string txt, PopupCallback onYes = null, PopupCallback onNo = null, PopupCallback onClose = null)
     {
         // Yes and No are passed to the full overload in cancel, confirm order.
         ShowMediumPopupMSG(title, txt, "common_yes", "common_no", onNo, onYes, onClose);
@@ -1806,7 +1806,7 @@ public class UIPopupController : UIController
         }
     }
 
-    public void ShowAnnouncementClaimedPopup(string p_rewardType, int p_amount, Models.ItemDetails p_itemData, PopupCallback onClose = null)
+    public void ShowAnnouncementClaimedPopup(string p_rewardType, int p_amount, ItemDetails p_itemData, PopupCallback onClose = null)
     {
         Dbg.Log("[Info] ShowAnnouncementClaimedPopup()", Dbg.NBLogType.COMMON_LOG);
         LoadPopup(PopupName.DAILY_BONUS_CLAIM_POPUP);
@@ -2884,7 +2884,7 @@ public class UIPopupController : UIController
         m_popupStack.Add(popup);
     }
 
-    public void ShowFriendSelectConfirm(Models.PlayerData p_playerData, PopupCallback onYes = null, PopupCallback onNo = null, PopupCallback onClose = null)
+    public void ShowFriendSelectConfirm(PlayerData p_playerData, PopupCallback onYes = null, PopupCallback onNo = null, PopupCallback onClose = null)
     {
         Dbg.LogEx(" -- ShowFriendSelectConfirm Popup : Name : {0} ", Dbg.NBLogType.UI_POPUP, p_playerData.Name);
 
@@ -2965,7 +2965,7 @@ public class UIPopupController : UIController
         m_popupStack.Add( popup );
     }
 
-    public void ShowPromoClaimPopup( Models.ItemDetails p_data, Models.CommonRewards p_reward = null, UISprite p_sprite = null , PopupCallback p_onYes = null )
+    public void ShowPromoClaimPopup( ItemDetails p_data, Models.CommonRewards p_reward = null, UISprite p_sprite = null , PopupCallback p_onYes = null )
     {
         LoadPopup( PopupName.PROMO_CLAIM_POPUP );
 

@@ -4,8 +4,6 @@ using System.Linq;
 using System.Text;
 using UnityEngine;
 using NetDimension.Weibo;
-using NetDimension.Weibo.Internals;
-using NetDimension.Web;
 
 /// <summary>
 /// Weibo login and API helper; one instance is kept across scene loads and reached through Ptr.
@@ -73,7 +71,7 @@ public class UniWeibo : MonoBehaviour
 
         Debug.Log("[WEIBO] not Login yet. login...");
         _oauth = new OAuth(AppKey, AppSecrect, CallbackUrl);
-        string url = _oauth.GetAuthorizeURL(ResponseType.Code, null, DisplayType.mobile);
+        string url = _oauth.GetAuthorizeURL(ResponseType.Code, null, DisplayType.Mobile);
         // The action is held until the web page returns the authorization code.
         _action = action;
         OpenURL(url);

@@ -100,7 +100,7 @@ public class WingChickenArmorAssistSkill : FriendAssistNormalAttack, ArmorSetSki
 		if (null != m_friendAssistLogic) {
 			// A friend whose assist is a normal attack is served by this class's own normal-attack
 			// base, not by delegating.
-			if (m_friendAssistLogic.assistSkillType != SkillEnum.AssistSkill.NormalAttack) {
+			if (m_friendAssistLogic.assistSkillType != SkillEnum.AssistSkill.Default) {
 				m_friendAssistLogic.OnSkillTrigger();
 			} else {
 				base.OnSkillTrigger();

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using SmartLocalization;
 
 /// <summary>
 /// Post-dungeon dialog for the WingDragon state. It survives scene loads and destroys itself in

@@ -14,7 +14,7 @@ namespace Models
 		public string name = string.Empty;
 		public DateTime startTime = new DateTime();
 		public DateTime endTime = new DateTime();
-		public RewardsType type = RewardsType.EMPTY;
+		public RewardsType type = RewardsType.NONE;
 		public int tier = 0;
 		public string rewardsValue = string.Empty;
 		public bool isActive = false;
@@ -32,7 +32,7 @@ namespace Models
 				(this.isActive) &&
 				(description != string.Empty) &&
 				(rewardsValue != string.Empty) &&
-				(this.type != RewardsType.EMPTY) &&
+				(this.type != RewardsType.NONE) &&
 				(this.name != string.Empty) &&
 				(this.ID != string.Empty) &&
 				(this.tier != 0));

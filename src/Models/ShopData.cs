@@ -25,8 +25,8 @@ namespace Models
 		/// </summary>
 		public virtual bool IsValid {
             get {
-                return  Currency != CurrencyEnum.Nil &&
-						Reward != RewardsType.NUL &&
+                return  Currency != CurrencyEnum.NONE &&
+						Reward != RewardsType.NONE &&
                         Title != string.Empty &&
                         Description != string.Empty &&
                         Price >= 0;

@@ -70,7 +70,7 @@ namespace ServiceCalls
 				PerformFailClientError (-8, "Invalid response");
 				yield break;
 			}
-			GachaResult gachaResult = new GachaResult ();
+			Models.GachaResult gachaResult = new Models.GachaResult ();
 
 			JSONObject jsonCharacter = payload.GetField ("character");
 			if (jsonCharacter != null) {

@@ -1,7 +1,8 @@
 using System.Collections.Generic;
 using System.Text;
 using Models;
-using Services;
+using ServiceHandle = Services.ServiceHandle;
+using ConnectionResults = Services.ConnectionResults;
 using UnityEngine;
 using System;
 

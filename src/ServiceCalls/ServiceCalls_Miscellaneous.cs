@@ -2,9 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using NetDimension;
 using System.Threading;
-using NetDimension.Json;
 
 namespace ServiceCalls
 {

@@ -45,7 +45,7 @@ namespace ServiceCalls {
 				yield break;
 			}
 			
-			ServerCheck sc = new ServerCheck();
+			Models.ServerCheck sc = new Models.ServerCheck();
 			sc.minimum_version = ServiceCallUtils.GetStringField(jsonObj, "minimum_version", string.Empty);
 			// Any maintenance value above zero means maintenance is on; a missing value is read as
 			// not on.

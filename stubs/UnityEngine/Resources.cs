@@ -32,7 +32,7 @@ namespace UnityEngine
     }
 
     // Reads <dataPath>/Resources/<path>.<any extension> as a TextAsset; art comes back as a blank
-    // object of the asked type and prefabs as null, since no such assets exist here.
+    // object of the asked type and prefabs as a blank GameObject, since no such assets exist here.
     public static class Resources
     {
         public static Object Load(string path)
@@ -42,13 +42,15 @@ namespace UnityEngine
 
         public static Object Load(string path, Type systemTypeInstance)
         {
-            if (systemTypeInstance == typeof(GameObject) || typeof(Component).IsAssignableFrom(systemTypeInstance))
+            if (typeof(Component).IsAssignableFrom(systemTypeInstance))
                 return null;
+            if (systemTypeInstance == typeof(GameObject))
+                return BlankPrefab(path);
             if (systemTypeInstance == typeof(Object) || systemTypeInstance == typeof(TextAsset))
             {
                 string file = FindFile(path);
                 if (file == null)
-                    return null;
+                    return systemTypeInstance == typeof(Object) ? BlankPrefab(path) : null;
                 TextAsset asset = new TextAsset();
                 asset.name = Path.GetFileNameWithoutExtension(file);
                 asset.m_bytes = File.ReadAllBytes(file);
@@ -57,6 +59,14 @@ namespace UnityEngine
             Object blank = Object.CreateBlank(systemTypeInstance);
             blank.name = Path.GetFileName(path);
             return blank;
+        }
+
+        // A prefab that is not in the scene: the blank placeholder of missing art.
+        static GameObject BlankPrefab(string p_path)
+        {
+            GameObject prefab = new GameObject(Path.GetFileName(p_path));
+            EngineLoop.s_gameObjects.Remove(prefab);
+            return prefab;
         }
 
         static string FindFile(string p_path)

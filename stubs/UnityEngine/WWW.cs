@@ -56,11 +56,17 @@ namespace UnityEngine
             if (p_url.StartsWith("file://"))
             {
                 string path = p_url.Substring("file://".Length);
-                if (File.Exists(path))
-                    m_bytes = File.ReadAllBytes(path);
-                else
-                    m_error = "Couldn't open file " + path;
-                m_request = Task.CompletedTask;
+                TaskCompletionSource<bool> read = new TaskCompletionSource<bool>();
+                m_request = read.Task;
+                // As in Unity, a request is never done in the frame it was made.
+                EngineLoop.NextFrame(() =>
+                {
+                    if (File.Exists(path))
+                        m_bytes = File.ReadAllBytes(path);
+                    else
+                        m_error = "Couldn't open file " + path;
+                    read.SetResult(true);
+                });
                 return;
             }
             m_request = Send(p_postData);
@@ -140,6 +146,7 @@ namespace UnityEngine
                 {
                     m_assetBundle = new AssetBundle();
                     m_assetBundle.name = Path.GetFileNameWithoutExtension(m_url.Split('?')[0]);
+                    m_assetBundle.m_data = m_bytes;
                 }
                 return m_assetBundle;
             }

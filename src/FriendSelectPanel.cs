@@ -150,6 +150,10 @@ public class FriendSelectPanel : NBUIMenuPanel {
                 headerKey = "friendlist_header";
                 break;
 
+            case FriendCell.CellType.FRIEND_REQUEST:
+                m_socialManager.RefreshPendingFriendsList(0, OnRefreshRequestFriendSuccess, OnRefreshListFail);
+                break;
+
             case FriendCell.CellType.FRIEND_SELECT:
                 // Refresh allies list
                 if (m_isFromViewFriendInfo)
@@ -442,7 +446,7 @@ public class FriendSelectPanel : NBUIMenuPanel {
             {
                 data.m_userData.timeNextShield = GLOBAL.GAME_SETTINGS.shields_reset_time;
             }
-            data.m_userData.shield -= DungeonManager.Instance.DifficultyOfShieldCost(DungeonManager.Instance.CurrentDungeonEvent.difficulty);
+            data.m_userData.shield -= DungeonManager.Instance.DifficultyOfShieldCost(DungeonManager.Instance.CurrentEventDifficulty);
         }
 
         // This is the safety checker for BP

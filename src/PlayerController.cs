@@ -415,6 +415,7 @@ public class PlayerController : MonoBehaviour
         // swipe in the same frame.
         InterpretButtonInput();
         InterpretPointerInput();
+        InterpretKeyboardInput();
     }
 
     private void OnIdle()

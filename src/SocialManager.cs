@@ -33,6 +33,20 @@ public class SocialManager : SingletonComponent<SocialManager>
         m_handles.Add(handle, cbp);
     }
 
+    public void RefreshPendingFriendsList(int p_offset, SocialCallback p_success, SocialCallback p_fail)
+    {
+        ServiceHandle handle = SingletonComponent<Services>.Instance.GetPendingFriendsList(SingletonComponent<Services>.Instance.ValladorId,
+                                                                                                SingletonComponent<Services>.Instance.DeviceId,
+                                                                                                p_offset,
+                                                                                                new ServiceHandle.ServiceCompleteCallback(InternalRefreshPendingFriendsListSuccess),
+                                                                                                new ServiceHandle.ServiceErrorCallback(InternalServiceCallFailCb));
+        CallbackPairs cbp = new CallbackPairs();
+        cbp.success = p_success;
+        cbp.fail = p_fail;
+
+        m_handles.Add(handle, cbp);
+    }
+
     public void SaveGiftSenders(JSONObject p_payload)
     {
         if (p_payload == null || p_payload.type == JSONObject.Type.NULL
@@ -436,6 +450,14 @@ public class SocialManager : SingletonComponent<SocialManager>
         // update friends
         m_list = (List<FriendAccountDetails>)p_handle.returnValue;
         Dbg.Log("Refresh Friends List Success", Dbg.NBLogType.COMMON_LOG);
+
+        InternalSuccessCb(p_handle);
+    }
+
+    private void InternalRefreshPendingFriendsListSuccess(ServiceHandle p_handle)
+    {
+        // update pending friends
+        m_listPending = (List<FriendAccountDetails>)p_handle.returnValue;
 
         InternalSuccessCb(p_handle);
     }

@@ -541,6 +541,8 @@ namespace StandInServer
                 AddItem(account, Str(id), 1).Equipped = true;
             }
             account.Dungeons[Str(start["dungeon"])] = new DungeonProgress();
+            // Every player has a pet from the start: the client reads an empty unlocked list as invalid.
+            UnlockPet(account, Str(start["pet"]), true);
             Accounts[p_valladorId] = account;
             return account;
         }
@@ -599,18 +601,52 @@ namespace StandInServer
             return p_value >= p_max ? 0 : Math.Max(1, p_ts + p_interval - Now);
         }
 
-        Item AddItem(Account p_account, string p_itemId, int p_tier)
+        // Gives the player an item as the game's rewards do (a test may use it to fill a bag).
+        public Item AddItem(Account p_account, string p_itemId, int p_tier)
         {
             JsonObject data = Find("items", p_itemId);
             Item item = new Item { DbId = (p_account.NextDbId++).ToString(), ItemId = p_itemId, Type = Str(data["type"]), Tier = Math.Max(1, p_tier) };
             item.Level = item.IsBase ? 0 : Int(Cat("tiers")[Math.Min(item.Tier, Cat("tiers").Count) - 1]["start"]);
             p_account.Inventory.Add(item);
-            string collectionId = p_itemId + "^" + item.Tier;
+            string collectionId = CollectionId(p_itemId, item.Tier);
             if (p_itemId.StartsWith("ARMOUR") && !item.IsBase && !p_account.ArmorCollection.Contains(collectionId))
             {
                 p_account.ArmorCollection.Add(collectionId);
             }
             return item;
+        }
+
+        // The client keys a collected piece by its item id without the skill suffix and its tier
+        // (ServerInventoryItem.collectionId), e.g. "ARMOUR_HELM_IRON^1".
+        static string CollectionId(string p_itemId, int p_tier)
+        {
+            return p_itemId.Substring(0, p_itemId.LastIndexOf('_')) + "^" + p_tier;
+        }
+
+        JsonNode TierRow(int p_tier)
+        {
+            return Cat("tiers")[Math.Clamp(p_tier, 1, Cat("tiers").Count) - 1];
+        }
+
+        // The item's level within its tier, as the client counts it (ItemDetails.Level).
+        int TierLevel(Item p_item)
+        {
+            return Math.Max(0, p_item.Level - Int(TierRow(p_item.Tier)["start"]) + 1);
+        }
+
+        // What the client shows as the item's price (ItemDetails.Cost): an essence its price, equipment
+        // 10 x tier x level in the tier. Selling pays it; fusing and evolving cost it per material.
+        int Cost(Item p_item)
+        {
+            return p_item.Type == "essence" ? Int(Find("items", p_item.ItemId)["price"]) : 10 * p_item.Tier * TierLevel(p_item);
+        }
+
+        // The fusion XP a material gives, as the client counts it (ItemDetails.XPForFusion): an essence its
+        // fusion_xp, equipment its tier's start_xp plus xp_per_level for each level above the first, at least 1.
+        int FusionXp(Item p_item)
+        {
+            JsonNode tier = TierRow(p_item.Tier);
+            return p_item.Type == "essence" ? Int(Find("items", p_item.ItemId)["fusion_xp"]) : Math.Max(1, Int(tier["start_xp"]) + Int(tier["xp_per_level"]) * (TierLevel(p_item) - 1));
         }
 
         Item GetItem(Account p_account, string p_dbId)
@@ -676,6 +712,7 @@ namespace StandInServer
                 "item_tier", p_item.Tier, "fusion_xp", p_item.FusionXp, "is_equipped", p_item.Equipped);
         }
 
+        // The used slots count the five base items too: the client takes them off (InventoryManager.OccupiedSpaceOnDisplay).
         JsonObject CharacterJson(Account p_account)
         {
             Refresh(p_account);
@@ -686,7 +723,7 @@ namespace StandInServer
                 "weibo_id", p_account.WeiboId, "name", p_account.Name, "active_title", string.Empty, "level", c.Level, "exp", c.Exp,
                 "strength", Int(row["strength"]), "agility", Int(row["agility"]), "constitution", Int(row["constitution"]),
                 "date_created", p_account.DateCreated, "date_updated", Now, "max_inventory_slots", c.MaxInventorySlots,
-                "used_inventory_slots", p_account.Inventory.Count(i => !i.IsBase), "max_stamina", c.MaxStamina, "max_shields", c.MaxShields,
+                "used_inventory_slots", p_account.Inventory.Count, "max_stamina", c.MaxStamina, "max_shields", c.MaxShields,
                 "stamina", c.Stamina, "shields", c.Shields, "IAPban", c.IAPBan,
                 "last_stamina_refreshed_ts", Remaining(c.Stamina, c.MaxStamina, c.StaminaTs, Setting("stamina_reset_time")),
                 "last_shields_refreshed_ts", Remaining(c.Shields, c.MaxShields, c.ShieldsTs, Setting("shields_reset_time")),

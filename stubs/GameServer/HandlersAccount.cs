@@ -189,7 +189,8 @@ namespace StandInServer
             result["is_active"] = "1";
             result["required_logins"] = sequence.ToString();
             result["required_logins_in_week_flag"] = "0";
-            result["marked"] = N(sequence == p_account.DailyDay);
+            // The days of this round already claimed are marked: the client stamps them and takes the next one as today's.
+            result["marked"] = N(sequence < p_account.DailyDay || sequence == p_account.DailyDay && p_account.DailyClaimDate == DateTime.UtcNow.ToString("yyyy-MM-dd"));
             result["progress"] = p_account.DailyDay.ToString();
             if (p_item != null)
             {

@@ -51,7 +51,7 @@ namespace StandInServer
             return null;
         }
 
-        // Per item: 200 sold, 603 missing, 604 base item (cannot be sold). A sale pays the item's price times its tier.
+        // Per item: 200 sold, 603 missing, 604 base item (cannot be sold). A sale pays the item's Cost.
         JsonNode MultiSell(Call p_call)
         {
             Account account = p_call.Account;
@@ -63,7 +63,7 @@ namespace StandInServer
                 int code = item == null ? 603 : item.IsBase ? 604 : 200;
                 if (code == 200)
                 {
-                    Earn(account, "in_game", Int(Find("items", item.ItemId)["price"]) * item.Tier);
+                    Earn(account, "in_game", Cost(item));
                     RemoveItem(account, item);
                 }
                 results["item_db_id" + i] = code.ToString();
@@ -71,8 +71,8 @@ namespace StandInServer
             return O("sell_results", results, "character", CharacterJson(account));
         }
 
-        // Costs the base item's "cost" in coins per material; each material adds its fusion_xp (times its tier)
-        // and every fusion_xp_per_level raises the level, up to the end of the tier's range.
+        // Costs the base item's Cost in coins per material; each material adds its FusionXp and every
+        // fusion_xp_per_level raises the level, up to the end of the tier's range.
         JsonNode Fusion(Call p_call)
         {
             Account account = p_call.Account;
@@ -82,12 +82,12 @@ namespace StandInServer
             {
                 throw new ServerError(400, "Invalid fusion materials");
             }
-            Spend(account, "in_game", Int(Find("items", baseItem.ItemId)["cost"]) * materials.Count);
+            Spend(account, "in_game", Cost(baseItem) * materials.Count);
             int perLevel = Int(m_catalog["fusion_xp_per_level"]);
             int end = Int(Cat("tiers")[Math.Min(baseItem.Tier, Cat("tiers").Count) - 1]["end"]);
             foreach (Item material in materials)
             {
-                baseItem.FusionXp += Int(Find("items", material.ItemId)["fusion_xp"]) * material.Tier;
+                baseItem.FusionXp += FusionXp(material);
                 RemoveItem(account, material);
             }
             while (!baseItem.IsBase && baseItem.FusionXp >= perLevel && baseItem.Level < end)
@@ -102,7 +102,7 @@ namespace StandInServer
             return O("new_base_item", ItemJson(baseItem), "character", CharacterJson(account));
         }
 
-        // Consumes one owned item per catalyst id of the base item, costs "cost" coins per catalyst, raises the tier.
+        // Consumes one owned item per catalyst id of the base item, costs the base item's Cost per catalyst, raises the tier.
         JsonNode Evolve(Call p_call)
         {
             Account account = p_call.Account;
@@ -122,7 +122,7 @@ namespace StandInServer
                 }
                 catalysts.Add(catalyst);
             }
-            Spend(account, "in_game", Int(Find("items", baseItem.ItemId)["cost"]) * catalysts.Count);
+            Spend(account, "in_game", Cost(baseItem) * catalysts.Count);
             foreach (Item catalyst in catalysts)
             {
                 RemoveItem(account, catalyst);
@@ -130,7 +130,7 @@ namespace StandInServer
             ++baseItem.Tier;
             baseItem.Level = Int(Cat("tiers")[baseItem.Tier - 1]["start"]);
             baseItem.FusionXp = 0;
-            string collectionId = baseItem.ItemId + "^" + baseItem.Tier;
+            string collectionId = CollectionId(baseItem.ItemId, baseItem.Tier);
             if (baseItem.ItemId.StartsWith("ARMOUR") && !account.ArmorCollection.Contains(collectionId))
             {
                 account.ArmorCollection.Add(collectionId);

@@ -248,6 +248,10 @@ namespace UnityEngine
         {
             if (m_enabled)
             {
+                // The events up to the end still go out when a setter runs before the frame's animation step
+                // (one of them may play the clip again).
+                if (Ended && m_animation.enabled && m_animation.gameObject.activeInHierarchy)
+                    SendEvents();
                 if (Ended)
                 {
                     m_timeAtBase = length;

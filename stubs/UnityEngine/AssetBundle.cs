@@ -1,55 +1,83 @@
 // Stand-in for the Unity engine's AssetBundle and Caching (UnityEngine); no engine on this machine.
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using System.Text.Json;
 
 namespace UnityEngine
 {
-    // A bundle file here holds at most its main asset: the asset's class name on the first line and
-    // its serialized fields as JSON after it. Every other load finds nothing.
+    // A bundle file here holds its assets, each as a line with its class name (and, after a space, its
+    // name; the first asset is the main one) and a line with its serialized fields as JSON. A GameObject
+    // can't be written so: it is the prefab the host added (EngineLoop.AddPrefab) as "<bundle>/<name>"
+    // ("<bundle>" for a main asset without a name); "{}" makes a blank object (art).
     public sealed class AssetBundle : Object
     {
         internal byte[] m_data;
-        Object m_mainAsset;
+        List<KeyValuePair<string, Object>> m_assets;
 
-        public Object mainAsset
+        List<KeyValuePair<string, Object>> Assets
         {
             get
             {
-                if ((object)m_mainAsset == null && m_data != null && m_data.Length > 0)
+                if (m_assets == null)
                 {
-                    string[] parts = Encoding.UTF8.GetString(m_data).Split('\n', 2);
-                    Type type = AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(parts[0].Trim())).First(t => t != null);
-                    m_mainAsset = (Object)JsonSerializer.Deserialize(parts[1], type, new JsonSerializerOptions { IncludeFields = true });
+                    m_assets = new List<KeyValuePair<string, Object>>();
+                    string[] lines = m_data == null ? new string[0] : Encoding.UTF8.GetString(m_data).Split('\n');
+                    for (int i = 0; i + 1 < lines.Length; i += 2)
+                    {
+                        string[] header = lines[i].Trim().Split(' ');
+                        string assetName = header.Length > 1 ? header[1] : string.Empty;
+                        Type type = AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(header[0])).First(t => t != null);
+                        Object asset;
+                        if (type == typeof(GameObject))
+                            asset = EngineLoop.s_prefabs[assetName == string.Empty ? name : name + "/" + assetName];
+                        else if (lines[i + 1].Trim() == "{}")
+                            asset = CreateBlank(type);
+                        else
+                            asset = (Object)JsonSerializer.Deserialize(lines[i + 1], type, new JsonSerializerOptions { IncludeFields = true });
+                        if (type != typeof(GameObject))
+                            asset.name = assetName;
+                        m_assets.Add(new KeyValuePair<string, Object>(assetName, asset));
+                    }
                 }
-                return m_mainAsset;
+                return m_assets;
             }
+        }
+
+        public Object mainAsset
+        {
+            get { return Assets.Count > 0 ? Assets[0].Value : null; }
         }
 
         public Object Load(string name)
         {
-            return null;
+            return Load(name, typeof(Object));
         }
 
         public Object Load(string name, System.Type type)
         {
+            foreach (KeyValuePair<string, Object> asset in Assets)
+            {
+                if (asset.Key == name && type.IsInstanceOfType(asset.Value))
+                    return asset.Value;
+            }
             return null;
         }
 
         public Object[] LoadAll()
         {
-            return new Object[0];
+            return LoadAll(typeof(Object));
         }
 
         public Object[] LoadAll(System.Type type)
         {
-            return (Object[])System.Array.CreateInstance(typeof(Object).IsAssignableFrom(type) ? type : typeof(Object), 0);
+            return ToTypedArray(Assets.Select(a => a.Value).Where(a => type.IsInstanceOfType(a)).ToList(), type);
         }
 
         public AssetBundleRequest LoadAsync(string name, System.Type type)
         {
-            return new AssetBundleRequest();
+            return new AssetBundleRequest { m_asset = Load(name, type) };
         }
 
         public void Unload(bool unloadAllLoadedObjects)
@@ -59,7 +87,9 @@ namespace UnityEngine
 
     public sealed class AssetBundleRequest : AsyncOperation
     {
-        public Object asset { get { return null; } }
+        internal Object m_asset;
+
+        public Object asset { get { return m_asset; } }
     }
 
     public static class Caching

@@ -56,7 +56,8 @@ namespace UnityEngine
                     return;
                 m_enabled = value;
                 MonoBehaviour behaviour = this as MonoBehaviour;
-                if (behaviour != null && behaviour.m_awoken && m_gameObject.activeInHierarchy)
+                // Turned off in its own Awake, it never had OnEnable, so it gets no OnDisable either.
+                if (behaviour != null && behaviour.m_awoken && !behaviour.m_inAwake && m_gameObject.activeInHierarchy)
                     EngineLoop.Call(behaviour, value ? "OnEnable" : "OnDisable");
             }
         }
@@ -65,6 +66,7 @@ namespace UnityEngine
     public class MonoBehaviour : Behaviour
     {
         internal bool m_awoken;
+        internal bool m_inAwake;
         internal bool m_started;
 
         public void Invoke(string methodName, float time)

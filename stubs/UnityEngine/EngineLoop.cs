@@ -36,6 +36,8 @@ namespace UnityEngine
         public static string LastOpenedURL;
 
         internal static readonly List<GameObject> s_gameObjects = new List<GameObject>();
+        static long s_notifications;
+        internal static readonly Dictionary<string, GameObject> s_prefabs = new Dictionary<string, GameObject>();
         internal static readonly List<MonoBehaviour> s_behaviours = new List<MonoBehaviour>();
         internal static readonly List<Task> s_webRequests = new List<Task>();
         internal static string s_loadedLevelName = string.Empty;
@@ -49,6 +51,7 @@ namespace UnityEngine
         static readonly List<Action> s_nextFrame = new List<Action>();
         static readonly Dictionary<KeyValuePair<Type, string>, MethodInfo[]> s_methods = new Dictionary<KeyValuePair<Type, string>, MethodInfo[]>();
         static double s_fixedTime;
+        static HashSet<KeyValuePair<Collider, Collider>> s_touching = new HashSet<KeyValuePair<Collider, Collider>>();
 
         public static void Step()
         {
@@ -90,6 +93,7 @@ namespace UnityEngine
             {
                 s_fixedTime += Time.fixedDeltaTime;
                 CallUpdates("FixedUpdate");
+                UpdateTriggers();
             }
             Time.s_inFixedStep = false;
 
@@ -150,8 +154,26 @@ namespace UnityEngine
             s_nextFrame.Add(action);
         }
 
+        // A prefab asset the host builds as the asset holds it (inactive while built, so nothing wakes), for
+        // Resources.Load of that path (or, with no path, for a scene's reference): kept out of the scene;
+        // Instantiate makes live copies of it.
+        public static void AddPrefab(string path, GameObject prefab)
+        {
+            foreach (GameObject go in Hierarchy(prefab))
+                s_gameObjects.Remove(go);
+            prefab.m_activeSelf = true;
+            if (path != null)
+                s_prefabs[path] = prefab;
+        }
+
         public static void Reset(string dataFolder = null)
         {
+            // As when the player quits: the enabled behaviours of active objects get OnDisable, then all OnDestroy.
+            foreach (MonoBehaviour b in s_behaviours.ToArray())
+            {
+                if (!b.m_destroyed && b.m_awoken && b.m_enabled && b.gameObject.activeInHierarchy)
+                    Call(b, "OnDisable");
+            }
             foreach (MonoBehaviour b in s_behaviours.ToArray())
             {
                 if (!b.m_destroyed && b.m_awoken)
@@ -164,6 +186,7 @@ namespace UnityEngine
                 go.m_destroyed = true;
             }
             s_gameObjects.Clear();
+            s_prefabs.Clear();
             s_behaviours.Clear();
             s_pendingStart.Clear();
             s_coroutines.Clear();
@@ -175,6 +198,7 @@ namespace UnityEngine
                 s_webRequests.Clear();
             s_loadedLevelName = string.Empty;
             s_fixedTime = 0;
+            s_touching.Clear();
             Time.s_time = 0;
             Time.s_realtime = 0;
             Time.s_frameCount = 0;
@@ -193,6 +217,53 @@ namespace UnityEngine
                 string folder = s_dataFolder ?? Path.Combine(Application.dataPath, "PlayerData");
                 Directory.CreateDirectory(folder);
                 return folder;
+            }
+        }
+
+        // The physics step only finds trigger contacts: a pair of enabled colliders on active objects, one of
+        // them a trigger and one moved by a Rigidbody (on its object or a parent), whose world boxes overlap now
+        // and did not at the last step, sends OnTriggerEnter to both objects.
+        static void UpdateTriggers()
+        {
+            List<Collider> colliders = new List<Collider>();
+            List<Rigidbody> bodies = new List<Rigidbody>();
+            foreach (GameObject go in s_gameObjects)
+            {
+                foreach (Component c in go.m_components)
+                {
+                    if (c is Collider && ((Collider)c).enabled && !c.m_destroyed && go.activeInHierarchy)
+                    {
+                        colliders.Add((Collider)c);
+                        Transform t = go.transform;
+                        while (t != null && t.gameObject.GetComponent<Rigidbody>() == null)
+                            t = t.m_parent;
+                        bodies.Add(t != null ? t.gameObject.GetComponent<Rigidbody>() : null);
+                    }
+                }
+            }
+            HashSet<KeyValuePair<Collider, Collider>> touching = new HashSet<KeyValuePair<Collider, Collider>>();
+            List<KeyValuePair<Collider, Collider>> entered = new List<KeyValuePair<Collider, Collider>>();
+            for (int i = 0; i < colliders.Count; i++)
+            {
+                for (int j = i + 1; j < colliders.Count; j++)
+                {
+                    Collider a = colliders[i], b = colliders[j];
+                    if (!a.isTrigger && !b.isTrigger || bodies[i] == bodies[j])
+                        continue;
+                    Bounds ba = a.bounds, bb = b.bounds;
+                    if (ba.min.x > bb.max.x || bb.min.x > ba.max.x || ba.min.y > bb.max.y || bb.min.y > ba.max.y || ba.min.z > bb.max.z || bb.min.z > ba.max.z)
+                        continue;
+                    KeyValuePair<Collider, Collider> pair = new KeyValuePair<Collider, Collider>(a, b);
+                    touching.Add(pair);
+                    if (!s_touching.Contains(pair))
+                        entered.Add(pair);
+                }
+            }
+            s_touching = touching;
+            foreach (KeyValuePair<Collider, Collider> pair in entered)
+            {
+                SendMessage(new GameObject[] { pair.Key.gameObject }, "OnTriggerEnter", pair.Value, SendMessageOptions.DontRequireReceiver);
+                SendMessage(new GameObject[] { pair.Value.gameObject }, "OnTriggerEnter", pair.Key, SendMessageOptions.DontRequireReceiver);
             }
         }
 
@@ -235,7 +306,9 @@ namespace UnityEngine
             {
                 p_behaviour.m_awoken = true;
                 s_pendingStart.Add(p_behaviour);
+                p_behaviour.m_inAwake = true;
                 Call(p_behaviour, "Awake");
+                p_behaviour.m_inAwake = false;
             }
             if (p_behaviour.m_enabled && !p_behaviour.m_destroyed && p_behaviour.gameObject.activeInHierarchy)
                 Call(p_behaviour, "OnEnable");
@@ -243,6 +316,7 @@ namespace UnityEngine
 
         static void Activate(GameObject p_go)
         {
+            p_go.m_notified = ++s_notifications;
             foreach (MonoBehaviour b in Behaviours(p_go))
             {
                 if (!p_go.activeInHierarchy)
@@ -253,6 +327,7 @@ namespace UnityEngine
 
         static void Deactivate(GameObject p_go)
         {
+            p_go.m_notified = ++s_notifications;
             foreach (MonoBehaviour b in Behaviours(p_go))
             {
                 if (b.m_awoken && b.m_enabled)
@@ -276,9 +351,13 @@ namespace UnityEngine
         {
             List<GameObject> objects = Hierarchy(p_root);
             bool[] before = objects.ConvertAll(go => go.activeInHierarchy).ToArray();
+            long mark = s_notifications;
             p_change();
             for (int i = 0; i < objects.Count; i++)
             {
+                // A change made from inside the callbacks (e.g. Awake turning a child off) has told that object already.
+                if (objects[i].m_notified > mark)
+                    continue;
                 bool now = objects[i].activeInHierarchy && !objects[i].m_destroyed;
                 if (before[i] && !now)
                     Deactivate(objects[i]);

@@ -9,6 +9,7 @@ namespace UnityEngine
         internal readonly List<Component> m_components = new List<Component>();
         internal bool m_activeSelf = true;
         internal bool m_dontDestroyOnLoad;
+        internal long m_notified;
         internal string m_tag = "Untagged";
         readonly Transform m_transform;
 

@@ -13,7 +13,7 @@ namespace UnityEngine
         Interpolate = 1
     }
 
-    // Holds its shape; nothing collides.
+    // Holds its shape; the frame loop finds trigger contacts from the world boxes (EngineLoop.UpdateTriggers).
     public class Collider : Component
     {
         bool m_enabled = true;

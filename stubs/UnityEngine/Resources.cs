@@ -32,7 +32,8 @@ namespace UnityEngine
     }
 
     // Reads <dataPath>/Resources/<path>.<any extension> as a TextAsset; art comes back as a blank
-    // object of the asked type and prefabs as a blank GameObject, since no such assets exist here.
+    // object of the asked type and prefabs as a blank GameObject (or the one the host added for that
+    // path), since no such assets exist here.
     public static class Resources
     {
         public static Object Load(string path)
@@ -42,8 +43,11 @@ namespace UnityEngine
 
         public static Object Load(string path, Type systemTypeInstance)
         {
+            GameObject prefab;
             if (typeof(Component).IsAssignableFrom(systemTypeInstance))
-                return null;
+                return EngineLoop.s_prefabs.TryGetValue(path, out prefab) ? prefab.GetComponent(systemTypeInstance) : null;
+            if ((systemTypeInstance == typeof(GameObject) || systemTypeInstance == typeof(Object)) && EngineLoop.s_prefabs.TryGetValue(path, out prefab))
+                return prefab;
             if (systemTypeInstance == typeof(GameObject))
                 return BlankPrefab(path);
             if (systemTypeInstance == typeof(Object) || systemTypeInstance == typeof(TextAsset))

@@ -1,0 +1,136 @@
+using System;
+using System.Collections.Generic;
+using StandInServer;
+using UnityEngine;
+
+// Shared steps of the battle tests: a returning player enters a dungeon the way the dungeon screen does
+// (DungeonManager's DungeonStart on the server, then the PreloadBattle scene), taps the monster, slashes.
+public static class BattleScaffold
+{
+    public static BattleManager Battle { get { return SingletonComponent<BattleManager>.Instance; } }
+    public static Player Player { get { return SingletonComponent<StageManager>.Instance.PlayerObject.GetComponent<Player>(); } }
+    public static Monster Monster { get { return SingletonComponent<StageManager>.Instance.EnemyObject.GetComponent<Monster>(); } }
+
+    public static Account EnterDungeon(string p_folder, string p_dungeonId, Action<Account> p_account = null)
+    {
+        Account account = GameStart.BeginReturningPlayer(p_folder);
+        if (p_account != null)
+        {
+            p_account(account);
+        }
+        Popups();
+        GameStart.RunUntil(() => MainMenu.Instance != null && MainMenu.Instance.currScreen is HomeMenuScreen && CurrentPopup != null, 1500);
+        if (CurrentPopup != null)
+        {
+            Click("BTN_OK");
+            GameStart.RunUntil(() => CurrentPopup == null, 100);
+        }
+        DungeonManager dungeons = SingletonComponent<DungeonManager>.Instance;
+        dungeons.CurrentDungeon = dungeons.GetDungeonData(p_dungeonId);
+        dungeons.StartDungeonOnline(p_handle => SingletonComponent<GameManager>.Instance.LoadScene("PreloadBattle"), null);
+        EngineLoop.RunUntil(() => Application.loadedLevelName == "BattleView" && Battle != null && Battle.state == BattleManager.State.Intro, 600);
+        return account;
+    }
+
+    // The popup prefabs (UI/Prefabs/POPUPS/<PopupName>) with the texts and buttons the popup controller finds;
+    // the death retry popup also holds its DeathRetryPopup and the SNS retry button.
+    public static void Popups()
+    {
+        for (UIPopupController.PopupName name = 0; name < UIPopupController.PopupName.MAX; name++)
+        {
+            if (name == UIPopupController.PopupName.PRE_NEXT_BATTLE_POPUP)
+            {
+                continue;
+            }
+            GameObject prefab = new GameObject(name.ToString());
+            prefab.SetActive(false);
+            foreach (string child in new string[] { "HEADER_TXT", "DESC_TXT", "RETRY_TIPS" })
+            {
+                GameStart.Child(prefab, child, typeof(UILabel), typeof(NBUILocalize));
+            }
+            GameStart.Button(prefab, "BTN_YES", null, "OnYes");
+            GameObject no = GameStart.Button(prefab, "BTN_NO", null, "OnNo");
+            GameStart.Button(prefab, "BTN_OK", null, "OnClose");
+            if (name == UIPopupController.PopupName.DEATHRETRY_POPUP)
+            {
+                DeathRetryPopup retry = prefab.AddComponent<DeathRetryPopup>();
+                retry.m_giveupButton = no;
+                retry.m_snsButton = GameStart.Button(prefab, "BTN_SNS", null, "OnSNSRevive");
+                retry.m_timeToWarCry = GameStart.Label(prefab, "WARCRY_TXT");
+                GameStart.Set(retry, "m_currentPgc", GameStart.Label(prefab, "PGC_TXT"));
+            }
+            EngineLoop.AddPrefab("UI/Prefabs/POPUPS/" + name, prefab);
+        }
+    }
+
+    public static UIPopupController.Popup CurrentPopup
+    {
+        get { return UIPopupController.Instance.currentPopup; }
+    }
+
+    // A button of the popup on show, clicked.
+    public static void Click(string p_button)
+    {
+        UICamera.Notify(CurrentPopup.m_popupObj.transform.FindChild(p_button).gameObject, "OnClick", null);
+    }
+
+    // The monster hits hard until the player is down and the battle offers its retry popup.
+    public static bool Die()
+    {
+        Monster.Data.MinAttack = Monster.Data.MaxAttack = 100000f;
+        return EngineLoop.RunUntil(() => CurrentPopup != null && CurrentPopup.m_popupName == UIPopupController.PopupName.DEATHRETRY_POPUP, 900);
+    }
+
+    // The player taps the monster on the encounter panel; the battle starts after its announcement.
+    public static bool Engage()
+    {
+        EngineLoop.RunUntil(() => GameObject.Find("TapMonster") != null, 600);
+        UICamera.Notify(GameObject.Find("TapMonster"), "OnClick", null);
+        return EngineLoop.RunUntil(() => Battle.state == BattleManager.State.Battle, 300);
+    }
+
+    // A strong player wins the fight, taps through the results and presses continue.
+    public static void WinBattle()
+    {
+        Engage();
+        Player.Data.MinAttack = Player.Data.MaxAttack = 2000f;
+        SlashUntilOver(40);
+        EngineLoop.RunUntil(() => Battle.state == BattleManager.State.PostBattle, 900);
+        BattleCompleteScreen results = (BattleCompleteScreen)UnityEngine.Object.FindObjectOfType(typeof(BattleCompleteScreen));
+        EngineLoop.Run(5);
+        Input.SetMouseButton(0, true);
+        EngineLoop.Step();
+        Input.SetMouseButton(0, false);
+        EngineLoop.RunUntil(() => results.m_continueBtn.activeInHierarchy, 300);
+        UICamera.Notify(results.m_continueBtn, "OnClick", null);
+    }
+
+    // A key goes down for one frame (the keyboard slash PlayerController reads), then p_frames pass.
+    public static void Press(KeyCode p_key, int p_frames)
+    {
+        Input.SetKey(p_key, true);
+        EngineLoop.Step();
+        Input.SetKey(p_key, false);
+        EngineLoop.Run(p_frames);
+    }
+
+    // Slashes until the battle leaves the fight or the cap of slashes is reached.
+    public static void SlashUntilOver(int p_maxSlashes)
+    {
+        for (int i = 0; i < p_maxSlashes && Battle.state == BattleManager.State.Battle; i++)
+        {
+            Press(KeyCode.W, 9);
+        }
+    }
+
+    // The damage events of one kind, recorded while the action runs.
+    public static List<DamageData> Record(string p_message, Action p_action)
+    {
+        List<DamageData> list = new List<DamageData>();
+        Callback<DamageData> record = p_damage => list.Add(new DamageData { rawDamage = p_damage.rawDamage, finalDamage = p_damage.finalDamage, damageType = p_damage.damageType });
+        Messenger<DamageData>.AddListener(p_message, record);
+        p_action();
+        Messenger<DamageData>.RemoveListener(p_message, record);
+        return list;
+    }
+}

@@ -1,0 +1,236 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using StandInServer;
+using UnityEngine;
+using Xunit;
+
+public class BattleTests : IDisposable
+{
+    readonly string m_folder = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
+
+    public void Dispose()
+    {
+        GameStart.End();
+        if (Directory.Exists(m_folder))
+        {
+            Directory.Delete(m_folder, true);
+        }
+    }
+
+    // Battle: the first monster DungeonStart returned comes out; keyboard slashes (PlayerController) damage
+    // it by the game's damage rule until it is down, its own attacks damage the player, and the battle
+    // goes on to its results.
+    [Fact]
+    public void SlashesDefeatTheMonsterDungeonStartReturned()
+    {
+        BattleScaffold.EnterDungeon(m_folder, "DUNGEON_1_1");
+        Assert.Equal("WOLF_1", SingletonComponent<DungeonManager>.Instance.GetCurrentBattle().monsterId);
+        Assert.True(BattleScaffold.Engage());
+        Player player = BattleScaffold.Player;
+        PlayerData wolf = BattleScaffold.Monster.Data;
+        Assert.Equal("Wolf_Fire", BattleScaffold.Monster.name);
+
+        List<DamageData> hits = BattleScaffold.Record("monster_receive_dmg", () => BattleScaffold.SlashUntilOver(80));
+
+        Assert.Equal(0f, wolf.Hp);
+        Assert.True(hits.Sum(h => h.finalDamage) >= wolf.MaxHp);
+        // A light slash: half of (attack - defence / 8) x (1 + level difference / 10), over the wolf's resistance
+        // to the weapon's element; the attack rolls between the player's minimum and maximum.
+        float scale = 0.5f * (1f + (player.Data.Level - wolf.Level) * 0.1f) / wolf.m_monsterData.resistances[(int)player.Data.AttackElement];
+        float first = hits.First(h => h.damageType == DamageType.Normal).finalDamage;
+        Assert.InRange(first, (int)((player.Data.MinAttack - wolf.Def * 0.125f) * scale), (int)((player.Data.MaxAttack - wolf.Def * 0.125f) * scale));
+        Assert.True(player.Data.Hp < player.Data.MaxHp);
+        Assert.True(EngineLoop.RunUntil(() => BattleScaffold.Battle.state == BattleManager.State.PostBattle, 300));
+        Assert.True(UnityEngine.Object.FindObjectOfType(typeof(BattleCompleteScreen)) != null);
+    }
+
+    // The monster's attack hits the player for the damage rule times the attack's multiplier; holding the
+    // block button cuts it to a quarter, a dodge (the left dodge button, during the wind-up) avoids it.
+    [Theory]
+    [InlineData(null, 1f)]
+    [InlineData("Block", 0.25f)]
+    [InlineData("DodgeLeft", 0f)]
+    public void BlockCutsAndDodgeAvoidsTheMonsterHit(string p_button, float p_share)
+    {
+        BattleScaffold.EnterDungeon(m_folder, "DUNGEON_1_1");
+        BattleScaffold.Engage();
+        Player player = BattleScaffold.Player;
+        PlayerData wolf = BattleScaffold.Monster.Data;
+        wolf.MinAttack = wolf.MaxAttack = 60f;
+        MonsterAttack attack = null;
+        Callback<MonsterAttack> begin = p_attack => attack = attack ?? p_attack;
+        Messenger<MonsterAttack>.AddListener("monster_begin_atk", begin);
+        Assert.True(EngineLoop.RunUntil(() => attack != null, 600));
+        Messenger<MonsterAttack>.RemoveListener("monster_begin_atk", begin);
+        float multiplier = attack.multiplier;
+        float hp = player.Data.Hp;
+
+        if (p_button != null)
+        {
+            Input.SetMouseButton(0, true);
+            UICamera.Notify(GameObject.Find(p_button), "OnPress", true);
+        }
+        List<DamageData> hits = BattleScaffold.Record("player_receive_dmg", () => EngineLoop.Run(30));
+        Input.SetMouseButton(0, false);
+
+        float raw, final;
+        bool critical;
+        BattleDamageCalculator.CalculateDamage(wolf, player.Data, true, false, out raw, out final, out critical);
+        Assert.Equal((int)(final * multiplier * p_share), hp - player.Data.Hp);
+        Assert.Equal(p_share > 0f ? 1 : 0, hits.Count);
+    }
+
+    // Death and retry: the player goes down, the battle offers its retry popup with the diamond cost; Yes
+    // calls RetryBattle, which spends the cost on the server, and the player gets up at full health and
+    // fights on.
+    [Fact]
+    public void DeathOffersRetryAndRetryBattleSpendsItsCost()
+    {
+        Account account = BattleScaffold.EnterDungeon(m_folder, "DUNGEON_1_1");
+        BattleScaffold.Engage();
+        int diamonds = account.Character.Premium;
+
+        Assert.True(BattleScaffold.Die());
+        Assert.Equal(BattleManager.State.PostBattle, BattleScaffold.Battle.state);
+        Assert.Equal(Player.State.NoMore, BattleScaffold.Player.CurrentState);
+        BattleScaffold.Click("BTN_YES");
+        Assert.True(EngineLoop.RunUntil(() => BattleScaffold.Battle.state == BattleManager.State.Battle, 600));
+
+        Assert.Equal(diamonds - GLOBAL.GAME_SETTINGS.death_retry_cost, account.Character.Premium);
+        Assert.Equal(account.Character.Premium, SingletonComponent<PlayerDataManager>.Instance.GetPlayerData().m_userData.premiumCurrency);
+        Assert.Equal(BattleScaffold.Player.Data.MaxHp, BattleScaffold.Player.Data.Hp);
+    }
+
+    // Retry branches: without the diamonds the server answers 700 and the game turns to the diamond shop, which
+    // billing leaves unavailable; the retry after a friend invite (SNSRetry) is free once per war-cry
+    // cooldown, and inside the cooldown the server answers 915 and the game shows its error. Only a granted
+    // retry gets the player up.
+    [Theory]
+    [InlineData(false, 0L, 700)]
+    [InlineData(true, 0L, 200)]
+    [InlineData(true, 4102444800L, 915)]
+    public void RetryBranchesFollowTheServerAnswer(bool p_invite, long p_nextWarcry, int p_code)
+    {
+        Account account = BattleScaffold.EnterDungeon(m_folder, "DUNGEON_1_1");
+        BattleScaffold.Engage();
+        account.Character.Premium = 0;
+        account.Character.NextWarcry = p_nextWarcry;
+        BattleScaffold.Die();
+
+        if (p_invite)
+        {
+            BattleScaffold.Click("BTN_SNS");
+            EngineLoop.Run(2);
+            Assert.Equal(UIPopupController.PopupName.DEATHRETRY_SNS_POPUP, BattleScaffold.CurrentPopup.m_popupName);
+            SingletonComponent<BattleScreenUI>.Instance.SNSRetry();
+        }
+        else
+        {
+            BattleScaffold.Click("BTN_YES");
+        }
+        Assert.Equal(p_code == 200, EngineLoop.RunUntil(() => BattleScaffold.Battle.state == BattleManager.State.Battle, 150));
+
+        Assert.Equal(0, account.Character.Premium);
+        Assert.Equal(p_code == 200, BattleScaffold.Player.Data.Hp == BattleScaffold.Player.Data.MaxHp);
+        if (p_code == 200)
+        {
+            Assert.True(account.Character.NextWarcry > 0);
+        }
+        else
+        {
+            List<UIPopupController.Popup> popups = GameStart.Get<List<UIPopupController.Popup>>(UIPopupController.Instance, "m_popupStack");
+            Assert.Equal(p_code == 700 ? "shop_diamonds_not_available" : "server_generic_error", popups.Last().m_popupObj.transform.FindChild("DESC_TXT").GetComponent<NBUILocalize>().Key);
+        }
+    }
+
+    // Results: the dungeon's battles are won one after another (the boss with its intro and death cut-scenes),
+    // each showing its results; the last one sends DungeonEnd, and the server's answer (the experience that
+    // takes the player to level 2, the gold, the medal) shows on the dungeon results screen with the level-up.
+    [Fact]
+    public void DungeonEndResultsShowOnTheResultsScreenWithTheLevelUp()
+    {
+        Account account = BattleScaffold.EnterDungeon(m_folder, "DUNGEON_1_1", p_account => p_account.Character.Exp = 80);
+        DungeonManager dungeons = SingletonComponent<DungeonManager>.Instance;
+        for (int i = 0; i < 3; i++)
+        {
+            BattleScaffold.WinBattle();
+            EngineLoop.RunUntil(() => BattleScaffold.Battle == null || BattleScaffold.Battle.state == BattleManager.State.Intro, 900);
+        }
+
+        Assert.True(GameStart.RunUntil(() => UnityEngine.Object.FindObjectOfType(typeof(DungeonCompletePanel)) != null, 900));
+        DungeonCompletePanel panel = (DungeonCompletePanel)UnityEngine.Object.FindObjectOfType(typeof(DungeonCompletePanel));
+        Assert.True(GameStart.RunUntil(() => GameStart.Get<UISprite>(panel, "m_tapToContinue").enabled, 1500));
+        Assert.True(account.Dungeons["DUNGEON_1_1"].Cleared);
+        Assert.Equal(2, account.Character.Level);
+        Assert.True(dungeons.HasLevelUp());
+        Assert.Equal("40", panel.m_labelTotalXPGainedValue.text);
+        Assert.Equal(dungeons.GetInGameGained().ToString(), panel.m_labelGoldCollectedValue.text);
+        Assert.Equal("medal_gold", GameStart.Get<UISprite>(panel, "m_dungeonCompRank").spriteName);
+        Assert.EndsWith("(LVL 2)", MainMenu.Instance.topBar.labelPlayerName.text);
+    }
+
+    // Cut-scenes: a monster cut-scene (the wolf boss intro the battle plays for a boss) runs over frames, its shot
+    // holding the monster at its point with the point's animation sequence, then ends with CUTSCENE_END and gives
+    // the player and the monster back to the fight; with the player down the controller calls the fail callback
+    // instead and plays nothing.
+    [Theory]
+    [InlineData(false)]
+    [InlineData(true)]
+    public void CutsceneRunsOverFramesToItsEnd(bool p_playerDown)
+    {
+        BattleScaffold.EnterDungeon(m_folder, "DUNGEON_1_1");
+        BattleScaffold.Engage();
+        CutsceneController cutscenes = SingletonComponent<CutsceneController>.Instance;
+        List<CutsceneController.CutsceneType> ended = new List<CutsceneController.CutsceneType>();
+        List<CutsceneController.CutsceneType> failed = new List<CutsceneController.CutsceneType>();
+        Callback<CutsceneController.CutsceneType> end = p_type => ended.Add(p_type);
+        Messenger<CutsceneController.CutsceneType>.AddListener(CutsceneMessage.CUTSCENE_END, end);
+        if (p_playerDown)
+        {
+            BattleScaffold.Player.Data.Hp = 0f;
+        }
+
+        BattleScaffold.Battle.StartCoroutine(cutscenes.PlayCutscene(CutsceneController.CutsceneType.INTRO_WOLF, failed.Add));
+        Monster monster = BattleScaffold.Monster;
+        bool shown = EngineLoop.RunUntil(() => monster.transform.parent != null && monster.GetComponent<CutsceneAnimSq>() != null, 60);
+        string point = shown ? monster.transform.parent.name : null;
+        int frames = Time.frameCount;
+        EngineLoop.RunUntil(() => !cutscenes.Playing, 300);
+        Messenger<CutsceneController.CutsceneType>.RemoveListener(CutsceneMessage.CUTSCENE_END, end);
+
+        Assert.Equal(!p_playerDown, shown);
+        Assert.Equal(p_playerDown ? new CutsceneController.CutsceneType[0] : new[] { CutsceneController.CutsceneType.INTRO_WOLF }, ended);
+        Assert.Equal(p_playerDown ? new[] { CutsceneController.CutsceneType.INTRO_WOLF } : new CutsceneController.CutsceneType[0], failed);
+        if (!p_playerDown)
+        {
+            Assert.Equal("EnemyPoint", point);
+            Assert.InRange(Time.frameCount - frames, 60, 120);
+            Assert.Null(monster.transform.parent);
+            Assert.Equal(Player.State.Idle, BattleScaffold.Player.CurrentState);
+            Assert.Equal(1f, Time.timeScale);
+        }
+    }
+
+    // The other monster kinds fight to the end through their own classes: the bull dungeon's boss (BullBoss with
+    // the trash-boss AI, the bull's battle logic) and the shark dungeon (SharkBoss for every shark); the server
+    // then records the dungeon as cleared.
+    [Theory]
+    [InlineData("DUNGEON_1_2", typeof(BullBoss))]
+    [InlineData("DUNGEON_2_1", typeof(SharkBoss))]
+    public void OtherMonsterKindsFightToTheEnd(string p_dungeon, Type p_boss)
+    {
+        Account account = BattleScaffold.EnterDungeon(m_folder, p_dungeon, p_account => p_account.Dungeons[p_dungeon] = new DungeonProgress());
+        Type boss = null;
+        for (int i = 0; i < 3; i++)
+        {
+            boss = BattleScaffold.Monster.GetType();
+            BattleScaffold.WinBattle();
+            EngineLoop.RunUntil(() => BattleScaffold.Battle == null || BattleScaffold.Battle.state == BattleManager.State.Intro, 900);
+        }
+
+        Assert.Equal(p_boss, boss);
+        Assert.True(account.Dungeons[p_dungeon].Cleared);
+    }
+}

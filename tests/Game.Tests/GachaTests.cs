@@ -1,0 +1,172 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using StandInServer;
+using UnityEngine;
+using Xunit;
+using PopupName = UIPopupController.PopupName;
+
+public class GachaTests : IDisposable
+{
+    readonly string m_folder = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
+
+    public void Dispose()
+    {
+        ShopScaffold.End();
+        if (Directory.Exists(m_folder))
+        {
+            Directory.Delete(m_folder, true);
+        }
+    }
+
+    static PlayerData Player { get { return SingletonComponent<PlayerDataManager>.Instance.GetPlayerData(); } }
+
+    static GachaScreen OpenTreasure()
+    {
+        Assert.True(ShopScaffold.Open(MainMenu.Menu.Treasure, typeof(GachaScreen)));
+        GachaScreen gacha = (GachaScreen)MainMenu.Instance.currScreen;
+        Assert.True(Shown(gacha, typeof(GachaMenuPanel)));
+        return gacha;
+    }
+
+    // Waits for the screen's panel to show and start (it hands out its buttons' ids and targets as it starts).
+    static bool Shown(GachaScreen p_gacha, Type p_panel)
+    {
+        bool shown = GameStart.RunUntil(() => p_gacha.currentPanel != null && p_gacha.currentPanel.GetType() == p_panel, 100);
+        EngineLoop.Step();
+        return shown;
+    }
+
+    // A draw as the player makes it: the friendship chest from the treasure home (answering the single-or-multi
+    // question when there is one), or the premium chest's single (0) or multi (1) draw from its options.
+    [Theory]
+    [InlineData(GachaScreen.Choice.FRIENDSHIP, -1, 100, 50, 0, 50, 1)]
+    [InlineData(GachaScreen.Choice.FRIENDSHIP, 1, 1000, 50, 0, 50, 10)]
+    [InlineData(GachaScreen.Choice.PREMIUM, 0, 100, 300, 100, 275, 1)]
+    [InlineData(GachaScreen.Choice.PREMIUM, 1, 100, 300, 100, 50, 11)]
+    public void DrawSpendsItsCurrencyAndListsTheItemsTheServerGave(GachaScreen.Choice p_chest, int p_option, int p_social, int p_diamonds, int p_socialAfter, int p_diamondsAfter, int p_items)
+    {
+        Account account = ShopScaffold.Boot(m_folder, a => { a.Character.Social = p_social; a.Character.Premium = p_diamonds; });
+        List<string> owned = account.Inventory.Select(i => i.DbId).ToList();
+        GachaScreen gacha = OpenTreasure();
+
+        ShopScaffold.Tap(((GachaMenuPanel)gacha.currentPanel).buttons[(int)p_chest]);
+        if (p_chest == GachaScreen.Choice.PREMIUM)
+        {
+            Assert.True(Shown(gacha, typeof(GachaPremiumOptionsPanel)));
+            ShopScaffold.Tap(((GachaPremiumOptionsPanel)gacha.currentPanel).buttons[p_option]);
+        }
+        else if (p_option == 1)
+        {
+            Assert.True(ShopScaffold.Answer(PopupName.INFO_POPUP, "BTN_YES"));
+        }
+        Assert.True(GameStart.RunUntil(() => SingletonComponent<GachaManager>.Instance.GetLastGachaResult().Count == p_items, 100));
+        List<string> drawn = SingletonComponent<GachaManager>.Instance.GetLastGachaResult().Select(i => i.db_id).ToList();
+
+        Assert.Equal(account.Inventory.Select(i => i.DbId).Except(owned), drawn);
+        Assert.All(drawn, id => Assert.NotNull(SingletonComponent<InventoryManager>.Instance.GetByDBID(id)));
+        Assert.Equal(new int[] { p_socialAfter, p_diamondsAfter }, new int[] { account.Character.Social, account.Character.Premium });
+        Assert.Equal(new int[] { p_socialAfter, p_diamondsAfter }, new int[] { Player.m_userData.socialCurrency, Player.m_userData.premiumCurrency });
+        Assert.Equal(account.Character.HolyDiamond, Player.details.currencies.holyDiamonds);
+        Assert.Equal(p_socialAfter.ToString(), gacha.transform.FindChild("m_socialPoint").GetComponent<UILabel>().text);
+        Assert.True(GameStart.RunUntil(() => MainMenu.Instance.topBar.labelPC.text == p_diamondsAfter.ToString(), 100));
+        Assert.True(Shown(gacha, p_chest == GachaScreen.Choice.PREMIUM ? typeof(GachaPremiumChestPanel) : typeof(GachaSocialChestPanel)));
+    }
+
+    // Too little of the draw's currency: the friendship chest says so, the premium chest opens the diamond shop, which
+    // says diamonds are not available (billing unpaid). Nothing is spent or given, and the draw buttons work again.
+    [Theory]
+    [InlineData(GachaScreen.Choice.FRIENDSHIP, -1, 50, 50, "not_enough_social_ticket")]
+    [InlineData(GachaScreen.Choice.PREMIUM, 0, 100, 10, "shop_diamonds_not_available")]
+    [InlineData(GachaScreen.Choice.PREMIUM, 1, 100, 100, "shop_diamonds_not_available")]
+    public void DrawWithTooLittleCurrencyTakesTheGamesBranch(GachaScreen.Choice p_chest, int p_option, int p_social, int p_diamonds, string p_key)
+    {
+        Account account = ShopScaffold.Boot(m_folder, a => { a.Character.Social = p_social; a.Character.Premium = p_diamonds; });
+        int owned = account.Inventory.Count;
+        GachaScreen gacha = OpenTreasure();
+
+        GameObject button = ((GachaMenuPanel)gacha.currentPanel).buttons[(int)p_chest];
+        ShopScaffold.Tap(button);
+        if (p_chest == GachaScreen.Choice.PREMIUM)
+        {
+            Assert.True(Shown(gacha, typeof(GachaPremiumOptionsPanel)));
+            button = ((GachaPremiumOptionsPanel)gacha.currentPanel).buttons[p_option];
+            ShopScaffold.Tap(button);
+        }
+        Assert.True(GameStart.RunUntil(() => ShopScaffold.Popups().Contains(ShopScaffold.Shown(PopupName.OK_POPUP, p_key)), 100));
+        Assert.True(ShopScaffold.Answer(PopupName.OK_POPUP, "BTN_OK"));
+        EngineLoop.Step();
+
+        Assert.Equal(new int[] { p_social, p_diamonds, owned }, new int[] { account.Character.Social, account.Character.Premium, account.Inventory.Count });
+        Assert.Equal(new int[] { p_social, p_diamonds }, new int[] { Player.m_userData.socialCurrency, Player.m_userData.premiumCurrency });
+        Assert.Empty(SingletonComponent<GachaManager>.Instance.GetLastGachaResult());
+        Assert.True(button.GetComponent<UIButtonMessage>().enabled);
+    }
+
+    static NBUIMenuPanel OpenExchange(string p_shopButton, Type p_panel)
+    {
+        Assert.True(ShopScaffold.Open(MainMenu.Menu.Shop, typeof(ShopScreen)));
+        ShopScaffold.Tap((UIButton)typeof(ShopPanel).GetField(p_shopButton).GetValue(MainMenu.Instance.currScreen.currentPanel));
+        NBUIMenuPanel panel = null;
+        Assert.True(GameStart.RunUntil(() => (panel = (NBUIMenuPanel)UnityEngine.Object.FindObjectOfType(p_panel)) != null && panel.GetComponentInChildren<DragonPointsExchangeGrid>().cells.Count > 0, 100));
+        return panel;
+    }
+
+    static string Text(Component p_owner, string p_field)
+    {
+        return p_owner.transform.FindChild(p_field).GetComponent<UILabel>().text;
+    }
+
+    static void Exchange(NBUIMenuPanel p_panel, int p_entry)
+    {
+        ShopScaffold.Tap(p_panel.GetComponentInChildren<DragonPointsExchangeGrid>().cells[p_entry].transform.FindChild("m_exchangeButton"));
+        Assert.True(ShopScaffold.Answer(PopupName.INFO_POPUP, "BTN_YES"));
+    }
+
+    // The dragon-point and holy-diamond shops opened from the shop: the entries the server lists (the holy shop adds
+    // the lucky draw after them), their prices, the player's points, and an exchange of points for the entry's item.
+    [Theory]
+    [InlineData("m_buyDragonPointsButton", typeof(DragonPointsExchangePanel), "Sword|Phoenix|Ticket", "20|50|10", 30, 10, "WEAPON_SWORD_GHOUL", 1)]
+    [InlineData("m_buyHolyDiamondsButton", typeof(HolyDiamondsExchangePanel), "Axe|Dodobo", "15|30|10", 20, 5, "WEAPON_AXE_BRUTE", 2)]
+    public void ExchangeListsItsShopAndTradesPointsForTheItem(string p_shopButton, Type p_panel, string p_titles, string p_prices, int p_points, int p_pointsAfter, string p_item, int p_tier)
+    {
+        Account account = ShopScaffold.Boot(m_folder, a => { a.Character.DragonPoint = p_points; a.Character.HolyDiamond = p_points; });
+        List<string> owned = account.Inventory.Select(i => i.DbId).ToList();
+        NBUIMenuPanel panel = OpenExchange(p_shopButton, p_panel);
+        List<DragonPointsExchangeCell> cells = panel.GetComponentInChildren<DragonPointsExchangeGrid>().cells;
+        string lucky = p_panel == typeof(HolyDiamondsExchangePanel) ? "|" + SingletonComponent<NBLocalization>.Instance.Get("lucky_gacha_title") : string.Empty;
+        Assert.Equal(p_titles + lucky, string.Join("|", cells.Select(c => Text(c, "m_nameLabel"))));
+        Assert.Equal(p_prices, string.Join("|", cells.Select(c => Text(c, "m_priceLabel"))));
+        Assert.Equal(p_points.ToString(), Text(panel, "m_currentPointsLabel"));
+
+        Exchange(panel, 0);
+
+        Assert.True(GameStart.RunUntil(() => Text(panel, "m_currentPointsLabel") == p_pointsAfter.ToString(), 100));
+        Item item = account.Inventory.Single(i => !owned.Contains(i.DbId));
+        Assert.Equal(new object[] { p_item, p_tier }, new object[] { item.ItemId, item.Tier });
+        Assert.NotNull(SingletonComponent<InventoryManager>.Instance.GetByDBID(item.DbId));
+        Assert.Equal(p_pointsAfter, p_panel == typeof(DragonPointsExchangePanel) ? account.Character.DragonPoint : account.Character.HolyDiamond);
+        Assert.Equal(p_pointsAfter, p_panel == typeof(DragonPointsExchangePanel) ? Player.details.currencies.dragonPoints : Player.details.currencies.holyDiamonds);
+        Assert.Contains("PROMO_CLAIM_POPUP ", ShopScaffold.Popups());
+    }
+
+    // Too few points for an entry, or for the holy shop's lucky draw: each shop's own warning, nothing traded.
+    [Theory]
+    [InlineData("m_buyDragonPointsButton", typeof(DragonPointsExchangePanel), 0, PopupName.OK_POPUP, "dragonpoints_exchange_not_enough", 700)]
+    [InlineData("m_buyHolyDiamondsButton", typeof(HolyDiamondsExchangePanel), 0, PopupName.HOLY_DIAMOND_POPUP, "holydiamonds_popup_warning_info", 0)]
+    [InlineData("m_buyHolyDiamondsButton", typeof(HolyDiamondsExchangePanel), 2, PopupName.HOLY_DIAMOND_POPUP, "holydiamonds_popup_warning_info", 0)]
+    public void ExchangeWithTooFewPointsTakesTheShopsBranch(string p_shopButton, Type p_panel, int p_entry, PopupName p_popup, string p_key, int p_error)
+    {
+        Account account = ShopScaffold.Boot(m_folder, a => { a.Character.DragonPoint = 5; a.Character.HolyDiamond = 5; });
+        int owned = account.Inventory.Count;
+        NBUIMenuPanel panel = OpenExchange(p_shopButton, p_panel);
+
+        Exchange(panel, p_entry);
+
+        Assert.True(GameStart.RunUntil(() => ShopScaffold.Popups().Contains(ShopScaffold.Shown(p_popup, p_key, p_error)), 100));
+        Assert.Equal(new int[] { 5, 5, owned }, new int[] { account.Character.DragonPoint, account.Character.HolyDiamond, account.Inventory.Count });
+        Assert.Equal(new int[] { 5, 5 }, new int[] { Player.details.currencies.dragonPoints, Player.details.currencies.holyDiamonds });
+        Assert.Equal("5", Text(panel, "m_currentPointsLabel"));
+    }
+}

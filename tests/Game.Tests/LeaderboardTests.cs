@@ -1,0 +1,189 @@
+using System;
+using System.IO;
+using System.Linq;
+using StandInServer;
+using UnityEngine;
+using Xunit;
+
+public class LeaderboardTests : IDisposable
+{
+    readonly string m_folder = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
+
+    public void Dispose()
+    {
+        GameStart.End();
+        if (Directory.Exists(m_folder))
+        {
+            Directory.Delete(m_folder, true);
+        }
+    }
+
+    static LeaderboardManager Leaderboard { get { return SingletonComponent<LeaderboardManager>.Instance; } }
+
+    static Account Player(string p_id, string p_name, int p_score)
+    {
+        Account account = GameStart.Server.AddAccount(p_id, "device-" + p_id, p_name);
+        account.Score = p_score;
+        return account;
+    }
+
+    static void Befriend(Account p_a, Account p_b)
+    {
+        p_a.Friends.Add(p_b.ValladorId);
+        p_b.Friends.Add(p_a.ValladorId);
+    }
+
+    // The home panel's leaderboard button, then the rank panel's rows as shown: rank, name, score.
+    static string[] OpenLeaderboard()
+    {
+        UICamera.Notify(GameObject.Find("LeaderboardButton"), "OnClick", null);
+        GameStart.RunUntil(() => MainMenu.Instance.currScreen is LeaderboardMenuScreen && MainMenu.Instance.currScreen.currentPanel is LeaderboardRankPanel, 300);
+        LeaderboardGrid grid = GameStart.Get<LeaderboardGrid>(MainMenu.Instance.currScreen.currentPanel, "m_grid");
+        return grid.cells.Select(c => GameStart.Get<UILabel>(c, "m_rank").text + " " + GameStart.Get<UILabel>(c, "m_name").text + " " + GameStart.Get<UILabel>(c, "m_score").text).ToArray();
+    }
+
+    [Fact]
+    public void GlobalAndFriendsRankingsAreTheServersFromSavedScores()
+    {
+        Account player = CommunityScaffold.Boot(m_folder, a =>
+        {
+            Befriend(a, Player("200000002", "Bob", 200));
+            Player("200000003", "Carl", 300);
+        });
+        Leaderboard.SaveScore(250);
+        GameStart.RunUntil(() => player.Score == 250, 100);
+
+        Assert.Equal(new string[] { "#1 Carl 300", "#2 Slayer 250", "#3 Bob 200" }, OpenLeaderboard());
+        LeaderboardRankPanel rank = (LeaderboardRankPanel)MainMenu.Instance.currScreen.currentPanel;
+        Assert.Equal("Carl", GameStart.Get<UILabel>(rank, "m_top1Name").text);
+
+        Leaderboard.GetSocailLeaderboard(0);
+        GameStart.RunUntil(() => Leaderboard.m_socialLeaderboard.Count == 2, 100);
+        Assert.Equal(new string[] { "Slayer 250", "Bob 200" }, Leaderboard.m_socialLeaderboard.OrderBy(p => p.Key).Select(p => p.Value.CharaName + " " + p.Value.Score));
+        Assert.Equal(1, Leaderboard.m_socialPlayer.Rank);
+    }
+
+    [Fact]
+    public void RanksPastTheTopTenShowAGapThenThePlayersArea()
+    {
+        CommunityScaffold.Boot(m_folder, a =>
+        {
+            for (int i = 0; i < 15; i++)
+            {
+                Player("3000000" + (10 + i), "P" + i, 1000 - i);
+            }
+        });
+
+        string[] rows = OpenLeaderboard();
+
+        Assert.Equal(15, rows.Length);
+        Assert.Equal("#10 P9 991", rows[9]);
+        Assert.Equal("...  ", rows[10]);
+        Assert.Equal(new string[] { "#13 P12 988", "#14 P13 987", "#15 P14 986", "#16 Slayer 0" }, rows.Skip(11));
+        LeaderboardRankPanel rank = (LeaderboardRankPanel)MainMenu.Instance.currScreen.currentPanel;
+        Assert.Equal("#16", GameStart.Get<UILabel>(GameStart.Get<LeaderboardFakeColumn>(rank, "m_fakeColumn"), "m_rank").text);
+    }
+
+    [Theory]
+    [InlineData(3, "[00FF00]1[-]", "icon_small_arrow_up")]
+    [InlineData(1, "[FF0000]1[-]", "icon_small_arrow_down")]
+    [InlineData(0, "", null)]
+    public void HomeShowsTheRankAndItsMoveSinceTheLastBattle(int p_lastRank, string p_move, string p_arrow)
+    {
+        CommunityScaffold.Boot(m_folder, a =>
+        {
+            a.Score = 250;
+            Player("200000003", "Carl", 300);
+            PlayerPrefs.SetInt("Ms:LastRank:" + a.ValladorId, p_lastRank);
+        });
+
+        SimplifiedLeaderboard home = GameStart.Get<SimplifiedLeaderboard>(MainMenu.Instance.currScreen.currentPanel, "m_simplifiedLeaderboard");
+        Assert.Equal("#2", GameStart.Get<UILabel>(home, "m_rank").text);
+        Assert.Equal("250", GameStart.Get<UILabel>(home, "m_playerBattleScore").text);
+        Assert.Equal(p_move, GameStart.Get<UILabel>(home, "m_rankUpDown").text);
+        UISprite arrow = GameStart.Get<UISprite>(home, "m_rankUpDownTex");
+        Assert.Equal(p_arrow, arrow.enabled ? arrow.spriteName : null);
+    }
+
+    [Fact]
+    public void ALeaderboardTheServerRefusesShowsItsErrorAndStaysHome()
+    {
+        Account player = CommunityScaffold.Boot(m_folder);
+        player.DeviceId = "another-device";
+
+        UICamera.Notify(GameObject.Find("LeaderboardButton"), "OnClick", null);
+
+        Assert.True(GameStart.RunUntil(() => CommunityScaffold.ShownPopupText() == "[Error:302] server_generic_error", 100));
+        Assert.IsType<HomeMenuScreen>(MainMenu.Instance.currScreen);
+    }
+
+    static AchievementManager Achievements { get { return SingletonComponent<AchievementManager>.Instance; } }
+
+    // The claim popup as its prefab holds it: the reward amounts and their icons.
+    static void ClaimPopup()
+    {
+        GameObject prefab = GameStart.Prefab("ACHIEVEMENT_CLAIM_POPUP", typeof(AchievementClaimPopup));
+        GameStart.Fields(prefab.GetComponent<AchievementClaimPopup>(), "igcIcon", "pgcIcon", "xpIcon", "IconPos_1", "IconPos_2");
+        GameStart.Set(prefab.GetComponent<AchievementClaimPopup>(), "amountTexts", new UILabel[] { GameStart.Label(prefab, "Amount0"), GameStart.Label(prefab, "Amount1") });
+        EngineLoop.AddPrefab("UI/Prefabs/POPUPS/ACHIEVEMENT_CLAIM_POPUP", prefab);
+    }
+
+    [Fact]
+    public void FusionCountUnlocksAnAchievementWhoseClaimGivesTheReward()
+    {
+        Account player = CommunityScaffold.Boot(m_folder);
+        ClaimPopup();
+        int coins = player.Character.InGame;
+
+        SingletonComponent<SaveData>.Instance.GameData.FusionSuccessCount++;
+        Assert.True(GameStart.RunUntil(() => Achievements.GetAchievement("achievement_fusion_1").Achieved, 100));
+        EngineLoop.Run(2);
+        Assert.Equal(1, player.AchievementProgress["achievement_fusion_1"]);
+        Assert.Equal("Fusion novice", GameStart.Get<UILabel>(UnityEngine.Object.FindObjectOfType(typeof(NotificationController)), "notificationTitle").text);
+
+        UICamera.Notify(MainMenu.Instance.bottomBar.m_buttons[(int)MainMenu.Menu.Achievement].gameObject, "OnClick", null);
+        Assert.True(GameStart.RunUntil(() => MainMenu.Instance.currScreen is AchievementMenuScreen && MainMenu.Instance.currScreen.currentPanel != null, 300));
+        Assert.Equal("1", GameStart.Get<UILabel>(MainMenu.Instance.currScreen, "m_achievedCounter").text);
+
+        UICamera.Notify(MainMenu.Instance.bottomBar.m_buttons[(int)MainMenu.Menu.Home].gameObject, "OnClick", null);
+        Assert.True(GameStart.RunUntil(() => MainMenu.Instance.currScreen is HomeMenuScreen && MainMenu.Instance.currScreen.currentPanel != null, 300));
+        HomePanel home = (HomePanel)MainMenu.Instance.currScreen.currentPanel;
+        Assert.Equal("1", GameStart.Get<UILabel>(home, "m_labelAchievements").text);
+        UICamera.Notify(home.m_achievementButton.gameObject, "OnClick", null);
+        AchievementGrid grid = MainMenu.Instance.m_AchievementPanel.grid;
+        Assert.True(GameStart.RunUntil(() => grid.cells.Count == 4, 100));
+        EngineLoop.Step();
+        AchievementCell cell = grid.cells.Single(c => c.data.id == "achievement_fusion_1");
+        Assert.Equal("1/1", GameStart.Get<UILabel>(cell, "m_progressText").text);
+        UICamera.Notify(cell.transform.FindChild("ClaimBtn").gameObject, "OnClick", null);
+
+        Assert.True(GameStart.RunUntil(() => CommunityScaffold.Popups().Any(p => p.m_popupName == UIPopupController.PopupName.ACHIEVEMENT_CLAIM_POPUP), 100));
+        AchievementClaimPopup popup = CommunityScaffold.Popups().Last().m_popupObj.GetComponent<AchievementClaimPopup>();
+        Assert.Equal(new string[] { "10", "150" }, GameStart.Get<UILabel[]>(popup, "amountTexts").Select(l => l.text));
+        Assert.Contains("achievement_fusion_1", player.AchievementsClaimed);
+        Assert.Equal(coins + 150, player.Character.InGame);
+        Assert.Equal(coins + 150, SingletonComponent<PlayerDataManager>.Instance.GetPlayerData().m_userData.inGameCurrency);
+        Assert.True(Achievements.GetAchievement("achievement_fusion_1").Claimed);
+    }
+
+    [Fact]
+    public void ClaimingTwiceOrBeforeAchievingShowsTheServersRefusal()
+    {
+        Account player = CommunityScaffold.Boot(m_folder, a => a.AchievementProgress["achievement_fusion_1"] = 1);
+        ClaimPopup();
+        int coins = player.Character.InGame;
+
+        Achievements.ClaimAchievement(Achievements.GetAchievement("achievement_fusion_1"));
+        Assert.True(GameStart.RunUntil(() => Achievements.GetAchievement("achievement_fusion_1").Claimed, 100));
+        CommunityScaffold.Press("OnClose");
+        Achievements.ClaimAchievement(Achievements.GetAchievement("achievement_fusion_1"));
+        Assert.True(GameStart.RunUntil(() => CommunityScaffold.ShownPopupText() == "[Error:400] server_generic_error", 100));
+        CommunityScaffold.Press("OnClose");
+        Achievements.ClaimAchievement(Achievements.GetAchievement("achievement_slayer_1"));
+        Assert.True(GameStart.RunUntil(() => CommunityScaffold.ShownPopupText() == "[Error:400] server_generic_error", 100));
+
+        Assert.Equal(coins + 150, player.Character.InGame);
+        Assert.Equal(new string[] { "achievement_fusion_1" }, player.AchievementsClaimed);
+        Assert.False(Achievements.GetAchievement("achievement_slayer_1").Claimed);
+    }
+}

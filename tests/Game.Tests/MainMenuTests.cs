@@ -1,0 +1,104 @@
+using System;
+using System.IO;
+using System.Linq;
+using StandInServer;
+using UnityEngine;
+using Xunit;
+using static MenuScaffold;
+
+public class MainMenuTests : IDisposable
+{
+    readonly string m_folder = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
+
+    public void Dispose()
+    {
+        GameStart.End();
+        if (Directory.Exists(m_folder))
+        {
+            Directory.Delete(m_folder, true);
+        }
+    }
+
+    [Fact]
+    public void ReturningPlayerReachesTheHomeScreenWithTheTopBarFromPlayerData()
+    {
+        Account account = GameStart.BeginReturningPlayer(m_folder);
+        account.Character.Level = 3;
+        account.Character.Exp = 300;
+        account.Character.MaxStamina = 12;
+        account.Character.Stamina = 7;
+        account.Character.InGame = 1234;
+        account.Character.Premium = 56;
+
+        Assert.True(Home());
+        GameStart.RunUntil(() => false, 10);
+
+        TopBar top = MainMenu.Instance.topBar;
+        PlayerData player = SingletonComponent<PlayerDataManager>.Instance.GetPlayerData();
+        Assert.Equal("Slayer (LVL 3)", top.labelPlayerName.text);
+        Assert.Equal("7/12", top.labelStamina.text);
+        Assert.Equal("1234", top.labelIGC.text);
+        Assert.Equal("56", top.labelPC.text);
+        Assert.Matches("^0[45]:[0-5][0-9]$", top.labelTimer.text);
+        Assert.Equal(1234, player.m_userData.inGameCurrency);
+        Assert.Equal(Mathf.FloorToInt(300f / player.TargetXp * 100f) + "%", top.labelXPPercentage.text);
+    }
+
+    [Theory]
+    [InlineData(false)]
+    [InlineData(true)]
+    public void BottomBarSwitchesTheScreenUnlessTheBagIsOverfull(bool p_overfull)
+    {
+        Account account = GameStart.BeginReturningPlayer(m_folder);
+        GameStart.Server.AddItem(account, "WEAPON_SWORD_GHOUL", 1);
+        GameStart.Server.AddItem(account, "ESSENCE_FIRE", 1);
+        account.Character.MaxInventorySlots = p_overfull ? 1 : 30;
+        Popups();
+        Assert.True(GameStart.RunUntil(() => MainMenu.Instance != null && MainMenu.Instance.currScreen != null, 600));
+        Assert.Equal(p_overfull, MainMenu.Instance.currScreen is CharacterMenuScreen);
+
+        Assert.True(Open(MainMenu.Menu.Character));
+        Assert.IsType<CharacterMenuScreen>(MainMenu.Instance.currScreen);
+        Assert.Null(GameObject.Find("HomeRoot"));
+
+        Assert.Equal(!p_overfull, Open(MainMenu.Menu.Home));
+        Assert.Equal(!p_overfull, MainMenu.Instance.currScreen is HomeMenuScreen);
+        Assert.Equal(!p_overfull, GameObject.Find("CharacterRoot") == null);
+    }
+
+    [Fact]
+    public void TappingTheCurrentScreenButtonTakesItBackToItsFirstPanel()
+    {
+        GameStart.BeginReturningPlayer(m_folder);
+        Assert.True(Home());
+        Assert.True(Open(MainMenu.Menu.Character));
+        CharacterMenuScreen screen = (CharacterMenuScreen)MainMenu.Instance.currScreen;
+        Click(((StandardMenuPanel)screen.menuPanels[0]).buttons.First(b => b.name == "SELL"));
+        Assert.True(GameStart.RunUntil(() => screen.currentPanel is SellPanel, 30));
+
+        Open(MainMenu.Menu.Character);
+
+        Assert.Same(screen, MainMenu.Instance.currScreen);
+        Assert.IsType<StandardMenuPanel>(screen.currentPanel);
+    }
+
+    [Theory]
+    [InlineData(true)]
+    [InlineData(false)]
+    public void ReturnFromABattleGoesBackToTheMenuThroughMainMenuInit(bool p_firstCombatDone)
+    {
+        GameStart.BeginReturningPlayer(m_folder);
+        Popups();
+        Assert.True(Home());
+        if (!p_firstCombatDone)
+        {
+            SingletonComponent<TutorialManager>.Instance.ClearProgress();
+        }
+
+        SingletonComponent<GameManager>.Instance.LoadScene("MainMenuInit");
+
+        Assert.True(GameStart.RunUntilLevel("MainMenuInit", 100));
+        Assert.Equal(p_firstCombatDone, GameStart.RunUntil(AtHome, 300));
+        Assert.Equal(p_firstCombatDone ? null : "tutorial_firstcombat_incomplete", PopupText());
+    }
+}

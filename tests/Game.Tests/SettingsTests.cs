@@ -1,0 +1,237 @@
+using System;
+using System.IO;
+using StandInServer;
+using UnityEngine;
+using Xunit;
+
+public class SettingsTests : IDisposable
+{
+    readonly string m_folder = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
+
+    public void Dispose()
+    {
+        GameStart.End();
+        if (Directory.Exists(m_folder))
+        {
+            Directory.Delete(m_folder, true);
+        }
+    }
+
+    static SoundManager Sound { get { return SingletonComponent<SoundManager>.Instance; } }
+
+    static bool AtHome()
+    {
+        return MainMenu.Instance != null && MainMenu.Instance.currScreen is HomeMenuScreen;
+    }
+
+    // The player reaches the main menu and closes the popups it shows on arrival.
+    static void Home()
+    {
+        Assert.True(GameStart.RunUntil(AtHome, 600));
+        SettingsScaffold.ClosePopups();
+    }
+
+    // The player goes to the options screen through the bottom bar and taps its settings button.
+    static BattlePauseSettingsPage OpenSettings()
+    {
+        Home();
+        UICamera.Notify(MainMenu.Instance.bottomBar.m_buttons[(int)MainMenu.Menu.Options].gameObject, "OnClick", null);
+        Assert.True(GameStart.RunUntil(() => MainMenu.Instance.currScreen is OptionMenuScreen, 300));
+        EngineLoop.Step();
+        Assert.Equal("Vallador ID: 100000001", ((OptionMenuScreen)MainMenu.Instance.currScreen).m_valladorIdButton.text);
+        UICamera.Notify(MainMenu.Instance.currScreen.transform.Find("HomePanel/OnSettingsButtonClick").gameObject, "OnClick", null);
+        Assert.True(GameStart.RunUntil(() => UnityEngine.Object.FindObjectOfType(typeof(BattlePauseSettingsPage)) != null, 30));
+        EngineLoop.Step();
+        return (BattlePauseSettingsPage)UnityEngine.Object.FindObjectOfType(typeof(BattlePauseSettingsPage));
+    }
+
+    static UISlider Slider(Component p_page, string p_name)
+    {
+        return p_page.transform.Find(p_name).GetComponent<UISlider>();
+    }
+
+    static string Text(Component p_page, string p_button)
+    {
+        return p_page.transform.Find(p_button + "/Label").GetComponent<UILabel>().text;
+    }
+
+    static void Click(Component p_page, string p_button)
+    {
+        UICamera.Notify(p_page.transform.Find(p_button).gameObject, "OnClick", null);
+    }
+
+    [Fact]
+    public void SettingsKeepVolumeMuteAndVibrateForTheNextStart()
+    {
+        GameStart.BeginReturningPlayer(m_folder);
+        SettingsScaffold.PausePopup();
+        BattlePauseSettingsPage page = OpenSettings();
+        Assert.Equal(0.5f, Slider(page, "MusicSlider").sliderValue);
+        Assert.Equal("Sound: On", Text(page, "MuteButton"));
+        Assert.Equal("Vibration: Off", Text(page, "VibrateButton"));
+
+        Slider(page, "MusicSlider").sliderValue = 0.8f;
+        Slider(page, "SfxSlider").sliderValue = 0.3f;
+        Assert.Equal(0.8f, Sound.MusicVolume);
+        Assert.Equal(0.3f, Sound.SfxVolume);
+        Click(page, "MuteButton");
+        Click(page, "VibrateButton");
+        Assert.Equal("Sound: Off", Text(page, "MuteButton"));
+        Assert.Equal("Vibration: On", Text(page, "VibrateButton"));
+        Assert.Equal(0f, Sound.MusicVolume);
+        Click(page.transform.parent, "BTN_RESUME");
+
+        Assert.True(GameStart.RunUntil(() => UnityEngine.Object.FindObjectOfType(typeof(BattlePausePopup)) == null, 30));
+        Assert.Equal(1, PlayerPrefs.GetInt("MS:IsMute"));
+        Assert.Equal(0.8f, PlayerPrefs.GetFloat("MS:MusicVolume"));
+        Assert.Equal(0.3f, PlayerPrefs.GetFloat("MS:SfxVolume"));
+
+        GameStart.BeginReturningPlayer(SettingsScaffold.NextStart(m_folder));
+        SettingsScaffold.PausePopup();
+        Home();
+        Assert.True(Sound.IsMute);
+        Assert.Equal(0f, Sound.MusicVolume);
+        Assert.True(SingletonComponent<SaveData>.Instance.GameData.NeedVibrate);
+        page = OpenSettings();
+        Assert.Equal(0.8f, Slider(page, "MusicSlider").sliderValue);
+        Assert.Equal("Sound: Off", Text(page, "MuteButton"));
+        Assert.Equal("Vibration: On", Text(page, "VibrateButton"));
+    }
+
+    [Fact]
+    public void MutedSlidersLeaveTheVolumeAtZeroAndUnmutingTakesItFromTheSliders()
+    {
+        GameStart.BeginReturningPlayer(m_folder);
+        SettingsScaffold.PausePopup();
+        BattlePauseSettingsPage page = OpenSettings();
+
+        Click(page, "MuteButton");
+        Slider(page, "MusicSlider").sliderValue = 0.9f;
+        Assert.Equal(0f, Sound.MusicVolume);
+        Assert.Equal(0f, Sound.SfxVolume);
+        Assert.False(Slider(page, "MusicSlider").collider.enabled);
+
+        Click(page, "MuteButton");
+        Assert.Equal(0.9f, Sound.MusicVolume);
+        Assert.Equal(0.5f, Sound.SfxVolume);
+        Assert.True(Slider(page, "MusicSlider").collider.enabled);
+    }
+
+    [Fact]
+    public void VolumePopupSavesTheVolumesOnlyWhileSoundIsOn()
+    {
+        GameStart.BeginReturningPlayer(m_folder);
+        SettingsScaffold.VolumePopup();
+        Home();
+        PlayerPrefs.SetFloat("MS:MusicVolume", 0.7f);
+
+        SettingsMenuPanel panel = SettingsScaffold.ShowVolumePopup();
+        Assert.Equal(0.7f, Slider(panel, "MusicSlider").sliderValue);
+        Click(panel, "MuteButton");
+        Click(panel, "VibrateButton");
+        Assert.Equal("buttons/grey_btn", panel.transform.Find("MuteButton/Background").GetComponent<UISprite>().spriteName);
+        Assert.Equal("buttons/green_btn", panel.transform.Find("VibrateButton/Background").GetComponent<UISprite>().spriteName);
+        Click(panel, "CloseButton");
+        Assert.True(GameStart.RunUntil(() => SettingsScaffold.ShownPopup() == null, 30));
+        Assert.Equal(1, PlayerPrefs.GetInt("MS:IsMute"));
+        Assert.Equal(0.7f, PlayerPrefs.GetFloat("MS:MusicVolume"));
+
+        panel = SettingsScaffold.ShowVolumePopup();
+        Click(panel, "MuteButton");
+        Slider(panel, "MusicSlider").sliderValue = 0.6f;
+        Click(panel, "CloseButton");
+        Assert.True(GameStart.RunUntil(() => SettingsScaffold.ShownPopup() == null, 30));
+        Assert.Equal(0, PlayerPrefs.GetInt("MS:IsMute"));
+        Assert.Equal(0.6f, PlayerPrefs.GetFloat("MS:MusicVolume"));
+    }
+
+    [Theory]
+    [InlineData("OnFacebookButtonClick", false)]
+    [InlineData("OnCreditsButtonClick", true)]
+    public void OptionsLinksOpenTheirPages(string p_button, bool p_store)
+    {
+        GameStart.BeginReturningPlayer(m_folder);
+        Home();
+        UICamera.Notify(MainMenu.Instance.bottomBar.m_buttons[(int)MainMenu.Menu.Options].gameObject, "OnClick", null);
+        Assert.True(GameStart.RunUntil(() => MainMenu.Instance.currScreen is OptionMenuScreen, 300));
+
+        UICamera.Notify(MainMenu.Instance.currScreen.transform.Find("HomePanel/" + p_button).gameObject, "OnClick", null);
+
+        Assert.Equal(p_store ? GLOBAL.APP_STORE_LINK : "https://social.example/pages/game-page", EngineLoop.LastOpenedURL);
+        Assert.Equal(!p_store, SingletonComponent<SaveData>.Instance.GameData.FbLikedUs);
+        Assert.Equal(p_store, SingletonComponent<SaveData>.Instance.GameData.AppStoreRateUs);
+    }
+
+    [Theory]
+    [InlineData(true)]
+    [InlineData(false)]
+    public void BackKeyAtHomeAsksToExitAndOnlyTheQuitButtonQuits(bool p_quit)
+    {
+        GameStart.BeginReturningPlayer(m_folder);
+        SettingsScaffold.TextPopups();
+        Home();
+        SettingsScaffold.BackKeyMapping();
+
+        SettingsScaffold.PressBack();
+
+        Assert.True(GameStart.RunUntil(() => SettingsScaffold.ShownPopup() != null, 30));
+        Assert.Equal("common_prompt_quit", SettingsScaffold.ShownPopup().transform.FindChild("DESC_TXT").GetComponent<NBUILocalize>().Key);
+        Assert.Equal(0f, Time.timeScale);
+        if (p_quit)
+        {
+            SettingsScaffold.Click(SettingsScaffold.ShownPopup(), "BTN_NO");
+        }
+        else
+        {
+            SettingsScaffold.PressBack();
+        }
+        Assert.Equal(p_quit, EngineLoop.QuitRequested);
+        Assert.Equal(p_quit ? 0f : 1f, Time.timeScale);
+        Assert.Null(SettingsScaffold.ShownPopup());
+    }
+
+    [Fact]
+    public void RestartDestroysTheKeptObjectsAndLoadsTheStartSceneAgain()
+    {
+        GameStart.Begin(m_folder);
+        Assert.True(GameStart.RunUntilLevel("BattleView", 1000));
+        Assert.True(GameStart.RunUntil(() => !SingletonComponent<GameManager>.Instance.IsLoadingScene(), 10));
+        GameObject core = GameObject.Find("Core");
+        GameObject popupRoot = UIPopupController.Instance.gameObject;
+        GameObject game = SingletonComponent<GameManager>.Instance.gameObject;
+
+        SingletonComponent<GameManager>.Instance.RestartApplication();
+        EngineLoop.Step();
+        Assert.True(core == null);
+        Assert.True(game != null);
+
+        Assert.True(GameStart.RunUntilLevel("Startup", 100));
+        EngineLoop.Step();
+        Assert.True(game == null && popupRoot == null);
+        Assert.Single(UnityEngine.Object.FindObjectsOfType(typeof(GameManager)));
+        Assert.Single(UnityEngine.Object.FindObjectsOfType(typeof(UIPopupController)));
+        Assert.Single(UnityEngine.Object.FindObjectsOfType(typeof(SaveData)));
+        Assert.True(GameStart.RunUntilLevel("BattleView", 1000));
+        Assert.Single(GameStart.Server.Accounts);
+    }
+
+    [Theory]
+    [InlineData(true, "1.0.0", true, false)]
+    [InlineData(false, "1.3.0", true, true)]
+    [InlineData(false, "1.0.0", false, false)]
+    public void BackKeyOnTheTitleClosesItsNoticeAndNothingElse(bool p_maintenance, string p_minimumVersion, bool p_quit, bool p_store)
+    {
+        GameStart.Begin(m_folder, new GameServerSettings { Maintenance = p_maintenance, MinimumVersion = p_minimumVersion });
+        SettingsScaffold.TextPopups();
+        Assert.True(GameStart.RunUntilLevel("Startup", 100));
+        GameObject.Find("SystemInit_Prefab").AddComponent<TitleScreenBackButtonMapping>();
+        Assert.True(GameStart.RunUntil(() => SettingsScaffold.ShownPopup() != null || GameStart.TitleAcceptsTap(), 300));
+        Assert.False(EngineLoop.QuitRequested);
+
+        SettingsScaffold.PressBack();
+
+        Assert.Equal(p_quit, EngineLoop.QuitRequested);
+        Assert.Equal(p_store ? GLOBAL.APP_STORE_LINK : null, EngineLoop.LastOpenedURL);
+        Assert.Null(SettingsScaffold.ShownPopup());
+    }
+}

@@ -1,0 +1,212 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using StandInServer;
+using UnityEngine;
+using Xunit;
+
+public class TutorialTests : IDisposable
+{
+    readonly string m_folder = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
+
+    public void Dispose()
+    {
+        GameStart.End();
+        if (Directory.Exists(m_folder))
+        {
+            Directory.Delete(m_folder, true);
+        }
+    }
+
+    static SaveData.MsData Data { get { return SingletonComponent<SaveData>.Instance.GameData; } }
+
+    // A returning player who has finished the combat tutorials but not entered a name: the game opens the name entry.
+    // The device's name (Aria) is the one it last sent, so the boot does not send it; the server still has Slayer.
+    static Account BeginAtNameEntry(string p_folder, bool p_nameGiven)
+    {
+        Account account = GameStart.BeginReturningPlayer(p_folder);
+        DungeonTutorialScaffold.Popups();
+        DungeonTutorialScaffold.TutorialPrefabs();
+        account.OtherTutorials.Remove("name_input");
+        PlayerPrefs.SetInt("MsData::m_nameGiven", p_nameGiven ? 1 : 0);
+        PlayerPrefs.SetString("MsData::m_nameCharacter", "Aria");
+        PlayerPrefs.SetString("MsData::m_serverfbname", "Aria");
+        PlayerPrefs.SetString("MsData::m_previousLanguage", NBUnity.GetPreferredLanguage());
+        Assert.True(GameStart.RunUntilLevel("NameInput", 1500));
+        Settle();
+        return account;
+    }
+
+    // Steps until the scene load has finished (the game refuses another load and the scene has started).
+    static void Settle()
+    {
+        Assert.True(GameStart.RunUntil(() => !SingletonComponent<GameManager>.Instance.IsLoadingScene(), 300));
+    }
+
+    [Fact]
+    public void MissingOutOnFacebookRegistersTheNameAndOpensTheMenu()
+    {
+        Account account = BeginAtNameEntry(m_folder, false);
+
+        UICamera.Notify(GameObject.Find("BTN_MISSOUT"), "OnClick", null);
+
+        Assert.True(GameStart.RunUntilLevel("MainMenuInit", 300));
+        Assert.Equal("Aria", account.Name);
+        Assert.Equal("1", account.OtherTutorials["name_input"]);
+        Assert.Equal(Data.TutorialProgress, PlayerPrefs.GetInt("MsData::m_completeTutorial"));
+    }
+
+    [Fact]
+    public void LastTutorialTalksOnTheHomeScreenAfterNameEntryAndIsSaved()
+    {
+        Account account = BeginAtNameEntry(m_folder, false);
+        UICamera.Notify(GameObject.Find("BTN_MISSOUT"), "OnClick", null);
+
+        Assert.True(GameStart.RunUntil(() => DungeonTutorialScaffold.CurrentTutorial() is AfterEnterNameTutorial, 900));
+        Assert.IsType<HomePanel>(MainMenu.Instance.currScreen.currentPanel);
+        Assert.Equal("Nice to meet you, Slayer.", DungeonTutorialScaffold.TapSubtitle());
+        Assert.Equal("The monsters are waiting.", DungeonTutorialScaffold.TapSubtitle());
+
+        Assert.True(GameStart.RunUntil(() => DungeonTutorialScaffold.CurrentTutorial() == null, 10));
+        TutorialManager tutorials = SingletonComponent<TutorialManager>.Instance;
+        Assert.False(tutorials.enabled);
+        Assert.True(tutorials.IsCompleted(Tutorial.State.All));
+        Assert.Equal((int)tutorials.progress, Data.TutorialProgress);
+        Assert.Equal("1", account.OtherTutorials["name_input"]);
+    }
+
+    // A player who has only won the first tutorial battle: the server lists the other tutorials as not done.
+    static Account BeginAtTreasureTutorial(string p_folder)
+    {
+        Account account = GameStart.BeginReturningPlayer(p_folder);
+        DungeonTutorialScaffold.Popups();
+        DungeonTutorialScaffold.TutorialPrefabs();
+        account.FinishedTutorials.Remove("TUTORIAL_2");
+        account.FinishedTutorials.Remove("TUTORIAL_3");
+        foreach (string tutorial in new List<string>(account.OtherTutorials.Keys))
+        {
+            account.OtherTutorials[tutorial] = "0";
+        }
+        Assert.True(GameStart.RunUntil(() => DungeonTutorialScaffold.CurrentTutorial() is GachaTutorial, 900));
+        return account;
+    }
+
+    [Fact]
+    public void TreasureTutorialStepWaitsForItsOwnAction()
+    {
+        BeginAtTreasureTutorial(m_folder);
+        BottomBar bar = MainMenu.Instance.bottomBar;
+        Assert.True(bar.IsMenuLocked(MainMenu.Menu.Treasure));
+
+        Messenger.Invoke("gacha_done");
+        GameStart.RunUntil(() => false, 5);
+        Assert.True(bar.IsMenuLocked(MainMenu.Menu.Treasure));
+
+        Assert.Equal("Let me show you the treasure caves.", DungeonTutorialScaffold.TapSubtitle());
+        Assert.False(bar.IsMenuLocked(MainMenu.Menu.Treasure));
+        Assert.True(bar.IsMenuLocked(MainMenu.Menu.Character));
+        Assert.Equal("Tap Treasure.", (UnityEngine.Object.FindObjectOfType(typeof(InstructionBox)) as InstructionBox).text);
+        Assert.False(SingletonComponent<TutorialManager>.Instance.IsCompleted(Tutorial.State.Gacha));
+        Assert.Equal(0, Data.TutorialProgress & (int)Tutorial.State.Gacha);
+    }
+
+    [Theory]
+    [InlineData(Tutorial.State.Gacha, "GachaPremiumTutorial")]
+    [InlineData(Tutorial.State.Gacha2, "InventoryTutorial")]
+    [InlineData(Tutorial.State.Inventory, "SecondCombatPreTutorial")]
+    [InlineData(Tutorial.State.Combat1, "scene MainMenuInit")]
+    [InlineData(Tutorial.State.Combat2, "scene MainMenuInit")]
+    [InlineData(Tutorial.State.Fusion, "popup tutorial_completed")]
+    public void FinishedTutorialSavesProgressAndLeadsToTheNextStep(Tutorial.State p_finished, string p_next)
+    {
+        BeginAtTreasureTutorial(m_folder);
+
+        Messenger<Tutorial.State>.Invoke("tutorial_completed", p_finished);
+
+        Assert.NotEqual(0, Data.TutorialProgress & (int)p_finished);
+        if (p_next.StartsWith("scene "))
+        {
+            Assert.True(GameStart.RunUntilLevel(p_next.Substring(6), 300));
+        }
+        else if (p_next.StartsWith("popup "))
+        {
+            Assert.Equal(p_next.Substring(6), DungeonTutorialScaffold.ShownPopupText());
+            Assert.False(MainMenu.Instance.bottomBar.IsMenuLocked(MainMenu.Menu.Character));
+        }
+        else
+        {
+            Assert.True(GameStart.RunUntil(() => DungeonTutorialScaffold.CurrentTutorial() != null && DungeonTutorialScaffold.CurrentTutorial().GetType().Name == p_next, 10));
+        }
+    }
+
+    [Fact]
+    public void NamedPlayerLeavesTheNameEntryWithoutRegistering()
+    {
+        Account account = BeginAtNameEntry(m_folder, true);
+
+        UICamera.Notify(GameObject.Find("BTN_MISSOUT"), "OnClick", null);
+
+        Assert.True(GameStart.RunUntilLevel("MainMenuInit", 300));
+        Assert.False(account.OtherTutorials.ContainsKey("name_input"));
+        Assert.Equal("Slayer", account.Name);
+    }
+
+    [Theory]
+    [InlineData("Slayer 42!", "Slayer 42!", false)]
+    [InlineData("Sl\u00e9yer", "", true)]
+    [InlineData("Slayer\t", "", true)]
+    public void NameFieldKeepsPrintableTextAndRefusesOtherCharacters(string p_typed, string p_kept, bool p_refused)
+    {
+        BeginAtNameEntry(m_folder, false);
+        NameInputScene scene = UnityEngine.Object.FindObjectOfType(typeof(NameInputScene)) as NameInputScene;
+        scene.m_nameInput.text = p_typed;
+
+        // What the name field sends its receiver on submit (its event receiver and function name, set in the scene).
+        scene.SendMessage("ValidateCharacters");
+
+        Assert.Equal(p_kept, scene.m_nameInput.text);
+        Assert.Equal(p_refused ? "name_input_english_only" : null, DungeonTutorialScaffold.ShownPopupText());
+    }
+
+    [Theory]
+    [InlineData(false, "NameInput")]
+    [InlineData(true, "MainMenuInit")]
+    public void LastCombatTutorialPlaysTheIntroMovieThenAsksForAName(bool p_nameGiven, string p_next)
+    {
+        BeginAtNameEntry(m_folder, false);
+        PlayerPrefs.SetInt("MsData::m_nameGiven", p_nameGiven ? 1 : 0);
+
+        Messenger<Tutorial.State>.Invoke("tutorial_completed", Tutorial.State.Combat3);
+
+        Assert.True(GameStart.RunUntilLevel("IntroMovie", 300));
+        Assert.Equal(379, Data.TutorialProgress);
+        MobileMovieTexture movie = UnityEngine.Object.FindObjectOfType(typeof(MobileMovieTexture)) as MobileMovieTexture;
+        Assert.Equal("Movies/OP.ogg", movie.Path);
+        Assert.True(movie.isPlaying);
+        int start = Time.frameCount;
+        Assert.True(GameStart.RunUntilLevel(p_next, 900));
+        Assert.True((Time.frameCount - start) * EngineLoop.FrameStep >= movie.length);
+    }
+
+    [Fact]
+    public void TapShowsTheSkipButtonWhichEndsTheMovie()
+    {
+        BeginAtNameEntry(m_folder, false);
+        SingletonComponent<GameManager>.Instance.LoadScene("IntroMovie");
+        Assert.True(GameStart.RunUntilLevel("IntroMovie", 300));
+        Settle();
+        GameObject skip = (UnityEngine.Object.FindObjectOfType(typeof(IntroMovie)) as IntroMovie).m_SkipButton;
+        Assert.False(skip.activeSelf);
+
+        Input.SetMouseButton(0, true);
+        GameStart.RunUntil(() => false, 1);
+        Input.SetMouseButton(0, false);
+        GameStart.RunUntil(() => false, 1);
+        Assert.True(skip.activeSelf);
+
+        UICamera.Notify(skip, "OnClick", null);
+        int start = Time.frameCount;
+        Assert.True(GameStart.RunUntilLevel("NameInput", 900));
+        Assert.True((Time.frameCount - start) * EngineLoop.FrameStep < 5f);
+    }
+}

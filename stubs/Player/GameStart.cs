@@ -52,11 +52,15 @@ public static class GameStart
         End();
         EngineLoop.Reset(p_dataFolder);
         // A start is a new process: the bundle loads a previous run left open no longer hold the game's
-        // one-at-a-time bundle slot, the character generator is back to its first mode, and the menu counts
-        // its first entry again (the day's promotion is asked for on it).
+        // one-at-a-time bundle slot, the character generator is back to its first mode, the menu counts
+        // its first entry again (the day's promotion is asked for on it), and the first combat tutorial's
+        // lesson switches are off.
         typeof(BundleDownloadHandle).GetField("s_nAssetBundleCount", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, 0);
         CharacterGenerator.SetOneMaterialPerPart(false);
         UIPopupController.LoginCounter = 0;
+        DodgeSystem.alwaysPerfectDodge = BlockSystem.alwaysPerfectBlock = false;
+        PlayerAttackLogic.m_blockSlashEnabled = true;
+        AddPopupPrefabs();
         AddBattlePrefabs();
         s_titleStarted = false;
         EngineLoop.Levels = Levels;
@@ -210,12 +214,48 @@ public static class GameStart
         popups.m_loadingWithMonsterBlade = Child(popupRoot, "LoadingWithMonsterBlade");
         popups.m_loadingWithMonsterBlade.SetActive(false);
         popups.m_progressBar = Child(Child(popupRoot, "ProgressBar"), "Slider", typeof(UISlider)).GetComponent<UISlider>();
+        UICamera camera = Child(popupRoot, "PopupCamera", typeof(Camera), typeof(UICamera)).GetComponent<UICamera>();
+        camera.eventReceiverMask = 1 << LayerMask.NameToLayer("PopUpLayer");
+        Set(popups, "m_popupCamera", camera.cachedCamera);
+        popups.m_staminaSprite = Child(popupRoot, "StaminaPicture", typeof(UISprite)).GetComponent<UISprite>();
+        popups.m_battlePointSprite = Child(popupRoot, "BattlePointPicture", typeof(UISprite)).GetComponent<UISprite>();
+        popups.m_bagSlotsSprite = Child(popupRoot, "BagSlotsPicture", typeof(UISprite)).GetComponent<UISprite>();
         GameObject system = Root("SystemInit_Prefab", typeof(DontDestroy), typeof(SystemInitScene), typeof(ServerCheck), typeof(TitleScreenUiReceiver));
         SystemInitScene init = system.GetComponent<SystemInitScene>();
         Set(init, "m_serverCheck", system.GetComponent<ServerCheck>());
         Set(init, "m_titleScreenScript", system.GetComponent<TitleScreenUiReceiver>());
         system.GetComponent<TitleScreenUiReceiver>().m_nextScreen = "GameInit";
-        Root("EntryPoint", typeof(EntryPointScene)).GetComponent<EntryPointScene>().m_systemInitScript = init;
+        Root("EntryPoint", typeof(EntryPointScene), typeof(TitleScreenBackButtonMapping)).GetComponent<EntryPointScene>().m_systemInitScript = init;
+    }
+
+    // The popup prefabs the popup root loads (UI/Prefabs/POPUPS/<PopupName>).
+    static void AddPopupPrefabs()
+    {
+        for (UIPopupController.PopupName name = 0; name < UIPopupController.PopupName.MAX; name++)
+        {
+            EngineLoop.AddPrefab("UI/Prefabs/POPUPS/" + name, TextPopup(name));
+        }
+    }
+
+    // A popup prefab (built inactive) with what the popup root's code finds in it: the header and text labels, the yes,
+    // no and OK buttons (their clicks go to the popup root), the picture popup's picture and the diamond popup's count.
+    public static GameObject TextPopup(UIPopupController.PopupName p_name, params Type[] p_components)
+    {
+        GameObject prefab = Prefab(p_name.ToString(), p_components);
+        Child(prefab, "HEADER_TXT", typeof(UILabel), typeof(NBUILocalize));
+        Child(prefab, "DESC_TXT", typeof(UILabel), typeof(NBUILocalize));
+        Message(Child(prefab, "BTN_YES", typeof(UIButton), typeof(BoxCollider)).transform, null, "OnYes");
+        Message(Child(prefab, "BTN_NO", typeof(UIButton), typeof(BoxCollider)).transform, null, "OnNo");
+        Message(Child(prefab, "BTN_OK", typeof(UIButton), typeof(BoxCollider)).transform, null, "OnClose");
+        if (p_name == UIPopupController.PopupName.OK_PICTURE_POPUP)
+        {
+            Child(prefab, "ITEM_SPRITE", typeof(UISprite));
+        }
+        if (p_name == UIPopupController.PopupName.DIAMOND_OK_POPUP)
+        {
+            Child(prefab, "NumOfDiamond", typeof(UILabel));
+        }
+        return prefab;
     }
 
     // The name entry: the name field and the Facebook, Weibo and "miss out" buttons, whose clicks go to OnButtonClick.
@@ -294,6 +334,9 @@ public static class GameStart
         menu.m_AnnouncementPanel = CreateAnnouncementPanel(panel);
         menu.m_dragonPointsExchangePanelPrefab = ExchangePanel<DragonPointsExchangePanel>("DragonPointsExchangePanel", "m_closeButton", "m_huntButton", "m_currentPointsLabel", "m_expiryDateLabel");
         menu.m_holyDiamondsExchangePanelPrefab = ExchangePanel<HolyDiamondsExchangePanel>("HolyDiamondsExchangePanel", "m_closeButton", "m_openTreasureButton", "m_currentPointsLabel");
+        // The back key's mapping and the offer wall's bridge.
+        Child(root, "BackButtonMapping", typeof(BackButtonMapping)).GetComponent<BackButtonMapping>().m_mainMenuObject = menu;
+        Child(root, "Metaps", typeof(Metaps));
     }
 
     // The shop screen: its panel's buy buttons, whose clicks go to the panel's OnButtonClick.
@@ -547,7 +590,7 @@ public static class GameStart
         GameObject screen = ScreenScene("Achievement", typeof(AchievementMenuScreen));
         AchievementMenuPanel home = Child(screen, "HomePanel", typeof(AchievementMenuPanel)).GetComponent<AchievementMenuPanel>();
         home.target = screen;
-        Fields(screen.GetComponent<AchievementMenuScreen>(), "m_achievedCounter");
+        Set(screen.GetComponent<AchievementMenuScreen>(), "m_achievedCounter", Label(Child(screen, "Badge"), "Counter"));
         screen.GetComponent<AchievementMenuScreen>().menuPanels = new NBUIMenuPanel[] { home };
     }
 
@@ -847,9 +890,10 @@ public static class GameStart
         return Child(p_parent, p_name, typeof(UILabel)).GetComponent<UILabel>();
     }
 
-    // The battle scene: the camera rig, the HUD (its buttons send their presses to BattleScreenUI, the tap on
-    // the monster goes to the encounter panel), the battle texts and systems, then BattleManager, which
-    // creates the player and the monster, and DodgeSystem, which reads the player.
+    // The battle scene: the camera rig, the skill system with its skills (every friend assist and the wolf armour
+    // set's skill; the HUD's assist button listens to it), the HUD (its buttons send their presses to BattleScreenUI,
+    // the super button to itself, the tap on the monster goes to the encounter panel; the back key on it; the player's
+    // damage numbers), the battle texts and systems, then BattleManager, which creates the player and the monster.
     static void CreateBattleView()
     {
         GameObject rig = Root("Camera_Root", typeof(BattleCamera));
@@ -863,7 +907,18 @@ public static class GameStart
         Set(rig.GetComponent<BattleCamera>(), "m_mainCamera", main.transform);
         Set(rig.GetComponent<BattleCamera>(), "m_shakeRoot", shake.GetComponent<ShakeFx>());
 
-        GameObject hud = Root("BattleScreenUI", typeof(BattleScreenUI));
+        GameObject skills = Root("SkillSystem", typeof(SkillSystem));
+        Assist(skills, typeof(FriendAssistNormalAttack), CutsceneController.CutsceneType.FRIEND_ASSIST_ATTACK);
+        Assist(skills, typeof(FriendAssistMassiveDamage), CutsceneController.CutsceneType.FRIEND_ASSIST_MASSIVE_DAMAGE);
+        Assist(skills, typeof(FriendAssistCriticalBuff), CutsceneController.CutsceneType.FRIEND_ASSIST_CRITICAL_BUFF);
+        Assist(skills, typeof(FriendAssistDmgBuff), CutsceneController.CutsceneType.FRIEND_ASSIST_DAMAGE_BUFF);
+        Assist(skills, typeof(FriendAssistHeal), CutsceneController.CutsceneType.FRIEND_ASSIST_HEAL);
+        Assist(skills, typeof(FriendAssistStun), CutsceneController.CutsceneType.FRIEND_ASSIST_STUN);
+        WolfArmorPlayerSkill wolf = Child(skills, "WolfArmorPlayerSkill", typeof(WolfArmorPlayerSkill)).GetComponent<WolfArmorPlayerSkill>();
+        Set(wolf, "m_armourSetName", "ARMOR_SET_WOLF");
+        Set(wolf, "m_armorSkill", SkillEnum.ArmorSetSkill.Wolf);
+        Set(wolf, "m_cutsceneEnum", CutsceneController.CutsceneType.SKILL_WOLF_ARMOR_SELF);
+        GameObject hud = Root("BattleScreenUI", typeof(BattleScreenUI), typeof(BattleScreenBackButton));
         BattleScreenUI ui = hud.GetComponent<BattleScreenUI>();
         Child(hud, "Battle HUD Camera", typeof(Camera));
         ui.m_battleUiRoot = Child(hud, "BattleUI");
@@ -872,6 +927,12 @@ public static class GameStart
         ui.m_dodgeButtons[1] = HudButton(ui, "DodgeRight", "OnDodgeRightBtnPressed", ButtonScale.Trigger.OnPress);
         ui.m_blockButton = HudButton(ui, "Block", "OnBlockBtnPressed", ButtonScale.Trigger.OnPress);
         ui.m_pauseButton = HudButton(ui, "Pause", "OnPausetBtnPressed", ButtonScale.Trigger.OnClick);
+        ui.m_assistButton = HudButton(ui, "Assist", "OnAssistRightBtnPressed", ButtonScale.Trigger.OnClick).gameObject.AddComponent<FriendAssistButton>();
+        GameObject super = Child(ui.m_battleUiButtonRoot, "Super", typeof(UISprite), typeof(BoxCollider), typeof(UIImageButton), typeof(UIButtonMessage), typeof(SuperButton));
+        super.GetComponent<UIImageButton>().target = super.GetComponent<UISprite>();
+        Message(super.transform, super, "OnBtnPressed");
+        ui.m_superButton = super.GetComponent<SuperButton>();
+        Fill(ui.m_superButton, 0);
         ui.m_fxFeedback = Child(hud, "FxFeedback", typeof(UISprite), typeof(UISpriteAnimation)).GetComponent<UISpriteAnimation>();
         ui.m_focusRing = Child(hud, "FocusRing", typeof(ParticleSystem)).GetComponent<ParticleSystem>();
         ui.m_screenFlashFx = Child(hud, "ScreenFlash", typeof(UISprite)).GetComponent<UISprite>();
@@ -883,6 +944,8 @@ public static class GameStart
             ui.m_postBattleTexts[i] = TextEffect(hud, ((BattleScreenUI.PostBattleText)i).ToString());
         }
         ui.m_dodoboHudRoot = Child(hud, "DodoboHUD");
+        DamagePanel(hud, "PlayerDamageValue_Panel");
+        Root("PlayerDamagePoint").transform.position = new Vector3(0f, 2f, 0f);
         GameObject encounter = Child(hud, "EncounterEnemy", typeof(EncounterEnemyUi));
         foreach (string field in new string[] { "m_monsterName", "m_monsterLevel", "m_weakText", "m_strongText" })
         {
@@ -908,9 +971,7 @@ public static class GameStart
         }
 
         Root("BattleSystems", typeof(CutsceneController), typeof(SlowMotionSystem), typeof(StunLogic), typeof(LevelSetting));
-        Root("SkillSystem", typeof(SkillSystem));
         Set(Root("BattleManager", typeof(BattleManager)).GetComponent<BattleManager>(), "m_superAttackPrefab", s_superAttackPrefab.GetComponent<SuperAttackSystem>());
-        Root("DodgeSystem", typeof(DodgeSystem));
     }
 
     // The dungeon results screen MainMenu shows after DungeonEnd: DungeonCompleteScreen and its panel, whose
@@ -924,10 +985,38 @@ public static class GameStart
         screen.GetComponent<DungeonCompleteScreen>().menuPanels = new NBUIMenuPanel[] { panel };
     }
 
+    // A friend assist skill under the skill system: the cut-scene it plays and its button's sprites.
+    static void Assist(GameObject p_skills, Type p_assist, CutsceneController.CutsceneType p_cutscene)
+    {
+        Component assist = Child(p_skills, p_assist.Name, p_assist).GetComponent(p_assist);
+        Set(assist, "m_cutsceneEnum", p_cutscene);
+        Set(assist, "m_spriteName", p_cutscene.ToString().ToLower());
+        Set(assist, "m_darkSpriteName", p_cutscene.ToString().ToLower() + "_dark");
+    }
+
+    // The floating damage numbers of a character (<character>DamageValue_Panel, found by name): a container and
+    // its number labels, each under its own holder and with the clips the container plays (a number lasts its
+    // clip, whose end hides it).
+    static void DamagePanel(GameObject p_hud, string p_name)
+    {
+        GameObject container = Child(Child(p_hud, p_name), "Container", typeof(NormalDamageValueContainer));
+        for (int i = 0; i < 4; i++)
+        {
+            GameObject number = Child(Child(container, "Number" + i), "Label", typeof(Animation), typeof(UILabel), typeof(DamageValue));
+            foreach (string type in new string[] { "normal", "heavy", "critical", "heal" })
+            {
+                AnimationClip clip = new AnimationClip();
+                clip.AddEvent(new AnimationEvent { functionName = "OnTimeUp", time = 1f });
+                number.GetComponent<Animation>().AddClip(clip, "damage_value_" + type);
+            }
+        }
+    }
+
     static UIImageButton HudButton(BattleScreenUI p_ui, string p_name, string p_function, ButtonScale.Trigger p_trigger)
     {
         GameObject go = Child(p_ui.m_battleUiButtonRoot, p_name, typeof(UISprite), typeof(BoxCollider), typeof(UIImageButton), typeof(ButtonScale), typeof(UIButtonMessage));
         go.GetComponent<ButtonScale>().m_trigger = p_trigger;
+        go.GetComponent<UIImageButton>().target = go.GetComponent<UISprite>();
         UIButtonMessage message = go.GetComponent<UIButtonMessage>();
         message.target = p_ui.gameObject;
         message.functionName = p_function;
@@ -945,7 +1034,9 @@ public static class GameStart
 
     // The prefabs the battle loads by path (Resources and asset bundles), built as those assets hold them,
     // in the plainest form: the player's character base and parts (bones the code finds, the sword
-    // bone ahead of the body), the shadow, the sword trail, the monsters and the battle logic.
+    // bone ahead of the body), the shadow, the sword trail, the monsters and the battle logic (with the dodge
+    // system, which reads the player), the first combat tutorial's logic and slash hint, the results and pause
+    // popups, the cut-scenes and the super attack (one heavy slash).
     static void AddBattlePrefabs()
     {
         List<KeyValuePair<string, GameObject>> prefabs = new List<KeyValuePair<string, GameObject>>();
@@ -983,6 +1074,7 @@ public static class GameStart
         string[] wolf = { "Mob03 Head", "AttackPoint_LClaw", "AttackPoint_RClaw", "AttackPoint_Head" };
         MonsterPrefab(prefabs, "Wolf", "Wolf", typeof(Monster), typeof(AIController), wolf);
         MonsterPrefab(prefabs, "Wolf", "WolfBoss", typeof(Wolf), typeof(WolfAI), wolf);
+        MonsterPrefab(prefabs, "Wolf", "WolfTutorial", typeof(Monster), typeof(FirstCombatTutorialAi), wolf);
         string[] bull = { "AttackPoint_LHoof", "AttackPoint_RHoof", "AttackPoint_Horn" };
         MonsterPrefab(prefabs, "Bull", "Bull", typeof(Bull), typeof(AIController), bull);
         MonsterPrefab(prefabs, "Bull", "BullBoss", typeof(BullBoss), typeof(AIController_TrashBoss), bull);
@@ -998,12 +1090,15 @@ public static class GameStart
             geysers[i] = geyser.GetComponent<LandDragonGeyserAttack>();
         }
         dragon.GetComponent<LandDragonAI>().m_geyserAttacks = geysers;
-        Prefab(prefabs, "Prefabs/BattleView/BullBattleLogic_Prefab", typeof(PlayerAttackLogic), typeof(PlayerDamageByBull), typeof(MonsterDamageLogic), typeof(BlockSystem));
-        Prefab(prefabs, "Prefabs/BattleView/SharkBattleLogic_Prefab", typeof(PlayerAttackLogic), typeof(PlayerDamageByShark), typeof(MonsterDamageLogic), typeof(BlockSystem));
-        Prefab(prefabs, "Prefabs/BattleView/LandDragonBattleLogic_Prefab", typeof(PlayerAttackLogic), typeof(PlayerDamageByLandDragon), typeof(LandDragonDamageLogic), typeof(LandDragonBlockLogic), typeof(LandDragonBattle));
-        Prefab(prefabs, "Prefabs/BattleView/WolfBattleLogic_Prefab", typeof(PlayerAttackLogic), typeof(PlayerDamageByWolfLogic), typeof(WolfDamageLogic), typeof(BlockSystem), typeof(WolfBattle));
-        Prefab(prefabs, "Prefabs/BattleView/BattleLogic_Prefab", typeof(PlayerAttackLogic), typeof(PlayerDamageLogic), typeof(MonsterDamageLogic), typeof(BlockSystem));
+        Prefab(prefabs, "Prefabs/BattleView/BullBattleLogic_Prefab", typeof(PlayerAttackLogic), typeof(PlayerDamageByBull), typeof(MonsterDamageLogic), typeof(BlockSystem), typeof(DodgeSystem));
+        Prefab(prefabs, "Prefabs/BattleView/SharkBattleLogic_Prefab", typeof(PlayerAttackLogic), typeof(PlayerDamageByShark), typeof(MonsterDamageLogic), typeof(BlockSystem), typeof(DodgeSystem));
+        Prefab(prefabs, "Prefabs/BattleView/LandDragonBattleLogic_Prefab", typeof(PlayerAttackLogic), typeof(PlayerDamageByLandDragon), typeof(LandDragonDamageLogic), typeof(LandDragonBlockLogic), typeof(LandDragonBattle), typeof(DodgeSystem));
+        Prefab(prefabs, "Prefabs/BattleView/WolfBattleLogic_Prefab", typeof(PlayerAttackLogic), typeof(PlayerDamageByWolfLogic), typeof(WolfDamageLogic), typeof(BlockSystem), typeof(WolfBattle), typeof(DodgeSystem));
+        Prefab(prefabs, "Prefabs/BattleView/BattleLogic_Prefab", typeof(PlayerAttackLogic), typeof(PlayerDamageLogic), typeof(MonsterDamageLogic), typeof(BlockSystem), typeof(DodgeSystem));
+        Prefab(prefabs, "Tutorial/Prefabs/FirstCombatTutorialLogic_Prefab", typeof(PlayerAttackLogic), typeof(CombatTutorialPlayerDamageLogic), typeof(FirstCombatTutorialMonsterDamageLogic), typeof(FirstCombatTutorialBlockLogic), typeof(FirstCombatTutorialDodgeLogic));
+        Fill(Prefab(prefabs, "Tutorial/Prefabs/Tutorial Slash Hint", typeof(TutorialSlashHint)).GetComponent<TutorialSlashHint>(), 0);
         BattleClearPrefab(prefabs);
+        BattlePausePrefab(prefabs);
         foreach (string result in new string[] { "Anim_Dungeon_Cleared", "Anim_Dungeon_Incomplete", "Event_Dungeon_Cleared" })
         {
             Prefab(prefabs, "UI/Prefabs/DungeonComplete/" + result, typeof(Animation)).GetComponent<Animation>().clip = new AnimationClip();
@@ -1035,10 +1130,26 @@ public static class GameStart
         CutscenePrefab(prefabs, "Cutscenes/Monsters/Prefabs/Cutscene_BossIntro_Mob06", "Intro");
         CutscenePrefab(prefabs, "Cutscenes/Monsters/Prefabs/Cutscene_MobDeath_L_LandDragon", "Death");
         s_superAttackPrefab = Prefab(prefabs, "SuperAttackSystem", typeof(DefaultSuperAttack), typeof(SuperAttackSystem));
+        DefaultSuperAttack super = s_superAttackPrefab.GetComponent<DefaultSuperAttack>();
+        super.superFxPrefab = FxPrefab("FX_SuperTornado");
+        super.geyserFxPrefab = FxPrefab("FX_SuperGeyser");
+        super.attackAnimations = new string[] { "Att_Top_Heavy" };
+        super.attackDirections = new PlayerAttack.Direction[] { PlayerAttack.Direction.TopToBottom };
+        super.damageMultipliers = new float[] { 2f };
+        super.sequenceTimes = new float[] { 0.7f };
         foreach (KeyValuePair<string, GameObject> prefab in prefabs)
         {
             EngineLoop.AddPrefab(prefab.Key, prefab.Value);
         }
+    }
+
+    // A particle effect prefab a field refers to.
+    static GameObject FxPrefab(string p_name)
+    {
+        GameObject go = Prefab(p_name, typeof(ParticleSystemController));
+        Child(go, "Particles", typeof(ParticleSystem));
+        EngineLoop.AddPrefab(null, go);
+        return go;
     }
 
     // A monster of a MonsterSetup PREFAB (Monsters/<species>/Prefabs/<name>), standing at the battle's
@@ -1060,8 +1171,8 @@ public static class GameStart
             GameObject child = Child(go, point);
             if (point.StartsWith("AttackPoint_"))
             {
-                child.AddComponent<BoxCollider>().isTrigger = true;
-                child.GetComponent<BoxCollider>().size = new Vector3(1.5f, 1.5f, 1.5f);
+                child.AddComponent<SphereCollider>().isTrigger = true;
+                child.GetComponent<SphereCollider>().radius = 0.75f;
                 child.AddComponent<Rigidbody>();
                 child.AddComponent<MonsterCollisionData>();
                 child.transform.localPosition = new Vector3(0f, 1f, 3f);
@@ -1098,6 +1209,33 @@ public static class GameStart
         go.GetComponent<Animation>().clip = clip;
         Set(screen, "m_battleNum1st", new UISprite[] { Child(go, "battleNum1st0", typeof(UISprite)).GetComponent<UISprite>(), Child(go, "battleNum1st1", typeof(UISprite)).GetComponent<UISprite>() });
         Fill(screen, 1);
+    }
+
+    // The battle's pause popup: a text popup whose yes (resume) and no (exit) buttons BattlePausePopup labels, its
+    // title, its two tab buttons and the templates of its combo-hint and settings pages.
+    static void BattlePausePrefab(List<KeyValuePair<string, GameObject>> p_prefabs)
+    {
+        GameObject go = TextPopup(UIPopupController.PopupName.BATTLE_PAUSE_POPUP, typeof(BattlePausePopup));
+        p_prefabs.Add(new KeyValuePair<string, GameObject>("UI/Prefabs/POPUPS/" + go.name, go));
+        BattlePausePopup popup = go.GetComponent<BattlePausePopup>();
+        popup.m_resumeBtn = go.transform.FindChild("BTN_YES").GetComponent<UIButton>();
+        popup.m_exitBtn = go.transform.FindChild("BTN_NO").GetComponent<UIButton>();
+        Set(popup, "m_resumeBtnText", Child(popup.m_resumeBtn.gameObject, "Label", typeof(UILabel), typeof(NBUILocalize)).GetComponent<UILabel>());
+        Set(popup, "m_exitBtnText", Child(popup.m_exitBtn.gameObject, "Label", typeof(UILabel), typeof(NBUILocalize)).GetComponent<UILabel>());
+        Set(popup, "m_title", go.transform.FindChild("HEADER_TXT").GetComponent<UILabel>());
+        foreach (string tab in new string[] { "m_settingsTabBtn", "m_comboTabBtn" })
+        {
+            PauseTabBtn button = Child(go, tab, typeof(BoxCollider), typeof(UIButtonMessage), typeof(PauseTabBtn)).GetComponent<PauseTabBtn>();
+            Fill(button, 0);
+            Set(popup, tab, button);
+        }
+        GameObject combos = Prefab("ComboHintPage", typeof(BattlePauseComboHintPage));
+        EngineLoop.AddPrefab(null, combos);
+        Set(popup, "m_comboHintPageTemplate", combos);
+        GameObject settings = Prefab("SettingsPage", typeof(BattlePauseSettingsPage));
+        Fill(settings.GetComponent<BattlePauseSettingsPage>(), 0);
+        EngineLoop.AddPrefab(null, settings);
+        Set(popup, "m_settingPageTemplate", settings);
     }
 
     // A cut-scene (Cutscenes/<CutsceneController prefab>) in its plainest form: one shot, on from the start for
@@ -1173,12 +1311,7 @@ public static class GameStart
     // they wake when the scene's objects are activated, after the caller has set their fields.
     public static GameObject Root(string p_name, params Type[] p_components)
     {
-        GameObject go = new GameObject(p_name);
-        go.SetActive(false);
-        foreach (Type type in p_components)
-        {
-            Read(go.AddComponent(type));
-        }
+        GameObject go = Prefab(p_name, p_components);
         // The kept roots carry the tag GameManager.RestartApplication looks for.
         if (go.GetComponent<DontDestroy>() != null)
         {

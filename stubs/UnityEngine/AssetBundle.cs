@@ -31,7 +31,7 @@ namespace UnityEngine
                         Type type = AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(header[0])).First(t => t != null);
                         Object asset;
                         if (type == typeof(GameObject))
-                            asset = EngineLoop.s_prefabs[assetName == string.Empty ? name : name + "/" + assetName];
+                            asset = LoadedCopy(EngineLoop.s_prefabs[assetName == string.Empty ? name : name + "/" + assetName]);
                         else if (lines[i + 1].Trim() == "{}")
                             asset = CreateBlank(type);
                         else
@@ -43,6 +43,18 @@ namespace UnityEngine
                 }
                 return m_assets;
             }
+        }
+
+        // Each load of a bundle reads its assets anew, so a GameObject asset is a fresh asset copy of the host's
+        // prefab: one the game destroys (DestroyImmediate of a loaded asset) is whole again on the next load.
+        static GameObject LoadedCopy(GameObject p_prefab)
+        {
+            p_prefab.m_activeSelf = false;
+            GameObject copy = (GameObject)Instantiate(p_prefab);
+            p_prefab.m_activeSelf = true;
+            copy.name = p_prefab.name;
+            EngineLoop.AddPrefab(null, copy);
+            return copy;
         }
 
         public Object mainAsset

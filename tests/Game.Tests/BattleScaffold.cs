@@ -4,7 +4,8 @@ using StandInServer;
 using UnityEngine;
 
 // Shared steps of the battle tests: a returning player enters a dungeon the way the dungeon screen does
-// (DungeonManager's DungeonStart on the server, then the PreloadBattle scene), taps the monster, slashes.
+// (the ally chosen from the allies list, DungeonManager's DungeonStart on the server, then the PreloadBattle
+// scene), taps the monster, slashes.
 public static class BattleScaffold
 {
     public static BattleManager Battle { get { return SingletonComponent<BattleManager>.Instance; } }
@@ -25,6 +26,7 @@ public static class BattleScaffold
             Click("BTN_OK");
             GameStart.RunUntil(() => CurrentPopup == null, 100);
         }
+        ChooseAlly();
         DungeonManager dungeons = SingletonComponent<DungeonManager>.Instance;
         dungeons.CurrentDungeon = dungeons.GetDungeonData(p_dungeonId);
         dungeons.StartDungeonOnline(p_handle => SingletonComponent<GameManager>.Instance.LoadScene("PreloadBattle"), null);
@@ -32,13 +34,29 @@ public static class BattleScaffold
         return account;
     }
 
+    // The ally choice of the friend select panel: the allies list from the server, its first ally handed to the battle
+    // as the player's tap on its cell does (none when the list is empty).
+    static void ChooseAlly()
+    {
+        SocialManager social = SingletonComponent<SocialManager>.Instance;
+        ServiceResponseCodes? code = null;
+        social.RefreshAlliesList(p_code => code = p_code, p_code => code = p_code);
+        GameStart.RunUntil(() => code != null, 100);
+        List<Models.FriendAccountDetails> allies = social.GetAlliesList(3);
+        if (allies.Count > 0)
+        {
+            SingletonComponent<PlayerDataManager>.Instance.SetFriendDataFromServer(social.ServerFriendToPlayerData(allies[0]), null);
+        }
+    }
+
     // The popup prefabs (UI/Prefabs/POPUPS/<PopupName>) with the texts and buttons the popup controller finds;
-    // the death retry popup also holds its DeathRetryPopup and the SNS retry button.
+    // the death retry popup also holds its DeathRetryPopup and the SNS retry button. The results and pause popups
+    // are the start's.
     public static void Popups()
     {
         for (UIPopupController.PopupName name = 0; name < UIPopupController.PopupName.MAX; name++)
         {
-            if (name == UIPopupController.PopupName.PRE_NEXT_BATTLE_POPUP)
+            if (name == UIPopupController.PopupName.PRE_NEXT_BATTLE_POPUP || name == UIPopupController.PopupName.BATTLE_PAUSE_POPUP)
             {
                 continue;
             }
@@ -96,6 +114,12 @@ public static class BattleScaffold
         Player.Data.MinAttack = Player.Data.MaxAttack = 2000f;
         SlashUntilOver(40);
         EngineLoop.RunUntil(() => Battle.state == BattleManager.State.PostBattle, 900);
+        Continue();
+    }
+
+    // The player taps through the results and presses continue.
+    public static void Continue()
+    {
         BattleCompleteScreen results = (BattleCompleteScreen)UnityEngine.Object.FindObjectOfType(typeof(BattleCompleteScreen));
         EngineLoop.Run(5);
         Input.SetMouseButton(0, true);
@@ -103,6 +127,17 @@ public static class BattleScaffold
         Input.SetMouseButton(0, false);
         EngineLoop.RunUntil(() => results.m_continueBtn.activeInHierarchy, 300);
         UICamera.Notify(results.m_continueBtn, "OnClick", null);
+    }
+
+    // A HUD button (dodge, block) is pressed for a few frames and let go.
+    public static void Tap(string p_button)
+    {
+        Input.SetMouseButton(0, true);
+        UICamera.Notify(GameObject.Find(p_button), "OnPress", true);
+        EngineLoop.Run(3);
+        Input.SetMouseButton(0, false);
+        UICamera.Notify(GameObject.Find(p_button), "OnPress", false);
+        EngineLoop.Run(3);
     }
 
     // A key goes down for one frame (the keyboard slash PlayerController reads), then p_frames pass.

@@ -36,14 +36,61 @@ public class BattleTests : IDisposable
 
         Assert.Equal(0f, wolf.Hp);
         Assert.True(hits.Sum(h => h.finalDamage) >= wolf.MaxHp);
-        // A light slash: half of (attack - defence / 8) x (1 + level difference / 10), over the wolf's resistance
-        // to the weapon's element; the attack rolls between the player's minimum and maximum.
-        float scale = 0.5f * (1f + (player.Data.Level - wolf.Level) * 0.1f) / wolf.m_monsterData.resistances[(int)player.Data.AttackElement];
-        float first = hits.First(h => h.damageType == DamageType.Normal).finalDamage;
-        Assert.InRange(first, (int)((player.Data.MinAttack - wolf.Def * 0.125f) * scale), (int)((player.Data.MaxAttack - wolf.Def * 0.125f) * scale));
+        // The first slash is a light one: half of (attack - defence / 8) x (1 + level difference / 10), over the
+        // wolf's resistance to the weapon's element; the attack rolls between the player's minimum and maximum.
+        // A critical roll takes no defence off and multiplies by the player's critical multiplier.
+        bool critical = hits[0].damageType == DamageType.Critical;
+        float scale = 0.5f * (1f + (player.Data.Level - wolf.Level) * 0.1f) / wolf.m_monsterData.resistances[(int)player.Data.AttackElement] * (critical ? player.Data.CriticalMul : 1f);
+        float defence = critical ? 0f : wolf.Def * 0.125f;
+        Assert.InRange(hits[0].finalDamage, (int)((player.Data.MinAttack - defence) * scale), (int)((player.Data.MaxAttack - defence) * scale));
         Assert.True(player.Data.Hp < player.Data.MaxHp);
         Assert.True(EngineLoop.RunUntil(() => BattleScaffold.Battle.state == BattleManager.State.PostBattle, 300));
         Assert.True(UnityEngine.Object.FindObjectOfType(typeof(BattleCompleteScreen)) != null);
+    }
+
+    // The first run's tutorial battle (TUTORIAL_1): the first combat tutorial shows its slash hints and waits, frozen,
+    // for the player's slashes, then for each dodge and the block as the monster swings; it fills the super gauge, the
+    // super button's slash hits the monster, the free battle is won, and after the results DungeonEnd records the
+    // tutorial on the server, the tutorial is saved as done and the game goes on to MainMenuInit.
+    [Fact]
+    public void FirstCombatTutorialRunsThroughItsLessonsToTheMenu()
+    {
+        GameStart.Begin(m_folder);
+        DungeonTutorialScaffold.TutorialPrefabs();
+        Assert.True(GameStart.RunUntil(() => DungeonTutorialScaffold.CurrentTutorial() is FirstCombatTutorial, 1500));
+        BattleScreenUI ui = SingletonComponent<BattleScreenUI>.Instance;
+        Assert.Equal("tut_combat1_01", DungeonTutorialScaffold.TapSubtitle());
+        TutorialSlashHint hint = (TutorialSlashHint)UnityEngine.Object.FindObjectOfType(typeof(TutorialSlashHint));
+        Assert.Equal(PlayerAttack.Direction.TopRightToBottomLeft, hint.m_direction);
+        Assert.Equal(0f, Time.timeScale);
+        BattleScaffold.Press(KeyCode.E, 20);
+        Assert.Equal(PlayerAttack.Direction.TopLeftToBottomRight, hint.m_direction);
+        BattleScaffold.Press(KeyCode.Q, 20);
+        Assert.Equal("tut_combat1_04", DungeonTutorialScaffold.TapSubtitle());
+
+        foreach (UIImageButton button in new UIImageButton[] { ui.m_dodgeButtons[0], ui.m_dodgeButtons[1], ui.m_blockButton })
+        {
+            Assert.True(EngineLoop.RunUntil(() => !button.m_locked && Time.timeScale == 0f, 600));
+            BattleScaffold.Tap(button.name);
+        }
+        Assert.True(EngineLoop.RunUntil(() => ui.m_superButton.gameObject.activeInHierarchy && GameStart.Get<UISlider>(ui.m_superButton, "m_slider").sliderValue == 1f, 300));
+        List<DamageData> super = BattleScaffold.Record("monster_receive_dmg", () =>
+        {
+            UICamera.Notify(ui.m_superButton.gameObject, "OnClick", null);
+            EngineLoop.Run(60);
+        });
+        Assert.True(Assert.Single(super).finalDamage > 0f);
+        BattleScaffold.SlashUntilOver(60);
+        Assert.Equal(0f, BattleScaffold.Monster.Data.Hp);
+        Assert.True(EngineLoop.RunUntil(() => BattleScaffold.Battle.state == BattleManager.State.PostBattle, 900));
+        BattleScaffold.Continue();
+
+        Assert.Equal("tut_combat1_13", DungeonTutorialScaffold.TapSubtitle());
+        Assert.True(GameStart.RunUntilLevel("MainMenuInit", 300));
+        Assert.Equal("1", GameStart.Server.Accounts.Values.Single().FinishedTutorials["TUTORIAL_1"]);
+        Assert.True(SingletonComponent<TutorialManager>.Instance.IsCompleted(Tutorial.State.Combat1));
+        Assert.NotEqual(0, SingletonComponent<SaveData>.Instance.GameData.TutorialProgress & (int)Tutorial.State.Combat1);
+        Assert.False(DodgeSystem.alwaysPerfectDodge || BlockSystem.alwaysPerfectBlock);
     }
 
     // The monster's attack hits the player for the damage rule times the attack's multiplier; holding the
@@ -211,6 +258,127 @@ public class BattleTests : IDisposable
             Assert.Equal(Player.State.Idle, BattleScaffold.Player.CurrentState);
             Assert.Equal(1f, Time.timeScale);
         }
+    }
+
+    // An armour-set skill: the player in the full wolf set (the weapon and the four pieces the server has equipped) has
+    // the wolf set's skill; knocked down, the player gets up at once in its extreme mode (full health, attack x1.8, the
+    // fight going on) instead of the retry popup. Once used, the next knock-down offers the retry.
+    [Fact]
+    public void WolfArmourSetRevivesTheFallenPlayerInItsExtremeMode()
+    {
+        BattleScaffold.EnterDungeon(m_folder, "DUNGEON_1_1", p_account =>
+        {
+            p_account.Inventory.ForEach(p_item => p_item.Equipped = false);
+            foreach (string item in new string[] { "WEAPON_SWORD_WOLF", "ARMOUR_HELM_WOLF", "ARMOUR_SHOULDER_WOLF", "ARMOUR_CHEST_WOLF", "ARMOUR_PANTS_WOLF" })
+            {
+                GameStart.Server.AddItem(p_account, item, 1).Equipped = true;
+            }
+        });
+        BattleScaffold.Engage();
+        WolfArmorPlayerSkill skill = (WolfArmorPlayerSkill)UnityEngine.Object.FindObjectOfType(typeof(WolfArmorPlayerSkill));
+        Assert.True(SingletonComponent<SkillSystem>.Instance.DoesPlayerHaveSkill(typeof(WolfArmorPlayerSkill)));
+        PlayerData player = BattleScaffold.Player.Data;
+        float attack = player.MaxAttack;
+        float monsterAttack = BattleScaffold.Monster.Data.MaxAttack;
+
+        BattleScaffold.Monster.Data.MinAttack = BattleScaffold.Monster.Data.MaxAttack = 100000f;
+        Assert.True(EngineLoop.RunUntil(() => skill.skillTriggered, 900));
+        BattleScaffold.Monster.Data.MinAttack = BattleScaffold.Monster.Data.MaxAttack = monsterAttack;
+        Assert.Equal(player.MaxHp, player.Hp);
+        Assert.Equal(attack * 1.8f, player.MaxAttack, 3);
+        Assert.Equal(BattleManager.State.Battle, BattleScaffold.Battle.state);
+        Assert.Null(BattleScaffold.CurrentPopup);
+
+        Assert.True(BattleScaffold.Die());
+    }
+
+    // Ally assists: the ally chosen from the server's allies list comes into the battle with the assist of its weapon's
+    // skill (the base weapon's plain attack, the ghoul sword's massive damage); the HUD's assist button shows it, a
+    // tap plays it once: the attack hits the monster as the ally's skill hit, the massive damage deals the skill's
+    // assist value as one critical hit.
+    [Theory]
+    [InlineData("WEAPON_BASE", typeof(FriendAssistNormalAttack), DamageType.Special)]
+    [InlineData("WEAPON_SWORD_GHOUL", typeof(FriendAssistMassiveDamage), DamageType.Critical)]
+    public void AllyAssistsOnceWithItsWeaponsAssist(string p_weapon, Type p_assist, DamageType p_damage)
+    {
+        BattleScaffold.EnterDungeon(m_folder, "DUNGEON_1_1", p_account =>
+        {
+            Account ally = GameStart.Server.AddAccount("200000002", "device-b", "Bob");
+            ally.Inventory.Single(i => i.Type == "weapon").Equipped = false;
+            GameStart.Server.AddItem(ally, p_weapon, 1).Equipped = true;
+        });
+        BattleScaffold.Engage();
+        SkillSystem skills = SingletonComponent<SkillSystem>.Instance;
+        FriendAssistButton button = SingletonComponent<BattleScreenUI>.Instance.m_assistButton;
+        PlayerData friend = SingletonComponent<StageManager>.Instance.GetFriendData(0);
+        Assert.Equal("Bob", friend.Name);
+        Assert.IsType(p_assist, skills.friendSkill);
+        Assert.True(button.gameObject.activeInHierarchy);
+        Assert.Equal(skills.friendSkill.spriteName, button.GetComponent<UISprite>().spriteName);
+
+        List<DamageData> hits = BattleScaffold.Record("monster_receive_dmg", () =>
+        {
+            UICamera.Notify(button.gameObject, "OnClick", null);
+            EngineLoop.Run(60);
+            UICamera.Notify(button.gameObject, "OnClick", null);
+            EngineLoop.Run(60);
+        });
+
+        Assert.Equal(p_damage, Assert.Single(hits).damageType);
+        if (p_damage == DamageType.Critical)
+        {
+            Assert.Equal(friend.FriendAssistValue, hits[0].finalDamage);
+        }
+        Assert.False(skills.friendSkill.enabled);
+    }
+
+    // The back key in battle (BattleScreenBackButton, as the pause button, once the screen has faded in): the fight
+    // pauses under the game's pause popup, titled by BattlePausePopup; the back key again answers the popup as its
+    // resume button and the fight goes on.
+    [Fact]
+    public void BackKeyPausesTheBattleUnderThePausePopupAndResumesIt()
+    {
+        BattleScaffold.EnterDungeon(m_folder, "DUNGEON_1_1");
+        BattleScaffold.Engage();
+        Assert.True(EngineLoop.RunUntil(() => !SingletonComponent<FaderGui>.Instance.enabled, 90));
+
+        BattleScaffold.Press(KeyCode.Escape, 30);
+        Assert.Equal(UIPopupController.PopupName.BATTLE_PAUSE_POPUP, BattleScaffold.CurrentPopup.m_popupName);
+        Assert.Equal(SingletonComponent<NBLocalization>.Instance.Get("pause_setting_title"), GameStart.Get<UILabel>(BattleScaffold.CurrentPopup.m_popupObj.GetComponent<BattlePausePopup>(), "m_title").text);
+        Assert.Equal(0f, Time.timeScale);
+
+        BattleScaffold.Press(KeyCode.Escape, 10);
+        Assert.Null(BattleScaffold.CurrentPopup);
+        Assert.Equal(1f, Time.timeScale);
+        Assert.Equal(BattleManager.State.Battle, BattleScaffold.Battle.state);
+    }
+
+    // The land dragon boss (the third battle of its dungeon): below three quarters of its health it dives for its
+    // underground phase, out of reach (invincible, its body off) while it rakes and snaps, comes up again after the
+    // phase's time and can then be slashed down; the battle ends.
+    [Fact]
+    public void LandDragonDivesComesUpAndIsBeaten()
+    {
+        BattleScaffold.EnterDungeon(m_folder, "DUNGEON_1_3", p_account => p_account.Dungeons["DUNGEON_1_3"] = new DungeonProgress());
+        for (int i = 0; i < 2; i++)
+        {
+            BattleScaffold.WinBattle();
+            EngineLoop.RunUntil(() => BattleScaffold.Battle.state == BattleManager.State.Intro, 900);
+        }
+        Assert.True(BattleScaffold.Engage());
+        LandDragon dragon = Assert.IsType<LandDragon>(BattleScaffold.Monster);
+        List<string> phases = new List<string>();
+        Callback<LandDragonAI.Phase> record = p_phase => phases.Add(p_phase + (dragon.Invincible ? " invincible" : string.Empty));
+        Messenger<LandDragonAI.Phase>.AddListener(LandDragonEvent.LAND_DRAGON_PHASE_CHANGE, record);
+        BattleScaffold.Player.Data.MinAttack = BattleScaffold.Player.Data.MaxAttack = 600f;
+
+        BattleScaffold.SlashUntilOver(300);
+        Messenger<LandDragonAI.Phase>.RemoveListener(LandDragonEvent.LAND_DRAGON_PHASE_CHANGE, record);
+
+        Assert.Equal(new[] { "Calm", "Underground invincible", "Aggressive invincible" }, phases);
+        Assert.Equal(0f, dragon.Data.Hp);
+        Assert.False(dragon.Invincible);
+        Assert.True(EngineLoop.RunUntil(() => BattleScaffold.Battle.state == BattleManager.State.PostBattle, 900));
     }
 
     // The other monster kinds fight to the end through their own classes: the bull dungeon's boss (BullBoss with

@@ -44,6 +44,19 @@ public class BootTests : IDisposable
     }
 
     [Fact]
+    public void SplashAsksForItsNextSceneWhenItsTimeIsUp()
+    {
+        GameStart.Begin(m_folder);
+        Assert.True(GameStart.RunUntil(GameStart.TitleAcceptsTap, 300));
+        SplashValladorScene splash = new GameObject("Splash").AddComponent<SplashValladorScene>();
+        splash.m_sceneToLoad = "GameInit";
+
+        EngineLoop.Run((int)(splash.m_secondsTillNextScene / EngineLoop.FrameStep) - 2);
+        Assert.False(SingletonComponent<GameManager>.Instance.IsLoadingScene());
+        Assert.True(GameStart.RunUntilLevel("GameInit", 100));
+    }
+
+    [Fact]
     public void MissingManagerStopsTheBoot()
     {
         GameStart.Begin(m_folder);

@@ -1,24 +1,11 @@
-using System;
-using System.IO;
 using System.Linq;
 using StandInServer;
 using UnityEngine;
 using Xunit;
 using static MenuScaffold;
 
-public class CharacterTests : IDisposable
+public class CharacterTests : GameTest
 {
-    readonly string m_folder = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
-
-    public void Dispose()
-    {
-        GameStart.End();
-        if (Directory.Exists(m_folder))
-        {
-            Directory.Delete(m_folder, true);
-        }
-    }
-
     static MainMenu Menu { get { return MainMenu.Instance; } }
     static InventoryPanel Bag { get { return MainMenu.Instance.inventory; } }
     static PlayerData Player { get { return SingletonComponent<PlayerDataManager>.Instance.GetPlayerData(); } }
@@ -43,7 +30,6 @@ public class CharacterTests : IDisposable
         Item sword = GameStart.Server.AddItem(account, "WEAPON_SWORD_GHOUL", 1);
         Item essence = GameStart.Server.AddItem(account, "ESSENCE_FIRE", 1);
         Item kept = GameStart.Server.AddItem(account, "ESSENCE_WATER", 1);
-        Popups();
         OpenPanel(CharacterMenuScreen.Menu.SELL);
         Assert.True(GameStart.RunUntil(() => Bag.isReady, 300));
 
@@ -100,21 +86,29 @@ public class CharacterTests : IDisposable
         GameStart.RunUntil(() => false, 2);
     }
 
+    // The fusion panel with the base item and the materials picked from the bag.
+    static FusionPanel Fuse(Item p_base, params Item[] p_materials)
+    {
+        OpenPanel(CharacterMenuScreen.Menu.FUSION);
+        FusionPanel fusion = (FusionPanel)Menu.currScreen.menuPanels[(int)CharacterMenuScreen.ScreenState.FUSION];
+        Assert.True(GameStart.RunUntil(() => Menu.currScreen.currentPanel == fusion, 30));
+        Click(fusion.baseCell);
+        Pick(p_base);
+        Click(fusion.itemCells[0]);
+        Pick(p_materials);
+        return fusion;
+    }
+
+    // The player has exactly the fusion's cost in coins.
     [Fact]
     public void FusionRaisesTheBaseItemAsTheServerAnswers()
     {
         Account account = GameStart.BeginReturningPlayer(m_folder);
+        account.Character.InGame = 30;
         Item sword = GameStart.Server.AddItem(account, "WEAPON_SWORD_GHOUL", 1);
         Item[] materials = { GameStart.Server.AddItem(account, "ESSENCE_FIRE", 1), GameStart.Server.AddItem(account, "ESSENCE_WATER", 1), GameStart.Server.AddItem(account, "ARMOUR_HELM_IRON_SOLDIER", 1) };
-        Popups();
-        OpenPanel(CharacterMenuScreen.Menu.FUSION);
-        FusionPanel fusion = (FusionPanel)Menu.currScreen.menuPanels[(int)CharacterMenuScreen.ScreenState.FUSION];
-        Assert.True(GameStart.RunUntil(() => Menu.currScreen.currentPanel == fusion, 30));
+        FusionPanel fusion = Fuse(sword, materials);
 
-        Click(fusion.baseCell);
-        Pick(sword);
-        Click(fusion.itemCells[0]);
-        Pick(materials);
         Assert.Equal("30", fusion.sellValue.text);
         Assert.Equal("130/100", fusion.currentXp.text);
         Assert.True(fusion.buttonAction.isEnabled);
@@ -124,8 +118,8 @@ public class CharacterTests : IDisposable
         ItemDetails fused = SingletonComponent<InventoryManager>.Instance.GetByDBID(sword.DbId);
         Assert.Equal(new[] { 2, 30 }, new[] { sword.Level, sword.FusionXp });
         Assert.Equal(new[] { 2, 30 }, new[] { fused.Level, fused.XP });
-        Assert.Equal(970, account.Character.InGame);
-        Assert.Equal(970, Player.Igc);
+        Assert.Equal(0, account.Character.InGame);
+        Assert.Equal(0, Player.Igc);
         Assert.Equal(new[] { sword.DbId }, account.Inventory.Where(i => !i.IsBase).Select(i => i.DbId));
     }
 
@@ -136,7 +130,6 @@ public class CharacterTests : IDisposable
         Item sword = GameStart.Server.AddItem(account, "WEAPON_SWORD_GHOUL", 1);
         GameStart.Server.AddItem(account, "ESSENCE_FIRE", 1);
         GameStart.Server.AddItem(account, "ESSENCE_FIRE", 1);
-        Popups();
         EvolveLevelupPopup();
         OpenPanel(CharacterMenuScreen.Menu.EVOLVE);
         EvolvePanel evolve = (EvolvePanel)Menu.currScreen.menuPanels[(int)CharacterMenuScreen.ScreenState.EVOLVE];
@@ -219,28 +212,18 @@ public class CharacterTests : IDisposable
         Assert.True(GameStart.RunUntil(() => !SingletonComponent<StageManager>.Instance.IsGenerating, 100));
     }
 
-    [Theory]
-    [InlineData(20, true)]
-    [InlineData(19, false)]
-    public void FusionNeedsItsCostInCoins(int p_coins, bool p_allowed)
+    // One coin short of the cost (the fusion test spends exactly the cost).
+    [Fact]
+    public void FusionNeedsItsCostInCoins()
     {
         Account account = GameStart.BeginReturningPlayer(m_folder);
-        account.Character.InGame = p_coins;
+        account.Character.InGame = 19;
         Item sword = GameStart.Server.AddItem(account, "WEAPON_SWORD_GHOUL", 1);
-        Item[] materials = { GameStart.Server.AddItem(account, "ESSENCE_FIRE", 1), GameStart.Server.AddItem(account, "ESSENCE_WATER", 1) };
-        Popups();
-        OpenPanel(CharacterMenuScreen.Menu.FUSION);
-        FusionPanel fusion = (FusionPanel)Menu.currScreen.menuPanels[(int)CharacterMenuScreen.ScreenState.FUSION];
-        Assert.True(GameStart.RunUntil(() => Menu.currScreen.currentPanel == fusion, 30));
-
-        Click(fusion.baseCell);
-        Pick(sword);
-        Click(fusion.itemCells[0]);
-        Pick(materials);
+        FusionPanel fusion = Fuse(sword, GameStart.Server.AddItem(account, "ESSENCE_FIRE", 1), GameStart.Server.AddItem(account, "ESSENCE_WATER", 1));
 
         Assert.Equal("20", fusion.sellValue.text);
-        Assert.Equal(p_allowed, fusion.buttonAction.isEnabled);
-        Assert.Equal(p_allowed ? null : "fusion_not_enough_gold_header", PopupText());
+        Assert.False(fusion.buttonAction.isEnabled);
+        Assert.Equal("fusion_not_enough_gold_header", PopupText());
     }
 
     [Fact]
@@ -249,7 +232,6 @@ public class CharacterTests : IDisposable
         Account account = GameStart.BeginReturningPlayer(m_folder);
         Item sword = GameStart.Server.AddItem(account, "WEAPON_SWORD_GHOUL", 1);
         GameStart.Server.AddItem(account, "ESSENCE_FIRE", 1);
-        Popups();
         OpenPanel(CharacterMenuScreen.Menu.EVOLVE);
         EvolvePanel evolve = (EvolvePanel)Menu.currScreen.menuPanels[(int)CharacterMenuScreen.ScreenState.EVOLVE];
         Pick(sword);
@@ -275,7 +257,6 @@ public class CharacterTests : IDisposable
         Item equipped = GameStart.Server.AddItem(account, "WEAPON_AXE_BRUTE", 1);
         account.Inventory.First(i => i.ItemId == "WEAPON_BASE").Equipped = false;
         equipped.Equipped = true;
-        Popups();
         OpenPanel(CharacterMenuScreen.Menu.SELL);
         Assert.True(GameStart.RunUntil(() => Bag.isReady, 300));
         Assert.Equal(new[] { sword.DbId, gone.DbId }, Bag.grid.cells.Where(c => c.gameObject.activeSelf).Select(c => c.data.DB_ID).OrderBy(id => id));

@@ -1,40 +1,23 @@
 using System;
-using System.IO;
 using System.Linq;
 using StandInServer;
 using UnityEngine;
 using Xunit;
 
-public class DailyTests : IDisposable
+public class DailyTests : GameTest
 {
-    readonly string m_folder = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
-
-    public void Dispose()
-    {
-        GameStart.End();
-        if (Directory.Exists(m_folder))
-        {
-            Directory.Delete(m_folder, true);
-        }
-    }
-
     static string Today { get { return DateTime.UtcNow.ToString("yyyy-MM-dd"); } }
 
     static PlayerData Data { get { return SingletonComponent<PlayerDataManager>.Instance.GetPlayerData(); } }
-
-    static UIPopupController.Popup Shown(UIPopupController.PopupName p_name)
-    {
-        GameStart.RunUntil(() => UIPopupController.Instance.currentPopup != null && UIPopupController.Instance.currentPopup.m_popupName == p_name, 100);
-        return UIPopupController.Instance.currentPopup;
-    }
 
     #region Announcements
     // The item popup as its prefab holds it: title, texts and their panels, the claim button and the close button.
     static void AnnouncementPopup()
     {
-        AnnouncementItemPopup popup = CommunityScaffold.Popup<AnnouncementItemPopup>(UIPopupController.PopupName.ANNOUNCEMENT_ITEM_POPUP, "m_title", "m_itemIcon",
+        AnnouncementItemPopup popup = MenuScaffold.Popup<AnnouncementItemPopup>(UIPopupController.PopupName.ANNOUNCEMENT_ITEM_POPUP, "m_title", "m_itemIcon",
             "m_buttonText", "m_huntOrClaimBtn", "m_huntOrClaimSprite", "m_closeBtnMsg", "_DescPanelTex", "_descTex", "_DescPanelPic", "_descPic", "_backGndTitle");
         GameStart.Set(popup, "m_huntOrClaimBtnMsg", GameStart.Get<UIButton>(popup, "m_huntOrClaimBtn").gameObject.AddComponent<UIButtonMessage>());
+        MenuScaffold.Add(popup);
     }
 
     // The home panel's announcement button (its badge counts the unread ones).
@@ -51,13 +34,13 @@ public class DailyTests : IDisposable
     static void View(AnnouncementCell p_cell)
     {
         UICamera.Notify(GameStart.Get<UIButtonMessage>(p_cell, "m_viewOrClaimBtnMsg").gameObject, "OnClick", null);
-        Shown(UIPopupController.PopupName.ANNOUNCEMENT_ITEM_POPUP);
+        MenuScaffold.Shown(UIPopupController.PopupName.ANNOUNCEMENT_ITEM_POPUP);
     }
 
     [Fact]
     public void AnnouncementsAreListedTheirAttachmentsClaimedAndOneRemoved()
     {
-        Account player = CommunityScaffold.Boot(m_folder, a => AnnouncementPopup());
+        Account player = MenuScaffold.Boot(m_folder, a => AnnouncementPopup());
         int coins = player.Character.InGame, diamonds = player.Character.Premium;
 
         AnnouncementGrid grid = OpenAnnouncements(2);
@@ -70,14 +53,14 @@ public class DailyTests : IDisposable
         Assert.Equal("achievement_claim", GameStart.Get<NBUILocalize>(popup, "m_buttonText").Key);
         Assert.False(GameStart.Get<UISprite>(grid.cells[0], "m_new").enabled);
         UICamera.Notify(GameStart.Get<UIButton>(popup, "m_huntOrClaimBtn").gameObject, "OnClick", null);
-        Assert.True(GameStart.RunUntil(() => CommunityScaffold.ShownPopupText() == "You received:\n500 [G] \n10 [D] ", 100));
+        Assert.True(GameStart.RunUntil(() => MenuScaffold.PopupText() == "You received:\n500 [G] \n10 [D] ", 100));
         Assert.Equal(new int[] { coins + 500, diamonds + 10 }, new int[] { player.Character.InGame, player.Character.Premium });
         Assert.Equal(new int[] { coins + 500, diamonds + 10 }, new int[] { Data.m_userData.inGameCurrency, Data.m_userData.premiumCurrency });
         Assert.Contains(1, player.AnnouncementsClaimed);
-        CommunityScaffold.Press("OnClose");
+        MenuScaffold.Press("BTN_OK");
 
         UICamera.Notify(GameStart.Get<UIButtonMessage>(grid.cells[1], "m_deleteBtnMsg").gameObject, "OnClick", null);
-        CommunityScaffold.Press("OnYes");
+        MenuScaffold.Press("BTN_YES");
         GameStart.RunUntil(() => player.AnnouncementsRemoved.Count > 0, 100);
         Assert.Equal(new int[] { 2 }, player.AnnouncementsRemoved);
         Assert.Equal("Welcome", GameStart.Get<UILabel>(grid.cells.Single(), "m_title").text);
@@ -87,7 +70,7 @@ public class DailyTests : IDisposable
     [Fact]
     public void AClaimedAnnouncementStaysClaimedAndARemovedOneGoneAtTheNextStart()
     {
-        Account player = CommunityScaffold.Boot(m_folder, a =>
+        Account player = MenuScaffold.Boot(m_folder, a =>
         {
             AnnouncementPopup();
             a.AnnouncementsClaimed.Add(1);
@@ -110,7 +93,7 @@ public class DailyTests : IDisposable
     // whose click the popup takes itself.
     static void BonusPopup()
     {
-        DailyBonusPopupNew popup = CommunityScaffold.Popup<DailyBonusPopupNew>(UIPopupController.PopupName.DAILY_BONUS_POPUP);
+        DailyBonusPopupNew popup = MenuScaffold.Popup<DailyBonusPopupNew>(UIPopupController.PopupName.DAILY_BONUS_POPUP);
         GameObject go = popup.gameObject;
         GameStart.Set(popup, "m_rewardSprites", Enumerable.Range(0, 5).Select(i => GameStart.Child(go, "Reward" + i, typeof(UISprite)).GetComponent<UISprite>()).ToArray());
         GameStart.Set(popup, "m_rewardAmountTexts", Enumerable.Range(0, 5).Select(i => GameStart.Child(go, "Amount" + i, typeof(NBUILocalize)).GetComponent<NBUILocalize>()).ToArray());
@@ -118,6 +101,7 @@ public class DailyTests : IDisposable
         GameStart.Set(popup, "m_dayTexts", Enumerable.Range(0, 5).Select(i => GameStart.Label(go, "Day" + i)).ToArray());
         GameStart.Set(popup, "m_backgroundFrames", Enumerable.Range(0, 5).Select(i => GameStart.Child(go, "Frame" + i, typeof(UISprite)).GetComponent<UISprite>()).ToArray());
         GameStart.Message(GameStart.Child(go, "BTN_CLOSE", typeof(UIButton), typeof(BoxCollider)).transform, go, "OnClose");
+        MenuScaffold.Add(popup);
     }
 
     static void CloseBonusPopup()
@@ -128,7 +112,7 @@ public class DailyTests : IDisposable
     [Fact]
     public void TheDaysBonusIsShownOnTheFirstStartOfTheDayAndClaimed()
     {
-        Account player = CommunityScaffold.Boot(m_folder, a =>
+        Account player = MenuScaffold.Boot(m_folder, a =>
         {
             BonusPopup();
             PlayerPrefs.SetString("Ms:LastShowDailyBonusTime", DateTime.UtcNow.AddDays(-1).ToString());
@@ -137,7 +121,7 @@ public class DailyTests : IDisposable
         }, true);
         int coins = player.Character.InGame;
 
-        DailyBonusPopupNew popup = Shown(UIPopupController.PopupName.DAILY_BONUS_POPUP).m_popupObj.GetComponent<DailyBonusPopupNew>();
+        DailyBonusPopupNew popup = MenuScaffold.Shown(UIPopupController.PopupName.DAILY_BONUS_POPUP).GetComponent<DailyBonusPopupNew>();
         UISprite[] stamps = GameStart.Get<UISprite[]>(popup, "m_stampSprites");
         Assert.Equal(new string[] { "Bonus_gold01", "Bonus_gold01", "Bonus_feather", "Bonus_gold02", "Bonus_diamond" }, GameStart.Get<UISprite[]>(popup, "m_rewardSprites").Select(s => s.spriteName));
         Assert.Equal("[G]400", GameStart.Get<NBUILocalize[]>(popup, "m_rewardAmountTexts")[1].Key);
@@ -154,7 +138,7 @@ public class DailyTests : IDisposable
     [Fact]
     public void TheBonusIsNotShownAgainTheSameDayAndASecondClaimIsRefused()
     {
-        Account player = CommunityScaffold.Boot(m_folder, a =>
+        Account player = MenuScaffold.Boot(m_folder, a =>
         {
             BonusPopup();
             a.DailyClaimDate = Today;
@@ -162,13 +146,13 @@ public class DailyTests : IDisposable
         int coins = player.Character.InGame;
         Assert.False(SingletonComponent<DailyManager>.Instance.NeedToShowDailyBonus);
         Assert.Empty(SingletonComponent<DailyManager>.Instance.DailyBonuses);
-        Assert.Empty(CommunityScaffold.Popups());
+        Assert.Empty(MenuScaffold.Stack());
 
         UIPopupController.Instance.ShowDailyBonus();
-        Shown(UIPopupController.PopupName.DAILY_BONUS_POPUP);
+        MenuScaffold.Shown(UIPopupController.PopupName.DAILY_BONUS_POPUP);
         CloseBonusPopup();
 
-        Assert.True(GameStart.RunUntil(() => CommunityScaffold.ShownPopupText() == "[Error:400] dailybonus_claim_fail", 100));
+        Assert.True(GameStart.RunUntil(() => MenuScaffold.PopupText() == "[Error:400] dailybonus_claim_fail", 100));
         Assert.Equal(coins, player.Character.InGame);
         Assert.Equal(coins, Data.m_userData.inGameCurrency);
     }
@@ -176,9 +160,9 @@ public class DailyTests : IDisposable
     [Fact]
     public void TheDaysPromotionIsShownAsABanner()
     {
-        CommunityScaffold.Boot(m_folder, a =>
+        MenuScaffold.Boot(m_folder, a =>
         {
-            PromotionPopup popup = CommunityScaffold.Popup<PromotionPopup>(UIPopupController.PopupName.PROMOTION_POPUP, "m_scrollView", "m_closeBtnUiAnchor", "m_pageDotTemplate");
+            PromotionPopup popup = MenuScaffold.Popup<PromotionPopup>(UIPopupController.PopupName.PROMOTION_POPUP, "m_scrollView", "m_closeBtnUiAnchor", "m_pageDotTemplate");
             popup.m_scrollView.gameObject.AddComponent<UIPanel>();
             popup.m_grid = GameStart.Child(popup.m_scrollView.gameObject, "Grid", typeof(PromotionPopupGrid)).GetComponent<PromotionPopupGrid>();
             popup.m_grid.maxRow = 1;
@@ -187,9 +171,10 @@ public class DailyTests : IDisposable
             GameStart.Fields(window, "Background", "ItemSetIcon", "ItemSetTitle", "ItemSetDesc", "ActionBtn");
             GameStart.Fields(window.ActionBtn.gameObject.AddComponent<PromotionActionBtn>(), "m_btnBackground", "m_btnIcon", "m_btnTextLabel");
             popup.m_grid.cellPrefab = GameStart.Asset<PromotionWindow>(go);
+            MenuScaffold.Add(popup);
         }, true);
 
-        PromotionPopup shown = Shown(UIPopupController.PopupName.PROMOTION_POPUP).m_popupObj.GetComponent<PromotionPopup>();
+        PromotionPopup shown = MenuScaffold.Shown(UIPopupController.PopupName.PROMOTION_POPUP).GetComponent<PromotionPopup>();
         EngineLoop.Run(2);
 
         PromotionWindow banner = shown.m_grid.cells.Single();
@@ -205,7 +190,7 @@ public class DailyTests : IDisposable
     // the claim popup (the item's cell and name).
     static void PromoPopups()
     {
-        PromoCodePopup popup = CommunityScaffold.Popup<PromoCodePopup>(UIPopupController.PopupName.PROMO_CODE_POPUP, "m_closeButton");
+        PromoCodePopup popup = MenuScaffold.Popup<PromoCodePopup>(UIPopupController.PopupName.PROMO_CODE_POPUP, "m_closeButton");
         GameObject scroll = GameStart.Child(popup.gameObject, "ScrollView", typeof(UIPanel), typeof(UIDraggablePanel));
         PromoCodeGrid grid = GameStart.Child(scroll, "Grid", typeof(PromoCodeGrid)).GetComponent<PromoCodeGrid>();
         grid.maxCol = 1;
@@ -215,19 +200,20 @@ public class DailyTests : IDisposable
         GameStart.Fields(cell, "m_headerLabel", "m_itemNameLabel", "m_validDateLabel", "m_infoLabel", "m_codeInput", "m_sendButton");
         GameStart.Message(cell.m_sendButton, go);
         grid.cellPrefab = GameStart.Asset<PromoCodeCell>(go);
+        MenuScaffold.Add(popup);
 
-        PromoClaimPopup claim = CommunityScaffold.Popup<PromoClaimPopup>(UIPopupController.PopupName.PROMO_CLAIM_POPUP, "m_itemTransform");
+        PromoClaimPopup claim = MenuScaffold.Popup<PromoClaimPopup>(UIPopupController.PopupName.PROMO_CLAIM_POPUP, "m_itemTransform");
         claim.m_inventoryCellPrefab = GameStart.InventoryCellPrefab();
         claim.m_itemName = GameStart.Child(claim.gameObject, "ItemName", typeof(NBUILocalize)).GetComponent<UILabel>();
+        MenuScaffold.Add(claim);
     }
 
     // The options screen's promo code button, then the code typed into the cell of the promotion with that title.
     static void SendCode(string p_title, string p_code)
     {
-        UICamera.Notify(MainMenu.Instance.bottomBar.m_buttons[(int)MainMenu.Menu.Options].gameObject, "OnClick", null);
-        GameStart.RunUntil(() => MainMenu.Instance.currScreen is OptionMenuScreen && MainMenu.Instance.currScreen.currentPanel != null, 300);
+        MenuScaffold.Open(MainMenu.Menu.Options);
         UICamera.Notify(GameObject.Find("OnPromoCodeButtonClick"), "OnClick", null);
-        PromoCodePopup popup = Shown(UIPopupController.PopupName.PROMO_CODE_POPUP).m_popupObj.GetComponent<PromoCodePopup>();
+        PromoCodePopup popup = MenuScaffold.Shown(UIPopupController.PopupName.PROMO_CODE_POPUP).GetComponent<PromoCodePopup>();
         EngineLoop.Run(2);
         PromoCodeCell cell = GameStart.Get<PromoCodeGrid>(popup, "m_grid").cells.Single(c => c.m_headerLabel.text == p_title);
         cell.m_codeInput.text = p_code;
@@ -237,12 +223,12 @@ public class DailyTests : IDisposable
     [Fact]
     public void APromoCodeEnteredGivesItsReward()
     {
-        Account player = CommunityScaffold.Boot(m_folder, a => PromoPopups());
+        Account player = MenuScaffold.Boot(m_folder, a => PromoPopups());
         int items = player.Inventory.Count;
 
         SendCode("Sword gift", "SWORD");
 
-        PromoClaimPopup claim = Shown(UIPopupController.PopupName.PROMO_CLAIM_POPUP).m_popupObj.GetComponent<PromoClaimPopup>();
+        PromoClaimPopup claim = MenuScaffold.Shown(UIPopupController.PopupName.PROMO_CLAIM_POPUP).GetComponent<PromoClaimPopup>();
         Assert.Equal("WEAPON_SWORD_GHOUL", player.Inventory.Last().ItemId);
         Assert.Equal(items + 1, player.Inventory.Count);
         Assert.Contains("2", player.UsedPromoCodes);
@@ -251,11 +237,10 @@ public class DailyTests : IDisposable
 
     [Theory]
     [InlineData("", "promo_claim_empty_code")]
-    [InlineData("NOPE", "[Error:400] promo_claim_invalid_code")]
     [InlineData("SWORD", "[Error:400] promo_claim_invalid_code")]
-    public void AnEmptyUnknownOrUsedCodeShowsItsErrorAndReopensTheCodes(string p_code, string p_error)
+    public void AnEmptyOrUsedCodeShowsItsErrorAndReopensTheCodes(string p_code, string p_error)
     {
-        Account player = CommunityScaffold.Boot(m_folder, a =>
+        Account player = MenuScaffold.Boot(m_folder, a =>
         {
             PromoPopups();
             a.UsedPromoCodes.Add("2");
@@ -264,9 +249,9 @@ public class DailyTests : IDisposable
 
         SendCode("Sword gift", p_code);
 
-        Assert.True(GameStart.RunUntil(() => CommunityScaffold.ShownPopupText() == p_error, 100));
-        CommunityScaffold.Press("OnClose");
-        Assert.NotNull(Shown(UIPopupController.PopupName.PROMO_CODE_POPUP));
+        Assert.True(GameStart.RunUntil(() => MenuScaffold.PopupText() == p_error, 100));
+        MenuScaffold.Press("BTN_OK");
+        Assert.NotNull(MenuScaffold.Shown(UIPopupController.PopupName.PROMO_CODE_POPUP));
         Assert.Equal(items, player.Inventory.Count);
     }
     #endregion

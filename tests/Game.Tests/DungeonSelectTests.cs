@@ -1,23 +1,11 @@
 using System;
-using System.IO;
 using System.Linq;
 using StandInServer;
 using UnityEngine;
 using Xunit;
 
-public class DungeonSelectTests : IDisposable
+public class DungeonSelectTests : GameTest
 {
-    readonly string m_folder = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
-
-    public void Dispose()
-    {
-        GameStart.End();
-        if (Directory.Exists(m_folder))
-        {
-            Directory.Delete(m_folder, true);
-        }
-    }
-
     static PlayerData Player { get { return SingletonComponent<PlayerDataManager>.Instance.GetPlayerData(); } }
     static DungeonManager Dungeons { get { return SingletonComponent<DungeonManager>.Instance; } }
     static NBUIMenuPanel Panel { get { return MainMenu.Instance.currScreen.currentPanel; } }
@@ -25,11 +13,6 @@ public class DungeonSelectTests : IDisposable
     static T[] Cells<T>() where T : Component
     {
         return (T[])UnityEngine.Object.FindObjectsOfType(typeof(T));
-    }
-
-    static void Tap(Component p_target)
-    {
-        UICamera.Notify(p_target.gameObject, "OnClick", null);
     }
 
     static string PopupOnScreen(int p_frames = 60)
@@ -41,13 +24,13 @@ public class DungeonSelectTests : IDisposable
     // The home panel's hunt button opens the dungeon screen on the city list.
     static void OpenCityList()
     {
-        Tap(((HomePanel)Panel).m_huntButton);
+        MenuScaffold.Click(((HomePanel)Panel).m_huntButton);
         Assert.True(GameStart.RunUntil(() => MainMenu.Instance.currScreen is DungeonMenuScreen && Panel is DungeonAreaSelectPanel, 300));
     }
 
     static DungeonCell OpenDungeonList()
     {
-        Tap(Cells<DungeonAreaCell>()[0]);
+        MenuScaffold.Click(Cells<DungeonAreaCell>()[0]);
         Assert.True(GameStart.RunUntil(() => Panel is DungeonSelectPanel, 100));
         return Assert.Single(Cells<DungeonCell>());
     }
@@ -56,12 +39,12 @@ public class DungeonSelectTests : IDisposable
     // game shows the running treasure promotion, which the player closes.
     static EventCell OpenEventList()
     {
-        Tap(((HomePanel)Panel).m_eventButton);
+        MenuScaffold.Click(((HomePanel)Panel).m_eventButton);
         Assert.True(GameStart.RunUntil(() => MainMenu.Instance.currScreen is DungeonMenuScreen && Panel is EventSelectPanel, 300));
         if (GameStart.RunUntil(() => UIPopupController.Instance.currentPopup != null, 10))
         {
             Assert.Equal("PROMOTION_POPUP", PopupOnScreen());
-            DungeonTutorialScaffold.ClickPopup("BTN_OK");
+            MenuScaffold.Press("BTN_OK");
         }
         return Assert.Single(Cells<EventCell>());
     }
@@ -76,13 +59,13 @@ public class DungeonSelectTests : IDisposable
     static void PassWeaponCheck()
     {
         Assert.Equal("WEAPON_CHECK_POPUP", PopupOnScreen());
-        DungeonTutorialScaffold.ClickPopup("BTN_OK");
+        MenuScaffold.Press("BTN_OK");
     }
 
     [Fact]
     public void EnteringADungeonOfAnUnlockedCitySpendsStaminaAndLoadsTheBattle()
     {
-        Account account = DungeonTutorialScaffold.BeginAtMainMenu(m_folder);
+        Account account = MenuScaffold.Boot(m_folder);
         int stamina = account.Character.Stamina;
         OpenCityList();
         Assert.Equal("Green Forest", Assert.Single(Cells<DungeonAreaCell>()).labelAreaName.text);
@@ -90,7 +73,7 @@ public class DungeonSelectTests : IDisposable
         DungeonCell dungeon = OpenDungeonList();
         Assert.Equal("Wolf Den", dungeon.m_labelDungeonName.text);
         Assert.Equal("1", dungeon.m_labelStamina.text);
-        Tap(dungeon);
+        MenuScaffold.Click(dungeon);
         PassWeaponCheck();
 
         Assert.True(GameStart.RunUntilLevel("PreloadBattle", 300));
@@ -104,25 +87,25 @@ public class DungeonSelectTests : IDisposable
     [Fact]
     public void ShortStaminaIsCorrectedByTheServerThenStoppedOnTheDevice()
     {
-        Account account = DungeonTutorialScaffold.BeginAtMainMenu(m_folder);
+        Account account = MenuScaffold.Boot(m_folder);
         OpenCityList();
         DungeonCell dungeon = OpenDungeonList();
         account.Character.Stamina = 0;
 
-        Tap(dungeon);
+        MenuScaffold.Click(dungeon);
         PassWeaponCheck();
         Assert.Equal("OK_POPUP", PopupOnScreen(300));
-        Assert.Equal("dungeon_prompt_not_enough_stamina", DungeonTutorialScaffold.ShownPopupText());
+        Assert.Equal("dungeon_prompt_not_enough_stamina", MenuScaffold.PopupText());
         Assert.Equal(0, Player.m_userData.stamina);
         Assert.Null(account.Session);
         Assert.Equal("MainMenu", Application.loadedLevelName);
 
-        DungeonTutorialScaffold.ClickPopup("BTN_OK");
+        MenuScaffold.Press("BTN_OK");
         Back();
         Assert.True(GameStart.RunUntil(() => Panel is DungeonSelectPanel && UIPopupController.Instance.currentPopup == null, 100));
-        Tap(dungeon);
+        MenuScaffold.Click(dungeon);
         Assert.Equal("SHOP_STAMINA_POPUP", PopupOnScreen());
-        Assert.StartsWith("You do not have enough stamina.", DungeonTutorialScaffold.ShownPopupText());
+        Assert.StartsWith("You do not have enough stamina.", MenuScaffold.PopupText());
         GameStart.RunUntil(() => false, 60);
         Assert.Null(account.Session);
         Assert.Equal(0, account.Character.Stamina);
@@ -132,14 +115,14 @@ public class DungeonSelectTests : IDisposable
     [Fact]
     public void EnteringAnEventAtAChosenDifficultySpendsBattlePoints()
     {
-        Account account = DungeonTutorialScaffold.BeginAtMainMenu(m_folder);
+        Account account = MenuScaffold.Boot(m_folder, a => DungeonTutorialScaffold.EventDifficultyPopup());
         int shields = account.Character.Shields;
         EventCell cell = OpenEventList();
         Assert.Equal("Shark Bay", cell.m_labelDungeonName.text);
 
-        Tap(cell);
+        MenuScaffold.Click(cell);
         Assert.Equal("EVENT_DIFFICULTY_POPUP", PopupOnScreen());
-        DungeonTutorialScaffold.ClickPopup("BTN_NORMAL");
+        MenuScaffold.Press("BTN_NORMAL");
 
         Assert.True(GameStart.RunUntilLevel("PreloadBattle", 300));
         Assert.Equal(shields - GLOBAL.GAME_SETTINGS.event_normal_cost, account.Character.Shields);
@@ -152,26 +135,26 @@ public class DungeonSelectTests : IDisposable
     [Fact]
     public void ShortBattlePointsAreCorrectedByTheServerThenStoppedOnTheDevice()
     {
-        Account account = DungeonTutorialScaffold.BeginAtMainMenu(m_folder);
+        Account account = MenuScaffold.Boot(m_folder, a => DungeonTutorialScaffold.EventDifficultyPopup());
         EventCell cell = OpenEventList();
         account.Character.Shields = 0;
 
-        Tap(cell);
+        MenuScaffold.Click(cell);
         Assert.Equal("EVENT_DIFFICULTY_POPUP", PopupOnScreen());
-        DungeonTutorialScaffold.ClickPopup("BTN_EASY");
+        MenuScaffold.Press("BTN_EASY");
         Assert.Equal("OK_POPUP", PopupOnScreen(300));
-        Assert.Equal("dungeon_prompt_not_enough_shield", DungeonTutorialScaffold.ShownPopupText());
+        Assert.Equal("dungeon_prompt_not_enough_shield", MenuScaffold.PopupText());
         Assert.Equal(0, Player.m_userData.shield);
         Assert.Null(account.Session);
 
-        DungeonTutorialScaffold.ClickPopup("BTN_OK");
+        MenuScaffold.Press("BTN_OK");
         Back();
         Assert.True(GameStart.RunUntil(() => Panel is EventSelectPanel && UIPopupController.Instance.currentPopup == null, 100));
-        Tap(Assert.Single(Cells<EventCell>()));
+        MenuScaffold.Click(Assert.Single(Cells<EventCell>()));
         Assert.Equal("EVENT_DIFFICULTY_POPUP", PopupOnScreen());
-        DungeonTutorialScaffold.ClickPopup("BTN_EASY");
+        MenuScaffold.Press("BTN_EASY");
         Assert.Equal("SHOP_BATTLEPOINT_POPUP", PopupOnScreen());
-        Assert.StartsWith("You do not have enough battle points.", DungeonTutorialScaffold.ShownPopupText());
+        Assert.StartsWith("You do not have enough battle points.", MenuScaffold.PopupText());
         GameStart.RunUntil(() => false, 60);
         Assert.Null(account.Session);
         Assert.Equal("MainMenu", Application.loadedLevelName);
@@ -180,12 +163,12 @@ public class DungeonSelectTests : IDisposable
     [Fact]
     public void TutorialEventSkipsTheDifficultyChoiceAndIsFree()
     {
-        Account account = DungeonTutorialScaffold.BeginAtMainMenu(m_folder, p_account => p_account.FinishedTutorials.Remove("TUTORIAL_3"));
+        Account account = MenuScaffold.Boot(m_folder, p_account => p_account.FinishedTutorials.Remove("TUTORIAL_3"));
         int shields = account.Character.Shields;
         EventCell cell = OpenEventList();
         Assert.Equal("TUTORIAL_3", cell.data.id);
 
-        Tap(cell);
+        MenuScaffold.Click(cell);
 
         Assert.True(GameStart.RunUntilLevel("PreloadBattle", 300));
         Assert.True(account.Session.IsTutorial);
@@ -197,7 +180,7 @@ public class DungeonSelectTests : IDisposable
     [Fact]
     public void CitiesAndDungeonsTheServerUnlockedAreListed()
     {
-        Account account = DungeonTutorialScaffold.BeginAtMainMenu(m_folder);
+        Account account = MenuScaffold.Boot(m_folder);
         account.Dungeons["DUNGEON_1_2"] = new DungeonProgress();
         account.Dungeons["DUNGEON_2_1"] = new DungeonProgress();
         bool refreshed = false;

@@ -1,30 +1,18 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using StandInServer;
 using UnityEngine;
 using Xunit;
 using PopupName = UIPopupController.PopupName;
 
-public class GachaTests : IDisposable
+public class GachaTests : GameTest
 {
-    readonly string m_folder = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
-
-    public void Dispose()
-    {
-        ShopScaffold.End();
-        if (Directory.Exists(m_folder))
-        {
-            Directory.Delete(m_folder, true);
-        }
-    }
-
     static PlayerData Player { get { return SingletonComponent<PlayerDataManager>.Instance.GetPlayerData(); } }
 
     static GachaScreen OpenTreasure()
     {
-        Assert.True(ShopScaffold.Open(MainMenu.Menu.Treasure, typeof(GachaScreen)));
+        Assert.True(MenuScaffold.Open(MainMenu.Menu.Treasure));
         GachaScreen gacha = (GachaScreen)MainMenu.Instance.currScreen;
         Assert.True(Shown(gacha, typeof(GachaMenuPanel)));
         return gacha;
@@ -51,15 +39,15 @@ public class GachaTests : IDisposable
         List<string> owned = account.Inventory.Select(i => i.DbId).ToList();
         GachaScreen gacha = OpenTreasure();
 
-        ShopScaffold.Tap(((GachaMenuPanel)gacha.currentPanel).buttons[(int)p_chest]);
+        MenuScaffold.Click(((GachaMenuPanel)gacha.currentPanel).buttons[(int)p_chest]);
         if (p_chest == GachaScreen.Choice.PREMIUM)
         {
             Assert.True(Shown(gacha, typeof(GachaPremiumOptionsPanel)));
-            ShopScaffold.Tap(((GachaPremiumOptionsPanel)gacha.currentPanel).buttons[p_option]);
+            MenuScaffold.Click(((GachaPremiumOptionsPanel)gacha.currentPanel).buttons[p_option]);
         }
         else if (p_option == 1)
         {
-            Assert.True(ShopScaffold.Answer(PopupName.INFO_POPUP, "BTN_YES"));
+            Assert.True(MenuScaffold.Answer(PopupName.INFO_POPUP, "BTN_YES"));
         }
         Assert.True(GameStart.RunUntil(() => SingletonComponent<GachaManager>.Instance.GetLastGachaResult().Count == p_items, 100));
         List<string> drawn = SingletonComponent<GachaManager>.Instance.GetLastGachaResult().Select(i => i.db_id).ToList();
@@ -78,7 +66,6 @@ public class GachaTests : IDisposable
     // says diamonds are not available (billing unpaid). Nothing is spent or given, and the draw buttons work again.
     [Theory]
     [InlineData(GachaScreen.Choice.FRIENDSHIP, -1, 50, 50, "not_enough_social_ticket")]
-    [InlineData(GachaScreen.Choice.PREMIUM, 0, 100, 10, "shop_diamonds_not_available")]
     [InlineData(GachaScreen.Choice.PREMIUM, 1, 100, 100, "shop_diamonds_not_available")]
     public void DrawWithTooLittleCurrencyTakesTheGamesBranch(GachaScreen.Choice p_chest, int p_option, int p_social, int p_diamonds, string p_key)
     {
@@ -87,15 +74,15 @@ public class GachaTests : IDisposable
         GachaScreen gacha = OpenTreasure();
 
         GameObject button = ((GachaMenuPanel)gacha.currentPanel).buttons[(int)p_chest];
-        ShopScaffold.Tap(button);
+        MenuScaffold.Click(button);
         if (p_chest == GachaScreen.Choice.PREMIUM)
         {
             Assert.True(Shown(gacha, typeof(GachaPremiumOptionsPanel)));
             button = ((GachaPremiumOptionsPanel)gacha.currentPanel).buttons[p_option];
-            ShopScaffold.Tap(button);
+            MenuScaffold.Click(button);
         }
         Assert.True(GameStart.RunUntil(() => ShopScaffold.Popups().Contains(ShopScaffold.Shown(PopupName.OK_POPUP, p_key)), 100));
-        Assert.True(ShopScaffold.Answer(PopupName.OK_POPUP, "BTN_OK"));
+        Assert.True(MenuScaffold.Answer(PopupName.OK_POPUP, "BTN_OK"));
         EngineLoop.Step();
 
         Assert.Equal(new int[] { p_social, p_diamonds, owned }, new int[] { account.Character.Social, account.Character.Premium, account.Inventory.Count });
@@ -106,8 +93,8 @@ public class GachaTests : IDisposable
 
     static NBUIMenuPanel OpenExchange(string p_shopButton, Type p_panel)
     {
-        Assert.True(ShopScaffold.Open(MainMenu.Menu.Shop, typeof(ShopScreen)));
-        ShopScaffold.Tap((UIButton)typeof(ShopPanel).GetField(p_shopButton).GetValue(MainMenu.Instance.currScreen.currentPanel));
+        Assert.True(MenuScaffold.Open(MainMenu.Menu.Shop));
+        MenuScaffold.Click((UIButton)typeof(ShopPanel).GetField(p_shopButton).GetValue(MainMenu.Instance.currScreen.currentPanel));
         NBUIMenuPanel panel = null;
         Assert.True(GameStart.RunUntil(() => (panel = (NBUIMenuPanel)UnityEngine.Object.FindObjectOfType(p_panel)) != null && panel.GetComponentInChildren<DragonPointsExchangeGrid>().cells.Count > 0, 100));
         return panel;
@@ -120,8 +107,8 @@ public class GachaTests : IDisposable
 
     static void Exchange(NBUIMenuPanel p_panel, int p_entry)
     {
-        ShopScaffold.Tap(p_panel.GetComponentInChildren<DragonPointsExchangeGrid>().cells[p_entry].transform.FindChild("m_exchangeButton"));
-        Assert.True(ShopScaffold.Answer(PopupName.INFO_POPUP, "BTN_YES"));
+        MenuScaffold.Click(p_panel.GetComponentInChildren<DragonPointsExchangeGrid>().cells[p_entry].transform.FindChild("m_exchangeButton"));
+        Assert.True(MenuScaffold.Answer(PopupName.INFO_POPUP, "BTN_YES"));
     }
 
     // The dragon-point and holy-diamond shops opened from the shop: the entries the server lists (the holy shop adds

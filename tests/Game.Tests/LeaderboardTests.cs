@@ -1,23 +1,10 @@
-using System;
-using System.IO;
 using System.Linq;
 using StandInServer;
 using UnityEngine;
 using Xunit;
 
-public class LeaderboardTests : IDisposable
+public class LeaderboardTests : GameTest
 {
-    readonly string m_folder = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
-
-    public void Dispose()
-    {
-        GameStart.End();
-        if (Directory.Exists(m_folder))
-        {
-            Directory.Delete(m_folder, true);
-        }
-    }
-
     static LeaderboardManager Leaderboard { get { return SingletonComponent<LeaderboardManager>.Instance; } }
 
     static Account Player(string p_id, string p_name, int p_score)
@@ -45,7 +32,7 @@ public class LeaderboardTests : IDisposable
     [Fact]
     public void GlobalAndFriendsRankingsAreTheServersFromSavedScores()
     {
-        Account player = CommunityScaffold.Boot(m_folder, a =>
+        Account player = MenuScaffold.Boot(m_folder, a =>
         {
             Befriend(a, Player("200000002", "Bob", 200));
             Player("200000003", "Carl", 300);
@@ -66,7 +53,7 @@ public class LeaderboardTests : IDisposable
     [Fact]
     public void RanksPastTheTopTenShowAGapThenThePlayersArea()
     {
-        CommunityScaffold.Boot(m_folder, a =>
+        MenuScaffold.Boot(m_folder, a =>
         {
             for (int i = 0; i < 15; i++)
             {
@@ -90,7 +77,7 @@ public class LeaderboardTests : IDisposable
     [InlineData(0, "", null)]
     public void HomeShowsTheRankAndItsMoveSinceTheLastBattle(int p_lastRank, string p_move, string p_arrow)
     {
-        CommunityScaffold.Boot(m_folder, a =>
+        MenuScaffold.Boot(m_folder, a =>
         {
             a.Score = 250;
             Player("200000003", "Carl", 300);
@@ -108,30 +95,30 @@ public class LeaderboardTests : IDisposable
     [Fact]
     public void ALeaderboardTheServerRefusesShowsItsErrorAndStaysHome()
     {
-        Account player = CommunityScaffold.Boot(m_folder);
+        Account player = MenuScaffold.Boot(m_folder);
         player.DeviceId = "another-device";
 
         UICamera.Notify(GameObject.Find("LeaderboardButton"), "OnClick", null);
 
-        Assert.True(GameStart.RunUntil(() => CommunityScaffold.ShownPopupText() == "[Error:302] server_generic_error", 100));
+        Assert.True(GameStart.RunUntil(() => MenuScaffold.PopupText() == "[Error:302] server_generic_error", 100));
         Assert.IsType<HomeMenuScreen>(MainMenu.Instance.currScreen);
     }
 
     static AchievementManager Achievements { get { return SingletonComponent<AchievementManager>.Instance; } }
 
-    // The claim popup as its prefab holds it: the reward amounts and their icons.
+    // The claim popup as its prefab holds it: the reward amounts and their icons, and its close button.
     static void ClaimPopup()
     {
-        GameObject prefab = GameStart.Prefab("ACHIEVEMENT_CLAIM_POPUP", typeof(AchievementClaimPopup));
-        GameStart.Fields(prefab.GetComponent<AchievementClaimPopup>(), "igcIcon", "pgcIcon", "xpIcon", "IconPos_1", "IconPos_2");
-        GameStart.Set(prefab.GetComponent<AchievementClaimPopup>(), "amountTexts", new UILabel[] { GameStart.Label(prefab, "Amount0"), GameStart.Label(prefab, "Amount1") });
-        EngineLoop.AddPrefab("UI/Prefabs/POPUPS/ACHIEVEMENT_CLAIM_POPUP", prefab);
+        AchievementClaimPopup popup = MenuScaffold.Popup<AchievementClaimPopup>(UIPopupController.PopupName.ACHIEVEMENT_CLAIM_POPUP, "igcIcon", "pgcIcon", "xpIcon", "IconPos_1", "IconPos_2");
+        GameStart.Set(popup, "amountTexts", new UILabel[] { GameStart.Label(popup.gameObject, "Amount0"), GameStart.Label(popup.gameObject, "Amount1") });
+        GameStart.Message(GameStart.Child(popup.gameObject, "BTN_OK", typeof(UIButton), typeof(BoxCollider)).transform, null, "OnClose");
+        MenuScaffold.Add(popup);
     }
 
     [Fact]
     public void FusionCountUnlocksAnAchievementWhoseClaimGivesTheReward()
     {
-        Account player = CommunityScaffold.Boot(m_folder);
+        Account player = MenuScaffold.Boot(m_folder);
         ClaimPopup();
         int coins = player.Character.InGame;
 
@@ -141,12 +128,10 @@ public class LeaderboardTests : IDisposable
         Assert.Equal(1, player.AchievementProgress["achievement_fusion_1"]);
         Assert.Equal("Fusion novice", GameStart.Get<UILabel>(UnityEngine.Object.FindObjectOfType(typeof(NotificationController)), "notificationTitle").text);
 
-        UICamera.Notify(MainMenu.Instance.bottomBar.m_buttons[(int)MainMenu.Menu.Achievement].gameObject, "OnClick", null);
-        Assert.True(GameStart.RunUntil(() => MainMenu.Instance.currScreen is AchievementMenuScreen && MainMenu.Instance.currScreen.currentPanel != null, 300));
+        Assert.True(MenuScaffold.Open(MainMenu.Menu.Achievement));
         Assert.Equal("1", GameStart.Get<UILabel>(MainMenu.Instance.currScreen, "m_achievedCounter").text);
 
-        UICamera.Notify(MainMenu.Instance.bottomBar.m_buttons[(int)MainMenu.Menu.Home].gameObject, "OnClick", null);
-        Assert.True(GameStart.RunUntil(() => MainMenu.Instance.currScreen is HomeMenuScreen && MainMenu.Instance.currScreen.currentPanel != null, 300));
+        Assert.True(MenuScaffold.Open(MainMenu.Menu.Home));
         HomePanel home = (HomePanel)MainMenu.Instance.currScreen.currentPanel;
         Assert.Equal("1", GameStart.Get<UILabel>(home, "m_labelAchievements").text);
         UICamera.Notify(home.m_achievementButton.gameObject, "OnClick", null);
@@ -157,8 +142,8 @@ public class LeaderboardTests : IDisposable
         Assert.Equal("1/1", GameStart.Get<UILabel>(cell, "m_progressText").text);
         UICamera.Notify(cell.transform.FindChild("ClaimBtn").gameObject, "OnClick", null);
 
-        Assert.True(GameStart.RunUntil(() => CommunityScaffold.Popups().Any(p => p.m_popupName == UIPopupController.PopupName.ACHIEVEMENT_CLAIM_POPUP), 100));
-        AchievementClaimPopup popup = CommunityScaffold.Popups().Last().m_popupObj.GetComponent<AchievementClaimPopup>();
+        Assert.True(GameStart.RunUntil(() => MenuScaffold.Stack().Any(p => p.m_popupName == UIPopupController.PopupName.ACHIEVEMENT_CLAIM_POPUP), 100));
+        AchievementClaimPopup popup = MenuScaffold.Stack().Last().m_popupObj.GetComponent<AchievementClaimPopup>();
         Assert.Equal(new string[] { "10", "150" }, GameStart.Get<UILabel[]>(popup, "amountTexts").Select(l => l.text));
         Assert.Contains("achievement_fusion_1", player.AchievementsClaimed);
         Assert.Equal(coins + 150, player.Character.InGame);
@@ -169,18 +154,18 @@ public class LeaderboardTests : IDisposable
     [Fact]
     public void ClaimingTwiceOrBeforeAchievingShowsTheServersRefusal()
     {
-        Account player = CommunityScaffold.Boot(m_folder, a => a.AchievementProgress["achievement_fusion_1"] = 1);
+        Account player = MenuScaffold.Boot(m_folder, a => a.AchievementProgress["achievement_fusion_1"] = 1);
         ClaimPopup();
         int coins = player.Character.InGame;
 
         Achievements.ClaimAchievement(Achievements.GetAchievement("achievement_fusion_1"));
         Assert.True(GameStart.RunUntil(() => Achievements.GetAchievement("achievement_fusion_1").Claimed, 100));
-        CommunityScaffold.Press("OnClose");
+        MenuScaffold.Press("BTN_OK");
         Achievements.ClaimAchievement(Achievements.GetAchievement("achievement_fusion_1"));
-        Assert.True(GameStart.RunUntil(() => CommunityScaffold.ShownPopupText() == "[Error:400] server_generic_error", 100));
-        CommunityScaffold.Press("OnClose");
+        Assert.True(GameStart.RunUntil(() => MenuScaffold.PopupText() == "[Error:400] server_generic_error", 100));
+        MenuScaffold.Press("BTN_OK");
         Achievements.ClaimAchievement(Achievements.GetAchievement("achievement_slayer_1"));
-        Assert.True(GameStart.RunUntil(() => CommunityScaffold.ShownPopupText() == "[Error:400] server_generic_error", 100));
+        Assert.True(GameStart.RunUntil(() => MenuScaffold.PopupText() == "[Error:400] server_generic_error", 100));
 
         Assert.Equal(coins + 150, player.Character.InGame);
         Assert.Equal(new string[] { "achievement_fusion_1" }, player.AchievementsClaimed);

@@ -1,24 +1,11 @@
-using System;
-using System.IO;
 using System.Linq;
 using StandInServer;
 using UnityEngine;
 using Xunit;
 using static MenuScaffold;
 
-public class MainMenuTests : IDisposable
+public class MainMenuTests : GameTest
 {
-    readonly string m_folder = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
-
-    public void Dispose()
-    {
-        GameStart.End();
-        if (Directory.Exists(m_folder))
-        {
-            Directory.Delete(m_folder, true);
-        }
-    }
-
     [Fact]
     public void ReturningPlayerReachesTheHomeScreenWithTheTopBarFromPlayerData()
     {
@@ -53,7 +40,6 @@ public class MainMenuTests : IDisposable
         GameStart.Server.AddItem(account, "WEAPON_SWORD_GHOUL", 1);
         GameStart.Server.AddItem(account, "ESSENCE_FIRE", 1);
         account.Character.MaxInventorySlots = p_overfull ? 1 : 30;
-        Popups();
         Assert.True(GameStart.RunUntil(() => MainMenu.Instance != null && MainMenu.Instance.currScreen != null, 600));
         Assert.Equal(p_overfull, MainMenu.Instance.currScreen is CharacterMenuScreen);
 
@@ -88,7 +74,6 @@ public class MainMenuTests : IDisposable
     public void ReturnFromABattleGoesBackToTheMenuThroughMainMenuInit(bool p_firstCombatDone)
     {
         GameStart.BeginReturningPlayer(m_folder);
-        Popups();
         Assert.True(Home());
         if (!p_firstCombatDone)
         {

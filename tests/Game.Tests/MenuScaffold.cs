@@ -1,10 +1,44 @@
+using System;
 using System.Collections.Generic;
-using System.Reflection;
+using StandInServer;
 using UnityEngine;
 
-// Scaffolding of the main menu tests: clicks, screen switches, and the popups as their prefabs hold them.
+// Scaffolding of the main menu tests: a returning player at the home screen, the player's taps, screen switches,
+// the popups the game asks for, and popup prefabs a job's test builds as the asset holds them.
 public static class MenuScaffold
 {
+    // A returning player at the home screen: p_setUp changes the account (and device) before the game starts; the
+    // day's promotion the menu opens with is closed unless p_keepPromotion.
+    public static Account Boot(string p_folder, Action<Account> p_setUp = null, bool p_keepPromotion = false)
+    {
+        Account account = GameStart.BeginReturningPlayer(p_folder);
+        if (p_setUp != null)
+        {
+            p_setUp(account);
+        }
+        if (!(p_keepPromotion ? GameStart.RunUntil(AtHome, 900) : Home()))
+        {
+            throw new InvalidOperationException("The main menu was not reached");
+        }
+        return account;
+    }
+
+    public static bool AtHome()
+    {
+        return MainMenu.Instance != null && MainMenu.Instance.currScreen is HomeMenuScreen;
+    }
+
+    // Runs until the home screen is up and closes the day's promotion popup the menu opens on entering.
+    public static bool Home()
+    {
+        bool home = GameStart.RunUntil(AtHome, 900);
+        if (GameStart.RunUntil(() => Shown() != null, 30) && UIPopupController.Instance.currentPopup.m_popupName == UIPopupController.PopupName.PROMOTION_POPUP)
+        {
+            Press("BTN_OK");
+        }
+        return home;
+    }
+
     public static void Click(Component p_button)
     {
         UICamera.Notify(p_button.gameObject, "OnClick", null);
@@ -15,57 +49,85 @@ public static class MenuScaffold
         UICamera.Notify(p_button, "OnClick", null);
     }
 
-    public static bool AtHome()
-    {
-        return MainMenu.Instance != null && MainMenu.Instance.currScreen is HomeMenuScreen;
-    }
-
-    // Runs until the home screen is up, closing the day's promotion popup the menu opens on entering (its
-    // close button sends OnClose to the popup controller).
-    public static bool Home()
-    {
-        bool home = GameStart.RunUntil(AtHome, 600);
-        if (GameStart.RunUntil(() => UIPopupController.Instance.currentPopup != null, 5) && UIPopupController.Instance.currentPopup.m_popupName == UIPopupController.PopupName.PROMOTION_POPUP)
-        {
-            UIPopupController.Instance.SendMessage("OnClose");
-        }
-        return home;
-    }
-
-    // The player taps a bottom-bar button and the game loads that screen (whose Starts run a frame later).
+    // The player taps a bottom-bar button and the game loads that screen and shows its first panel (whose Starts run a
+    // frame later).
     public static bool Open(MainMenu.Menu p_menu)
     {
         Click(MainMenu.Instance.bottomBar.m_buttons[(int)p_menu]);
-        bool opened = GameStart.RunUntil(() => MainMenu.Instance.currScreenIndex == (int)p_menu, 300);
+        bool opened = GameStart.RunUntil(() => MainMenu.Instance.currScreenIndex == (int)p_menu && MainMenu.Instance.currScreen.currentPanel != null, 300);
         EngineLoop.Step();
         return opened;
     }
 
-    // Every popup prefab with the texts and buttons the popup code finds: HEADER_TXT and DESC_TXT labels, the
-    // BTN_YES / BTN_NO / BTN_OK buttons sending OnYes / OnNo / OnClose to the popup controller.
-    public static void Popups()
+    // The popups the game has asked for, the one on screen first.
+    public static List<UIPopupController.Popup> Stack()
     {
-        for (UIPopupController.PopupName name = 0; name < UIPopupController.PopupName.MAX; name++)
+        return GameStart.Get<List<UIPopupController.Popup>>(UIPopupController.Instance, "m_popupStack");
+    }
+
+    // The popup on screen, or null.
+    public static GameObject Shown()
+    {
+        UIPopupController.Popup popup = UIPopupController.Instance.currentPopup;
+        return popup == null ? null : popup.m_popupObj;
+    }
+
+    // The text key (or text) of the last popup the game asked for, or null when none is waiting.
+    public static string PopupText()
+    {
+        List<UIPopupController.Popup> stack = Stack();
+        Transform desc = stack.Count == 0 ? null : stack[stack.Count - 1].m_popupObj.transform.FindChild("DESC_TXT");
+        return desc == null ? null : desc.GetComponent<NBUILocalize>().Key;
+    }
+
+    // The player presses a button of the popup on screen, once it shows.
+    public static void Press(string p_button)
+    {
+        GameStart.RunUntil(() => Shown() != null && Shown().activeInHierarchy, 30);
+        Click(Shown().transform.FindChild(p_button));
+        EngineLoop.Step();
+    }
+
+    // Waits for the popup of that kind to show: the popup on screen then (or null).
+    public static GameObject Shown(UIPopupController.PopupName p_popup)
+    {
+        GameStart.RunUntil(() => Shown() != null && UIPopupController.Instance.currentPopup.m_popupName == p_popup, 100);
+        return Shown();
+    }
+
+    // Waits for the popup of that kind to show and presses its button.
+    public static bool Answer(UIPopupController.PopupName p_popup, string p_button)
+    {
+        if (Shown(p_popup) == null || UIPopupController.Instance.currentPopup.m_popupName != p_popup)
         {
-            GameObject prefab = GameStart.Prefab(name.ToString());
-            GameStart.Child(prefab, "HEADER_TXT", typeof(UILabel), typeof(NBUILocalize));
-            GameStart.Child(prefab, "DESC_TXT", typeof(UILabel), typeof(NBUILocalize));
-            GameStart.Child(prefab, "BTN_YES", typeof(UIButton), typeof(UIButtonMessage), typeof(BoxCollider)).GetComponent<UIButtonMessage>().functionName = "OnYes";
-            GameStart.Child(prefab, "BTN_NO", typeof(UIButton), typeof(UIButtonMessage), typeof(BoxCollider)).GetComponent<UIButtonMessage>().functionName = "OnNo";
-            GameStart.Child(prefab, "BTN_OK", typeof(UIButton), typeof(UIButtonMessage), typeof(BoxCollider)).GetComponent<UIButtonMessage>().functionName = "OnClose";
-            EngineLoop.AddPrefab("UI/Prefabs/POPUPS/" + name, prefab);
+            return false;
         }
+        Press(p_button);
+        return true;
+    }
+
+    // A popup prefab being built (inactive): its root holds the popup's component, p_fields its editor references.
+    public static T Popup<T>(UIPopupController.PopupName p_name, params string[] p_fields) where T : Component
+    {
+        GameObject prefab = GameStart.Prefab(p_name.ToString(), typeof(T));
+        GameStart.Fields(prefab.GetComponent<T>(), p_fields);
+        return prefab.GetComponent<T>();
+    }
+
+    // Hands the built popup prefab over as the asset the popup root loads.
+    public static void Add(Component p_popup)
+    {
+        EngineLoop.AddPrefab("UI/Prefabs/POPUPS/" + p_popup.name, p_popup.gameObject);
     }
 
     // The evolve result popup: the success mark, the item's info box, a close button, and one effect per material
     // count (its animation clip, the base's and each material's sprite and frame).
     public static EvolveLevelup EvolveLevelupPopup()
     {
-        GameObject prefab = GameStart.Prefab(UIPopupController.PopupName.EVOLVE_LEVELUP.ToString(), typeof(EvolveLevelup));
-        EvolveLevelup levelup = prefab.GetComponent<EvolveLevelup>();
-        GameStart.Fields(levelup, "m_spriteSuccess");
+        EvolveLevelup levelup = Popup<EvolveLevelup>(UIPopupController.PopupName.EVOLVE_LEVELUP, "m_spriteSuccess");
+        GameObject prefab = levelup.gameObject;
         levelup.m_itemInfo = GameStart.ItemInfoOn(GameStart.Child(prefab, "ItemInfo", typeof(ItemInfo)));
-        GameStart.Child(prefab, "BTN_OK", typeof(UIButton), typeof(UIButtonMessage), typeof(BoxCollider)).GetComponent<UIButtonMessage>().functionName = "OnClose";
+        GameStart.Message(GameStart.Child(prefab, "BTN_OK", typeof(UIButton), typeof(BoxCollider)).transform, null, "OnClose");
         for (int i = 0; i < levelup.m_fxPrefabs.Length; i++)
         {
             GameObject fx = GameStart.Prefab("FusionFX" + i, typeof(FusionFX), typeof(Animation));
@@ -79,29 +141,7 @@ public static class MenuScaffold
             }
             levelup.m_fxPrefabs[i] = GameStart.Asset<FusionFX>(fx);
         }
-        EngineLoop.AddPrefab("UI/Prefabs/POPUPS/" + prefab.name, prefab);
+        Add(levelup);
         return levelup;
-    }
-
-    static List<UIPopupController.Popup> Stack
-    {
-        get { return (List<UIPopupController.Popup>)typeof(UIPopupController).GetField("m_popupStack", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(UIPopupController.Instance); }
-    }
-
-    // The text key of the popup on screen (the first one waiting), or null.
-    public static string PopupText()
-    {
-        if (Stack.Count == 0)
-        {
-            return null;
-        }
-        return Stack[0].m_popupObj.transform.FindChild("DESC_TXT").GetComponent<NBUILocalize>().Key;
-    }
-
-    // The player presses a button of the popup on screen.
-    public static void Press(string p_button)
-    {
-        GameStart.RunUntil(() => UIPopupController.Instance.currentPopup != null, 30);
-        Click(UIPopupController.Instance.currentPopup.m_popupObj.transform.FindChild(p_button).gameObject);
     }
 }

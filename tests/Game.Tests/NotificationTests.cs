@@ -1,28 +1,16 @@
 using System;
-using System.IO;
 using StandInServer;
 using UnityEngine;
 using Xunit;
 
-public class NotificationTests : IDisposable
+public class NotificationTests : GameTest
 {
-    readonly string m_folder = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
-
     public NotificationTests()
     {
         // A new process: the device plug-ins hold no callbacks of an earlier run.
         NBUnityManager.registerRemoteNotificationSuccessCb = null;
         NBUnityManager.registerRemoteNotificationFailCb = null;
         NBUnityManager.notificationReceivedCb = null;
-    }
-
-    public void Dispose()
-    {
-        GameStart.End();
-        if (Directory.Exists(m_folder))
-        {
-            Directory.Delete(m_folder, true);
-        }
     }
 
     static Account Player { get { return GameStart.Server.Accounts[SingletonComponent<Services>.Instance.ValladorId]; } }
@@ -148,39 +136,29 @@ public class NotificationTests : IDisposable
     [Fact]
     public void OfferWallPointsAreClaimedAndShown()
     {
-        Account player = GameStart.BeginReturningPlayer(m_folder);
-        SettingsScaffold.DiamondPopup();
-        Assert.True(GameStart.RunUntil(() => MainMenu.Instance != null && MainMenu.Instance.currScreen is HomeMenuScreen, 600));
-        SettingsScaffold.ClosePopups();
-        SettingsScaffold.Metaps();
-        EngineLoop.Step();
+        Account player = MenuScaffold.Boot(m_folder);
         int premium = player.Character.Premium;
 
         Metaps.LaunchOfferWall();
         MetapsPluginAndroid.RetrievePointsForTest(50, new MetapsPluginAndroid.Offer { AppName = "Offer", PackageName = "com.example.offer", CampaignId = "7" });
 
-        Assert.True(GameStart.RunUntil(() => SettingsScaffold.ShownPopup() != null, 30));
+        Assert.True(GameStart.RunUntil(() => MenuScaffold.Shown() != null, 30));
         Assert.Equal(premium + 50, player.Character.Premium);
         Assert.Equal(premium + 50, SingletonComponent<PlayerDataManager>.Instance.GetPlayerData().m_userData.premiumCurrency);
-        Assert.Equal("50 Diamonds", SettingsScaffold.ShownPopup().transform.FindChild("NumOfDiamond").GetComponent<UILabel>().text);
+        Assert.Equal("50 Diamonds", MenuScaffold.Shown().transform.FindChild("NumOfDiamond").GetComponent<UILabel>().text);
     }
 
     [Fact]
     public void OfferWallClaimRefusedByTheServerShowsTheErrorAndGivesNothing()
     {
-        Account player = GameStart.BeginReturningPlayer(m_folder);
-        SettingsScaffold.TextPopups();
-        Assert.True(GameStart.RunUntil(() => MainMenu.Instance != null && MainMenu.Instance.currScreen is HomeMenuScreen, 600));
-        SettingsScaffold.ClosePopups();
-        SettingsScaffold.Metaps();
-        EngineLoop.Step();
+        Account player = MenuScaffold.Boot(m_folder);
         int premium = player.Character.Premium;
         player.SecretKey = "another-key";
 
         MetapsPluginAndroid.RetrievePointsForTest(50, new MetapsPluginAndroid.Offer { AppName = "Offer", PackageName = "com.example.offer", CampaignId = "7" });
 
-        Assert.True(GameStart.RunUntil(() => SettingsScaffold.ShownPopup() != null, 30));
-        Assert.Equal("[Error:101] The free diamonds could not be claimed.", SettingsScaffold.ShownPopup().transform.FindChild("DESC_TXT").GetComponent<NBUILocalize>().Key);
+        Assert.True(GameStart.RunUntil(() => MenuScaffold.Shown() != null, 30));
+        Assert.Equal("[Error:101] The free diamonds could not be claimed.", MenuScaffold.Shown().transform.FindChild("DESC_TXT").GetComponent<NBUILocalize>().Key);
         Assert.Equal(premium, player.Character.Premium);
         Assert.Equal(premium, SingletonComponent<PlayerDataManager>.Instance.GetPlayerData().m_userData.premiumCurrency);
     }

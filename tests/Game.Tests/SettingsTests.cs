@@ -1,43 +1,15 @@
-using System;
-using System.IO;
 using StandInServer;
 using UnityEngine;
 using Xunit;
 
-public class SettingsTests : IDisposable
+public class SettingsTests : GameTest
 {
-    readonly string m_folder = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
-
-    public void Dispose()
-    {
-        GameStart.End();
-        if (Directory.Exists(m_folder))
-        {
-            Directory.Delete(m_folder, true);
-        }
-    }
-
     static SoundManager Sound { get { return SingletonComponent<SoundManager>.Instance; } }
-
-    static bool AtHome()
-    {
-        return MainMenu.Instance != null && MainMenu.Instance.currScreen is HomeMenuScreen;
-    }
-
-    // The player reaches the main menu and closes the popups it shows on arrival.
-    static void Home()
-    {
-        Assert.True(GameStart.RunUntil(AtHome, 600));
-        SettingsScaffold.ClosePopups();
-    }
 
     // The player goes to the options screen through the bottom bar and taps its settings button.
     static BattlePauseSettingsPage OpenSettings()
     {
-        Home();
-        UICamera.Notify(MainMenu.Instance.bottomBar.m_buttons[(int)MainMenu.Menu.Options].gameObject, "OnClick", null);
-        Assert.True(GameStart.RunUntil(() => MainMenu.Instance.currScreen is OptionMenuScreen, 300));
-        EngineLoop.Step();
+        Assert.True(MenuScaffold.Open(MainMenu.Menu.Options));
         Assert.Equal("Vallador ID: 100000001", ((OptionMenuScreen)MainMenu.Instance.currScreen).m_valladorIdButton.text);
         UICamera.Notify(MainMenu.Instance.currScreen.transform.Find("HomePanel/OnSettingsButtonClick").gameObject, "OnClick", null);
         Assert.True(GameStart.RunUntil(() => UnityEngine.Object.FindObjectOfType(typeof(BattlePauseSettingsPage)) != null, 30));
@@ -63,8 +35,7 @@ public class SettingsTests : IDisposable
     [Fact]
     public void SettingsKeepVolumeMuteAndVibrateForTheNextStart()
     {
-        GameStart.BeginReturningPlayer(m_folder);
-        SettingsScaffold.PausePopup();
+        MenuScaffold.Boot(m_folder, a => SettingsScaffold.PausePopup());
         BattlePauseSettingsPage page = OpenSettings();
         Assert.Equal(0.5f, Slider(page, "MusicSlider").sliderValue);
         Assert.Equal("Sound: On", Text(page, "MuteButton"));
@@ -86,9 +57,7 @@ public class SettingsTests : IDisposable
         Assert.Equal(0.8f, PlayerPrefs.GetFloat("MS:MusicVolume"));
         Assert.Equal(0.3f, PlayerPrefs.GetFloat("MS:SfxVolume"));
 
-        GameStart.BeginReturningPlayer(SettingsScaffold.NextStart(m_folder));
-        SettingsScaffold.PausePopup();
-        Home();
+        MenuScaffold.Boot(SettingsScaffold.NextStart(m_folder), a => SettingsScaffold.PausePopup());
         Assert.True(Sound.IsMute);
         Assert.Equal(0f, Sound.MusicVolume);
         Assert.True(SingletonComponent<SaveData>.Instance.GameData.NeedVibrate);
@@ -101,8 +70,7 @@ public class SettingsTests : IDisposable
     [Fact]
     public void MutedSlidersLeaveTheVolumeAtZeroAndUnmutingTakesItFromTheSliders()
     {
-        GameStart.BeginReturningPlayer(m_folder);
-        SettingsScaffold.PausePopup();
+        MenuScaffold.Boot(m_folder, a => SettingsScaffold.PausePopup());
         BattlePauseSettingsPage page = OpenSettings();
 
         Click(page, "MuteButton");
@@ -120,9 +88,7 @@ public class SettingsTests : IDisposable
     [Fact]
     public void VolumePopupSavesTheVolumesOnlyWhileSoundIsOn()
     {
-        GameStart.BeginReturningPlayer(m_folder);
-        SettingsScaffold.VolumePopup();
-        Home();
+        MenuScaffold.Boot(m_folder, a => SettingsScaffold.VolumePopup());
         PlayerPrefs.SetFloat("MS:MusicVolume", 0.7f);
 
         SettingsMenuPanel panel = SettingsScaffold.ShowVolumePopup();
@@ -132,7 +98,7 @@ public class SettingsTests : IDisposable
         Assert.Equal("buttons/grey_btn", panel.transform.Find("MuteButton/Background").GetComponent<UISprite>().spriteName);
         Assert.Equal("buttons/green_btn", panel.transform.Find("VibrateButton/Background").GetComponent<UISprite>().spriteName);
         Click(panel, "CloseButton");
-        Assert.True(GameStart.RunUntil(() => SettingsScaffold.ShownPopup() == null, 30));
+        Assert.True(GameStart.RunUntil(() => MenuScaffold.Shown() == null, 30));
         Assert.Equal(1, PlayerPrefs.GetInt("MS:IsMute"));
         Assert.Equal(0.7f, PlayerPrefs.GetFloat("MS:MusicVolume"));
 
@@ -140,7 +106,7 @@ public class SettingsTests : IDisposable
         Click(panel, "MuteButton");
         Slider(panel, "MusicSlider").sliderValue = 0.6f;
         Click(panel, "CloseButton");
-        Assert.True(GameStart.RunUntil(() => SettingsScaffold.ShownPopup() == null, 30));
+        Assert.True(GameStart.RunUntil(() => MenuScaffold.Shown() == null, 30));
         Assert.Equal(0, PlayerPrefs.GetInt("MS:IsMute"));
         Assert.Equal(0.6f, PlayerPrefs.GetFloat("MS:MusicVolume"));
     }
@@ -150,10 +116,8 @@ public class SettingsTests : IDisposable
     [InlineData("OnCreditsButtonClick", true)]
     public void OptionsLinksOpenTheirPages(string p_button, bool p_store)
     {
-        GameStart.BeginReturningPlayer(m_folder);
-        Home();
-        UICamera.Notify(MainMenu.Instance.bottomBar.m_buttons[(int)MainMenu.Menu.Options].gameObject, "OnClick", null);
-        Assert.True(GameStart.RunUntil(() => MainMenu.Instance.currScreen is OptionMenuScreen, 300));
+        MenuScaffold.Boot(m_folder);
+        Assert.True(MenuScaffold.Open(MainMenu.Menu.Options));
 
         UICamera.Notify(MainMenu.Instance.currScreen.transform.Find("HomePanel/" + p_button).gameObject, "OnClick", null);
 
@@ -167,19 +131,16 @@ public class SettingsTests : IDisposable
     [InlineData(false)]
     public void BackKeyAtHomeAsksToExitAndOnlyTheQuitButtonQuits(bool p_quit)
     {
-        GameStart.BeginReturningPlayer(m_folder);
-        SettingsScaffold.TextPopups();
-        Home();
-        SettingsScaffold.BackKeyMapping();
+        MenuScaffold.Boot(m_folder);
 
         SettingsScaffold.PressBack();
 
-        Assert.True(GameStart.RunUntil(() => SettingsScaffold.ShownPopup() != null, 30));
-        Assert.Equal("common_prompt_quit", SettingsScaffold.ShownPopup().transform.FindChild("DESC_TXT").GetComponent<NBUILocalize>().Key);
+        Assert.True(GameStart.RunUntil(() => MenuScaffold.Shown() != null, 30));
+        Assert.Equal("common_prompt_quit", MenuScaffold.Shown().transform.FindChild("DESC_TXT").GetComponent<NBUILocalize>().Key);
         Assert.Equal(0f, Time.timeScale);
         if (p_quit)
         {
-            SettingsScaffold.Click(SettingsScaffold.ShownPopup(), "BTN_NO");
+            MenuScaffold.Press("BTN_NO");
         }
         else
         {
@@ -187,7 +148,7 @@ public class SettingsTests : IDisposable
         }
         Assert.Equal(p_quit, EngineLoop.QuitRequested);
         Assert.Equal(p_quit ? 0f : 1f, Time.timeScale);
-        Assert.Null(SettingsScaffold.ShownPopup());
+        Assert.Null(MenuScaffold.Shown());
     }
 
     [Fact]
@@ -222,16 +183,14 @@ public class SettingsTests : IDisposable
     public void BackKeyOnTheTitleClosesItsNoticeAndNothingElse(bool p_maintenance, string p_minimumVersion, bool p_quit, bool p_store)
     {
         GameStart.Begin(m_folder, new GameServerSettings { Maintenance = p_maintenance, MinimumVersion = p_minimumVersion });
-        SettingsScaffold.TextPopups();
         Assert.True(GameStart.RunUntilLevel("Startup", 100));
-        GameObject.Find("SystemInit_Prefab").AddComponent<TitleScreenBackButtonMapping>();
-        Assert.True(GameStart.RunUntil(() => SettingsScaffold.ShownPopup() != null || GameStart.TitleAcceptsTap(), 300));
+        Assert.True(GameStart.RunUntil(() => MenuScaffold.Shown() != null || GameStart.TitleAcceptsTap(), 300));
         Assert.False(EngineLoop.QuitRequested);
 
         SettingsScaffold.PressBack();
 
         Assert.Equal(p_quit, EngineLoop.QuitRequested);
         Assert.Equal(p_store ? GLOBAL.APP_STORE_LINK : null, EngineLoop.LastOpenedURL);
-        Assert.Null(SettingsScaffold.ShownPopup());
+        Assert.Null(MenuScaffold.Shown());
     }
 }

@@ -1,28 +1,15 @@
-using System;
-using System.IO;
 using StandInServer;
 using UnityEngine;
 using Xunit;
 using PopupName = UIPopupController.PopupName;
 
-public class ShopTests : IDisposable
+public class ShopTests : GameTest
 {
-    readonly string m_folder = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
-
-    public void Dispose()
-    {
-        ShopScaffold.End();
-        if (Directory.Exists(m_folder))
-        {
-            Directory.Delete(m_folder, true);
-        }
-    }
-
     static PlayerData Player { get { return SingletonComponent<PlayerDataManager>.Instance.GetPlayerData(); } }
 
     static ShopPanel OpenShop()
     {
-        Assert.True(ShopScaffold.Open(MainMenu.Menu.Shop, typeof(ShopScreen)));
+        Assert.True(MenuScaffold.Open(MainMenu.Menu.Shop));
         return (ShopPanel)MainMenu.Instance.currScreen.currentPanel;
     }
 
@@ -34,14 +21,14 @@ public class ShopTests : IDisposable
         Assert.Equal(3, SingletonComponent<StoreManager>.Instance.StaminaPrice);
         Assert.Equal(3, SingletonComponent<StoreManager>.Instance.BattlePointPrice);
 
-        ShopScaffold.Tap(shop.m_buyStaminaButton);
-        Assert.True(ShopScaffold.Answer(PopupName.SHOP_STAMINA_POPUP, "BTN_YES"));
-        Assert.True(ShopScaffold.Answer(PopupName.OK_PICTURE_POPUP, "BTN_OK"));
-        ShopScaffold.Tap(shop.m_buyBattlePointsButton);
-        Assert.True(ShopScaffold.Answer(PopupName.SHOP_BATTLEPOINT_POPUP, "BTN_YES"));
-        Assert.True(ShopScaffold.Answer(PopupName.OK_PICTURE_POPUP, "BTN_OK"));
-        ShopScaffold.Tap(shop.m_buyBagSlotsButton);
-        Assert.True(ShopScaffold.Answer(PopupName.SHOP_BAGSLOTS_POPUP, "BTN_YES"));
+        MenuScaffold.Click(shop.m_buyStaminaButton);
+        Assert.True(MenuScaffold.Answer(PopupName.SHOP_STAMINA_POPUP, "BTN_YES"));
+        Assert.True(MenuScaffold.Answer(PopupName.OK_PICTURE_POPUP, "BTN_OK"));
+        MenuScaffold.Click(shop.m_buyBattlePointsButton);
+        Assert.True(MenuScaffold.Answer(PopupName.SHOP_BATTLEPOINT_POPUP, "BTN_YES"));
+        Assert.True(MenuScaffold.Answer(PopupName.OK_PICTURE_POPUP, "BTN_OK"));
+        MenuScaffold.Click(shop.m_buyBagSlotsButton);
+        Assert.True(MenuScaffold.Answer(PopupName.SHOP_BAGSLOTS_POPUP, "BTN_YES"));
         Assert.True(GameStart.RunUntil(() => SingletonComponent<InventoryManager>.Instance.MaxSpace == 35, 100));
 
         Assert.Equal(new int[] { 50 - 3 - 3 - 5, 10, 3, 35 }, new int[] { account.Character.Premium, account.Character.Stamina, account.Character.Shields, account.Character.MaxInventorySlots });
@@ -50,12 +37,14 @@ public class ShopTests : IDisposable
         Assert.Equal("10/10", MainMenu.Instance.topBar.labelStamina.text);
     }
 
-    // Not enough diamonds: the game opens its diamond shop, which says diamonds are not available (billing unpaid);
-    // a full value or bag: the game's own message. Nothing is spent on the server either way.
+    // Not enough diamonds, or the diamond button: the game opens its diamond shop, which says diamonds are not available
+    // (billing unpaid) and asks the store for nothing; a full value or bag: the game's own message. Nothing is spent on
+    // the server either way.
     [Theory]
     [InlineData("m_buyStaminaButton", PopupName.SHOP_STAMINA_POPUP, 0, false, PopupName.OK_POPUP, "shop_diamonds_not_available")]
     [InlineData("m_buyBattlePointsButton", PopupName.SHOP_BATTLEPOINT_POPUP, 0, false, PopupName.OK_POPUP, "shop_diamonds_not_available")]
     [InlineData("m_buyBagSlotsButton", PopupName.SHOP_BAGSLOTS_POPUP, 0, false, PopupName.OK_POPUP, "shop_diamonds_not_available")]
+    [InlineData("m_buyDiamondsButton", PopupName.MAX, 50, false, PopupName.OK_POPUP, "shop_diamonds_not_available")]
     [InlineData("m_buyStaminaButton", PopupName.SHOP_STAMINA_POPUP, 50, true, PopupName.OK_PICTURE_POPUP, "shop_max_stamina")]
     [InlineData("m_buyBattlePointsButton", PopupName.SHOP_BATTLEPOINT_POPUP, 50, true, PopupName.OK_PICTURE_POPUP, "shop_max_battlepoint")]
     [InlineData("m_buyBagSlotsButton", PopupName.MAX, 50, true, PopupName.OK_POPUP, "reach_slot_limitation")]
@@ -70,10 +59,10 @@ public class ShopTests : IDisposable
         });
         ShopPanel shop = OpenShop();
 
-        ShopScaffold.Tap((UIButton)typeof(ShopPanel).GetField(p_button).GetValue(shop));
+        MenuScaffold.Click((UIButton)typeof(ShopPanel).GetField(p_button).GetValue(shop));
         if (p_confirm != PopupName.MAX)
         {
-            Assert.True(ShopScaffold.Answer(p_confirm, "BTN_YES"));
+            Assert.True(MenuScaffold.Answer(p_confirm, "BTN_YES"));
         }
 
         Assert.True(GameStart.RunUntil(() => ShopScaffold.Popups().Contains(ShopScaffold.Shown(p_popup, p_key)), 100));
@@ -81,6 +70,7 @@ public class ShopTests : IDisposable
         Assert.Equal(new int[] { p_full ? account.Character.MaxStamina : 0, p_full ? account.Character.MaxShields : 0, p_full ? 200 : 30 },
             new int[] { account.Character.Stamina, account.Character.Shields, account.Character.MaxInventorySlots });
         Assert.Equal(p_diamonds, Player.m_userData.premiumCurrency);
+        Assert.Empty(ValladorPlatformBinding.RequestedPurchases);
     }
 
     // The billing record of a diamond pack as the store signs it.
@@ -93,20 +83,6 @@ public class ShopTests : IDisposable
         };
     }
 
-    [Fact]
-    public void DiamondsAreNotAvailableWhileBillingAnswersUnpaid()
-    {
-        Account account = ShopScaffold.Boot(m_folder);
-        ShopPanel shop = OpenShop();
-
-        ShopScaffold.Tap(shop.m_buyDiamondsButton);
-
-        Assert.True(GameStart.RunUntil(() => ShopScaffold.Popups().Contains(ShopScaffold.Shown(PopupName.OK_POPUP, "shop_diamonds_not_available")), 30));
-        Assert.Empty(ValladorPlatformBinding.RequestedPurchases);
-        Assert.Equal(50, account.Character.Premium);
-        Assert.Equal(50, Player.m_userData.premiumCurrency);
-    }
-
     // With billing on, the store's own answer to a tapped pack is "unavailable"; only the purchase the test delivers
     // reaches the server's receipt check, and the order is confirmed to the store after the server granted it.
     [Fact]
@@ -115,13 +91,13 @@ public class ShopTests : IDisposable
         Account account = ShopScaffold.Boot(m_folder);
         ValladorPlatformBinding.PaymentSupportedForTest = true;
         ShopPanel shop = OpenShop();
-        ShopScaffold.Tap(shop.m_buyDiamondsButton);
+        MenuScaffold.Click(shop.m_buyDiamondsButton);
         Assert.True(GameStart.RunUntil(() => UIPopupController.Instance.currentPopup != null && UIPopupController.Instance.currentPopup.m_popupName == PopupName.SHOP_LIST_POPUP, 30));
         ShopGrid list = UIPopupController.Instance.currentPopup.m_popupObj.GetComponentInChildren<ShopGrid>();
         string total = SingletonComponent<NBLocalization>.Instance.Get("diamond_total_label");
         Assert.Equal(new string[] { total + " 10[D]", total + " 60[D]" }, list.cells.ConvertAll(c => c.m_labelDiamonds.text).ToArray());
 
-        ShopScaffold.Tap(list.cells[0]);
+        MenuScaffold.Click(list.cells[0]);
         Assert.True(GameStart.RunUntil(() => ShopScaffold.Popups().Contains(ShopScaffold.Shown(PopupName.OK_POPUP, "shop_purchase_failed")), 30));
         Assert.Equal(new string[] { "diamond_10" }, ValladorPlatformBinding.RequestedPurchases.ToArray());
         Assert.Equal(50, account.Character.Premium);

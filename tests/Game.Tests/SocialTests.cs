@@ -1,28 +1,16 @@
 using System;
-using System.IO;
+using System.Collections.Generic;
 using System.Linq;
+using System.Net.Http;
 using StandInServer;
 using UnityEngine;
 using Xunit;
 
-public class SocialTests : IDisposable
+public class SocialTests : GameTest
 {
-    readonly string m_folder = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
-
-    public void Dispose()
-    {
-        GameStart.End();
-        if (Directory.Exists(m_folder))
-        {
-            Directory.Delete(m_folder, true);
-        }
-    }
-
     static SocialMenuScreen OpenSocial()
     {
-        UICamera.Notify(MainMenu.Instance.bottomBar.m_buttons[(int)MainMenu.Menu.Social].gameObject, "OnClick", null);
-        GameStart.RunUntil(() => MainMenu.Instance.currScreen is SocialMenuScreen && MainMenu.Instance.currScreen.currentPanel != null, 300);
-        EngineLoop.Step();
+        MenuScaffold.Open(MainMenu.Menu.Social);
         return (SocialMenuScreen)MainMenu.Instance.currScreen;
     }
 
@@ -31,7 +19,7 @@ public class SocialTests : IDisposable
     {
         p_screen.SendMessage("OnButtonClick", p_screen.m_socialPanel.buttons[(int)p_choice]);
         FriendGrid grid = MainMenu.Instance.m_sharedFriendSelectPanel.m_friendListGrid;
-        GameStart.RunUntil(() => grid.cells.Count > 0 || CommunityScaffold.Popups().Count > 0, 100);
+        GameStart.RunUntil(() => grid.cells.Count > 0 || MenuScaffold.Stack().Count > 0, 100);
         return grid;
     }
 
@@ -44,24 +32,49 @@ public class SocialTests : IDisposable
         return code.Value;
     }
 
+    // A signed request from another player's client, with that player's session key.
+    static string PostAs(Account p_account, string p_path, params string[] p_fields)
+    {
+        if (p_account.SecretKey == string.Empty)
+        {
+            p_account.SecretKey = "key-" + p_account.ValladorId;
+            p_account.KeyExpiry = DateTimeOffset.UtcNow.ToUnixTimeSeconds() + 3600;
+        }
+        List<KeyValuePair<string, string>> form = new List<KeyValuePair<string, string>>();
+        form.Add(new KeyValuePair<string, string>("vallador_id", p_account.ValladorId));
+        form.Add(new KeyValuePair<string, string>("device_id", p_account.DeviceId));
+        for (int i = 0; i < p_fields.Length; i += 2)
+        {
+            form.Add(new KeyValuePair<string, string>(p_fields[i], p_fields[i + 1]));
+        }
+        string ts = DateTimeOffset.UtcNow.ToUnixTimeSeconds().ToString();
+        string checksum = GameServer.Checksum(string.Join("|", form.Select(f => f.Value)) + "|" + ts, p_account.SecretKey);
+        form.Add(new KeyValuePair<string, string>("ts", ts));
+        form.Add(new KeyValuePair<string, string>("checksum", checksum));
+        using (HttpClient client = new HttpClient())
+        {
+            return client.PostAsync(GameStart.Server.ServiceUrl + p_path, new FormUrlEncodedContent(form)).Result.Content.ReadAsStringAsync().Result;
+        }
+    }
+
     [Fact]
     public void FriendRequestIsPendingForTheOtherAndApprovingListsBothAsFriends()
     {
         Account bob = null;
-        Account player = CommunityScaffold.Boot(m_folder, a => bob = GameStart.Server.AddAccount("200000002", "device-b", "Bob"));
-        CommunityScaffold.PostAs(bob, "api/friend/add", "to_vallador_id", player.ValladorId);
+        Account player = MenuScaffold.Boot(m_folder, a => bob = GameStart.Server.AddAccount("200000002", "device-b", "Bob"));
+        PostAs(bob, "api/friend/add", "to_vallador_id", player.ValladorId);
         SocialMenuScreen social = OpenSocial();
 
         FriendCell request = Choose(social, SocialMenuScreen.Choice.FRIENDREQUEST).cells.Single();
         Assert.Equal("Bob", request.labelPlayerName.text);
         Assert.True(request.m_acceptRequest.activeInHierarchy);
         UICamera.Notify(request.m_acceptRequest, "OnClick", null);
-        Assert.True(GameStart.RunUntil(() => CommunityScaffold.ShownPopupText() == "Bob is now your friend.", 100));
+        Assert.True(GameStart.RunUntil(() => MenuScaffold.PopupText() == "Bob is now your friend.", 100));
         Assert.Contains(bob.ValladorId, player.Friends);
         Assert.Contains(player.ValladorId, bob.Friends);
         Assert.Empty(player.Pending);
 
-        CommunityScaffold.Press("OnClose");
+        MenuScaffold.Press("BTN_OK");
         UICamera.Notify(social.backButton, "OnClick", null);
         Assert.Equal("Bob", Choose(social, SocialMenuScreen.Choice.FRIENDLIST).cells.Single().labelPlayerName.text);
     }
@@ -76,19 +89,15 @@ public class SocialTests : IDisposable
     public void AddFriendPanelShowsTheServersAnswer(string p_case, string p_info)
     {
         Account bob = null;
-        Account player = CommunityScaffold.Boot(m_folder, a => bob = GameStart.Server.AddAccount("200000002", "device-b", "Bob"));
+        Account player = MenuScaffold.Boot(m_folder, a => bob = GameStart.Server.AddAccount("200000002", "device-b", "Bob"));
         switch (p_case)
         {
             case "blocked": bob.Blocked.Add(player.ValladorId); break;
             case "requested": bob.Pending.Add(player.ValladorId); break;
             case "friend": bob.Friends.Add(player.ValladorId); player.Friends.Add(bob.ValladorId); break;
         }
-        GameObject prefab = GameStart.Prefab("ADD_FRIEND_POPUP", typeof(AddFriendPanel));
-        AddFriendPanel panel = prefab.GetComponent<AddFriendPanel>();
-        panel.m_headerLabel = GameStart.Label(prefab, "Header");
-        panel.m_inputID = GameStart.Label(prefab, "Input");
-        panel.m_infoLabel = GameStart.Label(prefab, "Info");
-        EngineLoop.AddPrefab("UI/Prefabs/POPUPS/ADD_FRIEND_POPUP", prefab);
+        AddFriendPanel panel = MenuScaffold.Popup<AddFriendPanel>(UIPopupController.PopupName.ADD_FRIEND_POPUP, "m_headerLabel", "m_inputID", "m_infoLabel");
+        MenuScaffold.Add(panel);
 
         UIPopupController.Instance.ShowAddFriendPopup();
         GameStart.RunUntil(() => UIPopupController.Instance.currentPopup != null, 10);
@@ -107,7 +116,7 @@ public class SocialTests : IDisposable
     public void DenyRemoveAndBlockTakeTheOtherPlayerAway()
     {
         Account bob = null, carl = null, dan = null;
-        Account player = CommunityScaffold.Boot(m_folder, a =>
+        Account player = MenuScaffold.Boot(m_folder, a =>
         {
             bob = GameStart.Server.AddAccount("200000002", "device-b", "Bob");
             carl = GameStart.Server.AddAccount("200000003", "device-c", "Carl");
@@ -133,7 +142,7 @@ public class SocialTests : IDisposable
         Assert.Empty(player.Pending);
         Assert.Empty(player.Friends);
         Assert.Empty(carl.Friends.Concat(dan.Friends));
-        Assert.Contains("\"code\":501", CommunityScaffold.PostAs(dan, "api/friend/add", "to_vallador_id", player.ValladorId));
+        Assert.Contains("\"code\":501", PostAs(dan, "api/friend/add", "to_vallador_id", player.ValladorId));
         Assert.Equal(ServiceResponseCodes.NONE, Call((ok, fail) => social.RemoveFriend(carl.ValladorId, ok, fail)));
     }
 
@@ -141,7 +150,7 @@ public class SocialTests : IDisposable
     public void AGiftIsSentOncePerCooldown()
     {
         Account bob = null, carl = null;
-        Account player = CommunityScaffold.Boot(m_folder, a =>
+        Account player = MenuScaffold.Boot(m_folder, a =>
         {
             bob = GameStart.Server.AddAccount("200000002", "device-b", "Bob");
             carl = GameStart.Server.AddAccount("200000003", "device-c", "Carl");
@@ -163,7 +172,7 @@ public class SocialTests : IDisposable
     [Fact]
     public void FacebookSignInAnsweredNotSignedInKeepsTheConnectButtonAndShowsTheFailure()
     {
-        Account player = CommunityScaffold.Boot(m_folder);
+        Account player = MenuScaffold.Boot(m_folder);
         SocialMenuScreen social = OpenSocial();
         GameObject[] buttons = social.m_socialPanel.buttons;
         Assert.True(buttons[(int)SocialMenuScreen.Choice.FBCONNECT].activeSelf);
@@ -173,18 +182,18 @@ public class SocialTests : IDisposable
         EngineLoop.Run(5);
         Assert.True(buttons[(int)SocialMenuScreen.Choice.FBCONNECT].activeSelf);
 
-        GameObject prefab = GameStart.Prefab("PLAYER_PROFILE_POPUP", typeof(PlayerProfilePopup));
+        GameObject prefab = MenuScaffold.Popup<PlayerProfilePopup>(UIPopupController.PopupName.PLAYER_PROFILE_POPUP).gameObject;
         GameStart.Child(prefab, "Player_Weibo");
         GameObject facebook = GameStart.Child(prefab, "Player_Facebook");
         GameStart.Label(GameStart.Child(facebook, "Connected"), "Label (player_name)");
         GameObject connect = GameStart.Child(GameStart.Child(facebook, "Not Connected"), "Connect", typeof(UIButton), typeof(BoxCollider));
         GameStart.Message(connect.transform, prefab);
-        EngineLoop.AddPrefab("UI/Prefabs/POPUPS/PLAYER_PROFILE_POPUP", prefab);
+        MenuScaffold.Add(prefab.transform);
         UICamera.Notify(MainMenu.Instance.topBar.buttonVallador.gameObject, "OnClick", null);
         GameStart.RunUntil(() => GameObject.Find("Not Connected") != null, 10);
         UICamera.Notify(GameObject.Find("Not Connected/Connect"), "OnClick", null);
 
-        Assert.True(GameStart.RunUntil(() => CommunityScaffold.ShownPopupText() == "facebook_login_failed", 10));
+        Assert.True(GameStart.RunUntil(() => MenuScaffold.PopupText() == "facebook_login_failed", 10));
         Assert.Equal(string.Empty, player.FacebookId);
         Assert.Equal(string.Empty, SingletonComponent<SaveData>.Instance.GameData.FBID);
     }
@@ -192,7 +201,7 @@ public class SocialTests : IDisposable
     [Fact]
     public void TwitterAndWeiboSignInsAnsweredNotSignedInSendNothing()
     {
-        Account player = CommunityScaffold.Boot(m_folder);
+        Account player = MenuScaffold.Boot(m_folder);
         int twitterIdQueries = 0;
         Action query = () => twitterIdQueries++;
         ValladorPlatformManager.OnTwitterGetUserIdFailed += query;

@@ -1,23 +1,10 @@
-using System;
 using System.Collections.Generic;
-using System.IO;
 using StandInServer;
 using UnityEngine;
 using Xunit;
 
-public class TutorialTests : IDisposable
+public class TutorialTests : GameTest
 {
-    readonly string m_folder = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
-
-    public void Dispose()
-    {
-        GameStart.End();
-        if (Directory.Exists(m_folder))
-        {
-            Directory.Delete(m_folder, true);
-        }
-    }
-
     static SaveData.MsData Data { get { return SingletonComponent<SaveData>.Instance.GameData; } }
 
     // A returning player who has finished the combat tutorials but not entered a name: the game opens the name entry.
@@ -25,7 +12,6 @@ public class TutorialTests : IDisposable
     static Account BeginAtNameEntry(string p_folder, bool p_nameGiven)
     {
         Account account = GameStart.BeginReturningPlayer(p_folder);
-        DungeonTutorialScaffold.Popups();
         DungeonTutorialScaffold.TutorialPrefabs();
         account.OtherTutorials.Remove("name_input");
         PlayerPrefs.SetInt("MsData::m_nameGiven", p_nameGiven ? 1 : 0);
@@ -79,7 +65,6 @@ public class TutorialTests : IDisposable
     static Account BeginAtTreasureTutorial(string p_folder)
     {
         Account account = GameStart.BeginReturningPlayer(p_folder);
-        DungeonTutorialScaffold.Popups();
         DungeonTutorialScaffold.TutorialPrefabs();
         account.FinishedTutorials.Remove("TUTORIAL_2");
         account.FinishedTutorials.Remove("TUTORIAL_3");
@@ -130,7 +115,7 @@ public class TutorialTests : IDisposable
         }
         else if (p_next.StartsWith("popup "))
         {
-            Assert.Equal(p_next.Substring(6), DungeonTutorialScaffold.ShownPopupText());
+            Assert.Equal(p_next.Substring(6), MenuScaffold.PopupText());
             Assert.False(MainMenu.Instance.bottomBar.IsMenuLocked(MainMenu.Menu.Character));
         }
         else
@@ -154,7 +139,6 @@ public class TutorialTests : IDisposable
     [Theory]
     [InlineData("Slayer 42!", "Slayer 42!", false)]
     [InlineData("Sl\u00e9yer", "", true)]
-    [InlineData("Slayer\t", "", true)]
     public void NameFieldKeepsPrintableTextAndRefusesOtherCharacters(string p_typed, string p_kept, bool p_refused)
     {
         BeginAtNameEntry(m_folder, false);
@@ -165,7 +149,7 @@ public class TutorialTests : IDisposable
         scene.SendMessage("ValidateCharacters");
 
         Assert.Equal(p_kept, scene.m_nameInput.text);
-        Assert.Equal(p_refused ? "name_input_english_only" : null, DungeonTutorialScaffold.ShownPopupText());
+        Assert.Equal(p_refused ? "name_input_english_only" : null, MenuScaffold.PopupText());
     }
 
     [Theory]

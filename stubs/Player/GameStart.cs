@@ -238,7 +238,8 @@ public static class GameStart
     }
 
     // A popup prefab (built inactive) with what the popup root's code finds in it: the header and text labels, the yes,
-    // no and OK buttons (their clicks go to the popup root), the picture popup's picture and the diamond popup's count.
+    // no and OK buttons (their clicks go to the popup root), the picture popup's picture, the diamond popup's count
+    // and the death retry popup's tips, DeathRetryPopup and SNS retry button.
     public static GameObject TextPopup(UIPopupController.PopupName p_name, params Type[] p_components)
     {
         GameObject prefab = Prefab(p_name.ToString(), p_components);
@@ -254,6 +255,15 @@ public static class GameStart
         if (p_name == UIPopupController.PopupName.DIAMOND_OK_POPUP)
         {
             Child(prefab, "NumOfDiamond", typeof(UILabel));
+        }
+        if (p_name == UIPopupController.PopupName.DEATHRETRY_POPUP)
+        {
+            Child(prefab, "RETRY_TIPS", typeof(UILabel), typeof(NBUILocalize));
+            DeathRetryPopup retry = prefab.AddComponent<DeathRetryPopup>();
+            retry.m_giveupButton = prefab.transform.FindChild("BTN_NO").gameObject;
+            retry.m_snsButton = Button(prefab, "BTN_SNS", null, "OnSNSRevive");
+            retry.m_timeToWarCry = Label(prefab, "WARCRY_TXT");
+            Set(retry, "m_currentPgc", Label(prefab, "PGC_TXT"));
         }
         return prefab;
     }
@@ -1212,7 +1222,8 @@ public static class GameStart
     }
 
     // The battle's pause popup: a text popup whose yes (resume) and no (exit) buttons BattlePausePopup labels, its
-    // title, its two tab buttons and the templates of its combo-hint and settings pages.
+    // title, its two tab buttons and the templates of its combo-hint and settings pages (the music and effect
+    // sliders telling the page of a change, mute and vibrate).
     static void BattlePausePrefab(List<KeyValuePair<string, GameObject>> p_prefabs)
     {
         GameObject go = TextPopup(UIPopupController.PopupName.BATTLE_PAUSE_POPUP, typeof(BattlePausePopup));
@@ -1233,9 +1244,24 @@ public static class GameStart
         EngineLoop.AddPrefab(null, combos);
         Set(popup, "m_comboHintPageTemplate", combos);
         GameObject settings = Prefab("SettingsPage", typeof(BattlePauseSettingsPage));
-        Fill(settings.GetComponent<BattlePauseSettingsPage>(), 0);
+        BattlePauseSettingsPage page = settings.GetComponent<BattlePauseSettingsPage>();
+        GameObject mute = Button(settings, "MuteButton", settings, "OnMuteBtnClick");
+        Set(page, "m_muteBtnText", Label(mute, "Label"));
+        Set(page, "m_muteBtnTex", Child(mute, "Background", typeof(UISprite)).GetComponent<UISprite>());
+        Set(page, "m_vibrateBtnText", Label(Button(settings, "VibrateButton", settings, "OnVibrateBtnClick"), "Label"));
+        Set(page, "m_musicSlider", Slider(settings, "MusicSlider", "OnMusicSliderChange"));
+        Set(page, "m_sfxSlider", Slider(settings, "SfxSlider", "OnSfxSliderChange"));
         EngineLoop.AddPrefab(null, settings);
         Set(popup, "m_settingPageTemplate", settings);
+    }
+
+    // A slider that tells p_page of a change.
+    static UISlider Slider(GameObject p_page, string p_name, string p_function)
+    {
+        UISlider slider = Child(p_page, p_name, typeof(UISlider), typeof(BoxCollider)).GetComponent<UISlider>();
+        slider.eventReceiver = p_page;
+        slider.functionName = p_function;
+        return slider;
     }
 
     // A cut-scene (Cutscenes/<CutsceneController prefab>) in its plainest form: one shot, on from the start for

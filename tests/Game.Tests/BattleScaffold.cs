@@ -19,7 +19,6 @@ public static class BattleScaffold
         {
             p_account(account);
         }
-        Popups();
         GameStart.RunUntil(() => MainMenu.Instance != null && MainMenu.Instance.currScreen is HomeMenuScreen && CurrentPopup != null, 1500);
         if (CurrentPopup != null)
         {
@@ -46,38 +45,6 @@ public static class BattleScaffold
         if (allies.Count > 0)
         {
             SingletonComponent<PlayerDataManager>.Instance.SetFriendDataFromServer(social.ServerFriendToPlayerData(allies[0]), null);
-        }
-    }
-
-    // The popup prefabs (UI/Prefabs/POPUPS/<PopupName>) with the texts and buttons the popup controller finds;
-    // the death retry popup also holds its DeathRetryPopup and the SNS retry button. The results and pause popups
-    // are the start's.
-    public static void Popups()
-    {
-        for (UIPopupController.PopupName name = 0; name < UIPopupController.PopupName.MAX; name++)
-        {
-            if (name == UIPopupController.PopupName.PRE_NEXT_BATTLE_POPUP || name == UIPopupController.PopupName.BATTLE_PAUSE_POPUP)
-            {
-                continue;
-            }
-            GameObject prefab = new GameObject(name.ToString());
-            prefab.SetActive(false);
-            foreach (string child in new string[] { "HEADER_TXT", "DESC_TXT", "RETRY_TIPS" })
-            {
-                GameStart.Child(prefab, child, typeof(UILabel), typeof(NBUILocalize));
-            }
-            GameStart.Button(prefab, "BTN_YES", null, "OnYes");
-            GameObject no = GameStart.Button(prefab, "BTN_NO", null, "OnNo");
-            GameStart.Button(prefab, "BTN_OK", null, "OnClose");
-            if (name == UIPopupController.PopupName.DEATHRETRY_POPUP)
-            {
-                DeathRetryPopup retry = prefab.AddComponent<DeathRetryPopup>();
-                retry.m_giveupButton = no;
-                retry.m_snsButton = GameStart.Button(prefab, "BTN_SNS", null, "OnSNSRevive");
-                retry.m_timeToWarCry = GameStart.Label(prefab, "WARCRY_TXT");
-                GameStart.Set(retry, "m_currentPgc", GameStart.Label(prefab, "PGC_TXT"));
-            }
-            EngineLoop.AddPrefab("UI/Prefabs/POPUPS/" + name, prefab);
         }
     }
 

@@ -6,19 +6,8 @@ using StandInServer;
 using UnityEngine;
 using Xunit;
 
-public class BattleTests : IDisposable
+public class BattleTests : GameTest
 {
-    readonly string m_folder = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
-
-    public void Dispose()
-    {
-        GameStart.End();
-        if (Directory.Exists(m_folder))
-        {
-            Directory.Delete(m_folder, true);
-        }
-    }
-
     // Battle: the first monster DungeonStart returned comes out; keyboard slashes (PlayerController) damage
     // it by the game's damage rule until it is down, its own attacks damage the player, and the battle
     // goes on to its results.

@@ -6,19 +6,8 @@ using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
-public class BootTests : IDisposable
+public class BootTests : GameTest
 {
-    readonly string m_folder = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
-
-    public void Dispose()
-    {
-        GameStart.End();
-        if (Directory.Exists(m_folder))
-        {
-            Directory.Delete(m_folder, true);
-        }
-    }
-
     static SaveData.MsData Data { get { return SingletonComponent<SaveData>.Instance.GameData; } }
 
     static bool Started()

@@ -7,32 +7,6 @@ using UnityEngine;
 // server catalog, and the back key.
 public static class SettingsScaffold
 {
-    // The pause popup (settings and combo tabs, exit and resume buttons sending OnNo and OnYes, their labels, the title)
-    // and the settings page it creates: the music and effect sliders telling the page of a change, mute and vibrate.
-    public static void PausePopup()
-    {
-        GameObject page = GameStart.Prefab("SettingsPage", typeof(BattlePauseSettingsPage));
-        BattlePauseSettingsPage settings = page.GetComponent<BattlePauseSettingsPage>();
-        GameObject mute = Button(page, "MuteButton", page, "OnMuteBtnClick");
-        GameStart.Set(settings, "m_muteBtnText", Label(mute));
-        GameStart.Set(settings, "m_muteBtnTex", GameStart.Child(mute, "Background", typeof(UISprite)).GetComponent<UISprite>());
-        GameStart.Set(settings, "m_vibrateBtnText", Label(Button(page, "VibrateButton", page, "OnVibrateBtnClick")));
-        GameStart.Set(settings, "m_musicSlider", Slider(page, "MusicSlider", "OnMusicSliderChange"));
-        GameStart.Set(settings, "m_sfxSlider", Slider(page, "SfxSlider", "OnSfxSliderChange"));
-
-        BattlePausePopup pause = MenuScaffold.Popup<BattlePausePopup>(UIPopupController.PopupName.BATTLE_PAUSE_POPUP);
-        GameObject popup = pause.gameObject;
-        GameStart.Set(pause, "m_settingPageTemplate", GameStart.Asset<BattlePauseSettingsPage>(page).gameObject);
-        GameStart.Set(pause, "m_settingsTabBtn", GameStart.Child(popup, "SettingsTab", typeof(PauseTabBtn), typeof(UIButtonMessage), typeof(BoxCollider)).GetComponent<PauseTabBtn>());
-        GameStart.Set(pause, "m_comboTabBtn", GameStart.Child(popup, "ComboTab", typeof(PauseTabBtn), typeof(UIButtonMessage), typeof(BoxCollider)).GetComponent<PauseTabBtn>());
-        pause.m_exitBtn = Button(popup, "BTN_EXIT", null, "OnNo").GetComponent<UIButton>();
-        pause.m_resumeBtn = Button(popup, "BTN_RESUME", null, "OnYes").GetComponent<UIButton>();
-        GameStart.Set(pause, "m_exitBtnText", Label(pause.m_exitBtn.gameObject));
-        GameStart.Set(pause, "m_resumeBtnText", Label(pause.m_resumeBtn.gameObject));
-        GameStart.Set(pause, "m_title", GameStart.Label(popup, "Title"));
-        MenuScaffold.Add(pause);
-    }
-
     // The volume popup: its sliders, mute and vibrate buttons (label and sprite) and close button, all answered by its panel.
     public static void VolumePopup()
     {

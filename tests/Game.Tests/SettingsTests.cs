@@ -35,7 +35,7 @@ public class SettingsTests : GameTest
     [Fact]
     public void SettingsKeepVolumeMuteAndVibrateForTheNextStart()
     {
-        MenuScaffold.Boot(m_folder, a => SettingsScaffold.PausePopup());
+        MenuScaffold.Boot(m_folder);
         BattlePauseSettingsPage page = OpenSettings();
         Assert.Equal(0.5f, Slider(page, "MusicSlider").sliderValue);
         Assert.Equal("Sound: On", Text(page, "MuteButton"));
@@ -50,14 +50,14 @@ public class SettingsTests : GameTest
         Assert.Equal("Sound: Off", Text(page, "MuteButton"));
         Assert.Equal("Vibration: On", Text(page, "VibrateButton"));
         Assert.Equal(0f, Sound.MusicVolume);
-        Click(page.transform.parent, "BTN_RESUME");
+        Click(page.transform.parent, "BTN_YES");
 
         Assert.True(GameStart.RunUntil(() => UnityEngine.Object.FindObjectOfType(typeof(BattlePausePopup)) == null, 30));
         Assert.Equal(1, PlayerPrefs.GetInt("MS:IsMute"));
         Assert.Equal(0.8f, PlayerPrefs.GetFloat("MS:MusicVolume"));
         Assert.Equal(0.3f, PlayerPrefs.GetFloat("MS:SfxVolume"));
 
-        MenuScaffold.Boot(SettingsScaffold.NextStart(m_folder), a => SettingsScaffold.PausePopup());
+        MenuScaffold.Boot(SettingsScaffold.NextStart(m_folder));
         Assert.True(Sound.IsMute);
         Assert.Equal(0f, Sound.MusicVolume);
         Assert.True(SingletonComponent<SaveData>.Instance.GameData.NeedVibrate);
@@ -70,7 +70,7 @@ public class SettingsTests : GameTest
     [Fact]
     public void MutedSlidersLeaveTheVolumeAtZeroAndUnmutingTakesItFromTheSliders()
     {
-        MenuScaffold.Boot(m_folder, a => SettingsScaffold.PausePopup());
+        MenuScaffold.Boot(m_folder);
         BattlePauseSettingsPage page = OpenSettings();
 
         Click(page, "MuteButton");

@@ -71,7 +71,7 @@ public class UniWeibo : MonoBehaviour
 
         Debug.Log("[WEIBO] not Login yet. login...");
         _oauth = new OAuth(AppKey, AppSecrect, CallbackUrl);
-        string url = _oauth.GetAuthorizeURL(ResponseType.Code, null, DisplayType.Mobile);
+        string url = _oauth.GetAuthorizeURL(ResponseType.Code, null, DisplayType.mobile);
         // The action is held until the web page returns the authorization code.
         _action = action;
         OpenURL(url);

@@ -26,7 +26,6 @@ namespace StandInServer
             public string[] Args;
             public KeyKind Key;
             public bool NeedsAccount;
-            public string TsJoin = "|";
             public Func<Call, JsonNode> Handler;
         }
 
@@ -361,7 +360,7 @@ namespace StandInServer
             }
             else
             {
-                text = p_call.Joined() + p_route.TsJoin + ts;
+                text = p_call.Joined() + "|" + ts;
             }
             string key;
             switch (p_route.Key)
@@ -387,10 +386,10 @@ namespace StandInServer
             }
         }
 
-        void Add(string p_method, string p_path, string p_args, KeyKind p_key, bool p_needsAccount, Func<Call, JsonNode> p_handler, string p_tsJoin = "|")
+        void Add(string p_method, string p_path, string p_args, KeyKind p_key, bool p_needsAccount, Func<Call, JsonNode> p_handler)
         {
             string[] args = p_args.Length == 0 ? new string[0] : p_args.Split(',');
-            m_routes.Add(new Route { Method = p_method, Path = p_path, Args = args, Key = p_key, NeedsAccount = p_needsAccount, Handler = p_handler, TsJoin = p_tsJoin });
+            m_routes.Add(new Route { Method = p_method, Path = p_path, Args = args, Key = p_key, NeedsAccount = p_needsAccount, Handler = p_handler });
         }
 
         void AddRoutes()

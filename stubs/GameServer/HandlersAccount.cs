@@ -30,7 +30,6 @@ namespace StandInServer
             Add("POST", "api/achievements/save_progress", "", KeyKind.Session, true, SaveAchievementProgress);
             Add("POST", "api/achievements/mark", "", KeyKind.Session, true, MarkAchievements);
             Add("POST", "api/achievements/claim", "", KeyKind.Session, true, ClaimAchievement);
-            Add("POST", "api/pets/unlock", "", KeyKind.Session, true, UnlockPet);
             Add("POST", "api/pets/switch_active", "", KeyKind.Session, true, SwitchActivePet);
             Add("POST", "api/account/promotion_code", "", KeyKind.Session, true, SendPromoCode);
             Add("POST", "api/metaps/claim", "", KeyKind.Session, true, MetapsClaim);
@@ -389,12 +388,6 @@ namespace StandInServer
             {
                 p_account.ActivePet = p_petId;
             }
-        }
-
-        JsonNode UnlockPet(Call p_call)
-        {
-            UnlockPet(p_call.Account, p_call.Get("pet_id"), p_call.Get("is_make_active") == "1");
-            return null;
         }
 
         JsonNode SwitchActivePet(Call p_call)

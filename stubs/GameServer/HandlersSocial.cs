@@ -12,10 +12,8 @@ namespace StandInServer
         {
             Add("GET", "api/friends/approved", "vid,did,offset", KeyKind.None, true, c => A(Others(c.Account.Friends).Skip(c.Int("offset")).Take(100).Select(f => (JsonNode)FriendJson(c.Account, f, true))));
             Add("GET", "api/friends/pending", "vid,did,offset", KeyKind.None, true, c => A(Others(c.Account.Pending).Skip(c.Int("offset")).Take(100).Select(f => (JsonNode)FriendJson(c.Account, f, false))));
-            Add("GET", "api/friend/strangers", "vid,did", KeyKind.None, true, c => A(Strangers(c.Account).Select(f => (JsonNode)FriendJson(c.Account, f, false))));
             Add("GET", "api/allies/list", "vid,did", KeyKind.None, true, c => O("friends", A(Others(c.Account.Friends).Select(f => (JsonNode)FriendJson(c.Account, f, true))),
                 "stranger", A(Strangers(c.Account).Select(f => (JsonNode)FriendJson(c.Account, f, false)))));
-            Add("GET", "api/account/get_premium_gacha_ticket_gift_senders", "vid,did", KeyKind.None, true, c => TakeGiftSenders(c.Account));
             Add("POST", "api/friend/add", "", KeyKind.Session, true, AddFriend);
             Add("POST", "api/friend/approve", "", KeyKind.Session, true, ApproveFriend);
             Add("POST", "api/friend/deny", "", KeyKind.Session, true, DenyFriend);
@@ -23,8 +21,6 @@ namespace StandInServer
             Add("POST", "api/friend/block", "", KeyKind.Session, true, BlockFriend);
             Add("POST", "api/friend/facebook_multi_add", "", KeyKind.Session, true, c => AddNetworkFriends(c, "facebook_friend_id", a => a.FacebookId));
             Add("POST", "api/friend/weibo_multi_add", "", KeyKind.Session, true, c => AddNetworkFriends(c, "weibo_friend_id", a => a.WeiboId));
-            // The client joins this checksum's fields straight onto ts, without a "|".
-            Add("POST", "api/friend/update_weibo_id", "", KeyKind.Session, true, UpdateWeiboId, string.Empty);
             Add("POST", "api/account/send_free_premium_gacha_gift", "", KeyKind.Session, true, SendGift);
             Add("GET", "api/leaderboard/global", "offset,vid,did", KeyKind.None, true, c => LeaderboardJson(c.Account, Accounts.Values, c.Int("offset")));
             Add("GET", "api/leaderboard/local", "vid,did,offset", KeyKind.None, true, c => LeaderboardJson(c.Account, Others(c.Account.Friends).Append(c.Account), c.Int("offset")));
@@ -169,12 +165,6 @@ namespace StandInServer
                     MakeFriends(account, other);
                 }
             }
-            return null;
-        }
-
-        JsonNode UpdateWeiboId(Call p_call)
-        {
-            p_call.Account.WeiboId = p_call.Get("weibo_id");
             return null;
         }
 

@@ -99,10 +99,5 @@ namespace UnityEngine
         {
             EngineLoop.StopCoroutines(this, methodName);
         }
-
-        public void StopAllCoroutines()
-        {
-            EngineLoop.StopCoroutines(this, null);
-        }
     }
 }

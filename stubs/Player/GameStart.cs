@@ -7,7 +7,7 @@ using System.Reflection;
 using StandInServer;
 using UnityEngine;
 
-public static class GameStart
+public static partial class GameStart
 {
     public static GameServer Server;
     static List<GameObject> s_roots = new List<GameObject>();

@@ -315,7 +315,9 @@ public static partial class GameStart
         top.buttonVallador = Child(top.gameObject, "Vallador", typeof(UIButton), typeof(UIButtonMessage)).GetComponent<UIButton>();
         Message(top.buttonVallador, root);
         top.buttonAddStamina = Child(top.gameObject, "AddStamina", typeof(UIButton), typeof(UIButtonMessage));
+        Message(top.buttonAddStamina.transform, root);
         top.buttonAddPC = Child(top.gameObject, "AddPC", typeof(UIButton), typeof(UIButtonMessage));
+        Message(top.buttonAddPC.transform, root);
         menu.topBar = top;
         BottomBar bottom = Child(panel, "BottomBar", typeof(BottomBar)).GetComponent<BottomBar>();
         for (int i = 0; i < bottom.m_buttons.Length; i++)

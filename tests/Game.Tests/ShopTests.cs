@@ -37,6 +37,24 @@ public class ShopTests : GameTest
         Assert.Equal("10/10", MainMenu.Instance.topBar.labelStamina.text);
     }
 
+    // The top bar's add buttons: the stamina one sells stamina for diamonds, the diamond one opens the diamond shop, which
+    // says diamonds are not available (billing unpaid).
+    [Fact]
+    public void TopBarAddButtonsOpenTheStaminaAndDiamondShops()
+    {
+        Account account = ShopScaffold.Boot(m_folder, a => a.Character.Stamina = 0);
+        TopBar top = MainMenu.Instance.topBar;
+
+        MenuScaffold.Click(top.buttonAddStamina);
+        Assert.True(MenuScaffold.Answer(PopupName.SHOP_STAMINA_POPUP, "BTN_YES"));
+        Assert.True(MenuScaffold.Answer(PopupName.OK_PICTURE_POPUP, "BTN_OK"));
+        MenuScaffold.Click(top.buttonAddPC);
+
+        Assert.True(GameStart.RunUntil(() => ShopScaffold.Popups().Contains(ShopScaffold.Shown(PopupName.OK_POPUP, "shop_diamonds_not_available")), 30));
+        Assert.Equal(new int[] { 10, 47 }, new int[] { account.Character.Stamina, account.Character.Premium });
+        Assert.Equal("10/10", top.labelStamina.text);
+    }
+
     // Not enough diamonds, or the diamond button: the game opens its diamond shop, which says diamonds are not available
     // (billing unpaid) and asks the store for nothing; a full value or bag: the game's own message. Nothing is spent on
     // the server either way.

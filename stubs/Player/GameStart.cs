@@ -687,7 +687,8 @@ public static partial class GameStart
         return grid;
     }
 
-    // MainMenu's shared friend panel: a draggable row of friend cells, its scroll bar and the container sized to the cells.
+    // MainMenu's shared friend panel: a draggable row of friend cells (a tap on a cell or on its buttons goes to the cell),
+    // its scroll bar and the container sized to the cells.
     static FriendSelectPanel CreateFriendSelect(GameObject p_parent)
     {
         FriendSelectPanel friends = Child(p_parent, "FriendSelectPanel", typeof(FriendSelectPanel)).GetComponent<FriendSelectPanel>();
@@ -709,6 +710,7 @@ public static partial class GameStart
             button.AddComponent<BoxCollider>();
             Message(button.transform, go);
         }
+        Message(go.transform, go);
         friends.m_friendListGrid.cellPrefab = Asset<FriendCell>(go);
         return friends;
     }

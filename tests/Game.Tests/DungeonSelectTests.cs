@@ -84,6 +84,26 @@ public class DungeonSelectTests : GameTest
         Assert.Equal(Battle.Type.Dungeon, Dungeons.BattleType);
     }
 
+    // With another player on the server the dungeon asks for an ally: a tap on the ally's cell and the confirmation take
+    // that ally into the battle.
+    [Fact]
+    public void AnAllyChosenOnItsCellGoesIntoTheBattle()
+    {
+        MenuScaffold.Boot(m_folder, a => GameStart.Server.AddAccount("200000002", "device-b", "Bob"));
+        OpenCityList();
+        MenuScaffold.Click(OpenDungeonList());
+        PassWeaponCheck();
+        Assert.True(GameStart.RunUntil(() => Panel is FriendSelectPanel && Cells<FriendCell>().Any(c => c.data != null), 300));
+        FriendCell ally = Cells<FriendCell>().Single(c => c.data != null);
+        Assert.Equal("Bob", ally.labelPlayerName.text);
+
+        MenuScaffold.Click(ally);
+        MenuScaffold.Press("BTN_YES");
+
+        Assert.True(GameStart.RunUntilLevel("PreloadBattle", 300));
+        Assert.Equal("Bob", SingletonComponent<StageManager>.Instance.GetFriendData(0).Name);
+    }
+
     [Fact]
     public void ShortStaminaIsCorrectedByTheServerThenStoppedOnTheDevice()
     {

@@ -513,7 +513,9 @@ public static partial class GameStart
         return inventory;
     }
 
-    // MainMenu's shared character panel: the player's stats and one equipment cell per part.
+    // MainMenu's shared character panel: the player's stats, one equipment cell per part, the pet button and the
+    // equipment set buttons with the set's label (one parent, which the panel hides for another player); the buttons'
+    // clicks go to the panel.
     static CharacterInfoPanel CreateCharacterInfo(GameObject p_parent)
     {
         CharacterInfoPanel info = Child(p_parent, "CharacterInfoPanel", typeof(CharacterInfoPanel)).GetComponent<CharacterInfoPanel>();
@@ -521,6 +523,13 @@ public static partial class GameStart
         info.inventoryCellPrefab = InventoryCellPrefab();
         Fields(info, "m_elementRoot", "m_fireValue", "m_waterValue", "m_earthValue", "m_lightningValue", "m_metalValue", "m_healthValue", "m_armourValue",
             "m_damageValue", "m_criticalValue", "m_spriteSkillAssist", "m_labelSkillAssist", "m_labelSkillAssistDetail", "m_playerRank", "m_playerName", "m_playerLevel");
+        PetInventoryCell pet = Button(info.gameObject, "PetButton", info.gameObject, "OnButtonClick").AddComponent<PetInventoryCell>();
+        Fields(pet, "m_frameSprite", "m_iconSprite");
+        Set(info, "m_petButton", pet);
+        GameObject sets = Child(info.gameObject, "Sets");
+        Set(info, "m_leftSetButton", Read(Button(sets, "LeftSetButton", info.gameObject, "OnButtonClick").AddComponent<UIButton>()));
+        Set(info, "m_rightSetButton", Read(Button(sets, "RightSetButton", info.gameObject, "OnButtonClick").AddComponent<UIButton>()));
+        Set(info, "m_currentSetLabel", Label(sets, "CurrentSet"));
         for (int i = 0; i < info.equipmentSlotPositions.Length; i++)
         {
             info.equipmentSlotPositions[i] = Child(info.gameObject, "Slot" + i).transform;

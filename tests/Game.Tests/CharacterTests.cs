@@ -177,6 +177,50 @@ public class CharacterTests : GameTest
         Assert.Equal(Player.GetActivePetDetails().m_petId, active);
     }
 
+    // The character panel's pet button steps to the next unlocked pet, which is saved on leaving the panel.
+    [Fact]
+    public void CharacterPanelPetButtonSwitchesTheActivePet()
+    {
+        Account account = GameStart.BeginReturningPlayer(m_folder);
+        account.Pets.Add("PET_DODOBO");
+        OpenPanel(CharacterMenuScreen.Menu.CHARACTER);
+        PetInventoryCell pet = GameStart.Get<PetInventoryCell>(Menu.m_sharedCharacterInfoPanel, "m_petButton");
+        Assert.True(GameStart.RunUntil(() => pet.gameObject.activeInHierarchy && pet.data != null, 100));
+        Assert.Equal("PET_WOLF", pet.data.m_petId);
+
+        Click(pet);
+        Assert.Equal("PET_DODOBO", Player.details.activePet);
+        Assert.Equal("PET_DODOBO", pet.data.m_petId);
+        Open(MainMenu.Menu.Home);
+
+        Assert.True(GameStart.RunUntil(() => account.ActivePet == "PET_DODOBO", 30));
+    }
+
+    // The set buttons step through the saved equipment sets: a set not saved yet wears the base items, and stepping back
+    // wears the first set's sword again.
+    [Fact]
+    public void SetButtonsSwitchBetweenSavedEquipmentSets()
+    {
+        Account account = GameStart.BeginReturningPlayer(m_folder);
+        Item sword = GameStart.Server.AddItem(account, "WEAPON_SWORD_GHOUL", 1);
+        account.Inventory.First(i => i.ItemId == "WEAPON_BASE").Equipped = false;
+        sword.Equipped = true;
+        OpenPanel(CharacterMenuScreen.Menu.CHARACTER);
+        CharacterInfoPanel info = Menu.m_sharedCharacterInfoPanel;
+        UILabel label = GameStart.Get<UILabel>(info, "m_currentSetLabel");
+        Assert.True(GameStart.RunUntil(() => GameStart.Get<System.Collections.Generic.Dictionary<string, InventoryCell>>(info, "m_equipCells") != null, 100));
+        Assert.True(label.gameObject.activeInHierarchy);
+        Assert.EndsWith(" 1", label.text);
+
+        Click(GameStart.Get<UIButton>(info, "m_rightSetButton"));
+        Assert.EndsWith(" 2", label.text);
+        Assert.True(Player.IsEquippingBase(Equipment.Part.Weapon));
+        Click(GameStart.Get<UIButton>(info, "m_leftSetButton"));
+
+        Assert.EndsWith(" 1", label.text);
+        Assert.Equal(sword.DbId, Player.Equipments[(int)Equipment.Part.Weapon].itemDetails.DB_ID);
+    }
+
     [Fact]
     public void ArmorCollectionsListTheOwnedSetsWithTheirNewMarks()
     {

@@ -581,8 +581,9 @@ public static partial class GameStart
         social.menuPanels = new NBUIMenuPanel[] { social.m_socialPanel, friends, friends, friends };
     }
 
-    // The leaderboard screen: its main panel and the rank panel (a draggable list of rank cells, the player's column
-    // pinned at the top and the bottom with their camera, the first player's name, level and rank, rewards, countdown).
+    // The leaderboard screen: its main panel, the rank panel (a draggable list of rank cells, the player's column
+    // pinned at the top and the bottom with their camera, the first player's name, level and rank, rewards, countdown)
+    // and the rank player's details (MainMenu's shared character panel).
     static void CreateLeaderBoard()
     {
         GameObject screen = ScreenScene("LeaderBoard", typeof(LeaderboardMenuScreen));
@@ -602,7 +603,7 @@ public static partial class GameStart
             Fields(Get<LeaderboardFakeColumn>(rank, field), "m_columnBg", "m_rank", "m_name", "m_score", "m_icon");
         }
         Set(rank, "m_fakeColumnCamera", Child(Child(rank.gameObject, "FakeColumnRoot"), "FakeColumnCamera", typeof(Camera)).GetComponent<Camera>());
-        screen.GetComponent<LeaderboardMenuScreen>().menuPanels = new NBUIMenuPanel[] { main, rank };
+        screen.GetComponent<LeaderboardMenuScreen>().menuPanels = new NBUIMenuPanel[] { main, rank, Child(screen, "CharacterPanel", typeof(CharacterPanelPlaceholder)).GetComponent<NBUIMenuPanel>() };
     }
 
     // The achievement screen: its home panel and the count of achievements done but not claimed.

@@ -71,6 +71,23 @@ public class LeaderboardTests : GameTest
         Assert.Equal("#16", GameStart.Get<UILabel>(GameStart.Get<LeaderboardFakeColumn>(rank, "m_fakeColumn"), "m_rank").text);
     }
 
+    // A tap on a rank row asks to see that player; confirming shows the player's character, without the set buttons.
+    [Fact]
+    public void ConfirmingARankRowShowsThatPlayersCharacter()
+    {
+        MenuScaffold.Boot(m_folder, a => Player("200000003", "Carl", 300));
+        OpenLeaderboard();
+        LeaderboardGrid grid = GameStart.Get<LeaderboardGrid>(MainMenu.Instance.currScreen.currentPanel, "m_grid");
+
+        UICamera.Notify(grid.cells.Single(c => GameStart.Get<UILabel>(c, "m_name").text == "Carl").gameObject, "OnClick", null);
+        MenuScaffold.Press("BTN_YES");
+
+        Assert.True(GameStart.RunUntil(() => MainMenu.Instance.currScreen.currentPanel is CharacterInfoPanel, 100));
+        CharacterInfoPanel info = (CharacterInfoPanel)MainMenu.Instance.currScreen.currentPanel;
+        Assert.Equal("Carl", GameStart.Get<UILabel>(info, "m_playerName").text);
+        Assert.False(GameStart.Get<UILabel>(info, "m_currentSetLabel").gameObject.activeInHierarchy);
+    }
+
     [Theory]
     [InlineData(3, "[00FF00]1[-]", "icon_small_arrow_up")]
     [InlineData(1, "[FF0000]1[-]", "icon_small_arrow_down")]

@@ -1,4 +1,4 @@
-// Stand-in for the Metaps offer-wall Android plug-in (MetapsPluginAndroid); no offer wall here: its calls fail on a later frame.
+// Stand-in for the Metaps offer-wall Android plug-in (MetapsPluginAndroid); no offer wall here: its calls fail on a later frame (the launches are counted).
 using System;
 using UnityEngine;
 
@@ -44,8 +44,12 @@ public static class MetapsPluginAndroid
         EngineLoop.NextFrame(() => prepareFailed?.Invoke("not available"));
     }
 
+    // What the game asked: the offer walls it launched.
+    public static int OfferWallLaunches;
+
     public static void LaunchOfferWall(string endUserId, string scenario)
     {
+        ++OfferWallLaunches;
         EngineLoop.NextFrame(() => launchOfferWallFailed?.Invoke("not available"));
     }
 

@@ -367,7 +367,8 @@ public static partial class GameStart
     // The treasure screen and, beside it, the cave its panels take from GachaCave (the sections with their chests, and
     // the cameras, which stay on while the screen hides the sections); the panels by the screen's states, hidden until
     // pushed: home (buttons by GachaScreen.Choice, their free-ticket badges), social chest, premium options (buttons by
-    // GachaPremiumOptionsPanel.PremiumOptions, prices, badges), premium chest, element options (the option panels animate).
+    // GachaPremiumOptionsPanel.PremiumOptions, prices, badges), premium chest, element options (the option panels animate);
+    // the offer wall's free-diamonds button and text, under the parent the screen shows on home and premium options.
     static void CreateTreasure()
     {
         GameObject screen = ScreenScene("Treasure", typeof(GachaScreen));
@@ -390,6 +391,10 @@ public static partial class GameStart
         gacha.m_socialCounter = Label(Child(home.buttons[(int)GachaScreen.Choice.FRIENDSHIP], "Badge"), "Counter");
         gacha.m_premiumCounter = Label(Child(home.buttons[(int)GachaScreen.Choice.PREMIUM], "Badge"), "Counter");
         Fields(gacha, "m_socialPoint", "m_socialPointsCost", "m_freeBannerOnCommonGachaBtn");
+        GameObject freeDiamonds = Child(screen, "FreeDiamonds");
+        gacha.m_freeDiamondBtn = Child(freeDiamonds, "FreeDiamondButton", typeof(UIButton), typeof(BoxCollider)).GetComponent<UIButton>();
+        Message(gacha.m_freeDiamondBtn, screen);
+        gacha.m_freeDiamondLbl = Label(freeDiamonds, "FreeDiamondLabel");
 
         GachaPremiumOptionsPanel premium = Child(screen, "PremiumOptionsPanel", typeof(Animation), typeof(GachaPremiumOptionsPanel)).GetComponent<GachaPremiumOptionsPanel>();
         premium.eventTarget = screen;

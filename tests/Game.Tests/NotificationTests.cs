@@ -133,13 +133,19 @@ public class NotificationTests : GameTest
         Assert.Equal(Array.ConvertAll(scheduled, n => n.id), EtceteraAndroid.CancelledNotificationIds.GetRange(EtceteraAndroid.CancelledNotificationIds.Count - 2, 2).ToArray());
     }
 
+    // The treasure screen's free-diamonds button launches the offer wall; the points it hands out are claimed and shown.
     [Fact]
     public void OfferWallPointsAreClaimedAndShown()
     {
         Account player = MenuScaffold.Boot(m_folder);
         int premium = player.Character.Premium;
+        int launches = MetapsPluginAndroid.OfferWallLaunches;
+        Assert.True(MenuScaffold.Open(MainMenu.Menu.Treasure));
+        UIButton free = ((GachaScreen)MainMenu.Instance.currScreen).m_freeDiamondBtn;
+        Assert.True(free.gameObject.activeInHierarchy);
 
-        Metaps.LaunchOfferWall();
+        MenuScaffold.Click(free);
+        Assert.Equal(launches + 1, MetapsPluginAndroid.OfferWallLaunches);
         MetapsPluginAndroid.RetrievePointsForTest(50, new MetapsPluginAndroid.Offer { AppName = "Offer", PackageName = "com.example.offer", CampaignId = "7" });
 
         Assert.True(GameStart.RunUntil(() => MenuScaffold.Shown() != null, 30));

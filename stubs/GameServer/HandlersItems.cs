@@ -228,7 +228,8 @@ namespace StandInServer
             return A(Cat("gacha").Select(g => Strings(g, "currency", "count", "pool")));
         }
 
-        // Pays with the event's currency, or with a gift/premium ticket when asked; the tutorial draws are free.
+        // Pays with a gift/premium ticket when asked, else a single draw with a held ticket of its chest (friendship or
+        // premium), else with the event's currency; the tutorial draws are free.
         JsonNode PlayGacha(Call p_call, bool p_multi)
         {
             Account account = p_call.Account;
@@ -258,6 +259,14 @@ namespace StandInServer
             else if (p_call.Get("is_tutorial") == "1" && !account.OtherTutorials.ContainsKey(flag))
             {
                 account.OtherTutorials[flag] = "1";
+            }
+            else if (!p_multi && currency == "social" && c.SocialGachaTicket > 0)
+            {
+                --c.SocialGachaTicket;
+            }
+            else if (!p_multi && currency == "premium" && c.PremiumGachaTicket > 0)
+            {
+                --c.PremiumGachaTicket;
             }
             else
             {

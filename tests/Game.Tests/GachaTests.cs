@@ -62,6 +62,28 @@ public class GachaTests : GameTest
         Assert.True(Shown(gacha, p_chest == GachaScreen.Choice.PREMIUM ? typeof(GachaPremiumChestPanel) : typeof(GachaSocialChestPanel)));
     }
 
+    // A held friendship or premium ticket (the chest shows it as free) pays for a single draw of its chest; no currency
+    // is spent and the other chest's ticket is kept.
+    [Theory]
+    [InlineData(GachaScreen.Choice.FRIENDSHIP, 0, 1)]
+    [InlineData(GachaScreen.Choice.PREMIUM, 1, 0)]
+    public void HeldTicketPaysForASingleDraw(GachaScreen.Choice p_chest, int p_socialTickets, int p_premiumTickets)
+    {
+        Account account = ShopScaffold.Boot(m_folder, a => { a.Character.Social = 0; a.Character.Premium = 0; a.Character.SocialGachaTicket = 1; a.Character.PremiumGachaTicket = 1; });
+        GachaScreen gacha = OpenTreasure();
+
+        MenuScaffold.Click(((GachaMenuPanel)gacha.currentPanel).buttons[(int)p_chest]);
+        if (p_chest == GachaScreen.Choice.PREMIUM)
+        {
+            Assert.True(Shown(gacha, typeof(GachaPremiumOptionsPanel)));
+            MenuScaffold.Click(((GachaPremiumOptionsPanel)gacha.currentPanel).buttons[0]);
+        }
+
+        Assert.True(GameStart.RunUntil(() => SingletonComponent<GachaManager>.Instance.GetLastGachaResult().Count == 1, 100));
+        Assert.Equal(new int[] { p_socialTickets, p_premiumTickets, 0, 0 }, new int[] { account.Character.SocialGachaTicket, account.Character.PremiumGachaTicket, account.Character.Social, account.Character.Premium });
+        Assert.Equal(new int[] { p_socialTickets, p_premiumTickets }, new int[] { Player.m_userData.freeSocialGacha, Player.m_userData.freePremiumGacha });
+    }
+
     // Too little of the draw's currency: the friendship chest says so, the premium chest opens the diamond shop, which
     // says diamonds are not available (billing unpaid). Nothing is spent or given, and the draw buttons work again.
     [Theory]

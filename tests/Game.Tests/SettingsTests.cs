@@ -151,6 +151,23 @@ public class SettingsTests : GameTest
         Assert.Null(MenuScaffold.Shown());
     }
 
+    // In a screen's inner panel the back key presses the back button shown there: one panel back, on the same screen.
+    [Fact]
+    public void BackKeyInAnInnerPanelGoesOnePanelBack()
+    {
+        MenuScaffold.Boot(m_folder);
+        Assert.True(MenuScaffold.Open(MainMenu.Menu.Character));
+        NBUIMenuScreen screen = MainMenu.Instance.currScreen;
+        MenuScaffold.Click(((StandardMenuPanel)screen.menuPanels[0]).buttons[(int)CharacterMenuScreen.Menu.FUSION]);
+        Assert.True(GameStart.RunUntil(() => screen.currentPanel is FusionPanel && MainMenu.Instance.m_sharedBackButton.gameObject.activeSelf, 30));
+
+        SettingsScaffold.PressBack();
+
+        Assert.True(GameStart.RunUntil(() => screen.currentPanel is StandardMenuPanel, 30));
+        GameStart.RunUntil(() => false, 10);
+        Assert.Same(screen, MainMenu.Instance.currScreen);
+    }
+
     [Fact]
     public void RestartDestroysTheKeptObjectsAndLoadsTheStartSceneAgain()
     {

@@ -111,12 +111,13 @@ public class SettingsTests : GameTest
         Assert.Equal(0.6f, PlayerPrefs.GetFloat("MS:MusicVolume"));
     }
 
+    // Each link opens its page and achieves its like-us or rate-us achievement, which counts as claimed at once.
     [Theory]
-    [InlineData("OnFacebookButtonClick", false)]
-    [InlineData("OnCreditsButtonClick", true)]
-    public void OptionsLinksOpenTheirPages(string p_button, bool p_store)
+    [InlineData("OnFacebookButtonClick", false, "achievement_system_1")]
+    [InlineData("OnCreditsButtonClick", true, "achievement_system_2")]
+    public void OptionsLinksOpenTheirPages(string p_button, bool p_store, string p_achievement)
     {
-        MenuScaffold.Boot(m_folder);
+        Account player = MenuScaffold.Boot(m_folder);
         Assert.True(MenuScaffold.Open(MainMenu.Menu.Options));
 
         UICamera.Notify(MainMenu.Instance.currScreen.transform.Find("HomePanel/" + p_button).gameObject, "OnClick", null);
@@ -124,6 +125,10 @@ public class SettingsTests : GameTest
         Assert.Equal(p_store ? GLOBAL.APP_STORE_LINK : "https://social.example/pages/game-page", EngineLoop.LastOpenedURL);
         Assert.Equal(!p_store, SingletonComponent<SaveData>.Instance.GameData.FbLikedUs);
         Assert.Equal(p_store, SingletonComponent<SaveData>.Instance.GameData.AppStoreRateUs);
+        AchievementManager.AchievementItem achievement = SingletonComponent<AchievementManager>.Instance.GetAchievement(p_achievement);
+        Assert.True(GameStart.RunUntil(() => achievement.Achieved, 100));
+        Assert.True(achievement.Claimed);
+        Assert.Equal(1, player.AchievementProgress[p_achievement]);
     }
 
     [Theory]

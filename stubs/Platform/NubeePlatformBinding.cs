@@ -1,16 +1,29 @@
-// Stand-in for the Nubee platform plug-in (NubeePlatformBinding); no device here: Facebook not signed in, no pending purchase.
+// Stand-in for the Nubee platform plug-in (NubeePlatformBinding); no device here: the Facebook session of the platform sign-in
+// stand-in (ValladorPlatformBinding), an invite dialog that closes with no one invited, no pending purchase.
 using UnityEngine;
 
 public static class NubeePlatformBinding
 {
     public static bool IsLoggedInToFacebook()
     {
-        return false;
+        return ValladorPlatformBinding.IsLoggedInToFacebook();
     }
 
+    // Signed in: the friends' count, then the invite dialog's answer.
     public static void TryGetFacebookFriendsWithoutAccessToken()
     {
-        EngineLoop.NextFrame(() => NubeePlatformManager.OnFacebookGetFriendsWithoutAccessTokenDidNotComplete?.Invoke("not logged in"));
+        if (!IsLoggedInToFacebook())
+        {
+            EngineLoop.NextFrame(() => NubeePlatformManager.OnFacebookGetFriendsWithoutAccessTokenDidNotComplete?.Invoke("not logged in"));
+            return;
+        }
+        int count = ValladorPlatformBinding.ReadFacebookUser().Length - 3;
+        Debug.Log("[NubeePlatform] Facebook invite dialog: no dialog here, no one invited");
+        EngineLoop.NextFrame(() =>
+        {
+            NubeePlatformManager.OnFacebookGetFriendsWithoutAccessTokenDidComplete?.Invoke(count);
+            NubeePlatformManager.OnFacebookInviteFriendsDidNotComplete?.Invoke();
+        });
     }
 
     public static void CheckPendingPurchaseV3()

@@ -1,12 +1,15 @@
-// Stand-in for the platform sign-in and billing plug-in (ValladorPlatformBinding); no device here: a local account kept in the data folder, Facebook and Twitter not signed in, billing unpaid.
+// Stand-in for the platform sign-in and billing plug-in (ValladorPlatformBinding); no device here: a local account kept in the data folder,
+// Facebook not signed in until LoginFacebook, then a local Facebook user kept in the data folder, Twitter not signed in, billing unpaid.
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Text.Json.Nodes;
 using UnityEngine;
 
 public static class ValladorPlatformBinding
 {
     private const string AccountFileName = "platform_account.txt";
+    private const string FacebookFileName = "facebook_account.txt";
 
     // Test hooks: only a test's own call turns billing on or delivers a purchase.
     public static bool PaymentSupportedForTest;
@@ -43,39 +46,71 @@ public static class ValladorPlatformBinding
         return File.ReadAllLines(path);
     }
 
+    // The device's Facebook user, one line each: id, name, token (empty while signed out), then its friends' ids; null
+    // before the first sign-in.
+    internal static string[] ReadFacebookUser()
+    {
+        string path = Path.Combine(Application.persistentDataPath, FacebookFileName);
+        return File.Exists(path) ? File.ReadAllLines(path) : null;
+    }
+
     public static void InitFacebook(string appId, string secret)
     {
     }
 
     public static bool IsLoggedInToFacebook()
     {
-        return false;
+        string[] user = ReadFacebookUser();
+        return user != null && user[2] != string.Empty;
     }
 
+    // The user is made at the first sign-in (a new id below 2^24, which the game's JSON numbers hold exactly, and no
+    // friends) and gets its token when it signs in.
     public static void LoginFacebook(bool allowLoginUI)
     {
-        Debug.Log("[ValladorPlatform] LoginFacebook: not signed in");
-        EngineLoop.NextFrame(() => ValladorPlatformManager.OnFacebookDidNotLogin?.Invoke());
+        string[] user = ReadFacebookUser() ?? new string[] { System.Random.Shared.Next(1000000, 16777216).ToString(), "Local User", string.Empty };
+        if (user[2] == string.Empty)
+        {
+            user[2] = Guid.NewGuid().ToString("N");
+            File.WriteAllLines(Path.Combine(Application.persistentDataPath, FacebookFileName), user);
+        }
+        Debug.Log("[ValladorPlatform] LoginFacebook: signed in as " + user[1]);
+        EngineLoop.NextFrame(() => ValladorPlatformManager.OnFacebookDidLogin?.Invoke());
     }
 
     public static void GetUserIdOnFacebook()
     {
-        EngineLoop.NextFrame(() => ValladorPlatformManager.OnFacebookGetUserIdDidNotComplete?.Invoke());
+        if (!IsLoggedInToFacebook())
+        {
+            EngineLoop.NextFrame(() => ValladorPlatformManager.OnFacebookGetUserIdDidNotComplete?.Invoke());
+            return;
+        }
+        string[] user = ReadFacebookUser();
+        string[] name = user[1].Split(' ', 2);
+        string me = new JsonObject { ["id"] = user[0], ["first_name"] = name[0], ["last_name"] = name.Length > 1 ? name[1] : string.Empty }.ToJsonString();
+        EngineLoop.NextFrame(() => ValladorPlatformManager.OnFacebookGetUserIdDidComplete?.Invoke(me));
     }
 
     public static void TryGetFacebookFriendsWithAccessToken()
     {
-        EngineLoop.NextFrame(() => ValladorPlatformManager.OnFacebookGetFriendsWithAccessTokenDidNotComplete?.Invoke("not logged in"));
+        if (!IsLoggedInToFacebook())
+        {
+            EngineLoop.NextFrame(() => ValladorPlatformManager.OnFacebookGetFriendsWithAccessTokenDidNotComplete?.Invoke("not logged in"));
+            return;
+        }
+        int count = ReadFacebookUser().Length - 3;
+        EngineLoop.NextFrame(() => ValladorPlatformManager.OnFacebookGetFriendsWithAccessTokenDidComplete?.Invoke(count));
     }
 
     public static string GetFacebookToken()
     {
-        return "";
+        return IsLoggedInToFacebook() ? ReadFacebookUser()[2] : "";
     }
 
     public static string GetFacebookFriendInfo(int index)
     {
-        return "";
+        string[] user = ReadFacebookUser();
+        return IsLoggedInToFacebook() && 3 + index < user.Length ? "{\"uid\":" + user[3 + index] + "}" : "";
     }
 
     public static void LoginTwitter()

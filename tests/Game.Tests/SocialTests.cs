@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Net.Http;
 using StandInServer;
@@ -14,10 +15,17 @@ public class SocialTests : GameTest
         return (SocialMenuScreen)MainMenu.Instance.currScreen;
     }
 
-    // The friend buttons show only to a player signed in to Facebook: the screen gets the click as the button would send it.
+    // The player taps a button of the social screen; the friend buttons show only to a player signed in to Facebook, so
+    // the player first presses the connect button.
     static FriendGrid Choose(SocialMenuScreen p_screen, SocialMenuScreen.Choice p_choice)
     {
-        p_screen.SendMessage("OnButtonClick", p_screen.m_socialPanel.buttons[(int)p_choice]);
+        GameObject[] buttons = p_screen.m_socialPanel.buttons;
+        if (buttons[(int)SocialMenuScreen.Choice.FBCONNECT].activeSelf)
+        {
+            UICamera.Notify(buttons[(int)SocialMenuScreen.Choice.FBCONNECT], "OnClick", null);
+            Assert.True(GameStart.RunUntil(() => buttons[(int)p_choice].activeSelf, 30));
+        }
+        UICamera.Notify(buttons[(int)p_choice], "OnClick", null);
         FriendGrid grid = MainMenu.Instance.m_sharedFriendSelectPanel.m_friendListGrid;
         GameStart.RunUntil(() => grid.cells.Count > 0 || MenuScaffold.Stack().Count > 0, 100);
         return grid;
@@ -169,33 +177,30 @@ public class SocialTests : GameTest
         Assert.Equal(0, carl.Character.PremiumGachaGiftTicket);
     }
 
+    // The connect button signs in the device's Facebook user: the server holds its id, token and name, its Facebook friends
+    // who play become friends, and the friend buttons show in place of the connect button.
     [Fact]
-    public void FacebookSignInAnsweredNotSignedInKeepsTheConnectButtonAndShowsTheFailure()
+    public void FacebookConnectSignsInAndBefriendsTheUsersFacebookFriendsWhoPlay()
     {
-        Account player = MenuScaffold.Boot(m_folder);
+        Account bob = null;
+        Account player = MenuScaffold.Boot(m_folder, a =>
+        {
+            bob = GameStart.Server.AddAccount("200000002", "device-b", "Bob");
+            bob.FacebookId = "2000002";
+            File.WriteAllLines(Path.Combine(Application.persistentDataPath, "facebook_account.txt"), new string[] { "2000001", "Ann Lee", "", "2000002", "2000003" });
+        });
         SocialMenuScreen social = OpenSocial();
         GameObject[] buttons = social.m_socialPanel.buttons;
-        Assert.True(buttons[(int)SocialMenuScreen.Choice.FBCONNECT].activeSelf);
         Assert.False(buttons[(int)SocialMenuScreen.Choice.FRIENDLIST].activeSelf || buttons[(int)SocialMenuScreen.Choice.GIFT].activeSelf);
 
         UICamera.Notify(buttons[(int)SocialMenuScreen.Choice.FBCONNECT], "OnClick", null);
-        EngineLoop.Run(5);
-        Assert.True(buttons[(int)SocialMenuScreen.Choice.FBCONNECT].activeSelf);
 
-        GameObject prefab = MenuScaffold.Popup<PlayerProfilePopup>(UIPopupController.PopupName.PLAYER_PROFILE_POPUP).gameObject;
-        GameStart.Child(prefab, "Player_Weibo");
-        GameObject facebook = GameStart.Child(prefab, "Player_Facebook");
-        GameStart.Label(GameStart.Child(facebook, "Connected"), "Label (player_name)");
-        GameObject connect = GameStart.Child(GameStart.Child(facebook, "Not Connected"), "Connect", typeof(UIButton), typeof(BoxCollider));
-        GameStart.Message(connect.transform, prefab);
-        MenuScaffold.Add(prefab.transform);
-        UICamera.Notify(MainMenu.Instance.topBar.buttonVallador.gameObject, "OnClick", null);
-        GameStart.RunUntil(() => GameObject.Find("Not Connected") != null, 10);
-        UICamera.Notify(GameObject.Find("Not Connected/Connect"), "OnClick", null);
-
-        Assert.True(GameStart.RunUntil(() => MenuScaffold.PopupText() == "facebook_login_failed", 10));
-        Assert.Equal(string.Empty, player.FacebookId);
-        Assert.Equal(string.Empty, SingletonComponent<SaveData>.Instance.GameData.FBID);
+        Assert.True(GameStart.RunUntil(() => player.Friends.Contains(bob.ValladorId) && player.FacebookId != string.Empty, 60));
+        Assert.Equal(new string[] { "2000001", "Ann L." }, new string[] { player.FacebookId, player.Name });
+        Assert.NotEqual(string.Empty, player.FacebookToken);
+        Assert.Equal("2000001", SingletonComponent<SaveData>.Instance.GameData.FBID);
+        Assert.False(buttons[(int)SocialMenuScreen.Choice.FBCONNECT].activeSelf);
+        Assert.Equal("Bob", Choose(social, SocialMenuScreen.Choice.FRIENDLIST).cells.Single().labelPlayerName.text);
     }
 
     [Fact]

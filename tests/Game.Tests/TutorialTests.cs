@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.IO;
 using StandInServer;
 using UnityEngine;
 using Xunit;
@@ -40,6 +41,20 @@ public class TutorialTests : GameTest
         Assert.Equal("Aria", account.Name);
         Assert.Equal("1", account.OtherTutorials["name_input"]);
         Assert.Equal(Data.TutorialProgress, PlayerPrefs.GetInt("MsData::m_completeTutorial"));
+    }
+
+    // The Facebook button signs in the device's Facebook user, whose name and id the game registers.
+    [Fact]
+    public void ConnectingFacebookRegistersTheFacebookNameAndOpensTheMenu()
+    {
+        Account account = BeginAtNameEntry(m_folder, false);
+        File.WriteAllLines(Path.Combine(Application.persistentDataPath, "facebook_account.txt"), new string[] { "2000001", "Ann Lee", "" });
+
+        UICamera.Notify(GameObject.Find("BTN_FACEBOOK"), "OnClick", null);
+
+        Assert.True(GameStart.RunUntilLevel("MainMenuInit", 300));
+        Assert.Equal(new string[] { "Ann L.", "2000001", "1" }, new string[] { account.Name, account.FacebookId, account.OtherTutorials["name_input"] });
+        Assert.Equal("2000001", Data.FBID);
     }
 
     [Fact]

@@ -228,26 +228,33 @@ public static partial class GameStart
         Root("EntryPoint", typeof(EntryPointScene), typeof(TitleScreenBackButtonMapping)).GetComponent<EntryPointScene>().m_systemInitScript = init;
     }
 
-    // The popup prefabs the popup root loads (UI/Prefabs/POPUPS/<PopupName>).
+    // The popup prefabs the popup root loads (UI/Prefabs/POPUPS/<PopupName>): those with a component of their own
+    // (GameStartPopups.cs), the others as text popups; and the gacha reveal.
     static void AddPopupPrefabs()
     {
         for (UIPopupController.PopupName name = 0; name < UIPopupController.PopupName.MAX; name++)
         {
-            EngineLoop.AddPrefab("UI/Prefabs/POPUPS/" + name, TextPopup(name));
+            Func<GameObject> own;
+            EngineLoop.AddPrefab("UI/Prefabs/POPUPS/" + name, s_ownPopups.TryGetValue(name, out own) ? own() : TextPopup(name));
         }
+        AddGachaResultPrefab();
     }
 
     // A popup prefab (built inactive) with what the popup root's code finds in it: the header and text labels, the yes,
-    // no and OK buttons (their clicks go to the popup root), the picture popup's picture, the diamond popup's count
-    // and the death retry popup's tips, DeathRetryPopup and SNS retry button.
+    // no and OK buttons (their clicks go to the popup root) with their labels, the picture popup's picture, the diamond
+    // popup's count and the death retry popup's tips, DeathRetryPopup and SNS retry button.
     public static GameObject TextPopup(UIPopupController.PopupName p_name, params Type[] p_components)
     {
         GameObject prefab = Prefab(p_name.ToString(), p_components);
         Child(prefab, "HEADER_TXT", typeof(UILabel), typeof(NBUILocalize));
         Child(prefab, "DESC_TXT", typeof(UILabel), typeof(NBUILocalize));
-        Message(Child(prefab, "BTN_YES", typeof(UIButton), typeof(BoxCollider)).transform, null, "OnYes");
-        Message(Child(prefab, "BTN_NO", typeof(UIButton), typeof(BoxCollider)).transform, null, "OnNo");
-        Message(Child(prefab, "BTN_OK", typeof(UIButton), typeof(BoxCollider)).transform, null, "OnClose");
+        string[] buttons = { "BTN_YES", "OnYes", "common_yes", "BTN_NO", "OnNo", "common_no", "BTN_OK", "OnClose", "common_ok" };
+        for (int i = 0; i < buttons.Length; i += 3)
+        {
+            GameObject button = Child(prefab, buttons[i], typeof(UIButton), typeof(BoxCollider));
+            Message(button.transform, null, buttons[i + 1]);
+            Child(button, "Label", typeof(UILabel), typeof(NBUILocalize)).GetComponent<NBUILocalize>().key = buttons[i + 2];
+        }
         if (p_name == UIPopupController.PopupName.OK_PICTURE_POPUP)
         {
             Child(prefab, "ITEM_SPRITE", typeof(UISprite));
@@ -1231,8 +1238,8 @@ public static partial class GameStart
         BattlePausePopup popup = go.GetComponent<BattlePausePopup>();
         popup.m_resumeBtn = go.transform.FindChild("BTN_YES").GetComponent<UIButton>();
         popup.m_exitBtn = go.transform.FindChild("BTN_NO").GetComponent<UIButton>();
-        Set(popup, "m_resumeBtnText", Child(popup.m_resumeBtn.gameObject, "Label", typeof(UILabel), typeof(NBUILocalize)).GetComponent<UILabel>());
-        Set(popup, "m_exitBtnText", Child(popup.m_exitBtn.gameObject, "Label", typeof(UILabel), typeof(NBUILocalize)).GetComponent<UILabel>());
+        Set(popup, "m_resumeBtnText", popup.m_resumeBtn.transform.FindChild("Label").GetComponent<UILabel>());
+        Set(popup, "m_exitBtnText", popup.m_exitBtn.transform.FindChild("Label").GetComponent<UILabel>());
         Set(popup, "m_title", go.transform.FindChild("HEADER_TXT").GetComponent<UILabel>());
         foreach (string tab in new string[] { "m_settingsTabBtn", "m_comboTabBtn" })
         {

@@ -130,7 +130,6 @@ public class CharacterTests : GameTest
         Item sword = GameStart.Server.AddItem(account, "WEAPON_SWORD_GHOUL", 1);
         GameStart.Server.AddItem(account, "ESSENCE_FIRE", 1);
         GameStart.Server.AddItem(account, "ESSENCE_FIRE", 1);
-        EvolveLevelupPopup();
         OpenPanel(CharacterMenuScreen.Menu.EVOLVE);
         EvolvePanel evolve = (EvolvePanel)Menu.currScreen.menuPanels[(int)CharacterMenuScreen.ScreenState.EVOLVE];
 

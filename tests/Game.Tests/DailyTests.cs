@@ -11,15 +11,6 @@ public class DailyTests : GameTest
     static PlayerData Data { get { return SingletonComponent<PlayerDataManager>.Instance.GetPlayerData(); } }
 
     #region Announcements
-    // The item popup as its prefab holds it: title, texts and their panels, the claim button and the close button.
-    static void AnnouncementPopup()
-    {
-        AnnouncementItemPopup popup = MenuScaffold.Popup<AnnouncementItemPopup>(UIPopupController.PopupName.ANNOUNCEMENT_ITEM_POPUP, "m_title", "m_itemIcon",
-            "m_buttonText", "m_huntOrClaimBtn", "m_huntOrClaimSprite", "m_closeBtnMsg", "_DescPanelTex", "_descTex", "_DescPanelPic", "_descPic", "_backGndTitle");
-        GameStart.Set(popup, "m_huntOrClaimBtnMsg", GameStart.Get<UIButton>(popup, "m_huntOrClaimBtn").gameObject.AddComponent<UIButtonMessage>());
-        MenuScaffold.Add(popup);
-    }
-
     // The home panel's announcement button (its badge counts the unread ones).
     static AnnouncementGrid OpenAnnouncements(int p_unread)
     {
@@ -40,7 +31,7 @@ public class DailyTests : GameTest
     [Fact]
     public void AnnouncementsAreListedTheirAttachmentsClaimedAndOneRemoved()
     {
-        Account player = MenuScaffold.Boot(m_folder, a => AnnouncementPopup());
+        Account player = MenuScaffold.Boot(m_folder);
         int coins = player.Character.InGame, diamonds = player.Character.Premium;
 
         AnnouncementGrid grid = OpenAnnouncements(2);
@@ -72,7 +63,6 @@ public class DailyTests : GameTest
     {
         Account player = MenuScaffold.Boot(m_folder, a =>
         {
-            AnnouncementPopup();
             a.AnnouncementsClaimed.Add(1);
             a.AnnouncementsRemoved.Add(2);
         });
@@ -89,21 +79,6 @@ public class DailyTests : GameTest
     #endregion
 
     #region Daily bonus and promotions
-    // The bonus popup as its prefab holds it: five days (reward icon, amount, stamp, day, frame) and the close button,
-    // whose click the popup takes itself.
-    static void BonusPopup()
-    {
-        DailyBonusPopupNew popup = MenuScaffold.Popup<DailyBonusPopupNew>(UIPopupController.PopupName.DAILY_BONUS_POPUP);
-        GameObject go = popup.gameObject;
-        GameStart.Set(popup, "m_rewardSprites", Enumerable.Range(0, 5).Select(i => GameStart.Child(go, "Reward" + i, typeof(UISprite)).GetComponent<UISprite>()).ToArray());
-        GameStart.Set(popup, "m_rewardAmountTexts", Enumerable.Range(0, 5).Select(i => GameStart.Child(go, "Amount" + i, typeof(NBUILocalize)).GetComponent<NBUILocalize>()).ToArray());
-        GameStart.Set(popup, "m_stampSprites", Enumerable.Range(0, 5).Select(i => GameStart.Child(go, "Stamp" + i, typeof(UISprite)).GetComponent<UISprite>()).ToArray());
-        GameStart.Set(popup, "m_dayTexts", Enumerable.Range(0, 5).Select(i => GameStart.Label(go, "Day" + i)).ToArray());
-        GameStart.Set(popup, "m_backgroundFrames", Enumerable.Range(0, 5).Select(i => GameStart.Child(go, "Frame" + i, typeof(UISprite)).GetComponent<UISprite>()).ToArray());
-        GameStart.Message(GameStart.Child(go, "BTN_CLOSE", typeof(UIButton), typeof(BoxCollider)).transform, go, "OnClose");
-        MenuScaffold.Add(popup);
-    }
-
     static void CloseBonusPopup()
     {
         UICamera.Notify(UIPopupController.Instance.currentPopup.m_popupObj.transform.FindChild("BTN_CLOSE").gameObject, "OnClick", null);
@@ -114,7 +89,6 @@ public class DailyTests : GameTest
     {
         Account player = MenuScaffold.Boot(m_folder, a =>
         {
-            BonusPopup();
             PlayerPrefs.SetString("Ms:LastShowDailyBonusTime", DateTime.UtcNow.AddDays(-1).ToString());
             a.DailyDay = 1;
             a.LastLoginDate = DateTime.UtcNow.AddDays(-1).ToString("yyyy-MM-dd");
@@ -138,11 +112,7 @@ public class DailyTests : GameTest
     [Fact]
     public void TheBonusIsNotShownAgainTheSameDayAndASecondClaimIsRefused()
     {
-        Account player = MenuScaffold.Boot(m_folder, a =>
-        {
-            BonusPopup();
-            a.DailyClaimDate = Today;
-        });
+        Account player = MenuScaffold.Boot(m_folder, a => a.DailyClaimDate = Today);
         int coins = player.Character.InGame;
         Assert.False(SingletonComponent<DailyManager>.Instance.NeedToShowDailyBonus);
         Assert.Empty(SingletonComponent<DailyManager>.Instance.DailyBonuses);
@@ -160,19 +130,7 @@ public class DailyTests : GameTest
     [Fact]
     public void TheDaysPromotionIsShownAsABanner()
     {
-        MenuScaffold.Boot(m_folder, a =>
-        {
-            PromotionPopup popup = MenuScaffold.Popup<PromotionPopup>(UIPopupController.PopupName.PROMOTION_POPUP, "m_scrollView", "m_closeBtnUiAnchor", "m_pageDotTemplate");
-            popup.m_scrollView.gameObject.AddComponent<UIPanel>();
-            popup.m_grid = GameStart.Child(popup.m_scrollView.gameObject, "Grid", typeof(PromotionPopupGrid)).GetComponent<PromotionPopupGrid>();
-            popup.m_grid.maxRow = 1;
-            GameObject go = GameStart.Prefab("PromotionWindow", typeof(PromotionWindow), typeof(BoxCollider));
-            PromotionWindow window = go.GetComponent<PromotionWindow>();
-            GameStart.Fields(window, "Background", "ItemSetIcon", "ItemSetTitle", "ItemSetDesc", "ActionBtn");
-            GameStart.Fields(window.ActionBtn.gameObject.AddComponent<PromotionActionBtn>(), "m_btnBackground", "m_btnIcon", "m_btnTextLabel");
-            popup.m_grid.cellPrefab = GameStart.Asset<PromotionWindow>(go);
-            MenuScaffold.Add(popup);
-        }, true);
+        MenuScaffold.Boot(m_folder, null, true);
 
         PromotionPopup shown = MenuScaffold.Shown(UIPopupController.PopupName.PROMOTION_POPUP).GetComponent<PromotionPopup>();
         EngineLoop.Run(2);
@@ -186,28 +144,6 @@ public class DailyTests : GameTest
     #endregion
 
     #region Promo codes
-    // The promo code popup as its prefab holds it (a list of code cells: name, dates, text, code field and send button) and
-    // the claim popup (the item's cell and name).
-    static void PromoPopups()
-    {
-        PromoCodePopup popup = MenuScaffold.Popup<PromoCodePopup>(UIPopupController.PopupName.PROMO_CODE_POPUP, "m_closeButton");
-        GameObject scroll = GameStart.Child(popup.gameObject, "ScrollView", typeof(UIPanel), typeof(UIDraggablePanel));
-        PromoCodeGrid grid = GameStart.Child(scroll, "Grid", typeof(PromoCodeGrid)).GetComponent<PromoCodeGrid>();
-        grid.maxCol = 1;
-        GameStart.Set(popup, "m_grid", grid);
-        GameObject go = GameStart.Prefab("PromoCodeCell", typeof(PromoCodeCell));
-        PromoCodeCell cell = go.GetComponent<PromoCodeCell>();
-        GameStart.Fields(cell, "m_headerLabel", "m_itemNameLabel", "m_validDateLabel", "m_infoLabel", "m_codeInput", "m_sendButton");
-        GameStart.Message(cell.m_sendButton, go);
-        grid.cellPrefab = GameStart.Asset<PromoCodeCell>(go);
-        MenuScaffold.Add(popup);
-
-        PromoClaimPopup claim = MenuScaffold.Popup<PromoClaimPopup>(UIPopupController.PopupName.PROMO_CLAIM_POPUP, "m_itemTransform");
-        claim.m_inventoryCellPrefab = GameStart.InventoryCellPrefab();
-        claim.m_itemName = GameStart.Child(claim.gameObject, "ItemName", typeof(NBUILocalize)).GetComponent<UILabel>();
-        MenuScaffold.Add(claim);
-    }
-
     // The options screen's promo code button, then the code typed into the cell of the promotion with that title.
     static void SendCode(string p_title, string p_code)
     {
@@ -223,7 +159,7 @@ public class DailyTests : GameTest
     [Fact]
     public void APromoCodeEnteredGivesItsReward()
     {
-        Account player = MenuScaffold.Boot(m_folder, a => PromoPopups());
+        Account player = MenuScaffold.Boot(m_folder);
         int items = player.Inventory.Count;
 
         SendCode("Sword gift", "SWORD");
@@ -240,11 +176,7 @@ public class DailyTests : GameTest
     [InlineData("SWORD", "[Error:400] promo_claim_invalid_code")]
     public void AnEmptyOrUsedCodeShowsItsErrorAndReopensTheCodes(string p_code, string p_error)
     {
-        Account player = MenuScaffold.Boot(m_folder, a =>
-        {
-            PromoPopups();
-            a.UsedPromoCodes.Add("2");
-        });
+        Account player = MenuScaffold.Boot(m_folder, a => a.UsedPromoCodes.Add("2"));
         int items = player.Inventory.Count;
 
         SendCode("Sword gift", p_code);

@@ -115,7 +115,7 @@ public class DungeonSelectTests : GameTest
     [Fact]
     public void EnteringAnEventAtAChosenDifficultySpendsBattlePoints()
     {
-        Account account = MenuScaffold.Boot(m_folder, a => DungeonTutorialScaffold.EventDifficultyPopup());
+        Account account = MenuScaffold.Boot(m_folder);
         int shields = account.Character.Shields;
         EventCell cell = OpenEventList();
         Assert.Equal("Shark Bay", cell.m_labelDungeonName.text);
@@ -135,7 +135,7 @@ public class DungeonSelectTests : GameTest
     [Fact]
     public void ShortBattlePointsAreCorrectedByTheServerThenStoppedOnTheDevice()
     {
-        Account account = MenuScaffold.Boot(m_folder, a => DungeonTutorialScaffold.EventDifficultyPopup());
+        Account account = MenuScaffold.Boot(m_folder);
         EventCell cell = OpenEventList();
         account.Character.Shields = 0;
 

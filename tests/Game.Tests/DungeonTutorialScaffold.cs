@@ -1,29 +1,9 @@
 using UnityEngine;
 using Xunit;
 
-// The popup and tutorial prefabs of the event and tutorial jobs, built as the assets hold them, and the tutorial on screen.
+// The tutorial prefabs of the tutorial jobs, built as the assets hold them, and the tutorial on screen.
 public static class DungeonTutorialScaffold
 {
-    // The event difficulty popup: the text popup with its EventDifficultySelectionPopup, the easy, normal and hard buttons and
-    // their texts.
-    public static void EventDifficultyPopup()
-    {
-        GameObject prefab = GameStart.TextPopup(UIPopupController.PopupName.EVENT_DIFFICULTY_POPUP, typeof(EventDifficultySelectionPopup));
-        EventDifficultySelectionPopup difficulty = prefab.GetComponent<EventDifficultySelectionPopup>();
-        GameStart.Set(difficulty, "m_buttonMessages", new UIButtonMessage[] { Button(prefab, "BTN_EASY", "OnEasyClick"), Button(prefab, "BTN_NORMAL", "OnNormalClick"), Button(prefab, "BTN_HARD", "OnHardClick") });
-        GameStart.Set(difficulty, "m_easy_btn_desc", GameStart.Label(prefab, "EASY_TXT"));
-        GameStart.Set(difficulty, "m_normal_btn_desc", GameStart.Label(prefab, "NORMAL_TXT"));
-        GameStart.Set(difficulty, "m_hard_btn_desc", GameStart.Label(prefab, "HARD_TXT"));
-        MenuScaffold.Add(difficulty);
-    }
-
-    static UIButtonMessage Button(GameObject p_popup, string p_name, string p_function)
-    {
-        UIButton button = GameStart.Child(p_popup, p_name, typeof(UIButton), typeof(BoxCollider)).GetComponent<UIButton>();
-        GameStart.Message(button, null, p_function);
-        return button.GetComponent<UIButtonMessage>();
-    }
-
     // The tutorial prefabs (Tutorial/Prefabs/<ASSET_PATH of the Subtitle table>: the tutorial class of that name on an
     // object tagged "Tutorial"), the subtitle with its text label, the pointing hand and the instruction box.
     public static void TutorialPrefabs()

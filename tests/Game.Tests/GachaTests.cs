@@ -35,7 +35,7 @@ public class GachaTests : GameTest
     [InlineData(GachaScreen.Choice.PREMIUM, 1, 100, 300, 100, 50, 11)]
     public void DrawSpendsItsCurrencyAndListsTheItemsTheServerGave(GachaScreen.Choice p_chest, int p_option, int p_social, int p_diamonds, int p_socialAfter, int p_diamondsAfter, int p_items)
     {
-        Account account = ShopScaffold.Boot(m_folder, a => { a.Character.Social = p_social; a.Character.Premium = p_diamonds; });
+        Account account = MenuScaffold.Boot(m_folder, a => { a.Character.Social = p_social; a.Character.Premium = p_diamonds; });
         List<string> owned = account.Inventory.Select(i => i.DbId).ToList();
         GachaScreen gacha = OpenTreasure();
 
@@ -69,7 +69,7 @@ public class GachaTests : GameTest
     [InlineData(GachaScreen.Choice.PREMIUM, 1, 100, 100, "shop_diamonds_not_available")]
     public void DrawWithTooLittleCurrencyTakesTheGamesBranch(GachaScreen.Choice p_chest, int p_option, int p_social, int p_diamonds, string p_key)
     {
-        Account account = ShopScaffold.Boot(m_folder, a => { a.Character.Social = p_social; a.Character.Premium = p_diamonds; });
+        Account account = MenuScaffold.Boot(m_folder, a => { a.Character.Social = p_social; a.Character.Premium = p_diamonds; });
         int owned = account.Inventory.Count;
         GachaScreen gacha = OpenTreasure();
 
@@ -118,7 +118,7 @@ public class GachaTests : GameTest
     [InlineData("m_buyHolyDiamondsButton", typeof(HolyDiamondsExchangePanel), "Axe|Dodobo", "15|30|10", 20, 5, "WEAPON_AXE_BRUTE", 2)]
     public void ExchangeListsItsShopAndTradesPointsForTheItem(string p_shopButton, Type p_panel, string p_titles, string p_prices, int p_points, int p_pointsAfter, string p_item, int p_tier)
     {
-        Account account = ShopScaffold.Boot(m_folder, a => { a.Character.DragonPoint = p_points; a.Character.HolyDiamond = p_points; });
+        Account account = MenuScaffold.Boot(m_folder, a => { a.Character.DragonPoint = p_points; a.Character.HolyDiamond = p_points; });
         List<string> owned = account.Inventory.Select(i => i.DbId).ToList();
         NBUIMenuPanel panel = OpenExchange(p_shopButton, p_panel);
         List<DragonPointsExchangeCell> cells = panel.GetComponentInChildren<DragonPointsExchangeGrid>().cells;
@@ -145,7 +145,7 @@ public class GachaTests : GameTest
     [InlineData("m_buyHolyDiamondsButton", typeof(HolyDiamondsExchangePanel), 2, PopupName.HOLY_DIAMOND_POPUP, "holydiamonds_popup_warning_info", 0)]
     public void ExchangeWithTooFewPointsTakesTheShopsBranch(string p_shopButton, Type p_panel, int p_entry, PopupName p_popup, string p_key, int p_error)
     {
-        Account account = ShopScaffold.Boot(m_folder, a => { a.Character.DragonPoint = 5; a.Character.HolyDiamond = 5; });
+        Account account = MenuScaffold.Boot(m_folder, a => { a.Character.DragonPoint = 5; a.Character.HolyDiamond = 5; });
         int owned = account.Inventory.Count;
         NBUIMenuPanel panel = OpenExchange(p_shopButton, p_panel);
 

@@ -106,20 +106,10 @@ public class LeaderboardTests : GameTest
 
     static AchievementManager Achievements { get { return SingletonComponent<AchievementManager>.Instance; } }
 
-    // The claim popup as its prefab holds it: the reward amounts and their icons, and its close button.
-    static void ClaimPopup()
-    {
-        AchievementClaimPopup popup = MenuScaffold.Popup<AchievementClaimPopup>(UIPopupController.PopupName.ACHIEVEMENT_CLAIM_POPUP, "igcIcon", "pgcIcon", "xpIcon", "IconPos_1", "IconPos_2");
-        GameStart.Set(popup, "amountTexts", new UILabel[] { GameStart.Label(popup.gameObject, "Amount0"), GameStart.Label(popup.gameObject, "Amount1") });
-        GameStart.Message(GameStart.Child(popup.gameObject, "BTN_OK", typeof(UIButton), typeof(BoxCollider)).transform, null, "OnClose");
-        MenuScaffold.Add(popup);
-    }
-
     [Fact]
     public void FusionCountUnlocksAnAchievementWhoseClaimGivesTheReward()
     {
         Account player = MenuScaffold.Boot(m_folder);
-        ClaimPopup();
         int coins = player.Character.InGame;
 
         SingletonComponent<SaveData>.Instance.GameData.FusionSuccessCount++;
@@ -155,7 +145,6 @@ public class LeaderboardTests : GameTest
     public void ClaimingTwiceOrBeforeAchievingShowsTheServersRefusal()
     {
         Account player = MenuScaffold.Boot(m_folder, a => a.AchievementProgress["achievement_fusion_1"] = 1);
-        ClaimPopup();
         int coins = player.Character.InGame;
 
         Achievements.ClaimAchievement(Achievements.GetAchievement("achievement_fusion_1"));

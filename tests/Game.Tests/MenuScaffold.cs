@@ -3,8 +3,8 @@ using System.Collections.Generic;
 using StandInServer;
 using UnityEngine;
 
-// Scaffolding of the main menu tests: a returning player at the home screen, the player's taps, screen switches,
-// the popups the game asks for, and popup prefabs a job's test builds as the asset holds them.
+// Scaffolding of the main menu tests: a returning player at the home screen, the player's taps, screen switches and
+// the popups the game asks for.
 public static class MenuScaffold
 {
     // A returning player at the home screen: p_setUp changes the account (and device) before the game starts; the
@@ -104,44 +104,5 @@ public static class MenuScaffold
         }
         Press(p_button);
         return true;
-    }
-
-    // A popup prefab being built (inactive): its root holds the popup's component, p_fields its editor references.
-    public static T Popup<T>(UIPopupController.PopupName p_name, params string[] p_fields) where T : Component
-    {
-        GameObject prefab = GameStart.Prefab(p_name.ToString(), typeof(T));
-        GameStart.Fields(prefab.GetComponent<T>(), p_fields);
-        return prefab.GetComponent<T>();
-    }
-
-    // Hands the built popup prefab over as the asset the popup root loads.
-    public static void Add(Component p_popup)
-    {
-        EngineLoop.AddPrefab("UI/Prefabs/POPUPS/" + p_popup.name, p_popup.gameObject);
-    }
-
-    // The evolve result popup: the success mark, the item's info box, a close button, and one effect per material
-    // count (its animation clip, the base's and each material's sprite and frame).
-    public static EvolveLevelup EvolveLevelupPopup()
-    {
-        EvolveLevelup levelup = Popup<EvolveLevelup>(UIPopupController.PopupName.EVOLVE_LEVELUP, "m_spriteSuccess");
-        GameObject prefab = levelup.gameObject;
-        levelup.m_itemInfo = GameStart.ItemInfoOn(GameStart.Child(prefab, "ItemInfo", typeof(ItemInfo)));
-        GameStart.Message(GameStart.Child(prefab, "BTN_OK", typeof(UIButton), typeof(BoxCollider)).transform, null, "OnClose");
-        for (int i = 0; i < levelup.m_fxPrefabs.Length; i++)
-        {
-            GameObject fx = GameStart.Prefab("FusionFX" + i, typeof(FusionFX), typeof(Animation));
-            fx.GetComponent<Animation>().clip = new AnimationClip();
-            FusionFX effect = fx.GetComponent<FusionFX>();
-            GameStart.Fields(effect, "baseSprite", "baseFrame");
-            for (int j = 0; j <= i; j++)
-            {
-                effect.otherSprites[j] = GameStart.Child(fx, "Material" + j, typeof(UISprite)).GetComponent<UISprite>();
-                effect.otherFrames[j] = GameStart.Child(fx, "Frame" + j, typeof(UISprite)).GetComponent<UISprite>();
-            }
-            levelup.m_fxPrefabs[i] = GameStart.Asset<FusionFX>(fx);
-        }
-        Add(levelup);
-        return levelup;
     }
 }

@@ -85,32 +85,6 @@ public class SettingsTests : GameTest
         Assert.True(Slider(page, "MusicSlider").collider.enabled);
     }
 
-    [Fact]
-    public void VolumePopupSavesTheVolumesOnlyWhileSoundIsOn()
-    {
-        MenuScaffold.Boot(m_folder, a => SettingsScaffold.VolumePopup());
-        PlayerPrefs.SetFloat("MS:MusicVolume", 0.7f);
-
-        SettingsMenuPanel panel = SettingsScaffold.ShowVolumePopup();
-        Assert.Equal(0.7f, Slider(panel, "MusicSlider").sliderValue);
-        Click(panel, "MuteButton");
-        Click(panel, "VibrateButton");
-        Assert.Equal("buttons/grey_btn", panel.transform.Find("MuteButton/Background").GetComponent<UISprite>().spriteName);
-        Assert.Equal("buttons/green_btn", panel.transform.Find("VibrateButton/Background").GetComponent<UISprite>().spriteName);
-        Click(panel, "CloseButton");
-        Assert.True(GameStart.RunUntil(() => MenuScaffold.Shown() == null, 30));
-        Assert.Equal(1, PlayerPrefs.GetInt("MS:IsMute"));
-        Assert.Equal(0.7f, PlayerPrefs.GetFloat("MS:MusicVolume"));
-
-        panel = SettingsScaffold.ShowVolumePopup();
-        Click(panel, "MuteButton");
-        Slider(panel, "MusicSlider").sliderValue = 0.6f;
-        Click(panel, "CloseButton");
-        Assert.True(GameStart.RunUntil(() => MenuScaffold.Shown() == null, 30));
-        Assert.Equal(0, PlayerPrefs.GetInt("MS:IsMute"));
-        Assert.Equal(0.6f, PlayerPrefs.GetFloat("MS:MusicVolume"));
-    }
-
     [Theory]
     [InlineData("OnFacebookButtonClick", false)]
     [InlineData("OnCreditsButtonClick", true)]

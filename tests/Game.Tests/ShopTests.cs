@@ -16,7 +16,7 @@ public class ShopTests : GameTest
     [Fact]
     public void ShopBuysStaminaBattlePointsAndBagSlotsWithDiamonds()
     {
-        Account account = ShopScaffold.Boot(m_folder, a => { a.Character.Stamina = 0; a.Character.Shields = 0; });
+        Account account = MenuScaffold.Boot(m_folder, a => { a.Character.Stamina = 0; a.Character.Shields = 0; });
         ShopPanel shop = OpenShop();
         Assert.Equal(3, SingletonComponent<StoreManager>.Instance.StaminaPrice);
         Assert.Equal(3, SingletonComponent<StoreManager>.Instance.BattlePointPrice);
@@ -50,7 +50,7 @@ public class ShopTests : GameTest
     [InlineData("m_buyBagSlotsButton", PopupName.MAX, 50, true, PopupName.OK_POPUP, "reach_slot_limitation")]
     public void PurchaseRefusedForLackOfDiamondsOrAFullValueSpendsNothing(string p_button, PopupName p_confirm, int p_diamonds, bool p_full, PopupName p_popup, string p_key)
     {
-        Account account = ShopScaffold.Boot(m_folder, a =>
+        Account account = MenuScaffold.Boot(m_folder, a =>
         {
             a.Character.Premium = p_diamonds;
             a.Character.Stamina = p_full ? a.Character.MaxStamina : 0;
@@ -88,7 +88,7 @@ public class ShopTests : GameTest
     [Fact]
     public void DeliveredPurchaseIsCheckedByTheServerThenConfirmedAndGranted()
     {
-        Account account = ShopScaffold.Boot(m_folder);
+        Account account = MenuScaffold.Boot(m_folder);
         ValladorPlatformBinding.PaymentSupportedForTest = true;
         ShopPanel shop = OpenShop();
         MenuScaffold.Click(shop.m_buyDiamondsButton);
@@ -119,7 +119,7 @@ public class ShopTests : GameTest
     [InlineData("signature", "order-1", 1, 1, PopupName.OK_POPUP, "cancelled_purchase", 706, 1, 50)]
     public void RejectedReceiptTakesItsBranch(string p_signature, string p_orderId, int p_state, int p_deliveries, PopupName p_popup, string p_key, int p_error, int p_confirmed, int p_diamonds)
     {
-        Account account = ShopScaffold.Boot(m_folder);
+        Account account = MenuScaffold.Boot(m_folder);
 
         for (int i = 0; i < p_deliveries; i++)
         {

@@ -96,16 +96,13 @@ public class SocialTests : GameTest
             case "requested": bob.Pending.Add(player.ValladorId); break;
             case "friend": bob.Friends.Add(player.ValladorId); player.Friends.Add(bob.ValladorId); break;
         }
-        AddFriendPanel panel = MenuScaffold.Popup<AddFriendPanel>(UIPopupController.PopupName.ADD_FRIEND_POPUP, "m_headerLabel", "m_inputID", "m_infoLabel");
-        MenuScaffold.Add(panel);
-
         UIPopupController.Instance.ShowAddFriendPopup();
         GameStart.RunUntil(() => UIPopupController.Instance.currentPopup != null, 10);
-        panel = UIPopupController.Instance.currentPopup.m_popupObj.GetComponent<AddFriendPanel>();
+        AddFriendPanel panel = UIPopupController.Instance.currentPopup.m_popupObj.GetComponent<AddFriendPanel>();
         EngineLoop.Step();
         Assert.Equal("Your ID: 100000001", panel.m_headerLabel.text);
-        panel.m_inputID.text = p_case == "nobody" ? "999" : p_case == "self" ? player.ValladorId : bob.ValladorId;
-        panel.SendMessage("OnAddFriend");
+        panel.m_inputID.GetComponent<UIInput>().text = p_case == "nobody" ? "999" : p_case == "self" ? player.ValladorId : bob.ValladorId;
+        MenuScaffold.Click(panel.transform.FindChild("BTN_ADD"));
         GameStart.RunUntil(() => panel.m_infoLabel.gameObject.activeSelf, 100);
 
         Assert.Equal(p_info, panel.m_infoLabel.text);
@@ -182,13 +179,6 @@ public class SocialTests : GameTest
         EngineLoop.Run(5);
         Assert.True(buttons[(int)SocialMenuScreen.Choice.FBCONNECT].activeSelf);
 
-        GameObject prefab = MenuScaffold.Popup<PlayerProfilePopup>(UIPopupController.PopupName.PLAYER_PROFILE_POPUP).gameObject;
-        GameStart.Child(prefab, "Player_Weibo");
-        GameObject facebook = GameStart.Child(prefab, "Player_Facebook");
-        GameStart.Label(GameStart.Child(facebook, "Connected"), "Label (player_name)");
-        GameObject connect = GameStart.Child(GameStart.Child(facebook, "Not Connected"), "Connect", typeof(UIButton), typeof(BoxCollider));
-        GameStart.Message(connect.transform, prefab);
-        MenuScaffold.Add(prefab.transform);
         UICamera.Notify(MainMenu.Instance.topBar.buttonVallador.gameObject, "OnClick", null);
         GameStart.RunUntil(() => GameObject.Find("Not Connected") != null, 10);
         UICamera.Notify(GameObject.Find("Not Connected/Connect"), "OnClick", null);

@@ -385,9 +385,10 @@ public static partial class GameStart
         return cell;
     }
 
-    // The gacha reveal (GLOBAL.GACHA_RESULT_ANIM_PATH): GachaResult's sprites and scrolling background, the item's info box (a tap
-    // on it goes on; the chest panel takes its message), the build-up and burst particles, one effect per element, and
-    // the reveal clip, which shows the element's effect.
+    // The gacha reveal (GLOBAL.GACHA_RESULT_ANIM_PATH): GachaResult's sprites and scrolling background, the places the
+    // item's model turns at (one per part), the item's info box (a tap on it goes on; the chest panel takes its
+    // message), the build-up and burst particles, one effect per element, and the reveal clip, which shows the
+    // element's effect.
     static void AddGachaResultPrefab()
     {
         GameObject go = Prefab("Gacha_Result_Anim_premium", typeof(Animation), typeof(GachaResult));
@@ -395,6 +396,10 @@ public static partial class GameStart
         result.m_itemInfo = ItemInfoOn(Child(go, "ItemInfo", typeof(BoxCollider), typeof(UIButtonMessage), typeof(ItemInfo)));
         result.m_itemInfo.GetComponent<UIButtonMessage>().functionName = "OnClose";
         result.m_3DModelRotationCenter = Child(go, "RotationCenter").transform;
+        for (Equipment.Part part = 0; part < Equipment.Part.Max; part++)
+        {
+            Child(result.m_3DModelRotationCenter.gameObject, part.ToString());
+        }
         result.m_uvAnimBackground = Child(go, "UvAnimBackground", typeof(MeshRenderer), typeof(AnimatedUVs)).GetComponent<AnimatedUVs>();
         result.m_uvAnimBackground.renderer.sharedMaterial = new Material((Shader)null);
         result.m_particles = new GameObject[] { Child(go, "BuildUp"), Child(go, "Burst") };

@@ -121,6 +121,12 @@ public class CharacterTests : GameTest
         Assert.Equal(0, account.Character.InGame);
         Assert.Equal(0, Player.Igc);
         Assert.Equal(new[] { sword.DbId }, account.Inventory.Where(i => !i.IsBase).Select(i => i.DbId));
+
+        FusionLevelup levelup = Shown(UIPopupController.PopupName.FUSION_LEVELUP).GetComponent<FusionLevelup>();
+        Assert.True(GameStart.RunUntil(() => levelup.m_spriteSuccess.enabled && levelup.m_itemInfo.m_name.text == "item_weapon_sword_ghoul", 300));
+        Press("BTN_OK");
+        Assert.True(GameStart.RunUntil(() => Shown() == null, 30));
+        Assert.Equal(2, fusion.baseCell.data.Level);
     }
 
     [Fact]
@@ -207,8 +213,15 @@ public class CharacterTests : GameTest
         Assert.Equal("2/5", detail.m_detail.m_collectNumLabel.text);
         Assert.False(iron.data.isNew);
         Assert.Equal(0, SingletonComponent<InventoryManager>.Instance.GetNewCollectionItemsCount(false));
-        // The set is shown on a character dressed in it: the test ends once that is made (no bundle load left open).
+        // The set is shown on a character dressed in it: that is made before an item's stats are asked for.
         Assert.True(GameStart.RunUntil(() => !SingletonComponent<StageManager>.Instance.IsGenerating, 100));
+
+        InventoryCell helm = GameStart.Get<InventoryCell[]>(detail.m_detail, "m_itemCells").First(c => c != null);
+        Click(helm);
+        ItemInfo stats = Shown(UIPopupController.PopupName.ITEM_INFO).GetComponent<ItemInfo>();
+        Assert.Equal(helm.data.Name, stats.m_name.text);
+        Press("BTN_OK");
+        Assert.True(GameStart.RunUntil(() => Shown() == null, 30));
     }
 
     // One coin short of the cost (the fusion test spends exactly the cost).
@@ -245,6 +258,28 @@ public class CharacterTests : GameTest
         Assert.Equal(1, sword.Tier);
         Assert.Equal(2, account.Inventory.Count(i => !i.IsBase));
         Assert.Equal(1, SingletonComponent<InventoryManager>.Instance.GetByDBID(sword.DbId).Tier);
+    }
+
+    // A rare (tier 3) item picked for selling: the game warns first, and the player's yes sells it.
+    [Fact]
+    public void SellingARareItemWarnsFirstAndSellsOnYes()
+    {
+        Account account = GameStart.BeginReturningPlayer(m_folder);
+        Item rare = GameStart.Server.AddItem(account, "WEAPON_SWORD_GHOUL", 3);
+        OpenPanel(CharacterMenuScreen.Menu.SELL);
+        Assert.True(GameStart.RunUntil(() => Bag.isReady, 300));
+
+        Click(Cell(rare));
+        Click(Bag.buttonOk);
+        ItemWarningPopup warning = Shown(UIPopupController.PopupName.ITEM_WARNING_POPUP).GetComponent<ItemWarningPopup>();
+        Assert.Equal("item_warning_header_sell", warning.m_labelHeader.Key);
+        Assert.Equal(new[] { false, true, false }, warning.m_messages.Select(m => m.activeSelf));
+        Assert.Equal(rare.DbId, account.Inventory.Last().DbId);
+        Press("BTN_YES");
+
+        Assert.True(GameStart.RunUntil(() => PopupText() == "equipment_sellsuccess_prompt", 100));
+        Assert.DoesNotContain(rare.DbId, account.Inventory.Select(i => i.DbId));
+        Assert.Null(SingletonComponent<InventoryManager>.Instance.GetByDBID(rare.DbId));
     }
 
     [Fact]

@@ -62,6 +62,39 @@ public class GachaTests : GameTest
         Assert.True(Shown(gacha, p_chest == GachaScreen.Choice.PREMIUM ? typeof(GachaPremiumChestPanel) : typeof(GachaSocialChestPanel)));
     }
 
+    // The chest's reveal after a single draw: the item's info box shows the drawn item, and a tap on it ends the draw,
+    // back at the treasure home (the friendship chest) or, once the player declines another draw, at the premium options.
+    [Theory]
+    [InlineData(GachaScreen.Choice.FRIENDSHIP)]
+    [InlineData(GachaScreen.Choice.PREMIUM)]
+    public void RevealShowsTheDrawnItemAndItsTapEndsTheDraw(GachaScreen.Choice p_chest)
+    {
+        Account account = MenuScaffold.Boot(m_folder, a => { a.Character.Social = 100; a.Character.Premium = 300; });
+        List<string> owned = account.Inventory.Select(i => i.DbId).ToList();
+        GachaScreen gacha = OpenTreasure();
+        MenuScaffold.Click(((GachaMenuPanel)gacha.currentPanel).buttons[(int)p_chest]);
+        if (p_chest == GachaScreen.Choice.PREMIUM)
+        {
+            Assert.True(Shown(gacha, typeof(GachaPremiumOptionsPanel)));
+            MenuScaffold.Click(((GachaPremiumOptionsPanel)gacha.currentPanel).buttons[0]);
+        }
+
+        GachaResult reveal = null;
+        Assert.True(GameStart.RunUntil(() => (reveal = (GachaResult)UnityEngine.Object.FindObjectOfType(typeof(GachaResult))) != null && reveal.m_itemInfo.collider.enabled, 900));
+        ItemDetails item = SingletonComponent<InventoryManager>.Instance.GetByDBID(account.Inventory.Single(i => !owned.Contains(i.DbId)).DbId);
+        Assert.Equal(item.Name, reveal.m_itemInfo.m_name.text);
+        Assert.Equal(1f, reveal.m_itemInfo.alpha);
+        GameStart.RunUntil(() => false, 60);
+        MenuScaffold.Click(reveal.m_itemInfo);
+        if (p_chest == GachaScreen.Choice.PREMIUM)
+        {
+            Assert.True(MenuScaffold.Answer(PopupName.INFO_POPUP, "BTN_NO"));
+        }
+
+        Assert.True(Shown(gacha, p_chest == GachaScreen.Choice.PREMIUM ? typeof(GachaPremiumOptionsPanel) : typeof(GachaMenuPanel)));
+        Assert.Null(UnityEngine.Object.FindObjectOfType(typeof(GachaResult)));
+    }
+
     // Too little of the draw's currency: the friendship chest says so, the premium chest opens the diamond shop, which
     // says diamonds are not available (billing unpaid). Nothing is spent or given, and the draw buttons work again.
     [Theory]

@@ -123,7 +123,7 @@ public class CharacterTests : GameTest
         Assert.Equal(new[] { sword.DbId }, account.Inventory.Where(i => !i.IsBase).Select(i => i.DbId));
 
         FusionLevelup levelup = Shown(UIPopupController.PopupName.FUSION_LEVELUP).GetComponent<FusionLevelup>();
-        Assert.True(GameStart.RunUntil(() => levelup.m_spriteSuccess.enabled && levelup.m_itemInfo.m_name.text == "item_weapon_sword_ghoul", 300));
+        Assert.True(GameStart.RunUntil(() => levelup.m_spriteSuccess.enabled && levelup.m_itemInfo.m_name.text == SingletonComponent<NBLocalization>.Instance.Get("item_weapon_sword_ghoul"), 300));
         Press("BTN_OK");
         Assert.True(GameStart.RunUntil(() => Shown() == null, 30));
         Assert.Equal(2, fusion.baseCell.data.Level);
@@ -219,7 +219,7 @@ public class CharacterTests : GameTest
         InventoryCell helm = GameStart.Get<InventoryCell[]>(detail.m_detail, "m_itemCells").First(c => c != null);
         Click(helm);
         ItemInfo stats = Shown(UIPopupController.PopupName.ITEM_INFO).GetComponent<ItemInfo>();
-        Assert.Equal(helm.data.Name, stats.m_name.text);
+        Assert.Equal(SingletonComponent<NBLocalization>.Instance.Get(helm.data.Name), stats.m_name.text);
         Press("BTN_OK");
         Assert.True(GameStart.RunUntil(() => Shown() == null, 30));
     }

@@ -169,6 +169,8 @@ public class DailyTests : GameTest
         Assert.Equal(items + 1, player.Inventory.Count);
         Assert.Contains("2", player.UsedPromoCodes);
         Assert.Equal(SingletonComponent<InventoryManager>.Instance.CreateItem("WEAPON_SWORD_GHOUL").Name, claim.m_itemName.GetComponent<NBUILocalize>().Key);
+        MenuScaffold.Press("BTN_YES");
+        Assert.True(GameStart.RunUntil(() => MenuScaffold.Shown() == null, 30));
     }
 
     [Theory]

@@ -55,10 +55,14 @@ public class DungeonSelectTests : GameTest
         UICamera.Notify(MainMenu.Instance.m_sharedBackButton.gameObject, "OnClick", null);
     }
 
-    // The starter weapon is below the first dungeon's level: the game shows its weapon check, the player goes on.
+    // The starter weapon is below the first dungeon's level: the game shows its weapon check (the weapon and the dungeon),
+    // the player goes on.
     static void PassWeaponCheck()
     {
         Assert.Equal("WEAPON_CHECK_POPUP", PopupOnScreen());
+        WeaponCheckPopup check = MenuScaffold.Shown().GetComponent<WeaponCheckPopup>();
+        NBLocalization texts = SingletonComponent<NBLocalization>.Instance;
+        Assert.Equal(new[] { texts.Get("item_weapon_base"), texts.Get("dungeon_1_1_name") }, new[] { GameStart.Get<UILabel>(check, "m_weaponName").text, GameStart.Get<UILabel>(check, "m_dungeonName").text });
         MenuScaffold.Press("BTN_OK");
     }
 

@@ -82,7 +82,7 @@ public class GachaTests : GameTest
         GachaResult reveal = null;
         Assert.True(GameStart.RunUntil(() => (reveal = (GachaResult)UnityEngine.Object.FindObjectOfType(typeof(GachaResult))) != null && reveal.m_itemInfo.collider.enabled, 900));
         ItemDetails item = SingletonComponent<InventoryManager>.Instance.GetByDBID(account.Inventory.Single(i => !owned.Contains(i.DbId)).DbId);
-        Assert.Equal(item.Name, reveal.m_itemInfo.m_name.text);
+        Assert.Equal(SingletonComponent<NBLocalization>.Instance.Get(item.Name), reveal.m_itemInfo.m_name.text);
         Assert.Equal(1f, reveal.m_itemInfo.alpha);
         GameStart.RunUntil(() => false, 60);
         MenuScaffold.Click(reveal.m_itemInfo);

@@ -86,4 +86,21 @@ public class MainMenuTests : GameTest
         Assert.Equal(p_firstCombatDone, GameStart.RunUntil(AtHome, 300));
         Assert.Equal(p_firstCombatDone ? null : "tutorial_firstcombat_incomplete", PopupText());
     }
+
+    // The top bar's player button shows the profile (not signed in to Facebook: the player's name and the connect
+    // button), and the profile's close button closes it.
+    [Fact]
+    public void PlayerButtonShowsTheProfileWhichItsCloseButtonCloses()
+    {
+        Boot(m_folder);
+
+        Click(MainMenu.Instance.topBar.buttonVallador);
+        GameObject profile = Shown(UIPopupController.PopupName.PLAYER_PROFILE_POPUP);
+        Assert.Equal("Slayer", profile.transform.FindChild("Player_Facebook/Connected/Label (player_name)").GetComponent<UILabel>().text);
+        Assert.True(profile.transform.FindChild("Player_Facebook/Not Connected").gameObject.activeSelf);
+        Assert.False(profile.transform.FindChild("Player_Facebook/Connected").gameObject.activeSelf);
+        Click(profile.GetComponent<PlayerProfilePopup>().m_closeButton);
+
+        Assert.True(GameStart.RunUntil(() => Shown() == null, 30));
+    }
 }

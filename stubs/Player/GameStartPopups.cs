@@ -232,7 +232,8 @@ public static partial class GameStart
         GameObject go = Prefab(PopupName.ACHIEVEMENT_CLAIM_POPUP.ToString(), typeof(AchievementClaimPopup));
         AchievementClaimPopup popup = go.GetComponent<AchievementClaimPopup>();
         Fields(popup, "igcIcon", "pgcIcon", "xpIcon", "IconPos_1", "IconPos_2");
-        Set(popup, "invCells", new InventoryCell[] { CellParts(Child(go, "Cell0", typeof(BoxCollider), typeof(InventoryCell))), CellParts(Child(go, "Cell1", typeof(BoxCollider), typeof(InventoryCell))) });
+        Set(popup, "invCells", new InventoryCell[] { CellParts(Child(go, "Cell0", typeof(BoxCollider), typeof(InventoryCell))),
+            CellParts(Child(go, "Cell1", typeof(BoxCollider), typeof(InventoryCell))) });
         Set(popup, "amountTexts", new UILabel[] { Label(go, "Amount0"), Label(go, "Amount1") });
         Message(Child(go, "BTN_OK", typeof(UIButton), typeof(BoxCollider)).transform, null, "OnClose");
         return go;

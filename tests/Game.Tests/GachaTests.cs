@@ -35,7 +35,7 @@ public class GachaTests : GameTest
     [InlineData(GachaScreen.Choice.PREMIUM, 1, 100, 300, 100, 50, 11)]
     public void DrawSpendsItsCurrencyAndListsTheItemsTheServerGave(GachaScreen.Choice p_chest, int p_option, int p_social, int p_diamonds, int p_socialAfter, int p_diamondsAfter, int p_items)
     {
-        Account account = ShopScaffold.Boot(m_folder, a => { a.Character.Social = p_social; a.Character.Premium = p_diamonds; });
+        Account account = MenuScaffold.Boot(m_folder, a => { a.Character.Social = p_social; a.Character.Premium = p_diamonds; });
         List<string> owned = account.Inventory.Select(i => i.DbId).ToList();
         GachaScreen gacha = OpenTreasure();
 
@@ -62,6 +62,39 @@ public class GachaTests : GameTest
         Assert.True(Shown(gacha, p_chest == GachaScreen.Choice.PREMIUM ? typeof(GachaPremiumChestPanel) : typeof(GachaSocialChestPanel)));
     }
 
+    // The chest's reveal after a single draw: the item's info box shows the drawn item, and a tap on it ends the draw,
+    // back at the treasure home (the friendship chest) or, once the player declines another draw, at the premium options.
+    [Theory]
+    [InlineData(GachaScreen.Choice.FRIENDSHIP)]
+    [InlineData(GachaScreen.Choice.PREMIUM)]
+    public void RevealShowsTheDrawnItemAndItsTapEndsTheDraw(GachaScreen.Choice p_chest)
+    {
+        Account account = MenuScaffold.Boot(m_folder, a => { a.Character.Social = 100; a.Character.Premium = 300; });
+        List<string> owned = account.Inventory.Select(i => i.DbId).ToList();
+        GachaScreen gacha = OpenTreasure();
+        MenuScaffold.Click(((GachaMenuPanel)gacha.currentPanel).buttons[(int)p_chest]);
+        if (p_chest == GachaScreen.Choice.PREMIUM)
+        {
+            Assert.True(Shown(gacha, typeof(GachaPremiumOptionsPanel)));
+            MenuScaffold.Click(((GachaPremiumOptionsPanel)gacha.currentPanel).buttons[0]);
+        }
+
+        GachaResult reveal = null;
+        Assert.True(GameStart.RunUntil(() => (reveal = (GachaResult)UnityEngine.Object.FindObjectOfType(typeof(GachaResult))) != null && reveal.m_itemInfo.collider.enabled, 900));
+        ItemDetails item = SingletonComponent<InventoryManager>.Instance.GetByDBID(account.Inventory.Single(i => !owned.Contains(i.DbId)).DbId);
+        Assert.Equal(SingletonComponent<NBLocalization>.Instance.Get(item.Name), reveal.m_itemInfo.m_name.text);
+        Assert.Equal(1f, reveal.m_itemInfo.alpha);
+        GameStart.RunUntil(() => false, 60);
+        MenuScaffold.Click(reveal.m_itemInfo);
+        if (p_chest == GachaScreen.Choice.PREMIUM)
+        {
+            Assert.True(MenuScaffold.Answer(PopupName.INFO_POPUP, "BTN_NO"));
+        }
+
+        Assert.True(Shown(gacha, p_chest == GachaScreen.Choice.PREMIUM ? typeof(GachaPremiumOptionsPanel) : typeof(GachaMenuPanel)));
+        Assert.Null(UnityEngine.Object.FindObjectOfType(typeof(GachaResult)));
+    }
+
     // A held friendship or premium ticket (the chest shows it as free) pays for a single draw of its chest; no currency
     // is spent and the other chest's ticket is kept.
     [Theory]
@@ -69,7 +102,7 @@ public class GachaTests : GameTest
     [InlineData(GachaScreen.Choice.PREMIUM, 1, 0)]
     public void HeldTicketPaysForASingleDraw(GachaScreen.Choice p_chest, int p_socialTickets, int p_premiumTickets)
     {
-        Account account = ShopScaffold.Boot(m_folder, a => { a.Character.Social = 0; a.Character.Premium = 0; a.Character.SocialGachaTicket = 1; a.Character.PremiumGachaTicket = 1; });
+        Account account = MenuScaffold.Boot(m_folder, a => { a.Character.Social = 0; a.Character.Premium = 0; a.Character.SocialGachaTicket = 1; a.Character.PremiumGachaTicket = 1; });
         GachaScreen gacha = OpenTreasure();
 
         MenuScaffold.Click(((GachaMenuPanel)gacha.currentPanel).buttons[(int)p_chest]);
@@ -91,7 +124,7 @@ public class GachaTests : GameTest
     [InlineData(GachaScreen.Choice.PREMIUM, 1, 100, 100, "shop_diamonds_not_available")]
     public void DrawWithTooLittleCurrencyTakesTheGamesBranch(GachaScreen.Choice p_chest, int p_option, int p_social, int p_diamonds, string p_key)
     {
-        Account account = ShopScaffold.Boot(m_folder, a => { a.Character.Social = p_social; a.Character.Premium = p_diamonds; });
+        Account account = MenuScaffold.Boot(m_folder, a => { a.Character.Social = p_social; a.Character.Premium = p_diamonds; });
         int owned = account.Inventory.Count;
         GachaScreen gacha = OpenTreasure();
 
@@ -140,7 +173,7 @@ public class GachaTests : GameTest
     [InlineData("m_buyHolyDiamondsButton", typeof(HolyDiamondsExchangePanel), "Axe|Dodobo", "15|30|10", 20, 5, "WEAPON_AXE_BRUTE", 2)]
     public void ExchangeListsItsShopAndTradesPointsForTheItem(string p_shopButton, Type p_panel, string p_titles, string p_prices, int p_points, int p_pointsAfter, string p_item, int p_tier)
     {
-        Account account = ShopScaffold.Boot(m_folder, a => { a.Character.DragonPoint = p_points; a.Character.HolyDiamond = p_points; });
+        Account account = MenuScaffold.Boot(m_folder, a => { a.Character.DragonPoint = p_points; a.Character.HolyDiamond = p_points; });
         List<string> owned = account.Inventory.Select(i => i.DbId).ToList();
         NBUIMenuPanel panel = OpenExchange(p_shopButton, p_panel);
         List<DragonPointsExchangeCell> cells = panel.GetComponentInChildren<DragonPointsExchangeGrid>().cells;
@@ -167,7 +200,7 @@ public class GachaTests : GameTest
     [InlineData("m_buyHolyDiamondsButton", typeof(HolyDiamondsExchangePanel), 2, PopupName.HOLY_DIAMOND_POPUP, "holydiamonds_popup_warning_info", 0)]
     public void ExchangeWithTooFewPointsTakesTheShopsBranch(string p_shopButton, Type p_panel, int p_entry, PopupName p_popup, string p_key, int p_error)
     {
-        Account account = ShopScaffold.Boot(m_folder, a => { a.Character.DragonPoint = 5; a.Character.HolyDiamond = 5; });
+        Account account = MenuScaffold.Boot(m_folder, a => { a.Character.DragonPoint = 5; a.Character.HolyDiamond = 5; });
         int owned = account.Inventory.Count;
         NBUIMenuPanel panel = OpenExchange(p_shopButton, p_panel);
 

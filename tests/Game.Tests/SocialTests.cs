@@ -104,16 +104,13 @@ public class SocialTests : GameTest
             case "requested": bob.Pending.Add(player.ValladorId); break;
             case "friend": bob.Friends.Add(player.ValladorId); player.Friends.Add(bob.ValladorId); break;
         }
-        AddFriendPanel panel = MenuScaffold.Popup<AddFriendPanel>(UIPopupController.PopupName.ADD_FRIEND_POPUP, "m_headerLabel", "m_inputID", "m_infoLabel");
-        MenuScaffold.Add(panel);
-
         UIPopupController.Instance.ShowAddFriendPopup();
         GameStart.RunUntil(() => UIPopupController.Instance.currentPopup != null, 10);
-        panel = UIPopupController.Instance.currentPopup.m_popupObj.GetComponent<AddFriendPanel>();
+        AddFriendPanel panel = UIPopupController.Instance.currentPopup.m_popupObj.GetComponent<AddFriendPanel>();
         EngineLoop.Step();
         Assert.Equal("Your ID: 100000001", panel.m_headerLabel.text);
-        panel.m_inputID.text = p_case == "nobody" ? "999" : p_case == "self" ? player.ValladorId : bob.ValladorId;
-        panel.SendMessage("OnAddFriend");
+        panel.m_inputID.GetComponent<UIInput>().text = p_case == "nobody" ? "999" : p_case == "self" ? player.ValladorId : bob.ValladorId;
+        MenuScaffold.Click(panel.transform.FindChild("BTN_ADD"));
         GameStart.RunUntil(() => panel.m_infoLabel.gameObject.activeSelf, 100);
 
         Assert.Equal(p_info, panel.m_infoLabel.text);

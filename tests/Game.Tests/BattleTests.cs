@@ -390,4 +390,34 @@ public class BattleTests : GameTest
         Assert.Equal(p_boss, boss);
         Assert.True(account.Dungeons[p_dungeon].Cleared);
     }
+
+    // The super attack in a dungeon fight: figure-of-eight slashes fill the gauge; with the player and the monster at rest,
+    // the super button's slash lands before any blow of the monster could and hurts it.
+    [Fact]
+    public void SuperAttackHurtsTheMonsterInADungeonFight()
+    {
+        BattleScaffold.EnterDungeon(m_folder, "DUNGEON_1_2", p_account => p_account.Dungeons["DUNGEON_1_2"] = new DungeonProgress());
+        Assert.True(BattleScaffold.Engage());
+        Monster wolf = BattleScaffold.Monster;
+        wolf.Data.MaxHp = 100000f;
+        wolf.Data.Hp = wolf.Data.MaxHp;
+        SuperAttackData gauge = SingletonComponent<SuperAttackSystem>.Instance.superAttackLogic.data;
+        for (int i = 0; i < 40 && gauge.momentum < 1f; i++)
+        {
+            BattleScaffold.Press(i % 2 == 0 ? KeyCode.Q : KeyCode.E, 9);
+        }
+        Assert.Equal(1f, gauge.momentum);
+        Assert.True(EngineLoop.RunUntil(() => BattleScaffold.Player.CurrentState == Player.State.Idle && wolf.CurrentState == Monster.State.Idle, 600));
+        float hp = wolf.Data.Hp;
+
+        List<DamageData> hits = BattleScaffold.Record("monster_receive_dmg", () =>
+        {
+            UICamera.Notify(SingletonComponent<BattleScreenUI>.Instance.m_superButton.gameObject, "OnClick", null);
+            EngineLoop.Run(60);
+        });
+
+        Assert.Equal(0f, gauge.momentum);
+        Assert.True(Assert.Single(hits).finalDamage > 0f);
+        Assert.Equal(hp - hits[0].finalDamage, wolf.Data.Hp);
+    }
 }

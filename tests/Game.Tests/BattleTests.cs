@@ -48,14 +48,14 @@ public class BattleTests : GameTest
         DungeonTutorialScaffold.TutorialPrefabs();
         Assert.True(GameStart.RunUntil(() => DungeonTutorialScaffold.CurrentTutorial() is FirstCombatTutorial, 1500));
         BattleScreenUI ui = SingletonComponent<BattleScreenUI>.Instance;
-        Assert.Equal("tut_combat1_01", DungeonTutorialScaffold.TapSubtitle());
+        Assert.Equal("A monster! Let me show you how to fight.", DungeonTutorialScaffold.TapSubtitle());
         TutorialSlashHint hint = (TutorialSlashHint)UnityEngine.Object.FindObjectOfType(typeof(TutorialSlashHint));
         Assert.Equal(PlayerAttack.Direction.TopRightToBottomLeft, hint.m_direction);
         Assert.Equal(0f, Time.timeScale);
         BattleScaffold.Press(KeyCode.E, 20);
         Assert.Equal(PlayerAttack.Direction.TopLeftToBottomRight, hint.m_direction);
         BattleScaffold.Press(KeyCode.Q, 20);
-        Assert.Equal("tut_combat1_04", DungeonTutorialScaffold.TapSubtitle());
+        Assert.Equal("Well done! Now learn to stay safe from its attacks.", DungeonTutorialScaffold.TapSubtitle());
 
         foreach (UIImageButton button in new UIImageButton[] { ui.m_dodgeButtons[0], ui.m_dodgeButtons[1], ui.m_blockButton })
         {
@@ -74,7 +74,7 @@ public class BattleTests : GameTest
         Assert.True(EngineLoop.RunUntil(() => BattleScaffold.Battle.state == BattleManager.State.PostBattle, 900));
         BattleScaffold.Continue();
 
-        Assert.Equal("tut_combat1_13", DungeonTutorialScaffold.TapSubtitle());
+        Assert.Equal("You won your first battle!", DungeonTutorialScaffold.TapSubtitle());
         Assert.True(GameStart.RunUntilLevel("MainMenuInit", 300));
         Assert.Equal("1", GameStart.Server.Accounts.Values.Single().FinishedTutorials["TUTORIAL_1"]);
         Assert.True(SingletonComponent<TutorialManager>.Instance.IsCompleted(Tutorial.State.Combat1));

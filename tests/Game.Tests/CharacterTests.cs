@@ -38,7 +38,7 @@ public class CharacterTests : GameTest
         Assert.Equal("40", Bag.labelCostValue.text);
         Click(Bag.buttonOk);
         Press("BTN_YES");
-        Assert.True(GameStart.RunUntil(() => PopupText() == "equipment_sellsuccess_prompt", 100));
+        Assert.True(GameStart.RunUntil(() => PopupText() == "You sold 2 item(s).", 100));
         GameStart.RunUntil(() => false, 10);
 
         Assert.Equal(new[] { kept.DbId }, account.Inventory.Where(i => !i.IsBase).Select(i => i.DbId));
@@ -145,7 +145,7 @@ public class CharacterTests : GameTest
         ItemDetails evolved = SingletonComponent<InventoryManager>.Instance.GetByDBID(sword.DbId);
         Assert.Equal(new[] { 2, 11 }, new[] { sword.Tier, sword.Level });
         Assert.Equal(2, evolved.Tier);
-        Assert.Equal("item_weapon_sword_ghoul", levelup.m_itemInfo.m_name.text);
+        Assert.Equal("Ghoul Sword", levelup.m_itemInfo.m_name.text);
         Assert.Equal(980, account.Character.InGame);
         Assert.Equal(980, Player.Igc);
         Assert.Equal(new[] { sword.DbId }, account.Inventory.Where(i => !i.IsBase).Select(i => i.DbId));
@@ -267,8 +267,8 @@ public class CharacterTests : GameTest
         Click(Bag.buttonOk);
         Press("BTN_YES");
 
-        Assert.True(GameStart.RunUntil(() => PopupText() != null && PopupText().StartsWith("equipment_sellsuccess_prompt"), 100));
-        Assert.Equal("equipment_sellsuccess_prompt\nequipment_sell_invaliditems_prompt", PopupText());
+        Assert.True(GameStart.RunUntil(() => PopupText() != null && PopupText().StartsWith("You sold"), 100));
+        Assert.Equal("You sold 1 item(s).\n1 item(s) could not be sold.", PopupText());
         Assert.Equal(1010, account.Character.InGame);
         Assert.Null(SingletonComponent<InventoryManager>.Instance.GetByDBID(gone.DbId));
         Assert.Null(SingletonComponent<InventoryManager>.Instance.GetByDBID(sword.DbId));

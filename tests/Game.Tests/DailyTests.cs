@@ -152,7 +152,7 @@ public class DailyTests : GameTest
         MenuScaffold.Shown(UIPopupController.PopupName.DAILY_BONUS_POPUP);
         CloseBonusPopup();
 
-        Assert.True(GameStart.RunUntil(() => MenuScaffold.PopupText() == "[Error:400] dailybonus_claim_fail", 100));
+        Assert.True(GameStart.RunUntil(() => MenuScaffold.PopupText() == "[Error:400] The daily bonus could not be claimed.", 100));
         Assert.Equal(coins, player.Character.InGame);
         Assert.Equal(coins, Data.m_userData.inGameCurrency);
     }
@@ -237,7 +237,7 @@ public class DailyTests : GameTest
 
     [Theory]
     [InlineData("", "promo_claim_empty_code")]
-    [InlineData("SWORD", "[Error:400] promo_claim_invalid_code")]
+    [InlineData("SWORD", "[Error:400] This code is not valid.")]
     public void AnEmptyOrUsedCodeShowsItsErrorAndReopensTheCodes(string p_code, string p_error)
     {
         Account player = MenuScaffold.Boot(m_folder, a =>

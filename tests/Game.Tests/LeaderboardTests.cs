@@ -100,7 +100,7 @@ public class LeaderboardTests : GameTest
 
         UICamera.Notify(GameObject.Find("LeaderboardButton"), "OnClick", null);
 
-        Assert.True(GameStart.RunUntil(() => MenuScaffold.PopupText() == "[Error:302] server_generic_error", 100));
+        Assert.True(GameStart.RunUntil(() => MenuScaffold.PopupText() == "[Error:302] Something went wrong. Please try again.", 100));
         Assert.IsType<HomeMenuScreen>(MainMenu.Instance.currScreen);
     }
 
@@ -162,10 +162,10 @@ public class LeaderboardTests : GameTest
         Assert.True(GameStart.RunUntil(() => Achievements.GetAchievement("achievement_fusion_1").Claimed, 100));
         MenuScaffold.Press("BTN_OK");
         Achievements.ClaimAchievement(Achievements.GetAchievement("achievement_fusion_1"));
-        Assert.True(GameStart.RunUntil(() => MenuScaffold.PopupText() == "[Error:400] server_generic_error", 100));
+        Assert.True(GameStart.RunUntil(() => MenuScaffold.PopupText() == "[Error:400] Something went wrong. Please try again.", 100));
         MenuScaffold.Press("BTN_OK");
         Achievements.ClaimAchievement(Achievements.GetAchievement("achievement_slayer_1"));
-        Assert.True(GameStart.RunUntil(() => MenuScaffold.PopupText() == "[Error:400] server_generic_error", 100));
+        Assert.True(GameStart.RunUntil(() => MenuScaffold.PopupText() == "[Error:400] Something went wrong. Please try again.", 100));
 
         Assert.Equal(coins + 150, player.Character.InGame);
         Assert.Equal(new string[] { "achievement_fusion_1" }, player.AchievementsClaimed);

@@ -74,6 +74,17 @@ public class CharacterTests : GameTest
         Assert.False(Bag.show);
     }
 
+    // The bag shows its size through the text of bag_slots_label ("{0}/{1}", the count cut off), not through the key.
+    [Fact]
+    public void BagShowsItsSizeAsText()
+    {
+        GameStart.BeginReturningPlayer(m_folder);
+        OpenPanel(CharacterMenuScreen.Menu.BAG);
+        Assert.True(GameStart.RunUntil(() => Bag.isReady, 300));
+
+        Assert.Equal("/" + SingletonComponent<InventoryManager>.Instance.MaxSpaceOnDisplay, Bag.m_labelSlotsMax.text);
+    }
+
     // The player picks the items' cells in the bag and presses OK.
     static void Pick(params Item[] p_items)
     {

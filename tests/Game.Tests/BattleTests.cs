@@ -48,14 +48,14 @@ public class BattleTests : GameTest
         DungeonTutorialScaffold.TutorialPrefabs();
         Assert.True(GameStart.RunUntil(() => DungeonTutorialScaffold.CurrentTutorial() is FirstCombatTutorial, 1500));
         BattleScreenUI ui = SingletonComponent<BattleScreenUI>.Instance;
-        Assert.Equal("tut_combat1_01", DungeonTutorialScaffold.TapSubtitle());
+        Assert.Equal("A monster! Let me show you how to fight.", DungeonTutorialScaffold.TapSubtitle());
         TutorialSlashHint hint = (TutorialSlashHint)UnityEngine.Object.FindObjectOfType(typeof(TutorialSlashHint));
         Assert.Equal(PlayerAttack.Direction.TopRightToBottomLeft, hint.m_direction);
         Assert.Equal(0f, Time.timeScale);
         BattleScaffold.Press(KeyCode.E, 20);
         Assert.Equal(PlayerAttack.Direction.TopLeftToBottomRight, hint.m_direction);
         BattleScaffold.Press(KeyCode.Q, 20);
-        Assert.Equal("tut_combat1_04", DungeonTutorialScaffold.TapSubtitle());
+        Assert.Equal("Well done! Now learn to stay safe from its attacks.", DungeonTutorialScaffold.TapSubtitle());
 
         foreach (UIImageButton button in new UIImageButton[] { ui.m_dodgeButtons[0], ui.m_dodgeButtons[1], ui.m_blockButton })
         {
@@ -74,7 +74,7 @@ public class BattleTests : GameTest
         Assert.True(EngineLoop.RunUntil(() => BattleScaffold.Battle.state == BattleManager.State.PostBattle, 900));
         BattleScaffold.Continue();
 
-        Assert.Equal("tut_combat1_13", DungeonTutorialScaffold.TapSubtitle());
+        Assert.Equal("You won your first battle!", DungeonTutorialScaffold.TapSubtitle());
         Assert.True(GameStart.RunUntilLevel("MainMenuInit", 300));
         Assert.Equal("1", GameStart.Server.Accounts.Values.Single().FinishedTutorials["TUTORIAL_1"]);
         Assert.True(SingletonComponent<TutorialManager>.Instance.IsCompleted(Tutorial.State.Combat1));
@@ -389,5 +389,35 @@ public class BattleTests : GameTest
 
         Assert.Equal(p_boss, boss);
         Assert.True(account.Dungeons[p_dungeon].Cleared);
+    }
+
+    // The super attack in a dungeon fight: figure-of-eight slashes fill the gauge; with the player and the monster at rest,
+    // the super button's slash lands before any blow of the monster could and hurts it.
+    [Fact]
+    public void SuperAttackHurtsTheMonsterInADungeonFight()
+    {
+        BattleScaffold.EnterDungeon(m_folder, "DUNGEON_1_2", p_account => p_account.Dungeons["DUNGEON_1_2"] = new DungeonProgress());
+        Assert.True(BattleScaffold.Engage());
+        Monster wolf = BattleScaffold.Monster;
+        wolf.Data.MaxHp = 100000f;
+        wolf.Data.Hp = wolf.Data.MaxHp;
+        SuperAttackData gauge = SingletonComponent<SuperAttackSystem>.Instance.superAttackLogic.data;
+        for (int i = 0; i < 40 && gauge.momentum < 1f; i++)
+        {
+            BattleScaffold.Press(i % 2 == 0 ? KeyCode.Q : KeyCode.E, 9);
+        }
+        Assert.Equal(1f, gauge.momentum);
+        Assert.True(EngineLoop.RunUntil(() => BattleScaffold.Player.CurrentState == Player.State.Idle && wolf.CurrentState == Monster.State.Idle, 600));
+        float hp = wolf.Data.Hp;
+
+        List<DamageData> hits = BattleScaffold.Record("monster_receive_dmg", () =>
+        {
+            UICamera.Notify(SingletonComponent<BattleScreenUI>.Instance.m_superButton.gameObject, "OnClick", null);
+            EngineLoop.Run(60);
+        });
+
+        Assert.Equal(0f, gauge.momentum);
+        Assert.True(Assert.Single(hits).finalDamage > 0f);
+        Assert.Equal(hp - hits[0].finalDamage, wolf.Data.Hp);
     }
 }

@@ -38,7 +38,7 @@ public class CharacterTests : GameTest
         Assert.Equal("40", Bag.labelCostValue.text);
         Click(Bag.buttonOk);
         Press("BTN_YES");
-        Assert.True(GameStart.RunUntil(() => PopupText() == "equipment_sellsuccess_prompt", 100));
+        Assert.True(GameStart.RunUntil(() => PopupText() == "You sold 2 item(s).", 100));
         GameStart.RunUntil(() => false, 10);
 
         Assert.Equal(new[] { kept.DbId }, account.Inventory.Where(i => !i.IsBase).Select(i => i.DbId));
@@ -72,6 +72,17 @@ public class CharacterTests : GameTest
         Assert.False(account.Inventory.First(i => i.ItemId == "WEAPON_BASE").Equipped);
         Assert.Equal(Mathf.CeilToInt(Player.MinAttack) + " - " + Mathf.CeilToInt(Player.MaxAttack), info.m_damageValue.text);
         Assert.False(Bag.show);
+    }
+
+    // The bag shows its size through the text of bag_slots_label ("{0}/{1}", the count cut off), not through the key.
+    [Fact]
+    public void BagShowsItsSizeAsText()
+    {
+        GameStart.BeginReturningPlayer(m_folder);
+        OpenPanel(CharacterMenuScreen.Menu.BAG);
+        Assert.True(GameStart.RunUntil(() => Bag.isReady, 300));
+
+        Assert.Equal("/" + SingletonComponent<InventoryManager>.Instance.MaxSpaceOnDisplay, Bag.m_labelSlotsMax.text);
     }
 
     // The player picks the items' cells in the bag and presses OK.
@@ -150,7 +161,7 @@ public class CharacterTests : GameTest
         ItemDetails evolved = SingletonComponent<InventoryManager>.Instance.GetByDBID(sword.DbId);
         Assert.Equal(new[] { 2, 11 }, new[] { sword.Tier, sword.Level });
         Assert.Equal(2, evolved.Tier);
-        Assert.Equal("item_weapon_sword_ghoul", levelup.m_itemInfo.m_name.text);
+        Assert.Equal("Ghoul Sword", levelup.m_itemInfo.m_name.text);
         Assert.Equal(980, account.Character.InGame);
         Assert.Equal(980, Player.Igc);
         Assert.Equal(new[] { sword.DbId }, account.Inventory.Where(i => !i.IsBase).Select(i => i.DbId));
@@ -345,8 +356,8 @@ public class CharacterTests : GameTest
         Click(Bag.buttonOk);
         Press("BTN_YES");
 
-        Assert.True(GameStart.RunUntil(() => PopupText() != null && PopupText().StartsWith("equipment_sellsuccess_prompt"), 100));
-        Assert.Equal("equipment_sellsuccess_prompt\nequipment_sell_invaliditems_prompt", PopupText());
+        Assert.True(GameStart.RunUntil(() => PopupText() != null && PopupText().StartsWith("You sold"), 100));
+        Assert.Equal("You sold 1 item(s).\n1 item(s) could not be sold.", PopupText());
         Assert.Equal(1010, account.Character.InGame);
         Assert.Null(SingletonComponent<InventoryManager>.Instance.GetByDBID(gone.DbId));
         Assert.Null(SingletonComponent<InventoryManager>.Instance.GetByDBID(sword.DbId));

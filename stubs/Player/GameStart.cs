@@ -520,6 +520,8 @@ public static partial class GameStart
             Message(button, inventory.gameObject);
         }
         inventory.m_labelSlotsFilled.gameObject.AddComponent<UIWidgetBlink>();
+        inventory.okLabel.gameObject.AddComponent<NBUILocalize>();
+        inventory.labelItemCost.gameObject.AddComponent<NBUILocalize>();
         inventory.m_itemInfo = ItemInfoOn(Child(inventory.gameObject, "ItemInfo", typeof(ItemInfo)));
         GameObject notification = Prefab("EquipNotification", typeof(EquipNotification));
         Fields(notification.GetComponent<EquipNotification>(), "m_background", "m_label");

@@ -332,7 +332,7 @@ public class CharacterTests : GameTest
         Assert.Equal(rare.DbId, account.Inventory.Last().DbId);
         Press("BTN_YES");
 
-        Assert.True(GameStart.RunUntil(() => PopupText() == "equipment_sellsuccess_prompt", 100));
+        Assert.True(GameStart.RunUntil(() => PopupText() == "You sold 1 item(s).", 100));
         Assert.DoesNotContain(rare.DbId, account.Inventory.Select(i => i.DbId));
         Assert.Null(SingletonComponent<InventoryManager>.Instance.GetByDBID(rare.DbId));
     }

@@ -142,6 +142,9 @@ namespace StandInServer
             return senders;
         }
 
+        // The tutorials besides the combats whose progress the client reads back, each answered with its 0 or 1.
+        static readonly string[] s_otherTutorials = { "fusion", "gacha", "gacha_premium", "pet_hunt", "equip_item", "name_input" };
+
         JsonNode StartupSequence(Call p_call)
         {
             Account account = p_call.Account;
@@ -166,7 +169,7 @@ namespace StandInServer
                 "gacha", GachaJson(),
                 "achievements", AchievementsJson(account),
                 "finished_tutorials", Flags(account.FinishedTutorials),
-                "other_tutorial_progression", Flags(account.OtherTutorials),
+                "other_tutorial_progression", O(s_otherTutorials.SelectMany(t => new object[] { t, account.OtherTutorials.GetValueOrDefault(t, "0") }).ToArray()),
                 "gift_senders", TakeGiftSenders(account),
                 "battle_helped", O("user_num", account.BattleHelped, "social_reward", account.BattleHelpedReward),
                 "promotion_codes", A(Cat("promo_codes").Select(p => Strings(p, "code"))),

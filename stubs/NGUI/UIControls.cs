@@ -64,12 +64,15 @@ public class UISlider : IgnoreTimeScale
 }
 
 /// <summary>
-/// A text field; its label shows the text.
+/// A text field; its label shows the text. Typed text (OnInput, as the UI camera hands on the keys) is added to
+/// it, and a new line submits it: functionName is sent to eventReceiver (the field itself when none is set).
 /// </summary>
 public class UIInput : MonoBehaviour
 {
     public UILabel label;
     public string defaultText = string.Empty;
+    public GameObject eventReceiver;
+    public string functionName = "OnSubmit";
 
     [SerializeField] private string m_text = string.Empty;
 
@@ -82,6 +85,21 @@ public class UIInput : MonoBehaviour
             if (label != null)
             {
                 label.text = m_text;
+            }
+        }
+    }
+
+    void OnInput(string input)
+    {
+        foreach (char c in input)
+        {
+            if (c == '\n' || c == '\r')
+            {
+                (eventReceiver != null ? eventReceiver : gameObject).SendMessage(functionName, m_text, SendMessageOptions.DontRequireReceiver);
+            }
+            else
+            {
+                text = m_text + c;
             }
         }
     }

@@ -42,7 +42,7 @@ public class LoadingTipsManager : SingletonComponent<LoadingTipsManager>
 
     private const string TIPS_DEFAULT = "GENERIC_TIP";
 
-    private List<LoadingTipsManager.TipsData> m_tipsList;
+    private List<LoadingTipsManager.TipsData> m_tipsList = new List<LoadingTipsManager.TipsData>();
 
     private string TIPS_KEY = "Tips";
 

@@ -14,7 +14,7 @@ public static partial class GameStart
     static bool s_titleStarted;
 
     // Build order; index 0 is the device boot scene, index 1 is what it loads.
-    public static string[] Levels = new string[] { "AndroidStartup", "Startup", "GameInit", "NameInput", "IntroMovie", "MainMenuInit", "MainMenu", "PreloadBattle", "BattleView",
+    public static string[] Levels = new string[] { "AndroidStartup", "Startup", "SystemInit", "GameInit", "NameInput", "IntroMovie", "MainMenuInit", "MainMenu", "PreloadBattle", "BattleView",
         "Home", "Character", "Achievement", "LeaderBoard", "Shop", "Treasure", "Social", "Options", "Dungeon", "DungeonResult", "Announcement", "ArmorCollections" };
 
     // The menu screen scenes MainMenu loads additively, by MainMenu.Menu (its screenScenes editor value).
@@ -23,8 +23,9 @@ public static partial class GameStart
     // What each scene holds, created when it loads. Later scenes can be added here.
     public static Dictionary<string, Action> Scenes = new Dictionary<string, Action>
     {
-        { "AndroidStartup", () => Root("AndroidStartup", typeof(AndroidStartupScene)) },
+        { "AndroidStartup", CreateAndroidStartup },
         { "Startup", CreateStartup },
+        { "SystemInit", CreateSystemInit },
         { "GameInit", () => Root("GameInit", typeof(GameInitScene)) },
         { "MainMenuInit", () => Root("MainMenuInit", typeof(MainMenuInitScene)).GetComponent<MainMenuInitScene>().nextScreen = "MainMenu" },
         { "MainMenu", CreateMainMenu },
@@ -62,6 +63,7 @@ public static partial class GameStart
         PlayerAttackLogic.m_blockSlashEnabled = true;
         AddPopupPrefabs();
         AddBattlePrefabs();
+        AddTutorialPrefabs();
         s_titleStarted = false;
         EngineLoop.Levels = Levels;
         EngineLoop.LevelLoading -= OnLevelLoading;
@@ -220,12 +222,7 @@ public static partial class GameStart
         popups.m_staminaSprite = Child(popupRoot, "StaminaPicture", typeof(UISprite)).GetComponent<UISprite>();
         popups.m_battlePointSprite = Child(popupRoot, "BattlePointPicture", typeof(UISprite)).GetComponent<UISprite>();
         popups.m_bagSlotsSprite = Child(popupRoot, "BagSlotsPicture", typeof(UISprite)).GetComponent<UISprite>();
-        GameObject system = Root("SystemInit_Prefab", typeof(DontDestroy), typeof(SystemInitScene), typeof(ServerCheck), typeof(TitleScreenUiReceiver));
-        SystemInitScene init = system.GetComponent<SystemInitScene>();
-        Set(init, "m_serverCheck", system.GetComponent<ServerCheck>());
-        Set(init, "m_titleScreenScript", system.GetComponent<TitleScreenUiReceiver>());
-        system.GetComponent<TitleScreenUiReceiver>().m_nextScreen = "GameInit";
-        Root("EntryPoint", typeof(EntryPointScene), typeof(TitleScreenBackButtonMapping)).GetComponent<EntryPointScene>().m_systemInitScript = init;
+        Root("Splash", typeof(SplashValladorScene)).GetComponent<SplashValladorScene>().m_sceneToLoad = "SystemInit";
     }
 
     // The popup prefabs the popup root loads (UI/Prefabs/POPUPS/<PopupName>).
@@ -268,12 +265,15 @@ public static partial class GameStart
         return prefab;
     }
 
-    // The name entry: the name field and the Facebook, Weibo and "miss out" buttons, whose clicks go to OnButtonClick.
+    // The name entry: the name field (its submit checks the characters) and the Facebook, Weibo and "miss out" buttons,
+    // whose clicks go to OnButtonClick.
     static void CreateNameInput()
     {
         GameObject root = Root("NameInput", typeof(NameInputScene));
         NameInputScene scene = root.GetComponent<NameInputScene>();
         scene.m_nameInput = Child(root, "NameField", typeof(UIInput)).GetComponent<UIInput>();
+        scene.m_nameInput.eventReceiver = root;
+        scene.m_nameInput.functionName = "ValidateCharacters";
         scene.m_connectFbButton = Child(root, "BTN_FACEBOOK", typeof(UIButton), typeof(UIButtonMessage)).GetComponent<UIButton>();
         scene.m_connectWbButton = Child(root, "BTN_WEIBO", typeof(UIButton), typeof(UIButtonMessage)).GetComponent<UIButton>();
         scene.m_missoutButton = Child(root, "BTN_MISSOUT", typeof(UIButton), typeof(UIButtonMessage)).GetComponent<UIButton>();
@@ -1135,6 +1135,7 @@ public static partial class GameStart
         GameObject levelUp = Prefab(prefabs, "UI/Prefabs/MainMenu/Screens/LevelUpAnimationNew", typeof(Animation), typeof(LevelUpWindow));
         Set(levelUp.GetComponent<LevelUpWindow>(), "m_digits", new UISprite[] { Child(levelUp, "digit0", typeof(UISprite)).GetComponent<UISprite>(), Child(levelUp, "digit1", typeof(UISprite)).GetComponent<UISprite>(), Child(levelUp, "digit2", typeof(UISprite)).GetComponent<UISprite>() });
         Fill(levelUp.GetComponent<LevelUpWindow>(), 0);
+        AddCutscenePrefabs(prefabs);
         CutscenePrefab(prefabs, "Cutscenes/Monsters/Prefabs/Cutscene_BossIntro_Mob03_Wolf", "Intro");
         CutscenePrefab(prefabs, "Cutscenes/Monsters/Prefabs/Cutscene_MobDeath_M_Wolf", "Death");
         CutscenePrefab(prefabs, "Cutscenes/Monsters/Prefabs/Cutscene_BossIntro_Mob06", "Intro");

@@ -45,7 +45,6 @@ public class BattleTests : GameTest
     public void FirstCombatTutorialRunsThroughItsLessonsToTheMenu()
     {
         GameStart.Begin(m_folder);
-        DungeonTutorialScaffold.TutorialPrefabs();
         Assert.True(GameStart.RunUntil(() => DungeonTutorialScaffold.CurrentTutorial() is FirstCombatTutorial, 1500));
         BattleScreenUI ui = SingletonComponent<BattleScreenUI>.Instance;
         Assert.Equal("tut_combat1_01", DungeonTutorialScaffold.TapSubtitle());

@@ -26,23 +26,26 @@ public class BootTests : GameTest
         GameStart.Begin(m_folder);
 
         Assert.True(GameStart.RunUntil(GameStart.TitleAcceptsTap, 300));
-        Assert.Equal("Startup", Application.loadedLevelName);
+        Assert.Equal("SystemInit", Application.loadedLevelName);
         Assert.True(Data.IsFirstTimeToRun);
         Assert.Equal(NBUnity.GetPreferredLanguage(), Data.Language);
         Assert.Equal("Signing in...", SingletonComponent<NBLocalization>.Instance.Get("common_loading_loginnubee"));
     }
 
+    // The logo splash stands beside the managers in the Startup scene and, when its time is up, loads the scene that
+    // holds the manager check and the title.
     [Fact]
-    public void SplashAsksForItsNextSceneWhenItsTimeIsUp()
+    public void SplashLoadsTheTitleSceneWhenItsTimeIsUp()
     {
         GameStart.Begin(m_folder);
-        Assert.True(GameStart.RunUntil(GameStart.TitleAcceptsTap, 300));
-        SplashValladorScene splash = new GameObject("Splash").AddComponent<SplashValladorScene>();
-        splash.m_sceneToLoad = "GameInit";
+        Assert.True(GameStart.RunUntilLevel("Startup", 100));
+        SplashValladorScene splash = UnityEngine.Object.FindObjectOfType(typeof(SplashValladorScene)) as SplashValladorScene;
 
         EngineLoop.Run((int)(splash.m_secondsTillNextScene / EngineLoop.FrameStep) - 2);
         Assert.False(SingletonComponent<GameManager>.Instance.IsLoadingScene());
-        Assert.True(GameStart.RunUntilLevel("GameInit", 100));
+        Assert.Null(UnityEngine.Object.FindObjectOfType(typeof(EntryPointScene)));
+        Assert.True(GameStart.RunUntilLevel("SystemInit", 100));
+        Assert.True(GameStart.RunUntil(GameStart.TitleAcceptsTap, 300));
     }
 
     [Fact]
@@ -99,6 +102,9 @@ public class BootTests : GameTest
         Assert.True(GameStart.RunUntil(() => Started() && SingletonComponent<DLC>.Instance.FilesToDownloadCount > 0, 500));
         Assert.Equal(GameStart.Server.Accounts[Data.ValladorId].SecretKey, Services.Key);
         Assert.Equal(GameStart.Server.Settings.PatchFiles.Count, SingletonComponent<DLC>.Instance.FilesToDownloadCount);
+        TitleScreenUiReceiver title = UnityEngine.Object.FindObjectOfType(typeof(TitleScreenUiReceiver)) as TitleScreenUiReceiver;
+        Assert.Equal("Vallador ID: " + Data.ValladorId, GameStart.Get<UILabel>(title, "m_valladorID").text);
+        Assert.Equal("App Version: " + GLOBAL.STORE_APP_VERSION, GameStart.Get<UILabel>(title, "m_versionNumber").text);
     }
 
     [Fact]

@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using StandInServer;
 using UnityEngine;
 using Xunit;
@@ -12,7 +11,6 @@ public class TutorialTests : GameTest
     static Account BeginAtNameEntry(string p_folder, bool p_nameGiven)
     {
         Account account = GameStart.BeginReturningPlayer(p_folder);
-        DungeonTutorialScaffold.TutorialPrefabs();
         account.OtherTutorials.Remove("name_input");
         PlayerPrefs.SetInt("MsData::m_nameGiven", p_nameGiven ? 1 : 0);
         PlayerPrefs.SetString("MsData::m_nameCharacter", "Aria");
@@ -61,17 +59,14 @@ public class TutorialTests : GameTest
         Assert.Equal("1", account.OtherTutorials["name_input"]);
     }
 
-    // A player who has only won the first tutorial battle: the server lists the other tutorials as not done.
+    // A player back after winning only the first tutorial battle: the server has recorded no other tutorial, and the
+    // game goes on from the first battle's progress.
     static Account BeginAtTreasureTutorial(string p_folder)
     {
         Account account = GameStart.BeginReturningPlayer(p_folder);
-        DungeonTutorialScaffold.TutorialPrefabs();
         account.FinishedTutorials.Remove("TUTORIAL_2");
         account.FinishedTutorials.Remove("TUTORIAL_3");
-        foreach (string tutorial in new List<string>(account.OtherTutorials.Keys))
-        {
-            account.OtherTutorials[tutorial] = "0";
-        }
+        account.OtherTutorials.Clear();
         Assert.True(GameStart.RunUntil(() => DungeonTutorialScaffold.CurrentTutorial() is GachaTutorial, 900));
         return account;
     }
@@ -143,10 +138,9 @@ public class TutorialTests : GameTest
     {
         BeginAtNameEntry(m_folder, false);
         NameInputScene scene = UnityEngine.Object.FindObjectOfType(typeof(NameInputScene)) as NameInputScene;
-        scene.m_nameInput.text = p_typed;
 
-        // What the name field sends its receiver on submit (its event receiver and function name, set in the scene).
-        scene.SendMessage("ValidateCharacters");
+        // The player types the name into the field and submits it.
+        UICamera.Notify(scene.m_nameInput.gameObject, "OnInput", p_typed + "\n");
 
         Assert.Equal(p_kept, scene.m_nameInput.text);
         Assert.Equal(p_refused ? "name_input_english_only" : null, MenuScaffold.PopupText());

@@ -119,6 +119,42 @@ public class TutorialTests : GameTest
         }
     }
 
+    // Giving up in the death retry popup: Ocha's give-up tip (one of the Subtitle table's PlayerGiveup rows) shows, and
+    // closing it leaves the battle; the dungeon session ends on the server and the game goes back to the menu.
+    [Fact]
+    public void GivingUpShowsOchasTipAndClosingItLeavesTheBattle()
+    {
+        Account account = BattleScaffold.EnterDungeon(m_folder, "DUNGEON_1_1");
+        BattleScaffold.Engage();
+        Assert.True(BattleScaffold.Die());
+
+        BattleScaffold.Click("BTN_NO");
+
+        NBLocalization texts = SingletonComponent<NBLocalization>.Instance;
+        Assert.Contains(DungeonTutorialScaffold.TapSubtitle(), new string[] { texts.Get("tut_playergiveup_01"), texts.Get("tut_playergiveup_02"), texts.Get("tut_playergiveup_03") });
+        Assert.True(GameStart.RunUntilLevel("MainMenuInit", 300));
+        Assert.Null(account.Session);
+    }
+
+    // DUNGEON_1_2 ends with the bull boss: its intro cut-scene plays its shot before the fight, as the wolf boss's does.
+    [Fact]
+    public void BullBossIntroCutscenePlaysBeforeItsFight()
+    {
+        BattleScaffold.EnterDungeon(m_folder, "DUNGEON_1_2", p_account => p_account.Dungeons["DUNGEON_1_2"] = new DungeonProgress());
+        for (int i = 0; i < 2; i++)
+        {
+            BattleScaffold.WinBattle();
+            EngineLoop.RunUntil(() => BattleScaffold.Battle.state == BattleManager.State.Intro, 900);
+        }
+        CutsceneController cutscenes = SingletonComponent<CutsceneController>.Instance;
+        Assert.True(EngineLoop.RunUntil(() => cutscenes.Playing && cutscenes.CurrentPlayingType == CutsceneController.CutsceneType.INTRO_BULL, 900));
+
+        EngineLoop.Run(60);
+        Assert.True(cutscenes.Playing);
+        Assert.NotNull(cutscenes.GetComponentInChildren<CutscenePlayer>());
+        Assert.True(EngineLoop.RunUntil(() => !cutscenes.Playing, 120));
+    }
+
     [Fact]
     public void NamedPlayerLeavesTheNameEntryWithoutRegistering()
     {

@@ -73,11 +73,11 @@ public class FusionTutorial : Tutorial
 
     public override void Start()
     {
+        m_tutorialMgr = SingletonComponent<TutorialManager>.Instance;
         base.Start();
 
         Dbg.Assert(UIPopupController.Instance, "Missing reference.");
 
-        m_tutorialMgr = SingletonComponent<TutorialManager>.Instance;
         Dbg.Assert(m_tutorialMgr, "Missing reference.");
 
         Dbg.Assert(MainMenu.Instance, "Missing reference.");

@@ -13,7 +13,6 @@ public class TutorialTests : GameTest
     static Account BeginAtNameEntry(string p_folder, bool p_nameGiven)
     {
         Account account = GameStart.BeginReturningPlayer(p_folder);
-        DungeonTutorialScaffold.TutorialPrefabs();
         account.OtherTutorials.Remove("name_input");
         PlayerPrefs.SetInt("MsData::m_nameGiven", p_nameGiven ? 1 : 0);
         PlayerPrefs.SetString("MsData::m_nameCharacter", "Aria");
@@ -76,17 +75,14 @@ public class TutorialTests : GameTest
         Assert.Equal("1", account.OtherTutorials["name_input"]);
     }
 
-    // A player who has only won the first tutorial battle: the server lists the other tutorials as not done.
+    // A player back after winning only the first tutorial battle: the server has recorded no other tutorial, and the
+    // game goes on from the first battle's progress.
     static Account BeginAtTreasureTutorial(string p_folder)
     {
         Account account = GameStart.BeginReturningPlayer(p_folder);
-        DungeonTutorialScaffold.TutorialPrefabs();
         account.FinishedTutorials.Remove("TUTORIAL_2");
         account.FinishedTutorials.Remove("TUTORIAL_3");
-        foreach (string tutorial in new List<string>(account.OtherTutorials.Keys))
-        {
-            account.OtherTutorials[tutorial] = "0";
-        }
+        account.OtherTutorials.Clear();
         Assert.True(GameStart.RunUntil(() => DungeonTutorialScaffold.CurrentTutorial() is GachaTutorial, 900));
         return account;
     }
@@ -139,6 +135,42 @@ public class TutorialTests : GameTest
         }
     }
 
+    // Giving up in the death retry popup: Ocha's give-up tip (one of the Subtitle table's PlayerGiveup rows) shows, and
+    // closing it leaves the battle; the dungeon session ends on the server and the game goes back to the menu.
+    [Fact]
+    public void GivingUpShowsOchasTipAndClosingItLeavesTheBattle()
+    {
+        Account account = BattleScaffold.EnterDungeon(m_folder, "DUNGEON_1_1");
+        BattleScaffold.Engage();
+        Assert.True(BattleScaffold.Die());
+
+        BattleScaffold.Click("BTN_NO");
+
+        NBLocalization texts = SingletonComponent<NBLocalization>.Instance;
+        Assert.Contains(DungeonTutorialScaffold.TapSubtitle(), new string[] { texts.Get("tut_playergiveup_01"), texts.Get("tut_playergiveup_02"), texts.Get("tut_playergiveup_03") });
+        Assert.True(GameStart.RunUntilLevel("MainMenuInit", 300));
+        Assert.Null(account.Session);
+    }
+
+    // DUNGEON_1_2 ends with the bull boss: its intro cut-scene plays its shot before the fight, as the wolf boss's does.
+    [Fact]
+    public void BullBossIntroCutscenePlaysBeforeItsFight()
+    {
+        BattleScaffold.EnterDungeon(m_folder, "DUNGEON_1_2", p_account => p_account.Dungeons["DUNGEON_1_2"] = new DungeonProgress());
+        for (int i = 0; i < 2; i++)
+        {
+            BattleScaffold.WinBattle();
+            EngineLoop.RunUntil(() => BattleScaffold.Battle.state == BattleManager.State.Intro, 900);
+        }
+        CutsceneController cutscenes = SingletonComponent<CutsceneController>.Instance;
+        Assert.True(EngineLoop.RunUntil(() => cutscenes.Playing && cutscenes.CurrentPlayingType == CutsceneController.CutsceneType.INTRO_BULL, 900));
+
+        EngineLoop.Run(60);
+        Assert.True(cutscenes.Playing);
+        Assert.NotNull(cutscenes.GetComponentInChildren<CutscenePlayer>());
+        Assert.True(EngineLoop.RunUntil(() => !cutscenes.Playing, 120));
+    }
+
     [Fact]
     public void NamedPlayerLeavesTheNameEntryWithoutRegistering()
     {
@@ -158,10 +190,9 @@ public class TutorialTests : GameTest
     {
         BeginAtNameEntry(m_folder, false);
         NameInputScene scene = UnityEngine.Object.FindObjectOfType(typeof(NameInputScene)) as NameInputScene;
-        scene.m_nameInput.text = p_typed;
 
-        // What the name field sends its receiver on submit (its event receiver and function name, set in the scene).
-        scene.SendMessage("ValidateCharacters");
+        // The player types the name into the field and submits it.
+        UICamera.Notify(scene.m_nameInput.gameObject, "OnInput", p_typed + "\n");
 
         Assert.Equal(p_kept, scene.m_nameInput.text);
         Assert.Equal(p_refused ? "name_input_english_only" : null, MenuScaffold.PopupText());

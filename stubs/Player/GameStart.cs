@@ -326,6 +326,10 @@ public static partial class GameStart
         top.buttonAddPC = Child(top.gameObject, "AddPC", typeof(UIButton), typeof(UIButtonMessage));
         Message(top.buttonAddPC.transform, root);
         menu.topBar = top;
+        // The screen header: its sprite under the anchor MoveHeaderToTop moves, and its label.
+        GameObject header = Child(panel, "HeaderAnchor", typeof(UIAnchor));
+        Set(menu, "m_header", Child(header, "Header", typeof(UISprite)).GetComponent<UISprite>());
+        Set(menu, "m_headerLabel", Label(header, "HeaderLabel"));
         BottomBar bottom = Child(panel, "BottomBar", typeof(BottomBar)).GetComponent<BottomBar>();
         for (int i = 0; i < bottom.m_buttons.Length; i++)
         {

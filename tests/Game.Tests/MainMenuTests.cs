@@ -45,6 +45,7 @@ public class MainMenuTests : GameTest
 
         Assert.True(Open(MainMenu.Menu.Character));
         Assert.IsType<CharacterMenuScreen>(MainMenu.Instance.currScreen);
+        Assert.Equal(SingletonComponent<NBLocalization>.Instance.Get("character_header"), GameStart.Get<UILabel>(MainMenu.Instance, "m_headerLabel").text);
         Assert.Null(GameObject.Find("HomeRoot"));
 
         Assert.Equal(!p_overfull, Open(MainMenu.Menu.Home));

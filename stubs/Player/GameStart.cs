@@ -391,6 +391,8 @@ public static partial class GameStart
         cave.socialCave = Child(cave.gameObject, "SocialCave");
         cave.premiumCamera1 = Child(cave.gameObject, "PremiumCamera1", typeof(Camera), typeof(iTweenPath));
         cave.premiumCamera2 = Child(cave.gameObject, "PremiumCamera2", typeof(Camera));
+        // The first camera's fly-in path, ending at the second camera's place.
+        cave.premiumCamera1.GetComponent<iTweenPath>().nodes = new List<Vector3> { new Vector3(0f, 0f, -5f), cave.premiumCamera2.transform.position };
         cave.socialCamera1 = Child(cave.gameObject, "SocialCamera", typeof(Camera));
         cave.premiumDoor = Child(cave.premiumCave, "PremiumDoor", typeof(Animation));
         cave.premiumChest = Child(cave.premiumCave, "PremiumChest", typeof(Animation));

@@ -380,7 +380,7 @@ public static partial class GameStart
     // The treasure screen and, beside it, the cave its panels take from GachaCave (the sections with their chests, and
     // the cameras, which stay on while the screen hides the sections); the panels by the screen's states, hidden until
     // pushed: home (buttons by GachaScreen.Choice, their free-ticket badges), social chest, premium options (buttons by
-    // GachaPremiumOptionsPanel.PremiumOptions, prices, badges), premium chest, element options (the option panels animate);
+    // GachaPremiumOptionsPanel.PremiumOptions, prices, badges, the view-collection buttons), premium chest, element options (the option panels animate);
     // the offer wall's free-diamonds button and text, under the parent the screen shows on home and premium options.
     static void CreateTreasure()
     {
@@ -423,6 +423,8 @@ public static partial class GameStart
         premium.m_freeGachaWeapon = Label(Child(premium.gameObject, "WeaponBadge"), "Counter");
         Fields(premium, "m_freeBanner", "m_openText", "m_diamondsSingle");
         Set(premium, "m_diamondCostLabel", new UILabel[] { Label(premium.gameObject, "SinglePrice"), Label(premium.gameObject, "MultiPrice") });
+        Set(premium, "m_viewCollectionMultiBtn", Button(premium.gameObject, "ViewCollectionMulti", premium.gameObject, "OnFullSetViewDetailsClick"));
+        Set(premium, "m_viewCollectionSingleBtn", Button(premium.gameObject, "ViewCollectionSingle", premium.gameObject, "OnSingleSetViewDetailsClick"));
 
         GachaSocialChestPanel socialChest = Child(screen, "SocialChestPanel", typeof(GachaSocialChestPanel)).GetComponent<GachaSocialChestPanel>();
         socialChest.eventTarget = screen;

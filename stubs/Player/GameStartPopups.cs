@@ -32,6 +32,7 @@ public static partial class GameStart
         { PopupName.PROMO_CODE_POPUP, PromoCodePopupPrefab },
         { PopupName.PROMO_CLAIM_POPUP, PromoClaimPopupPrefab },
         { PopupName.HOLY_DIAMOND_POPUP, HolyDiamondsPopupPrefab },
+        { PopupName.COLLECTION_VIEWER_POPUP, CollectionViewerPopupPrefab },
     };
 
     // The yes/no question popup: InfoPopup shows its close button (OK) only when the question has a close answer.
@@ -373,6 +374,26 @@ public static partial class GameStart
             Message(button, go);
             Set(popup, buttons[i], button);
         }
+        return go;
+    }
+
+    // The premium chest's collection: a draggable row of collection cells (picture, element, stats and name), the page
+    // dot template, and the close button (OK) with its anchor.
+    static GameObject CollectionViewerPopupPrefab()
+    {
+        GameObject go = Prefab(PopupName.COLLECTION_VIEWER_POPUP.ToString(), typeof(CollectionViewerPopup));
+        CollectionViewerPopup popup = go.GetComponent<CollectionViewerPopup>();
+        Fields(popup, "m_scrollView", "m_pageDotTemplate");
+        popup.m_scrollView.gameObject.AddComponent<UIPanel>();
+        popup.m_grid = Child(popup.m_scrollView.gameObject, "Grid", typeof(CollectionViewerGrid)).GetComponent<CollectionViewerGrid>();
+        popup.m_grid.maxRow = 1;
+        GameObject close = Child(go, "BTN_OK", typeof(UIAnchor), typeof(UIButton), typeof(BoxCollider));
+        Message(close.transform, null, "OnClose");
+        Set(popup, "m_closeBtnUiAnchor", close.GetComponent<UIAnchor>());
+        GameObject cell = Prefab("CollectionViewerCell", typeof(CollectionViewerCell));
+        Fields(cell.GetComponent<CollectionViewerCell>(), "Background", "Foreground", "ElementIcon", "HealthLabel", "ArmorLabel", "AttackLabel", "CriticalLabel");
+        Set(cell.GetComponent<CollectionViewerCell>(), "SetName", Child(cell, "SetName", typeof(UILabel), typeof(NBUILocalize)).GetComponent<NBUILocalize>());
+        popup.m_grid.cellPrefab = Asset<CollectionViewerCell>(cell);
         return go;
     }
 

@@ -95,6 +95,25 @@ public class GachaTests : GameTest
         Assert.Null(UnityEngine.Object.FindObjectOfType(typeof(GachaResult)));
     }
 
+    // The premium options' view-details button shows the chest's weapons, one cell each between two blank ones, and
+    // the popup's close button closes it.
+    [Fact]
+    public void ViewDetailsShowsTheCollectionWhichItsCloseButtonCloses()
+    {
+        MenuScaffold.Boot(m_folder);
+        GachaScreen gacha = OpenTreasure();
+        MenuScaffold.Click(((GachaMenuPanel)gacha.currentPanel).buttons[(int)GachaScreen.Choice.PREMIUM]);
+        Assert.True(Shown(gacha, typeof(GachaPremiumOptionsPanel)));
+
+        MenuScaffold.Click(gacha.currentPanel.transform.FindChild("ViewCollectionSingle"));
+        GameObject popup = MenuScaffold.Shown(PopupName.COLLECTION_VIEWER_POPUP);
+        List<CollectionViewerCell> cells = popup.GetComponent<CollectionViewerPopup>().m_grid.cells;
+        Assert.Equal("|item_weapon_guardian_t5_rogue|item_weapon_berserker_t5_hill|item_weapon_dragon_t5_brute|item_weapon_demon_t5_brute|item_weapon_colossus_t5_brute|", string.Join("|", cells.Select(c => c.transform.FindChild("SetName").GetComponent<NBUILocalize>().Key)));
+        MenuScaffold.Click(popup.transform.FindChild("BTN_OK"));
+
+        Assert.True(GameStart.RunUntil(() => MenuScaffold.Shown() == null, 30));
+    }
+
     // A held friendship or premium ticket (the chest shows it as free) pays for a single draw of its chest; no currency
     // is spent and the other chest's ticket is kept.
     [Theory]

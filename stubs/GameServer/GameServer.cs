@@ -288,6 +288,7 @@ namespace StandInServer
                     throw new ServerError(404, "Unknown command");
                 }
                 Verify(route, p_call, p_queryTs, p_queryChecksum);
+                CloseWeek();
                 // A retry (same request_id and fields as the last call of this command) gets the same answer again.
                 JsonNode payload;
                 bool replayable = p_call.Account != null && !string.IsNullOrEmpty(p_call["request_id"]);

@@ -175,6 +175,7 @@ namespace StandInServer
             {
                 payload["pets"] = O("unlocked", A(account.Pets.Select(p => (JsonNode)O("pet_id", p))), "active", O("pet_id", account.ActivePet));
             }
+            AddPreviousLeaderboard(payload, account);
             account.BattleHelped = 0;
             account.BattleHelpedReward = 0;
             return payload;

@@ -215,6 +215,7 @@ namespace StandInServer
             payload["unlocked_dungeons"] = UnlockedDungeonsJson(account);
             payload["eligible_events"] = EventsJson(account);
             payload["gift_senders"] = TakeGiftSenders(account);
+            AddPreviousLeaderboard(payload, account);
             return payload;
         }
 

@@ -188,18 +188,74 @@ namespace StandInServer
             return CurrenciesJson(account);
         }
 
-        // The week's ranking ends on Monday 00:00 UTC.
+        // The end of the week's ranking, Monday 00:00 UTC; the week closes at the first call after it.
+        public long WeekEnd = NextWeekEnd();
+
+        // The last ended week: its end and its standings by rank (account id, name, score).
+        long m_previousWeekEnd;
+        List<(string Id, string Name, int Score)> m_previousStandings;
+
+        static long NextWeekEnd()
+        {
+            DateTime today = DateTime.UtcNow.Date;
+            int days = ((int)DayOfWeek.Monday - (int)today.DayOfWeek + 7) % 7;
+            return new DateTimeOffset(today.AddDays(days == 0 ? 7 : days), TimeSpan.Zero).ToUnixTimeSeconds();
+        }
+
+        // Once the week has ended, its standings are kept as the previous leaderboard, each player gets the reward of
+        // the rank, and the new week starts from no score.
+        void CloseWeek()
+        {
+            if (Now < WeekEnd)
+            {
+                return;
+            }
+            List<Account> ranking = Ranking(Accounts.Values);
+            m_previousWeekEnd = WeekEnd;
+            m_previousStandings = ranking.Select(a => (a.ValladorId, a.Name, a.Score)).ToList();
+            for (int i = 0; i < ranking.Count; i++)
+            {
+                int[] reward = RankReward(i + 1);
+                Earn(ranking[i], "premium", reward[0]);
+                Earn(ranking[i], "social", reward[1]);
+                ranking[i].Score = 0;
+            }
+            WeekEnd = NextWeekEnd();
+        }
+
+        // The diamonds and social points of a rank in an ended week: diamonds for the first, the top 10 and the top 100,
+        // social points for the rest of the top 1000.
+        int[] RankReward(int p_rank)
+        {
+            int premium = p_rank < 1 ? 0 : p_rank == 1 ? Setting("reward_lb_global_1st_premium") : p_rank <= 10 ? Setting("reward_lb_global_top_10_premium")
+                : p_rank <= 100 ? Setting("reward_lb_global_top_100_premium") : 0;
+            return new int[] { premium, p_rank > 100 && p_rank <= 1000 ? Setting("reward_lb_global_top_1000_social") : 0 };
+        }
+
+        // The ended week's result as the client reads it: its first three, the player's rank, score and reward, and the
+        // week's end.
+        void AddPreviousLeaderboard(JsonObject p_payload, Account p_account)
+        {
+            if (m_previousStandings == null)
+            {
+                return;
+            }
+            int rank = m_previousStandings.FindIndex(s => s.Id == p_account.ValladorId) + 1;
+            int[] reward = RankReward(rank);
+            p_payload["previous_leaderboard"] = O("top3", A(m_previousStandings.Take(3).Select((s, i) => (JsonNode)O("rank", i + 1, "name", s.Name, "score", s.Score))),
+                "user", O("rank", rank, "score", rank > 0 ? m_previousStandings[rank - 1].Score : 0),
+                "reward", O("global_premium", reward[0], "global_social", reward[1]),
+                "timestamp", m_previousWeekEnd);
+        }
+
         JsonNode LeaderboardJson(Account p_account, IEnumerable<Account> p_accounts, int p_offset)
         {
             List<Account> ranking = Ranking(p_accounts);
             Func<Account, JsonNode> entry = a => O("rank", ranking.IndexOf(a) + 1, "score", a.Score, "character", CharacterJson(a));
             int rank = ranking.IndexOf(p_account);
-            DateTime today = DateTime.UtcNow.Date;
-            int days = ((int)DayOfWeek.Monday - (int)today.DayOfWeek + 7) % 7;
-            long expiry = new DateTimeOffset(today.AddDays(days == 0 ? 7 : days), TimeSpan.Zero).ToUnixTimeSeconds();
             return O("rankings", A(ranking.Skip(p_offset).Take(20).Select(entry)),
                 "user_area", O("user", entry(p_account), "area", A(ranking.Skip(Math.Max(0, rank - 2)).Take(5).Select(entry))),
-                "expiry", expiry);
+                "expiry", WeekEnd);
         }
 
         JsonNode SaveScore(Call p_call)

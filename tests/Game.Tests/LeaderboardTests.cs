@@ -32,6 +32,7 @@ public class LeaderboardTests : GameTest
     [Fact]
     public void GlobalAndFriendsRankingsAreTheServersFromSavedScores()
     {
+        long weekEnd = System.DateTimeOffset.UtcNow.ToUnixTimeSeconds() - 60;
         Account player = MenuScaffold.Boot(m_folder, a =>
         {
             Befriend(a, Player("200000002", "Bob", 200));
@@ -109,6 +110,38 @@ public class LeaderboardTests : GameTest
         Assert.Equal(p_arrow, arrow.enabled ? arrow.spriteName : null);
     }
 
+    // When the week has ended, the server keeps its standings and gives each rank its reward, and the new week starts
+    // from no score; the returning player sees the result with the rank the server computed, its OK closes it, and the
+    // device keeps the week's end, so that week is not shown again.
+    [Fact]
+    public void AnEndedWeeksResultShowsOnceWithTheRankAndRewardOfTheServer()
+    {
+        long weekEnd = System.DateTimeOffset.UtcNow.ToUnixTimeSeconds() - 60;
+        Account player = MenuScaffold.Boot(m_folder, a =>
+        {
+            a.Score = 250;
+            a.Character.Premium = 0;
+            Player("200000002", "Bob", 200);
+            Player("200000003", "Carl", 300);
+            GameStart.Server.WeekEnd = weekEnd;
+        });
+
+        LeaderboardResultPopup result = MenuScaffold.Shown(UIPopupController.PopupName.LEADERBOARD_RESULT_POPUP).GetComponent<LeaderboardResultPopup>();
+        LeaderboardResultSinglePlayer[] top = GameStart.Get<LeaderboardResultSinglePlayer[]>(result, "m_top3Players");
+        Assert.Equal(new string[] { "#1 Carl 300", "#2 Slayer 250", "#3 Bob 200" }, top.Select(p => Row(p)));
+        Assert.Equal("#2 Slayer 250", Row(GameStart.Get<LeaderboardResultSinglePlayer>(result, "m_player")));
+        Assert.Equal("50[D]", GameStart.Get<UILabel>(result, "m_rewardText").text);
+        Assert.Equal(new int[] { 50, 0 }, new int[] { player.Character.Premium, player.Score });
+        MenuScaffold.Press("BTN_OK");
+        Assert.True(GameStart.RunUntil(() => MenuScaffold.Shown() == null, 30));
+        Assert.Equal(weekEnd, SingletonComponent<SaveData>.Instance.GameData.LoadPreviousLbdTimeStamp());
+    }
+
+    static string Row(LeaderboardResultSinglePlayer p_row)
+    {
+        return GameStart.Get<UILabel>(p_row, "m_rankText").text + " " + GameStart.Get<UILabel>(p_row, "m_playerName").text + " " + GameStart.Get<UILabel>(p_row, "m_score").text;
+    }
+
     [Fact]
     public void ALeaderboardTheServerRefusesShowsItsErrorAndStaysHome()
     {
@@ -161,6 +194,7 @@ public class LeaderboardTests : GameTest
     [Fact]
     public void ClaimingTwiceOrBeforeAchievingShowsTheServersRefusal()
     {
+        long weekEnd = System.DateTimeOffset.UtcNow.ToUnixTimeSeconds() - 60;
         Account player = MenuScaffold.Boot(m_folder, a => a.AchievementProgress["achievement_fusion_1"] = 1);
         int coins = player.Character.InGame;
 

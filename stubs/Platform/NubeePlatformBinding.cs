@@ -1,5 +1,6 @@
 // Stand-in for the Nubee platform plug-in (NubeePlatformBinding); no device here: the Facebook session of the platform sign-in
-// stand-in (ValladorPlatformBinding), an invite dialog that closes with no one invited, no pending purchase.
+// stand-in (ValladorPlatformBinding), an invite dialog that invites the user's Facebook friends (none: it closes with no
+// one invited), no pending purchase.
 using UnityEngine;
 
 public static class NubeePlatformBinding
@@ -9,7 +10,7 @@ public static class NubeePlatformBinding
         return ValladorPlatformBinding.IsLoggedInToFacebook();
     }
 
-    // Signed in: the friends' count, then the invite dialog's answer.
+    // Signed in: the friends' count, then the invite dialog's answer: the friends invited, or none to invite.
     public static void TryGetFacebookFriendsWithoutAccessToken()
     {
         if (!IsLoggedInToFacebook())
@@ -18,11 +19,18 @@ public static class NubeePlatformBinding
             return;
         }
         int count = ValladorPlatformBinding.ReadFacebookUser().Length - 3;
-        Debug.Log("[NubeePlatform] Facebook invite dialog: no dialog here, no one invited");
+        Debug.Log("[NubeePlatform] Facebook invite dialog: " + count + " friends invited");
         EngineLoop.NextFrame(() =>
         {
             NubeePlatformManager.OnFacebookGetFriendsWithoutAccessTokenDidComplete?.Invoke(count);
-            NubeePlatformManager.OnFacebookInviteFriendsDidNotComplete?.Invoke();
+            if (count > 0)
+            {
+                NubeePlatformManager.OnFacebookInviteFriendsDidComplete?.Invoke();
+            }
+            else
+            {
+                NubeePlatformManager.OnFacebookInviteFriendsDidNotComplete?.Invoke();
+            }
         });
     }
 

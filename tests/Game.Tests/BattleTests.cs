@@ -140,9 +140,9 @@ public class BattleTests : GameTest
     }
 
     // Retry branches: without the diamonds the server answers 700 and the game turns to the diamond shop, which
-    // billing leaves unavailable; the retry after a friend invite (SNSRetry) is free once per war-cry
-    // cooldown, and inside the cooldown the server answers 915 and the game shows its error. Only a granted
-    // retry gets the player up.
+    // billing leaves unavailable; the retry after a friend invite (the SNS popup's Facebook button, which signs in the
+    // device's Facebook user and invites its friends) is free once per war-cry cooldown, and inside the cooldown the
+    // server answers 915 and the game shows its error. Only a granted retry gets the player up.
     [Theory]
     [InlineData(false, 0L, 700)]
     [InlineData(true, 0L, 200)]
@@ -160,7 +160,8 @@ public class BattleTests : GameTest
             BattleScaffold.Click("BTN_SNS");
             EngineLoop.Run(2);
             Assert.Equal(UIPopupController.PopupName.DEATHRETRY_SNS_POPUP, BattleScaffold.CurrentPopup.m_popupName);
-            SingletonComponent<BattleScreenUI>.Instance.SNSRetry();
+            File.WriteAllLines(Path.Combine(Application.persistentDataPath, "facebook_account.txt"), new string[] { "2000001", "Ann Lee", "", "2000002" });
+            BattleScaffold.Click("BTN_FACEBOOK");
         }
         else
         {

@@ -88,8 +88,8 @@ public class DungeonSelectTests : GameTest
         Assert.Equal(Battle.Type.Dungeon, Dungeons.BattleType);
     }
 
-    // With another player on the server the dungeon asks for an ally: a tap on the ally's cell and the confirmation take
-    // that ally into the battle.
+    // With another player on the server the dungeon asks for an ally: a tap on the ally's cell shows the ally in the
+    // confirmation, whose yes takes that ally into the battle.
     [Fact]
     public void AnAllyChosenOnItsCellGoesIntoTheBattle()
     {
@@ -102,6 +102,9 @@ public class DungeonSelectTests : GameTest
         Assert.Equal("Bob", ally.labelPlayerName.text);
 
         MenuScaffold.Click(ally);
+        FriendSelectPopup confirm = null;
+        Assert.True(GameStart.RunUntil(() => MenuScaffold.Shown() != null && (confirm = MenuScaffold.Shown().GetComponent<FriendSelectPopup>()) != null, 30));
+        Assert.Equal("Bob", GameStart.Get<UILabel>(confirm, "m_friendName").text);
         MenuScaffold.Press("BTN_YES");
 
         Assert.True(GameStart.RunUntilLevel("PreloadBattle", 300));

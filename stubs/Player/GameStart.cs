@@ -326,6 +326,10 @@ public static partial class GameStart
         top.buttonAddPC = Child(top.gameObject, "AddPC", typeof(UIButton), typeof(UIButtonMessage));
         Message(top.buttonAddPC.transform, root);
         menu.topBar = top;
+        // The screen header: its sprite under the anchor MoveHeaderToTop moves, and its label.
+        GameObject header = Child(panel, "HeaderAnchor", typeof(UIAnchor));
+        Set(menu, "m_header", Child(header, "Header", typeof(UISprite)).GetComponent<UISprite>());
+        Set(menu, "m_headerLabel", Label(header, "HeaderLabel"));
         BottomBar bottom = Child(panel, "BottomBar", typeof(BottomBar)).GetComponent<BottomBar>();
         for (int i = 0; i < bottom.m_buttons.Length; i++)
         {
@@ -376,7 +380,7 @@ public static partial class GameStart
     // The treasure screen and, beside it, the cave its panels take from GachaCave (the sections with their chests, and
     // the cameras, which stay on while the screen hides the sections); the panels by the screen's states, hidden until
     // pushed: home (buttons by GachaScreen.Choice, their free-ticket badges), social chest, premium options (buttons by
-    // GachaPremiumOptionsPanel.PremiumOptions, prices, badges), premium chest, element options (the option panels animate);
+    // GachaPremiumOptionsPanel.PremiumOptions, prices, badges, the view-collection buttons), premium chest, element options (the option panels animate);
     // the offer wall's free-diamonds button and text, under the parent the screen shows on home and premium options.
     static void CreateTreasure()
     {
@@ -387,6 +391,8 @@ public static partial class GameStart
         cave.socialCave = Child(cave.gameObject, "SocialCave");
         cave.premiumCamera1 = Child(cave.gameObject, "PremiumCamera1", typeof(Camera), typeof(iTweenPath));
         cave.premiumCamera2 = Child(cave.gameObject, "PremiumCamera2", typeof(Camera));
+        // The first camera's fly-in path, ending at the second camera's place.
+        cave.premiumCamera1.GetComponent<iTweenPath>().nodes = new List<Vector3> { new Vector3(0f, 0f, -5f), cave.premiumCamera2.transform.position };
         cave.socialCamera1 = Child(cave.gameObject, "SocialCamera", typeof(Camera));
         cave.premiumDoor = Child(cave.premiumCave, "PremiumDoor", typeof(Animation));
         cave.premiumChest = Child(cave.premiumCave, "PremiumChest", typeof(Animation));
@@ -417,6 +423,8 @@ public static partial class GameStart
         premium.m_freeGachaWeapon = Label(Child(premium.gameObject, "WeaponBadge"), "Counter");
         Fields(premium, "m_freeBanner", "m_openText", "m_diamondsSingle");
         Set(premium, "m_diamondCostLabel", new UILabel[] { Label(premium.gameObject, "SinglePrice"), Label(premium.gameObject, "MultiPrice") });
+        Set(premium, "m_viewCollectionMultiBtn", Button(premium.gameObject, "ViewCollectionMulti", premium.gameObject, "OnFullSetViewDetailsClick"));
+        Set(premium, "m_viewCollectionSingleBtn", Button(premium.gameObject, "ViewCollectionSingle", premium.gameObject, "OnSingleSetViewDetailsClick"));
 
         GachaSocialChestPanel socialChest = Child(screen, "SocialChestPanel", typeof(GachaSocialChestPanel)).GetComponent<GachaSocialChestPanel>();
         socialChest.eventTarget = screen;

@@ -1081,8 +1081,8 @@ public static partial class GameStart
     static GameObject s_superAttackPrefab;
 
     // The prefabs the battle loads by path (Resources and asset bundles), built as those assets hold them,
-    // in the plainest form: the player's character base and parts (bones the code finds, the sword
-    // bone ahead of the body), the shadow, the sword trail, the monsters and the battle logic (with the dodge
+    // in the plainest form: the player's character base and parts (bones the code finds under the skeleton's
+    // root, the sword bone ahead of the body), the shadow, the sword trail, the monsters and the battle logic (with the dodge
     // system, which reads the player), the first combat tutorial's logic and slash hint, the results and pause
     // popups, the cut-scenes and the super attack (one heavy slash).
     static void AddBattlePrefabs()
@@ -1092,10 +1092,11 @@ public static partial class GameStart
         prefabs.Add(new KeyValuePair<string, GameObject>("mainmenu_characterbase", character));
         character.GetComponent<Animation>().AddClip(new AnimationClip(), CharacterInfoPanel.s_idleAnimation);
         character.GetComponent<SkinnedMeshRenderer>().sharedMaterial = new Material(Shader.Find("Diffuse"));
-        GameObject spine = Child(Child(character, "Male_ Pelvis"), "Male_ Spine1");
+        GameObject pelvis = Child(character, "Male_ Pelvis");
+        GameObject spine = Child(pelvis, "Male_ Spine1");
         spine.transform.localPosition = new Vector3(0f, 1f, 0f);
         Child(spine, "Male_ Head");
-        GameObject sword = Child(character, "Sword_Bone");
+        GameObject sword = Child(pelvis, "Sword_Bone");
         sword.transform.localPosition = new Vector3(0f, 1f, 0.5f);
         sword.transform.localRotation = Quaternion.Euler(0f, 90f, 0f);
         foreach (string part in GLOBAL.DEFAULT_PARTS)

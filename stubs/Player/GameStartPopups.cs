@@ -268,10 +268,11 @@ public static partial class GameStart
         return go;
     }
 
-    // Last week's leaderboard: the first three players' and the player's rank, name, title and score, and the reward.
+    // Last week's leaderboard: its title, the first three players' and the player's rank, name, title and score, and the reward.
     static GameObject LeaderboardResultPopupPrefab()
     {
         GameObject go = TextPopup(PopupName.LEADERBOARD_RESULT_POPUP, typeof(LeaderboardResultPopup));
+        go.transform.FindChild("HEADER_TXT").GetComponent<NBUILocalize>().key = "leaderboard_result_header";
         LeaderboardResultPopup popup = go.GetComponent<LeaderboardResultPopup>();
         LeaderboardResultSinglePlayer[] top = new LeaderboardResultSinglePlayer[3];
         for (int i = 0; i < top.Length; i++)

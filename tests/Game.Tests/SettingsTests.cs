@@ -147,29 +147,33 @@ public class SettingsTests : GameTest
         Assert.Same(screen, MainMenu.Instance.currScreen);
     }
 
+    // The restart button of the no-network question: the kept objects go, the start scene loads again and the game
+    // boots through the title to the menu, where the server sees the same account with a new session key.
     [Fact]
-    public void RestartDestroysTheKeptObjectsAndLoadsTheStartSceneAgain()
+    public void RestartFromTheMenuBootsThroughTheTitleToTheMenuWithTheSameAccount()
     {
-        GameStart.Begin(m_folder);
-        Assert.True(GameStart.RunUntilLevel("BattleView", 1000));
-        Assert.True(GameStart.RunUntil(() => !SingletonComponent<GameManager>.Instance.IsLoadingScene(), 10));
+        Account player = MenuScaffold.Boot(m_folder);
+        string key = player.SecretKey;
         GameObject core = GameObject.Find("Core");
         GameObject popupRoot = UIPopupController.Instance.gameObject;
         GameObject game = SingletonComponent<GameManager>.Instance.gameObject;
+        UIPopupController.Instance.ShowNoNetRetryOrRestart(null);
+        Assert.Equal("common_restart", MenuScaffold.Shown(UIPopupController.PopupName.INFO_POPUP).transform.FindChild("BTN_NO/Label").GetComponent<NBUILocalize>().key);
 
-        SingletonComponent<GameManager>.Instance.RestartApplication();
-        EngineLoop.Step();
-        Assert.True(core == null);
-        Assert.True(game != null);
+        MenuScaffold.Press("BTN_NO");
 
+        Assert.True(core == null && game != null);
         Assert.True(GameStart.RunUntilLevel("Startup", 100));
         EngineLoop.Step();
         Assert.True(game == null && popupRoot == null);
         Assert.Single(UnityEngine.Object.FindObjectsOfType(typeof(GameManager)));
         Assert.Single(UnityEngine.Object.FindObjectsOfType(typeof(UIPopupController)));
-        Assert.Single(UnityEngine.Object.FindObjectsOfType(typeof(SaveData)));
-        Assert.True(GameStart.RunUntilLevel("BattleView", 1000));
+        Assert.True(GameStart.RunUntil(GameStart.TitleAcceptsTap, 300));
+        Assert.True(MenuScaffold.Home());
         Assert.Single(GameStart.Server.Accounts);
+        Assert.NotEqual(key, player.SecretKey);
+        Assert.Equal(player.SecretKey, Services.Key);
+        Assert.Equal(player.ValladorId, SingletonComponent<Services>.Instance.ValladorId);
     }
 
     [Theory]

@@ -357,9 +357,11 @@ public static partial class GameStart
         menu.m_AnnouncementPanel = CreateAnnouncementPanel(panel);
         menu.m_dragonPointsExchangePanelPrefab = ExchangePanel<DragonPointsExchangePanel>("DragonPointsExchangePanel", "m_closeButton", "m_huntButton", "m_currentPointsLabel", "m_expiryDateLabel");
         menu.m_holyDiamondsExchangePanelPrefab = ExchangePanel<HolyDiamondsExchangePanel>("HolyDiamondsExchangePanel", "m_closeButton", "m_openTreasureButton", "m_currentPointsLabel");
-        // The back key's mapping (it presses the shared back button while that shows) and the offer wall's bridge.
+        // The back key's mapping (it cancels the shared bag while that shows, else presses the shared back button while
+        // that shows) and the offer wall's bridge.
         BackButtonMapping back = Child(root, "BackButtonMapping", typeof(BackButtonMapping)).GetComponent<BackButtonMapping>();
         back.m_mainMenuObject = menu;
+        back.m_inventoryPanel = menu.inventory;
         back.m_backButtons = new GameObject[] { menu.m_sharedBackButton.gameObject };
         Child(root, "Metaps", typeof(Metaps));
     }

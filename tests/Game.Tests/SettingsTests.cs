@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using StandInServer;
 using UnityEngine;
 using Xunit;
@@ -145,6 +146,30 @@ public class SettingsTests : GameTest
         Assert.True(GameStart.RunUntil(() => screen.currentPanel is StandardMenuPanel, 30));
         GameStart.RunUntil(() => false, 10);
         Assert.Same(screen, MainMenu.Instance.currScreen);
+    }
+
+    // With the shared bag open on a weapon slot, the back key is the bag's cancel: the bag closes on the same panel and
+    // the weapon chosen is saved on the server.
+    [Fact]
+    public void BackKeyInTheBagCancelsItAndSavesTheEquipment()
+    {
+        Item sword = null;
+        MenuScaffold.Boot(m_folder, p_account => sword = GameStart.Server.AddItem(p_account, "WEAPON_SWORD_GHOUL", 1));
+        Assert.True(MenuScaffold.Open(MainMenu.Menu.Character));
+        MenuScaffold.Click(((StandardMenuPanel)MainMenu.Instance.currScreen.menuPanels[0]).buttons[(int)CharacterMenuScreen.Menu.CHARACTER]);
+        CharacterInfoPanel info = MainMenu.Instance.m_sharedCharacterInfoPanel;
+        Assert.True(GameStart.RunUntil(() => info.m_damageValue.text != string.Empty, 100));
+        MenuScaffold.Click(GameStart.Get<Dictionary<string, InventoryCell>>(info, "m_equipCells")[Equipment.Weapon]);
+        InventoryPanel bag = MainMenu.Instance.inventory;
+        Assert.True(GameStart.RunUntil(() => bag.isReady, 300));
+        MenuScaffold.Click(bag.grid.cells.Find(c => c.data.DB_ID == sword.DbId));
+        MenuScaffold.Click(bag.buttonOk);
+
+        SettingsScaffold.PressBack();
+
+        Assert.False(bag.show);
+        Assert.True(GameStart.RunUntil(() => sword.Equipped, 30));
+        Assert.Same(info, MainMenu.Instance.currScreen.currentPanel);
     }
 
     // The restart button of the no-network question: the kept objects go, the start scene loads again and the game

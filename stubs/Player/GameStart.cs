@@ -1233,8 +1233,9 @@ public static partial class GameStart
     }
 
     // The results popup (UI/Prefabs/POPUPS/<PopupName>) as the prefab holds it: the screens and labels its
-    // fields name, the continue and leave buttons on the main screen (shown and faded with it), four particle slots,
-    // and its clip, whose events step the counters and close the chest screen.
+    // fields name, the continue and leave buttons on the main screen (shown and faded with it, each with its
+    // sprite, which the back key reads), the give-up question the leave button brings up (its text, continue and
+    // give-up buttons), four particle slots, and its clip, whose events step the counters and close the chest screen.
     static void BattleClearPrefab(List<KeyValuePair<string, GameObject>> p_prefabs)
     {
         GameObject go = Prefab(p_prefabs, "UI/Prefabs/POPUPS/" + UIPopupController.PopupName.PRE_NEXT_BATTLE_POPUP, typeof(Animation), typeof(BattleCompleteScreen));
@@ -1243,6 +1244,19 @@ public static partial class GameStart
         Set(screen, "m_mainScreen", main);
         screen.m_continueBtn = Button(main, "continueBtn", go, "OnContinueBtnClick");
         screen.m_leaveBtn = Button(main, "leaveBtn", go, "OnLeaveDungeonBtnClick");
+        foreach (GameObject button in new GameObject[] { screen.m_continueBtn, screen.m_leaveBtn })
+        {
+            Read(button.AddComponent<UIButton>());
+            Child(button, "Background", typeof(UISprite));
+        }
+        GameObject confirm = Prefab("ConfirmExitPopup");
+        Child(confirm, "DESC_TXT", typeof(UILabel), typeof(NBUILocalize));
+        foreach (string name in new string[] { "BTN_YES", "BTN_NO" })
+        {
+            Child(Button(confirm, name, null, null), "Label", typeof(UILabel), typeof(NBUILocalize));
+        }
+        EngineLoop.AddPrefab(null, confirm);
+        Set(screen, "m_confirmExitPopup", confirm);
         ParticleSystem[] particles = new ParticleSystem[4];
         for (int i = 0; i < particles.Length; i++)
         {

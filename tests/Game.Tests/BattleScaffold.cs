@@ -87,13 +87,19 @@ public static class BattleScaffold
     // The player taps through the results and presses continue.
     public static void Continue()
     {
+        UICamera.Notify(Results().m_continueBtn, "OnClick", null);
+    }
+
+    // The player taps through the results until their buttons show.
+    public static BattleCompleteScreen Results()
+    {
         BattleCompleteScreen results = (BattleCompleteScreen)UnityEngine.Object.FindObjectOfType(typeof(BattleCompleteScreen));
         EngineLoop.Run(5);
         Input.SetMouseButton(0, true);
         EngineLoop.Step();
         Input.SetMouseButton(0, false);
         EngineLoop.RunUntil(() => results.m_continueBtn.activeInHierarchy, 300);
-        UICamera.Notify(results.m_continueBtn, "OnClick", null);
+        return results;
     }
 
     // A HUD button (dodge, block) is pressed for a few frames and let go.

@@ -342,6 +342,32 @@ public class BattleTests : GameTest
         Assert.Equal(BattleManager.State.Battle, BattleScaffold.Battle.state);
     }
 
+    // The back key on a battle's results is their leave button: the give-up question comes up; the back key again is
+    // its continue and the results are back; its give-up button ends the dungeon on the server and shows the menu's results.
+    [Fact]
+    public void BackKeyOnTheResultsAsksToGiveUpAndGivingUpEndsTheDungeon()
+    {
+        Account account = BattleScaffold.EnterDungeon(m_folder, "DUNGEON_1_1");
+        BattleScaffold.Engage();
+        BattleScaffold.Player.Data.MinAttack = BattleScaffold.Player.Data.MaxAttack = 2000f;
+        BattleScaffold.SlashUntilOver(40);
+        EngineLoop.RunUntil(() => BattleScaffold.Battle.state == BattleManager.State.PostBattle, 900);
+        BattleCompleteScreen results = BattleScaffold.Results();
+
+        BattleScaffold.Press(KeyCode.Escape, 60);
+        GameObject question = results.m_confirmExitPopupGO;
+        Assert.False(results.m_continueBtn.activeInHierarchy);
+        Assert.Equal("If you give up now, you lose the rewards of this dungeon.", question.transform.FindChild("DESC_TXT").GetComponent<UILabel>().text);
+        BattleScaffold.Press(KeyCode.Escape, 60);
+        Assert.True(question == null && results.m_continueBtn.activeInHierarchy);
+        BattleScaffold.Press(KeyCode.Escape, 60);
+        Assert.NotNull(account.Session);
+        UICamera.Notify(results.m_confirmExitPopupGO.transform.FindChild("BTN_NO").gameObject, "OnClick", null);
+
+        Assert.True(GameStart.RunUntil(() => MainMenu.Instance != null && MainMenu.Instance.currScreen is DungeonCompleteScreen, 900));
+        Assert.Null(account.Session);
+    }
+
     // The land dragon boss (the third battle of its dungeon): below three quarters of its health it dives for its
     // underground phase, out of reach (invincible, its body off) while it rakes and snaps, comes up again after the
     // phase's time and can then be slashed down; the battle ends.

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using StandInServer;
 using UnityEngine;
 using Xunit;
@@ -147,29 +148,57 @@ public class SettingsTests : GameTest
         Assert.Same(screen, MainMenu.Instance.currScreen);
     }
 
+    // With the shared bag open on a weapon slot, the back key is the bag's cancel: the bag closes on the same panel and
+    // the weapon chosen is saved on the server.
     [Fact]
-    public void RestartDestroysTheKeptObjectsAndLoadsTheStartSceneAgain()
+    public void BackKeyInTheBagCancelsItAndSavesTheEquipment()
     {
-        GameStart.Begin(m_folder);
-        Assert.True(GameStart.RunUntilLevel("BattleView", 1000));
-        Assert.True(GameStart.RunUntil(() => !SingletonComponent<GameManager>.Instance.IsLoadingScene(), 10));
+        Item sword = null;
+        MenuScaffold.Boot(m_folder, p_account => sword = GameStart.Server.AddItem(p_account, "WEAPON_SWORD_GHOUL", 1));
+        Assert.True(MenuScaffold.Open(MainMenu.Menu.Character));
+        MenuScaffold.Click(((StandardMenuPanel)MainMenu.Instance.currScreen.menuPanels[0]).buttons[(int)CharacterMenuScreen.Menu.CHARACTER]);
+        CharacterInfoPanel info = MainMenu.Instance.m_sharedCharacterInfoPanel;
+        Assert.True(GameStart.RunUntil(() => info.m_damageValue.text != string.Empty, 100));
+        MenuScaffold.Click(GameStart.Get<Dictionary<string, InventoryCell>>(info, "m_equipCells")[Equipment.Weapon]);
+        InventoryPanel bag = MainMenu.Instance.inventory;
+        Assert.True(GameStart.RunUntil(() => bag.isReady, 300));
+        MenuScaffold.Click(bag.grid.cells.Find(c => c.data.DB_ID == sword.DbId));
+        MenuScaffold.Click(bag.buttonOk);
+
+        SettingsScaffold.PressBack();
+
+        Assert.False(bag.show);
+        Assert.True(GameStart.RunUntil(() => sword.Equipped, 30));
+        Assert.Same(info, MainMenu.Instance.currScreen.currentPanel);
+    }
+
+    // The restart button of the no-network question: the kept objects go, the start scene loads again and the game
+    // boots through the title to the menu, where the server sees the same account with a new session key.
+    [Fact]
+    public void RestartFromTheMenuBootsThroughTheTitleToTheMenuWithTheSameAccount()
+    {
+        Account player = MenuScaffold.Boot(m_folder);
+        string key = player.SecretKey;
         GameObject core = GameObject.Find("Core");
         GameObject popupRoot = UIPopupController.Instance.gameObject;
         GameObject game = SingletonComponent<GameManager>.Instance.gameObject;
+        UIPopupController.Instance.ShowNoNetRetryOrRestart(null);
+        Assert.Equal("common_restart", MenuScaffold.Shown(UIPopupController.PopupName.INFO_POPUP).transform.FindChild("BTN_NO/Label").GetComponent<NBUILocalize>().key);
 
-        SingletonComponent<GameManager>.Instance.RestartApplication();
-        EngineLoop.Step();
-        Assert.True(core == null);
-        Assert.True(game != null);
+        MenuScaffold.Press("BTN_NO");
 
+        Assert.True(core == null && game != null);
         Assert.True(GameStart.RunUntilLevel("Startup", 100));
         EngineLoop.Step();
         Assert.True(game == null && popupRoot == null);
         Assert.Single(UnityEngine.Object.FindObjectsOfType(typeof(GameManager)));
         Assert.Single(UnityEngine.Object.FindObjectsOfType(typeof(UIPopupController)));
-        Assert.Single(UnityEngine.Object.FindObjectsOfType(typeof(SaveData)));
-        Assert.True(GameStart.RunUntilLevel("BattleView", 1000));
+        Assert.True(GameStart.RunUntil(GameStart.TitleAcceptsTap, 300));
+        Assert.True(MenuScaffold.Home());
         Assert.Single(GameStart.Server.Accounts);
+        Assert.NotEqual(key, player.SecretKey);
+        Assert.Equal(player.SecretKey, Services.Key);
+        Assert.Equal(player.ValladorId, SingletonComponent<Services>.Instance.ValladorId);
     }
 
     [Theory]

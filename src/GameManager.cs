@@ -495,9 +495,6 @@ public class GameManager : SingletonComponent<GameManager>
                 }
             }
         }
-        // The managers are gone when the fade ends, so the load shows the startup's loading
-        // screen, the one that reads none of them (the tip screen reads the tip and player data).
-        UIPopupController.Instance.SetLoadingScreenMode(UIPopupController.LoadingScreenMode.FULLSCREEN_STARTUP);
         this.LoadScene("Startup", true, false);
     }
 

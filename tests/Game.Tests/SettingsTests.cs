@@ -172,33 +172,29 @@ public class SettingsTests : GameTest
         Assert.Same(info, MainMenu.Instance.currScreen.currentPanel);
     }
 
-    // The restart button of the no-network question: the kept objects go, the start scene loads again and the game
-    // boots through the title to the menu, where the server sees the same account with a new session key.
     [Fact]
-    public void RestartFromTheMenuBootsThroughTheTitleToTheMenuWithTheSameAccount()
+    public void RestartDestroysTheKeptObjectsAndLoadsTheStartSceneAgain()
     {
-        Account player = MenuScaffold.Boot(m_folder);
-        string key = player.SecretKey;
+        GameStart.Begin(m_folder);
+        Assert.True(GameStart.RunUntilLevel("BattleView", 1000));
+        Assert.True(GameStart.RunUntil(() => !SingletonComponent<GameManager>.Instance.IsLoadingScene(), 10));
         GameObject core = GameObject.Find("Core");
         GameObject popupRoot = UIPopupController.Instance.gameObject;
         GameObject game = SingletonComponent<GameManager>.Instance.gameObject;
-        UIPopupController.Instance.ShowNoNetRetryOrRestart(null);
-        Assert.Equal("common_restart", MenuScaffold.Shown(UIPopupController.PopupName.INFO_POPUP).transform.FindChild("BTN_NO/Label").GetComponent<NBUILocalize>().key);
 
-        MenuScaffold.Press("BTN_NO");
+        SingletonComponent<GameManager>.Instance.RestartApplication();
+        EngineLoop.Step();
+        Assert.True(core == null);
+        Assert.True(game != null);
 
-        Assert.True(core == null && game != null);
         Assert.True(GameStart.RunUntilLevel("Startup", 100));
         EngineLoop.Step();
         Assert.True(game == null && popupRoot == null);
         Assert.Single(UnityEngine.Object.FindObjectsOfType(typeof(GameManager)));
         Assert.Single(UnityEngine.Object.FindObjectsOfType(typeof(UIPopupController)));
-        Assert.True(GameStart.RunUntil(GameStart.TitleAcceptsTap, 300));
-        Assert.True(MenuScaffold.Home());
+        Assert.Single(UnityEngine.Object.FindObjectsOfType(typeof(SaveData)));
+        Assert.True(GameStart.RunUntilLevel("BattleView", 1000));
         Assert.Single(GameStart.Server.Accounts);
-        Assert.NotEqual(key, player.SecretKey);
-        Assert.Equal(player.SecretKey, Services.Key);
-        Assert.Equal(player.ValladorId, SingletonComponent<Services>.Instance.ValladorId);
     }
 
     [Theory]

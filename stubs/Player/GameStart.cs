@@ -379,9 +379,10 @@ public static partial class GameStart
 
     // The treasure screen and, beside it, the cave its panels take from GachaCave (the sections with their chests, and
     // the cameras, which stay on while the screen hides the sections); the panels by the screen's states, hidden until
-    // pushed: home (buttons by GachaScreen.Choice, their free-ticket badges), social chest, premium options (buttons by
-    // GachaPremiumOptionsPanel.PremiumOptions, prices, badges, the view-collection buttons), premium chest, element options (the option panels animate);
-    // the offer wall's free-diamonds button and text, under the parent the screen shows on home and premium options.
+    // pushed: home (buttons by GachaScreen.Choice, their free-ticket badges), social chest, premium options (the 5+1 and
+    // single draws' buttons, ids by GachaPremiumOptionsPanel.PremiumOptions, prices, badges, the view-collection buttons),
+    // premium chest, element options (the option panels animate); the offer wall's free-diamonds button and text, under
+    // the parent the screen shows on home and premium options.
     static void CreateTreasure()
     {
         GameObject screen = ScreenScene("Treasure", typeof(GachaScreen));
@@ -413,11 +414,13 @@ public static partial class GameStart
 
         GachaPremiumOptionsPanel premium = Child(screen, "PremiumOptionsPanel", typeof(Animation), typeof(GachaPremiumOptionsPanel)).GetComponent<GachaPremiumOptionsPanel>();
         premium.eventTarget = screen;
+        // The 5+1 draw's button first and the single draw's second, as the tutorials read them; each button's id is its option.
         premium.buttons = Buttons(premium.gameObject, typeof(GachaPremiumOptionsPanel.PremiumOptions));
-        for (int i = 0; i < premium.buttons.Length; i++)
+        Array.Reverse(premium.buttons);
+        foreach (GameObject button in premium.buttons)
         {
-            Message(premium.buttons[i].transform, premium.gameObject);
-            premium.buttons[i].GetComponent<UIButtonMessage>().id = i;
+            Message(button.transform, premium.gameObject);
+            button.GetComponent<UIButtonMessage>().id = (int)Enum.Parse(typeof(GachaPremiumOptionsPanel.PremiumOptions), button.name);
         }
         premium.m_freeGachaArmour = Label(Child(premium.gameObject, "ArmourBadge"), "Counter");
         premium.m_freeGachaWeapon = Label(Child(premium.gameObject, "WeaponBadge"), "Counter");

@@ -26,6 +26,12 @@ public class GachaTests : GameTest
         return shown;
     }
 
+    // The premium options' button of the draw (its id: 0 single, 1 multi).
+    static GameObject Option(GachaScreen p_gacha, int p_option)
+    {
+        return ((GachaPremiumOptionsPanel)p_gacha.currentPanel).buttons.Single(b => b.GetComponent<UIButtonMessage>().id == p_option);
+    }
+
     // A draw as the player makes it: the friendship chest from the treasure home (answering the single-or-multi
     // question when there is one), or the premium chest's single (0) or multi (1) draw from its options.
     [Theory]
@@ -43,7 +49,7 @@ public class GachaTests : GameTest
         if (p_chest == GachaScreen.Choice.PREMIUM)
         {
             Assert.True(Shown(gacha, typeof(GachaPremiumOptionsPanel)));
-            MenuScaffold.Click(((GachaPremiumOptionsPanel)gacha.currentPanel).buttons[p_option]);
+            MenuScaffold.Click(Option(gacha, p_option));
         }
         else if (p_option == 1)
         {
@@ -76,7 +82,7 @@ public class GachaTests : GameTest
         if (p_chest == GachaScreen.Choice.PREMIUM)
         {
             Assert.True(Shown(gacha, typeof(GachaPremiumOptionsPanel)));
-            MenuScaffold.Click(((GachaPremiumOptionsPanel)gacha.currentPanel).buttons[0]);
+            MenuScaffold.Click(Option(gacha, 0));
         }
 
         GachaResult reveal = null;
@@ -128,7 +134,7 @@ public class GachaTests : GameTest
         if (p_chest == GachaScreen.Choice.PREMIUM)
         {
             Assert.True(Shown(gacha, typeof(GachaPremiumOptionsPanel)));
-            MenuScaffold.Click(((GachaPremiumOptionsPanel)gacha.currentPanel).buttons[0]);
+            MenuScaffold.Click(Option(gacha, 0));
         }
 
         Assert.True(GameStart.RunUntil(() => SingletonComponent<GachaManager>.Instance.GetLastGachaResult().Count == 1, 100));
@@ -152,7 +158,7 @@ public class GachaTests : GameTest
         if (p_chest == GachaScreen.Choice.PREMIUM)
         {
             Assert.True(Shown(gacha, typeof(GachaPremiumOptionsPanel)));
-            button = ((GachaPremiumOptionsPanel)gacha.currentPanel).buttons[p_option];
+            button = Option(gacha, p_option);
             MenuScaffold.Click(button);
         }
         Assert.True(GameStart.RunUntil(() => ShopScaffold.Popups().Contains(ShopScaffold.Shown(PopupName.OK_POPUP, p_key)), 100));

@@ -502,6 +502,8 @@ public static partial class GameStart
         Message(home.m_eventButton, home.gameObject, "OnEventButtonClick");
         home.m_huntButton = Child(home.gameObject, "HuntButton", typeof(UIButton), typeof(BoxCollider)).GetComponent<UIButton>();
         Message(home.m_huntButton, home.gameObject, "OnHuntButtonClick");
+        Fields(home, "m_upgradeButton");
+        Message(home.m_upgradeButton, home.gameObject, "OnUpgradeButtonClick");
         Fields(home, "m_switchPetButton");
         Message(home.m_switchPetButton, home.gameObject, "OnPetButtonClick");
         Fields(home, "m_achievementButton", "m_announcementButton", "m_simplifiedLeaderboard");

@@ -150,7 +150,12 @@ public class iTween : MonoBehaviour
         }
         tween.m_isLocal = clean["islocal"] is bool && (bool)clean["islocal"];
         tween.m_ignoreTimeScale = clean["ignoretimescale"] is bool && (bool)clean["ignoretimescale"];
-        tween.m_lastRealTime = Time.realtimeSinceStartup;
+    }
+
+    // A tween's clock starts when it wakes: at once on an active object, or when an inactive one is turned on.
+    private void Awake()
+    {
+        m_lastRealTime = Time.realtimeSinceStartup;
     }
 
     private void Kill(bool immediate)

@@ -235,6 +235,7 @@ public static partial class GameStart
             EngineLoop.AddPrefab("UI/Prefabs/POPUPS/" + name, s_ownPopups.TryGetValue(name, out own) ? own() : TextPopup(name));
         }
         AddGachaResultPrefab();
+        AddLoadingTipAndDragPadPrefabs();
     }
 
     // A popup prefab (built inactive) with what the popup root's code finds in it: the header and text labels, the yes,

@@ -1,5 +1,6 @@
-// The start's popup prefabs (UI/Prefabs/POPUPS/<PopupName>) that hold a component of their own, and the gacha
-// reveal: each built as the popup root's Show method and the popup's code read it, in the plainest form.
+// The start's popup prefabs (UI/Prefabs/POPUPS/<PopupName>) that hold a component of their own, the gacha reveal,
+// the loading tips and the drag pad: each built as the popup root's Show method and the popup's code read it, in the
+// plainest form.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -406,6 +407,20 @@ public static partial class GameStart
         cell.m_tiersStars = Stars(p_cell);
         Set(cell.m_checkbox, "m_checked", false);
         return cell;
+    }
+
+    // The loading tips (UI/Prefabs/POPUPS/LOADING/<PREFAB_NAME of the Tips table>): the header and text labels the tip's keys
+    // go to; and the drag pad the lists put under their panels, which drags the panel's scroll view.
+    static void AddLoadingTipAndDragPadPrefabs()
+    {
+        foreach (string name in new string[] { "LoadingTip_Generic", "LoadingTip_Gacha", "LoadingTip_Monster" })
+        {
+            GameObject tip = Prefab(name);
+            Child(tip, "LabelTipsHeader", typeof(UILabel), typeof(NBUILocalize));
+            Child(tip, "LabelTipsDescription", typeof(UILabel), typeof(NBUILocalize));
+            EngineLoop.AddPrefab("UI/Prefabs/POPUPS/LOADING/" + name, tip);
+        }
+        EngineLoop.AddPrefab("UI/Prefabs/Generic/DragPad", Prefab("DragPad", typeof(BoxCollider), typeof(UIDragPanelContents)));
     }
 
     // The gacha reveal (GLOBAL.GACHA_RESULT_ANIM_PATH): GachaResult's sprites and scrolling background, the places the

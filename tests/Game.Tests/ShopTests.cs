@@ -22,6 +22,7 @@ public class ShopTests : GameTest
         Assert.Equal(3, SingletonComponent<StoreManager>.Instance.BattlePointPrice);
 
         MenuScaffold.Click(shop.m_buyStaminaButton);
+        Assert.Equal("Refill your stamina for 3 diamonds?", MenuScaffold.Shown(PopupName.SHOP_STAMINA_POPUP).transform.FindChild("DESC_TXT").GetComponent<UILabel>().text);
         Assert.True(MenuScaffold.Answer(PopupName.SHOP_STAMINA_POPUP, "BTN_YES"));
         Assert.True(MenuScaffold.Answer(PopupName.OK_PICTURE_POPUP, "BTN_OK"));
         MenuScaffold.Click(shop.m_buyBattlePointsButton);

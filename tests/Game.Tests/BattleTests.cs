@@ -397,14 +397,20 @@ public class BattleTests : GameTest
     }
 
     // The other monster kinds fight to the end through their own classes: the bull dungeon's boss (BullBoss with
-    // the trash-boss AI, the bull's battle logic) and the shark dungeon (SharkBoss for every shark); the server
-    // then records the dungeon as cleared.
+    // the trash-boss AI, the bull's battle logic, its intro cut-scene playing its shot over frames before the fight)
+    // and the shark dungeon (SharkBoss for every shark); the server then records the dungeon as cleared.
     [Theory]
-    [InlineData("DUNGEON_1_2", typeof(BullBoss))]
-    [InlineData("DUNGEON_2_1", typeof(SharkBoss))]
-    public void OtherMonsterKindsFightToTheEnd(string p_dungeon, Type p_boss)
+    [InlineData("DUNGEON_1_2", typeof(BullBoss), CutsceneController.CutsceneType.INTRO_BULL)]
+    [InlineData("DUNGEON_2_1", typeof(SharkBoss), CutsceneController.CutsceneType.INTRO_SHARK)]
+    public void OtherMonsterKindsFightToTheEnd(string p_dungeon, Type p_boss, CutsceneController.CutsceneType p_intro)
     {
         Account account = BattleScaffold.EnterDungeon(m_folder, p_dungeon, p_account => p_account.Dungeons[p_dungeon] = new DungeonProgress());
+        Dictionary<CutsceneController.CutsceneType, int> started = new Dictionary<CutsceneController.CutsceneType, int>();
+        List<int> introFrames = new List<int>();
+        Callback<CutsceneController.CutsceneType> start = p_type => started[p_type] = Time.frameCount;
+        Callback<CutsceneController.CutsceneType> end = p_type => { if (p_type == p_intro) introFrames.Add(Time.frameCount - started[p_type]); };
+        Messenger<CutsceneController.CutsceneType>.AddListener(CutsceneMessage.CUTSCENE_START, start);
+        Messenger<CutsceneController.CutsceneType>.AddListener(CutsceneMessage.CUTSCENE_END, end);
         Type boss = null;
         for (int i = 0; i < 3; i++)
         {
@@ -412,8 +418,11 @@ public class BattleTests : GameTest
             BattleScaffold.WinBattle();
             EngineLoop.RunUntil(() => BattleScaffold.Battle == null || BattleScaffold.Battle.state == BattleManager.State.Intro, 900);
         }
+        Messenger<CutsceneController.CutsceneType>.RemoveListener(CutsceneMessage.CUTSCENE_START, start);
+        Messenger<CutsceneController.CutsceneType>.RemoveListener(CutsceneMessage.CUTSCENE_END, end);
 
         Assert.Equal(p_boss, boss);
+        Assert.True(Assert.Single(introFrames) > 60);
         Assert.True(account.Dungeons[p_dungeon].Cleared);
     }
 

@@ -154,25 +154,6 @@ public class TutorialTests : GameTest
         Assert.Null(account.Session);
     }
 
-    // DUNGEON_1_2 ends with the bull boss: its intro cut-scene plays its shot before the fight, as the wolf boss's does.
-    [Fact]
-    public void BullBossIntroCutscenePlaysBeforeItsFight()
-    {
-        BattleScaffold.EnterDungeon(m_folder, "DUNGEON_1_2", p_account => p_account.Dungeons["DUNGEON_1_2"] = new DungeonProgress());
-        for (int i = 0; i < 2; i++)
-        {
-            BattleScaffold.WinBattle();
-            EngineLoop.RunUntil(() => BattleScaffold.Battle.state == BattleManager.State.Intro, 900);
-        }
-        CutsceneController cutscenes = SingletonComponent<CutsceneController>.Instance;
-        Assert.True(EngineLoop.RunUntil(() => cutscenes.Playing && cutscenes.CurrentPlayingType == CutsceneController.CutsceneType.INTRO_BULL, 900));
-
-        EngineLoop.Run(60);
-        Assert.True(cutscenes.Playing);
-        Assert.NotNull(cutscenes.GetComponentInChildren<CutscenePlayer>());
-        Assert.True(EngineLoop.RunUntil(() => !cutscenes.Playing, 120));
-    }
-
     [Fact]
     public void NamedPlayerLeavesTheNameEntryWithoutRegistering()
     {

@@ -286,7 +286,7 @@ namespace StandInServer
             return O("character", CharacterJson(account), "items", items);
         }
 
-        // Shop "item": "ITEM_ID^tier" gives an item, "PET_..." a pet, empty a premium gacha ticket.
+        // Shop "item": "ITEM_ID^tier" gives an item, "PET_..." a pet, empty an item drawn from the premium treasure's pool.
         JsonNode Exchange(Call p_call, string p_shop, string p_id, string p_currency)
         {
             Account account = p_call.Account;
@@ -307,14 +307,15 @@ namespace StandInServer
                 UnlockPet(account, reward, false);
                 result["pets"] = O("pet_id", reward);
             }
-            else if (reward != string.Empty)
-            {
-                string[] parts = reward.Split('^');
-                result["items"].AsArray().Add(ItemJson(AddItem(account, parts[0], parts.Length > 1 ? int.Parse(parts[1]) : 1)));
-            }
             else
             {
-                Earn(account, "premium_gacha_ticket", 1);
+                if (reward == string.Empty)
+                {
+                    JsonArray pool = Cat("gacha").First(g => Str(g["currency"]) == "premium" && Int(g["count"]) == 1)["pool"].AsArray();
+                    reward = Str(pool[m_random.Next(pool.Count)]);
+                }
+                string[] parts = reward.Split('^');
+                result["items"].AsArray().Add(ItemJson(AddItem(account, parts[0], parts.Length > 1 ? int.Parse(parts[1]) : 1)));
             }
             result["currencies"] = CurrenciesJson(account);
             return result;

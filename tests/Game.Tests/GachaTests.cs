@@ -192,30 +192,44 @@ public class GachaTests : GameTest
     }
 
     // The dragon-point and holy-diamond shops opened from the shop: the entries the server lists (the holy shop adds
-    // the lucky draw after them), their prices, the player's points, and an exchange of points for the entry's item.
+    // the lucky draw after them), their prices, the player's points, and each entry exchanged in turn: the points the
+    // server holds are the game's and its label's, the game's bag counts the server's items, and the claim popup names
+    // the item or pet received (the dragon shop's treasure entry is an item drawn by the server).
     [Theory]
-    [InlineData("m_buyDragonPointsButton", typeof(DragonPointsExchangePanel), "Sword|Phoenix|Ticket", "20|50|10", 30, 10, "WEAPON_SWORD_GHOUL", 1)]
-    [InlineData("m_buyHolyDiamondsButton", typeof(HolyDiamondsExchangePanel), "Axe|Dodobo", "15|30|10", 20, 5, "WEAPON_AXE_BRUTE", 2)]
-    public void ExchangeListsItsShopAndTradesPointsForTheItem(string p_shopButton, Type p_panel, string p_titles, string p_prices, int p_points, int p_pointsAfter, string p_item, int p_tier)
+    [InlineData("m_buyDragonPointsButton", typeof(DragonPointsExchangePanel), "Sword|Phoenix|Treasure", "20|50|10")]
+    [InlineData("m_buyHolyDiamondsButton", typeof(HolyDiamondsExchangePanel), "Axe|Dodobo", "15|30|10")]
+    public void ExchangeListsItsShopAndTradesPointsForEachEntry(string p_shopButton, Type p_panel, string p_titles, string p_prices)
     {
-        Account account = MenuScaffold.Boot(m_folder, a => { a.Character.DragonPoint = p_points; a.Character.HolyDiamond = p_points; });
-        List<string> owned = account.Inventory.Select(i => i.DbId).ToList();
+        Account account = MenuScaffold.Boot(m_folder, a => { a.Character.DragonPoint = 100; a.Character.HolyDiamond = 100; });
         NBUIMenuPanel panel = OpenExchange(p_shopButton, p_panel);
         List<DragonPointsExchangeCell> cells = panel.GetComponentInChildren<DragonPointsExchangeGrid>().cells;
         string lucky = p_panel == typeof(HolyDiamondsExchangePanel) ? "|" + SingletonComponent<NBLocalization>.Instance.Get("lucky_gacha_title") : string.Empty;
         Assert.Equal(p_titles + lucky, string.Join("|", cells.Select(c => Text(c, "m_nameLabel"))));
         Assert.Equal(p_prices, string.Join("|", cells.Select(c => Text(c, "m_priceLabel"))));
-        Assert.Equal(p_points.ToString(), Text(panel, "m_currentPointsLabel"));
+        Assert.Equal("100", Text(panel, "m_currentPointsLabel"));
+        bool dragon = p_panel == typeof(DragonPointsExchangePanel);
 
-        Exchange(panel, 0);
+        int points = 100;
+        string[] prices = p_prices.Split('|');
+        for (int entry = 0; entry < prices.Length; ++entry)
+        {
+            List<string> owned = account.Inventory.Select(i => i.DbId).ToList();
+            int pets = account.Pets.Count;
+            Exchange(panel, entry);
+            points -= int.Parse(prices[entry]);
 
-        Assert.True(GameStart.RunUntil(() => Text(panel, "m_currentPointsLabel") == p_pointsAfter.ToString(), 100));
-        Item item = account.Inventory.Single(i => !owned.Contains(i.DbId));
-        Assert.Equal(new object[] { p_item, p_tier }, new object[] { item.ItemId, item.Tier });
-        Assert.NotNull(SingletonComponent<InventoryManager>.Instance.GetByDBID(item.DbId));
-        Assert.Equal(p_pointsAfter, p_panel == typeof(DragonPointsExchangePanel) ? account.Character.DragonPoint : account.Character.HolyDiamond);
-        Assert.Equal(p_pointsAfter, p_panel == typeof(DragonPointsExchangePanel) ? Player.details.currencies.dragonPoints : Player.details.currencies.holyDiamonds);
-        Assert.Contains("PROMO_CLAIM_POPUP ", ShopScaffold.Popups());
+            Assert.True(GameStart.RunUntil(() => Text(panel, "m_currentPointsLabel") == points.ToString() && MenuScaffold.Shown(PopupName.PROMO_CLAIM_POPUP) != null, 100));
+            Assert.Equal(points, dragon ? account.Character.DragonPoint : account.Character.HolyDiamond);
+            Assert.Equal(points, dragon ? Player.details.currencies.dragonPoints : Player.details.currencies.holyDiamonds);
+            Assert.Equal(account.Inventory.Count, Player.m_userData.inventoryUsedSize);
+            Item item = account.Inventory.SingleOrDefault(i => !owned.Contains(i.DbId));
+            string name = item != null ? SingletonComponent<InventoryManager>.Instance.GetByDBID(item.DbId).Name : Player.details.unlockedPets[account.Pets.Last()].Name;
+            Assert.Equal(item == null ? pets + 1 : pets, account.Pets.Count);
+            NBUILocalize claim = MenuScaffold.Shown(PopupName.PROMO_CLAIM_POPUP).transform.FindChild("ItemName").GetComponent<NBUILocalize>();
+            Assert.Equal(new string[] { name, SingletonComponent<NBLocalization>.Instance.Get(name) }, new string[] { claim.Key, claim.GetComponent<UILabel>().text });
+            Assert.NotEqual(name, claim.GetComponent<UILabel>().text);
+            Assert.True(MenuScaffold.Answer(PopupName.PROMO_CLAIM_POPUP, "BTN_YES"));
+        }
     }
 
     // Too few points for an entry, or for the holy shop's lucky draw: each shop's own warning, nothing traded.

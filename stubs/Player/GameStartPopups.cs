@@ -170,13 +170,8 @@ public static partial class GameStart
     {
         GameObject go = Prefab(PopupName.PROMOTION_POPUP.ToString(), typeof(PromotionPopup));
         PromotionPopup popup = go.GetComponent<PromotionPopup>();
-        Fields(popup, "m_scrollView", "m_pageDotTemplate");
-        popup.m_scrollView.gameObject.AddComponent<UIPanel>();
-        popup.m_grid = Child(popup.m_scrollView.gameObject, "Grid", typeof(PromotionPopupGrid)).GetComponent<PromotionPopupGrid>();
+        popup.m_grid = Pages<PromotionPopupGrid>(go, popup);
         popup.m_grid.maxRow = 1;
-        GameObject close = Child(go, "BTN_OK", typeof(UIAnchor), typeof(UIButton), typeof(BoxCollider));
-        Message(close.transform, null, "OnClose");
-        Set(popup, "m_closeBtnUiAnchor", close.GetComponent<UIAnchor>());
         GameObject cell = Prefab("PromotionWindow", typeof(PromotionWindow), typeof(BoxCollider));
         PromotionWindow window = cell.GetComponent<PromotionWindow>();
         Fields(window, "Background", "ItemSetIcon", "ItemSetTitle", "ItemSetDesc", "ActionBtn");
@@ -385,18 +380,26 @@ public static partial class GameStart
     {
         GameObject go = Prefab(PopupName.COLLECTION_VIEWER_POPUP.ToString(), typeof(CollectionViewerPopup));
         CollectionViewerPopup popup = go.GetComponent<CollectionViewerPopup>();
-        Fields(popup, "m_scrollView", "m_pageDotTemplate");
-        popup.m_scrollView.gameObject.AddComponent<UIPanel>();
-        popup.m_grid = Child(popup.m_scrollView.gameObject, "Grid", typeof(CollectionViewerGrid)).GetComponent<CollectionViewerGrid>();
+        popup.m_grid = Pages<CollectionViewerGrid>(go, popup);
         popup.m_grid.maxRow = 1;
-        GameObject close = Child(go, "BTN_OK", typeof(UIAnchor), typeof(UIButton), typeof(BoxCollider));
-        Message(close.transform, null, "OnClose");
-        Set(popup, "m_closeBtnUiAnchor", close.GetComponent<UIAnchor>());
         GameObject cell = Prefab("CollectionViewerCell", typeof(CollectionViewerCell));
         Fields(cell.GetComponent<CollectionViewerCell>(), "Background", "Foreground", "ElementIcon", "HealthLabel", "ArmorLabel", "AttackLabel", "CriticalLabel");
         Set(cell.GetComponent<CollectionViewerCell>(), "SetName", Child(cell, "SetName", typeof(UILabel), typeof(NBUILocalize)).GetComponent<NBUILocalize>());
         popup.m_grid.cellPrefab = Asset<CollectionViewerCell>(cell);
         return go;
+    }
+
+    // A popup's row of pages: the draggable row and its grid, the page dot template, and the close button (OK) with its
+    // anchor.
+    static T Pages<T>(GameObject p_popup, Component p_component) where T : Component
+    {
+        Fields(p_component, "m_scrollView", "m_pageDotTemplate");
+        GameObject scrollView = Get<UIDraggablePanel>(p_component, "m_scrollView").gameObject;
+        scrollView.AddComponent<UIPanel>();
+        GameObject close = Child(p_popup, "BTN_OK", typeof(UIAnchor), typeof(UIButton), typeof(BoxCollider));
+        Message(close.transform, null, "OnClose");
+        Set(p_component, "m_closeBtnUiAnchor", close.GetComponent<UIAnchor>());
+        return Child(scrollView, "Grid", typeof(T)).GetComponent<T>();
     }
 
     // Completes an inventory cell a popup holds: its sprites, labels, tier stars and checkbox.

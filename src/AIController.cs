@@ -383,9 +383,9 @@ public class AIController : MonoBehaviour {
 		// Clamp rotation speed
 		float rotationSpeed			= playerAngle / p_trackabkePeriod;
 		// Example: 100 degrees over 0.2 seconds is 500 degrees per second, over the cap of 325, so
-		// the target becomes 325 degrees. The angle is replaced with the speed value.
+		// the target becomes 325 * 0.2 = 65 degrees. The angle is limited to the cap times the period.
 		if (Mathf.Abs(rotationSpeed) > maxRotSpeed) {
-			playerAngle				= maxRotSpeed * playerDirection;				
+			playerAngle				= maxRotSpeed * p_trackabkePeriod * playerDirection;				
 		}
 
 		Rotor r						= m_monster.GetComponent<Rotor>();

@@ -237,6 +237,7 @@ public class AchievementCell : NBUIGridCell<AchievementManager.AchievementItem>
 				}
 				
 				tempInvCell.data = item;
+				tempInvCell.gameObject.SetActiveRecursively(true);
 				m_rewardItemAmountTexts[nCounter].gameObject.SetActiveRecursively(true);
 				m_rewardItemAmountTexts[nCounter].text = "1";
 				tempInvCell.transform.localPosition = DefineIconPosition(nCounter);

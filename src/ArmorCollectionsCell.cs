@@ -231,8 +231,8 @@ public class ArmorCollectionsCell : NBUIGridCell<ArmorSet>
 
 			if( null == m_armorMaterial )
 			{
-				// The material comes from GLOBAL.UI_TEXTURE_MATERIAL and is not created per cell,
-				// so its mainTexture is shared by every cell using it.
+				// GLOBAL.UI_TEXTURE_MATERIAL creates a new material on each read, so its
+				// mainTexture belongs to this cell only.
 				m_armorMaterial = GLOBAL.UI_TEXTURE_MATERIAL;
 			}
 

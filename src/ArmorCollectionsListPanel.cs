@@ -259,13 +259,15 @@ public class ArmorCollectionsListPanel : NBUIMenuPanel
 		}
 
 		ArmorCollectionsFilter filter = null;
+		int tries = 0;
 		do
 		{
-			// Moves through the filters in a loop. If no filter matched any cell, this loop would
-			// never end.
+			// Moves through the filters in a loop. If no filter matches any cell, it stops after
+			// trying each filter once.
 			m_currentFilterIndex = (m_currentFilterIndex + 1) % m_filters.Length;
 			filter = m_filters[m_currentFilterIndex];
-		} while (!m_grid.ShowWithFilter(filter));
+			tries++;
+		} while (!m_grid.ShowWithFilter(filter) && tries < m_filters.Length);
 		
 		Refresh();
 	}

@@ -302,6 +302,7 @@ public class BattleCamera : UnityEngine.MonoBehaviour
 		// Change immediately if given time is less equal than 0.
 		if(p_time <= 0.0f)
 		{
+			ChangeCamera(p_target);
 			if(p_endCallback != null)
 				p_endCallback();
 
@@ -340,13 +341,14 @@ public class BattleCamera : UnityEngine.MonoBehaviour
 		m_root.localRotation = m_targetRot;
 		m_mainCamera.camera.fov = m_targetFov;
 
-		if(m_interpolateCallback != null)
-		{
-			m_interpolateCallback();
-			m_interpolateCallback = null;
-		}
-
+		Callback callback = m_interpolateCallback;
+		m_interpolateCallback = null;
 		m_interpolating = false;
+
+		if(callback != null)
+		{
+			callback();
+		}
 	}
 
 	/// <summary>

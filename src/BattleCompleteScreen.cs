@@ -396,6 +396,10 @@ public class BattleCompleteScreen : MonoBehaviour
 		
 		// The confirm popup is created fresh each time and its texts and buttons are found by
 		// child name. A missing child leaves that part unset without an error.
+		if (m_confirmExitPopupGO != null && m_confirmExitPopupGO.active)
+		{
+			return;
+		}
 		GameObject popup = Instantiate(m_confirmExitPopup, Vector3.zero, Quaternion.identity) as GameObject;
 		if (popup == null)
 		{

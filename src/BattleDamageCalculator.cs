@@ -25,7 +25,7 @@ public class BattleDamageCalculator
 		float dice100 = UnityEngine.Random.Range(0f, 100f);
 		float playerCritChance = p_attacker.CriticalChance;
 		// CriticalChance is a percent: 25 crits on about a quarter of rolls in [0, 100).
-		bool isCritical = !p_ignoreCritical && dice100 < playerCritChance;
+		bool isCritical = !p_ignoreCritical && !p_ignoreArmour && dice100 < playerCritChance;
 
 		// A critical hit ignores armour entirely.
 		float defenseMod = !p_ignoreArmour && !isCritical ? DEFAULT_ARMOR_MOD : 0f;

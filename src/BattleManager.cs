@@ -719,7 +719,7 @@ public class BattleManager : SingletonComponent<BattleManager>
 		//calculate score
 		//battle score
 		
-		m_DamageToMonster += m_enemy.Data.MaxHp;
+		m_DamageToMonster = m_enemy.Data.MaxHp;
 		LeaderboardManager lbm = SingletonComponent<LeaderboardManager>.Instance;
 		m_battleScore = CalculateBattleScore(m_player.Data.Level,
 		                                     m_enemy.Data.Level);

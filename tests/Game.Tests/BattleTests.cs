@@ -35,6 +35,11 @@ public class BattleTests : GameTest
         Assert.True(player.Data.Hp < player.Data.MaxHp);
         Assert.True(EngineLoop.RunUntil(() => BattleScaffold.Battle.state == BattleManager.State.PostBattle, 300));
         Assert.True(UnityEngine.Object.FindObjectOfType(typeof(BattleCompleteScreen)) != null);
+        // The results count up to the damage dealt: the monster's whole health.
+        BattleCompleteScreen results = BattleScaffold.Results();
+        UILabel damage = GameStart.Get<UILabel>(results, "m_damageOnMonsterValue");
+        EngineLoop.RunUntil(() => damage.text == GameStart.Get<int>(results, "m_targetDamageDealt").ToString(), 300);
+        Assert.Equal(((int)wolf.MaxHp).ToString(), damage.text);
     }
 
     // The first run's tutorial battle (TUTORIAL_1): the first combat tutorial shows its slash hints and waits, frozen,

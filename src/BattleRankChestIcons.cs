@@ -42,6 +42,7 @@ public class BattleRankChestIcons : MonoBehaviour {
 			// sprite.
 			m_rankIcon.gameObject.SetActiveRecursively(false);
 		}else{
+			m_rankIcon.gameObject.SetActiveRecursively(true);
 			m_rankIcon.enabled = true;
 			m_rankIcon.spriteName = m_rankText;
 		}

@@ -78,7 +78,7 @@ public class BattleTextEffect : MonoBehaviour
         m_angle = (p_popupTime > 0) ? 0 : Mathf.PI;
         m_angleStep = (p_popupTime > 0) ? Mathf.PI / p_popupTime : 0;
         // A zero fade time falls back to 1, which Update treats as an already finished fade.
-        m_fadeTime = (p_fadeTime != 0) ? p_fadeTime : 1;
+        m_fadeTime = (p_fadeTime != 0) ? 0 : 1;
         // Fade speed per second in alpha units; for example alpha 1, target 0 and 0.5s gives a
         // step of 2.
         m_fadeStep = (p_fadeTime > 0) ? (m_defaultAlpha - p_fadeTarget) / p_fadeTime : 0;

@@ -98,8 +98,8 @@ public class BundleDownloadHandle
     }
 
     /// <summary>
-    /// Unloads the bundle, waits for the request to finish, then releases it and frees one download
-    /// slot.
+    /// Unloads the bundle, waits for the request to finish, then releases it and frees the download
+    /// slot it holds, if any.
     /// </summary>
     private IEnumerator UnloadBundle(bool _allAssets = true)
     {
@@ -118,12 +118,17 @@ public class BundleDownloadHandle
 
             // Each successful DownloadAssetBundle holds one slot until this runs; failures release
             // theirs immediately.
-            Dbg.Assert((0 < s_nAssetBundleCount), "Missing reference.");
-            s_nAssetBundleCount--;
+            if (m_holdsSlot)
+            {
+                Dbg.Assert((0 < s_nAssetBundleCount), "Missing reference.");
+                s_nAssetBundleCount--;
+                m_holdsSlot = false;
+            }
         }
     }
 
     private static int s_nAssetBundleCount = 0;
+    private bool m_holdsSlot = false;
     /// <summary>
     /// With a limit of 1, bundle downloads run strictly one after another across all handles.
     /// </summary>
@@ -138,6 +143,7 @@ public class BundleDownloadHandle
         }
 
         s_nAssetBundleCount++;
+        m_holdsSlot = true;
 
         if (OnDownloadStart != null)
         {
@@ -173,6 +179,7 @@ public class BundleDownloadHandle
         if (www.error != null)
         {
             s_nAssetBundleCount--;
+            m_holdsSlot = false;
             state = DownloadState.Failure;
             if (onError != null)
             {
@@ -186,6 +193,7 @@ public class BundleDownloadHandle
             if (www.assetBundle == null)
             {
                 s_nAssetBundleCount--;
+                m_holdsSlot = false;
                 state = DownloadState.Failure;
                 if (onError != null)
                 {

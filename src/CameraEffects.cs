@@ -182,8 +182,8 @@ public class CameraEffects : MonoBehaviour
         m_cameraEffectMode = CameraEffectTypes.None;
         m_tiltState = TiltStates.Finish;
 
-        // Stops every iTween in the scene, not only this object's.
-        iTween.Stop();
+        // Stops only this object's iTweens.
+        iTween.Stop( gameObject );
         // The mode is already None when this message is sent, so receivers always get None.
         this.SendMessage("OnEffectCancelled", m_cameraEffectMode, SendMessageOptions.DontRequireReceiver);
     }
@@ -203,6 +203,9 @@ public class CameraEffects : MonoBehaviour
             // Another effect is currently playing
             ApplyOriginalTransform();
         }
+
+        if( m_cameraEffectMode != CameraEffectTypes.Shake )
+            CopyToOriginalTransform( m_myTransform );
 
         if( p_lerpMode == LerpModes.Position )
         {

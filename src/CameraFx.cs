@@ -79,21 +79,20 @@ public abstract class CameraFx : MonoBehaviour
     private static List<CameraFx> m_playingEffects = new List<CameraFx>();
 
     /// <summary>
-    /// Stops the playing effects of the same type, clears the playing list and starts after the delay.
+    /// Stops the playing effects of the same type, removes them from the playing list and starts after the delay.
     /// 
     /// 'BeginPlay()' is called from 'LateUpdate()' once the delay has run out.
     /// </summary>
     public void Play()
     {
-        // Effects of the same type are stopped, but the whole list is emptied, so others keep
-        // running untracked.
+        // Effects of the same type are stopped and removed; others stay tracked.
         for (int i = m_playingEffects.Count - 1; i >= 0 ; i--)
         {
             if ( m_playingEffects[ i ] != null && ( m_playingEffects[ i ].m_type == m_type ) ) 
             {
                 m_playingEffects[ i ]._Stop();
+                m_playingEffects.RemoveAt( i );
             }
-            m_playingEffects.RemoveAt( i );
         }
 
         enabled = this.enabled = true;
@@ -124,8 +123,7 @@ public abstract class CameraFx : MonoBehaviour
                 }
                 else
                 {
-                    // A blocked effect stays enabled but is not listed, and keeps running OnUpdate
-                    // without OnPlay having run.
+                    // A blocked effect is disabled and not listed.
                     isPlayable = false;
                     break;
                 }
@@ -136,6 +134,7 @@ public abstract class CameraFx : MonoBehaviour
         if (!isPlayable)
         {
             Dbg.Log("'" + GetType().ToString() + "' cannot start." ,Dbg.NBLogType.COMMON_LOG);
+            enabled = this.enabled = false;
             return;
         }
 
@@ -215,6 +214,7 @@ public abstract class CameraFx : MonoBehaviour
             if (m_delayTime < 0)
             {
                 BeginPlay();
+                if (!enabled) return;
             }
             else return;
         }

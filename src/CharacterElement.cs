@@ -74,11 +74,7 @@ public class CharacterElement
         UnLoadBundle();
         m_bundlePath = null;
 
-        // This undoes the increment made by the LoadBundle call that started the download. The
-        // check keeps the count from going below zero.
-        if(0 < m_nRefCount) {
-            --m_nRefCount;
-        }
+        // InvokeFailedCallbacks undoes the increment made by each waiting LoadBundle call.
     }
 
     private void OnBundleDownloaded(BundleDownloadHandle _handle) {
@@ -255,6 +251,11 @@ public class CharacterElement
             }
 
             m_callbackList.RemoveAt(0);
+
+            // Undo the increment made by the LoadBundle call that queued this callback.
+            if (0 < m_nRefCount) {
+                --m_nRefCount;
+            }
         }
 
         m_isLoading = false;
@@ -412,7 +413,7 @@ public class CharacterElement
             m_objLoadedCount = 0;
         }
 
-        if (m_assetbundle != null) {
+        if (m_nRefCount == 0 && m_assetbundle != null) {
             m_assetbundle.Unload(true);
         }
     }

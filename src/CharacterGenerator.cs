@@ -66,8 +66,8 @@ public class CharacterGenerator : Singleton<CharacterGenerator>
 	public void UnloadPreviousConfiguration(bool _force = false)
 	{
 		bool bUnload = false;
-		// With equal key counts, only parts whose name changed are released. The key sets are
-		// taken to be the same, since m_currentConfiguration is indexed by each previous key.
+		// With equal key counts, only parts whose name changed are released. A previous key that
+		// is missing from m_currentConfiguration counts as changed.
 		// _force releases everything.
 		if ( m_currentConfiguration != null &&
 			 m_previousConfiguration != null && 
@@ -77,8 +77,8 @@ public class CharacterGenerator : Singleton<CharacterGenerator>
 			foreach (string bundleKey in m_previousConfiguration.Keys)
 			{
 				CharacterElement previousCE = m_previousConfiguration[bundleKey];
-				CharacterElement currentCE = m_currentConfiguration[bundleKey];
-				if (previousCE.name != currentCE.name)
+				CharacterElement currentCE;
+				if (!m_currentConfiguration.TryGetValue(bundleKey, out currentCE) || previousCE.name != currentCE.name)
 				{
 					previousCE.ReleaseAssets();
 					bUnload = true;
@@ -799,10 +799,12 @@ public class CharacterGenerator : Singleton<CharacterGenerator>
             newSkinnedMeshRenderer.material = GameObject.Instantiate(baseModel.GetComponent<SkinnedMeshRenderer>().sharedMaterial) as Material;
 
 
-            for (int i = 1; i < newSkinnedMeshRenderer.materials.Length; ++i)
+            Material[] sharedMats = newSkinnedMeshRenderer.sharedMaterials;
+            for (int i = 1; i < sharedMats.Length; ++i)
             {
-                newSkinnedMeshRenderer.materials[i] = newSkinnedMeshRenderer.material;
+                sharedMats[i] = newSkinnedMeshRenderer.sharedMaterial;
             }
+            newSkinnedMeshRenderer.sharedMaterials = sharedMats;
 			
             GameObject startObject = newSkinnedMeshRenderer.gameObject;
             startObject.transform.parent = baseModel.transform;

@@ -64,15 +64,18 @@ public class CharacterMenuScreen : NBUIMenuScreen
 		{
 			_currState = value;
 
+			if (null != backButton)
+			{
             if (_currState == ScreenState.HOME || _currState == ScreenState.BAG || _currState == ScreenState.SELL)
 			{
-				// backButton is used here before the null check below, so the setter needs a back
-				// button already in place.
+				// backButton can be missing when MainMenu has no shared back button, so it is
+				// checked first.
 				backButton.SetActiveRecursively(false);
 			}
 			else
 			{
 				backButton.SetActiveRecursively(true);
+			}
 			}
 
 			// An empty sprite name turns the header off, so BAG and SELL show no header.

@@ -51,6 +51,12 @@ public class CharacterMovement : MonoBehaviour
 		// OnMove and OnFinishMove go to every component on this object, and no receiver is
 		// required.
 		SendMessage("OnMove", SendMessageOptions.DontRequireReceiver);
+
+		// Already at the target: any direction keeps the move alive, so the next Update arrives at
+		// once and still sends the callback and finish message.
+		if (m_moveVec == Vector3.zero) {
+			m_moveVec = transform.forward;
+		}
 	}
 	
 	void Update() {

@@ -30,8 +30,9 @@ public class CutsceneCharacterFader : MonoBehaviour
 		if (this.m_shader == null)
 		{
 			Dbg.LogWarn("CutsceneCharacterFader.Start(): No shader has been given.", Dbg.NBLogType.COMMON_WARNING);
-			// Disabling here does not return; the loop below still runs with a null shader.
+			// Disabling here and returning leaves the materials' shaders untouched.
 			base.enabled = false;
+			return;
 		}
 		for (int i = 0; i < this.m_renderers.Length; i++)
 		{

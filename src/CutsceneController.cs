@@ -328,8 +328,8 @@ public class CutsceneController : SingletonComponent<CutsceneController>
 			Dbg.Log("Cutscene Started: " + p_cutsceneType, Dbg.NBLogType.COMMON_LOG);
 
 
-			// Skills stay off from here until the cutscene ends; the early-exit path on player
-			// death never turns them back on.
+			// Skills stay off from here until the cutscene ends or the early-exit path on player
+			// death turns them back on.
 			BattleUtils.EnableSkills(false, this);
 
 			// Wait until both player and monster are ready.
@@ -370,6 +370,28 @@ public class CutsceneController : SingletonComponent<CutsceneController>
 				{
 					Dbg.LogWarn("CutsceneController - Player was already dead!", Dbg.NBLogType.COMMON_WARNING);
 					m_playing = false;
+
+					BattleUtils.EnableSkills(true, this);
+
+					if (playerReady)
+					{
+						PlayerController readyPc = m_player.GetComponent <PlayerController>();
+
+						if (null != readyPc)
+						{
+							readyPc.enabled = true;
+						}
+					}
+
+					if (monsterReady)
+					{
+						AIController readyAi = m_monster.GetComponent<AIController>();
+
+						if (null != readyAi)
+						{
+							readyAi.enabled = true;
+						}
+					}
 
 					if (null != p_onFailCallback)
 					{

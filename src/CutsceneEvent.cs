@@ -46,11 +46,11 @@ public class CutsceneEvent : IComparable
 			}
 
 			// At the same time, deactivation sorts before activation.
-			if (action == Action.Deacitvate || other.action == Action.Acitvate)
+			if (action == Action.Deacitvate || (action == Action.Acitvate && other.action != Action.Deacitvate))
 			{
 				return -1;
 			}
-			else if (action == Action.Acitvate || other.action == Action.Deacitvate)
+			else if (other.action == Action.Acitvate || other.action == Action.Deacitvate)
 			{
 				return 1;
 			}

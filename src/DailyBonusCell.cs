@@ -61,7 +61,7 @@ public class DailyBonusCell : MonoBehaviour
                     case 5: // mystery item
                         // A marked mystery day with a rolled item shows that item's stats;
                         // otherwise the mystery gacha preview is shown.
-                        if (m_data.Marked && !string.IsNullOrEmpty(m_data.MyItemData.ItemId))
+                        if (m_data.Marked && m_data.MyItemData != null && !string.IsNullOrEmpty(m_data.MyItemData.ItemId))
                         {
                             var l_stampedItem = SingletonComponent<ItemManager>.Instance.CreateItemDetails(m_data.MyItemData.ItemId, m_data.MyItemData.ItemTier, m_data.MyItemData.ItemLevel);
                             UIPopupController.Instance.ShowItemStats(l_stampedItem, null, true, true);

@@ -302,9 +302,11 @@ public class DragonPointsExchangePanel : NBUIMenuPanel
                     AddItem(l_commonRewards.item);
                 }
             }
-            // Runs even when the return value is not CommonRewards, in which case l_commonRewards
-            // is null here.
-            SingletonComponent<PlayerDataManager>.Instance.SetCurrency(l_commonRewards.currencies);
+            // Runs only when the return value is CommonRewards.
+            if (null != l_commonRewards)
+            {
+                SingletonComponent<PlayerDataManager>.Instance.SetCurrency(l_commonRewards.currencies);
+            }
         }
 
         UpdateCurrentDragonPoints();

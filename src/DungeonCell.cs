@@ -75,6 +75,7 @@ public class DungeonCell : NBUIGridCell<DungeonManager.DungeonStruct>
 				// Medal value indexes the sprite table directly, so it must stay within 0–4; 0 and
 				// 1 share the plain medal.
 				m_spriteRank.spriteName = m_rankSpriteName[(int)m_data.medal];
+				m_spriteRank.enabled = true;
 			}
 			
 			m_requiredLevel = m_data.dungeon.requiredLvl;

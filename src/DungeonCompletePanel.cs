@@ -259,6 +259,10 @@ public class DungeonCompletePanel : NBUIMenuPanel
                 Dbg.Log("The reward item to show : " + temp.item_id);
             }
         }
+        else
+        {
+            chestItems = new List<ServerInventoryItem>();
+        }
 
         // Rebuilds both position lists for this chest count; the upper row holds at most five and
         // the rest go to the lower row.

@@ -86,7 +86,7 @@ public class EpicDragonArmorAssistSkill : FriendAssistNormalAttack, ArmorSetSkil
             m_flameLogic = FlameLogic.FindOrCreateFlameLogic<MonsterFlameLogic>() as MonsterFlameLogic;
         }
 
-        if (null != m_flameLogic) {
+        if (null != m_flameLogic && null != friendData) {
             // The burn attacker is a copy of the friend's data, marked as a monster and given the
             // monster's element, so the burn damage goes through monster rules.
             m_flameLogic.attackerData = new PlayerData(friendData);

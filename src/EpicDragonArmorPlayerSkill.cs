@@ -144,7 +144,9 @@ public class EpicDragonArmorPlayerSkill : ArmorSetPlayerSkill {
     /// Spawn a power up effect on player.
     protected virtual void PostCutsceneInitialization() {
         // Turn on the power up effect.
-        skillActivated = true;
+        if (!skillActivated) {
+            skillActivated = true;
+        }
     }
 
     #endregion

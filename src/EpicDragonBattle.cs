@@ -161,9 +161,9 @@ public class EpicDragonBattle : BattleLogic
 
         if(null != m_player && null != m_player.Data && m_player.Data.Hp != 0 && dist < 0.001f && !m_player.IsMoving())
         {
-            // Note this normalizes the reference point minus the forward vector, so the target
-            // lies m_takeOffKnockDistance units along that direction, not behind the player.
-            Vector3 IntializedKnockBackPosition = m_takeOffKnockDistance * (battleMgr.BattleReferencePoint - m_player.transform.forward).normalized;
+            // The target lies m_takeOffKnockDistance units behind the reference point, along the
+            // player's backward direction.
+            Vector3 IntializedKnockBackPosition = battleMgr.BattleReferencePoint - m_player.transform.forward * m_takeOffKnockDistance;
             m_player.KnockTo(IntializedKnockBackPosition, OnPlayerFinishKnockBack);
             // The AI stays off until OnPlayerFinishKnockBack turns it back on.
             m_monsterAI.enabled = false;

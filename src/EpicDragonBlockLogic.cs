@@ -118,6 +118,10 @@ public class EpicDragonBlockLogic : BlockSystem
 
         m_player.enabled = true;
         m_playerController.enabled = true;
+        if(m_player.ComboRecognitionTimer != null)
+        {
+            m_player.ComboRecognitionTimer.Pause(false);
+        }
 
         Messenger.Invoke("perfect_block_end");
     }

@@ -141,8 +141,8 @@ public class Equipment
 	
 	public static string ConvertString( string _part )
 	{
-		// This maps to submodel names, for example "Chest" to "body". Only the plural "shoulders"
-		// matches here, so "shoulder" returns "belt".
+		// This maps to submodel names, for example "Chest" to "body". Both "shoulder" and
+		// "shoulders" match the shoulder submodel.
 		string part = _part.ToLower();
 		
 		// Filter for helm
@@ -150,7 +150,7 @@ public class Equipment
 			return Equipment.Head;
 				
 		// Filter for shoulders
-		if ( part.Contains( "shoulders" ) )
+		if ( part.Contains( "shoulder" ) )
 			return Equipment.Shoulder;
 		
 		// Filter for body

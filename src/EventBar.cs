@@ -58,7 +58,7 @@ public class EventBar : MonoBehaviour {
 		}
 
 		// Get player data.
-		PlayerData playerData = SingletonComponent<PlayerDataManager>.Instance.GetPlayerData();
+		PlayerData playerData = null != SingletonComponent<PlayerDataManager>.Instance ? SingletonComponent<PlayerDataManager>.Instance.GetPlayerData() : null;
 		TutorialManager  tutorialManager = SingletonComponent<TutorialManager>.Instance;
 
 		if (null != playerData && null != tutorialManager && null != m_dragonPointsExchangeButton)

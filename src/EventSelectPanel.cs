@@ -166,6 +166,10 @@ public class EventSelectPanel : NBUIMenuPanel
 					break;
 				}
 			}
+			if (centerCell == null) {
+				centerCell = m_eventList.cells[m_eventList.cells.Count - 1];
+				SingletonComponent<DailyManager>.Instance.UserJoinEventFromPromo = string.Empty;
+			}
 		} else {
 			centerCell = m_eventList.cells[m_eventList.cells.Count - 1];
 		}
@@ -188,7 +192,7 @@ public class EventSelectPanel : NBUIMenuPanel
 		if (fx)
 			fx.OnScrollBarChanged (null);
 
-		// centerCell stays null if the promoted id matched no cell and no next event was found.
+		// centerCell falls back to the last cell if the promoted id matched no cell.
 		StartCoroutine (ShowCells (centerCell.cellIndex));
 		OnUpdateCountDownTimer ();
 	}

@@ -45,6 +45,7 @@ public class EvolveLevelup : MonoBehaviour
 	
 	void OnDisable()
 	{
+		m_playing = false;
 		Reset();
 	}
 	
@@ -103,8 +104,8 @@ public class EvolveLevelup : MonoBehaviour
 		m_fx.baseSprite.atlas = m_baseItem.BGAtlas;
 		m_fx.baseSprite.spriteName = m_baseItem.BGSpriteName;
 		m_fx.baseFrame.spriteName = m_baseItem.ElementSprite;
-		// Material sprites are filled only when there is more than one material.
-		if (count > 1)
+		// Material sprites are filled for every material.
+		if (count > 0)
 		{
 			for (int i = 0; i < count; ++i)
 			{
@@ -132,7 +133,7 @@ public class EvolveLevelup : MonoBehaviour
 		
 		// summary screen
 		SingletonComponent<SoundManager>.Instance.PlayPlaylist("list_ui_evolution_complete");
-		m_itemInfo.ShowItem(m_baseItem, true, true, false);
+		m_itemInfo.ShowItem(m_resultItem, true, true, false);
 		StartCoroutine(FadeInItemInfo(0.5f));
 		
 		m_playing = false;

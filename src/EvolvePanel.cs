@@ -306,10 +306,12 @@ public class EvolvePanel : NBUIMenuPanel {
 		// it holds.
 		m_catalysts = m_baseItem.equipment.catalysts;
 		debugMessage += "This item has " + m_catalysts.Count + " catalysts.\n";
-		// Leaves the slots and m_haveAllCatalyst as they were when there are more catalysts than
+		// Leaves the slots as they were, but blocks evolution, when there are more catalysts than
 		// slots.
 		if(m_catalysts.Count > m_evolveList.Count){
 			Dbg.LogWarn("More Catalyst found than slot for evolution. Cancel Evolution.", Dbg.NBLogType.COMMON_WARNING);
+			m_haveAllCatalyst = false;
+			DisableEvolution();
 			return;
 		}
 
@@ -511,8 +513,8 @@ public class EvolvePanel : NBUIMenuPanel {
   }
 
   /// <summary>
-  /// On failure m_lastEvolveEvent is not cleared, so the evolve button stays blocked until OnGiveup
-  /// or the level-up flow ends. A null handle is reported with return code 0.
+  /// On failure m_lastEvolveEvent is cleared, so the evolve button can be used again. A null handle
+  /// is reported with return code 0.
   /// </summary>
   private void OnEvolveCallback(ItemDetails _data, Services.ServiceHandle _handle, bool _regenerateCharacter) {
     if(_data == null || _data == ItemManager.s_NULL_DATA){
@@ -523,6 +525,7 @@ public class EvolvePanel : NBUIMenuPanel {
       } else {
         UIPopupController.Instance.ShowServerGenericError(null, _handle.nReturnCode);
       }
+      m_lastEvolveEvent = null;
       return;
     }
 

@@ -110,6 +110,8 @@ public class FigureOf8ChargeBar : MonoBehaviour
             ShowBar(0);
             ShowText(-1);
         }
+
+        m_oldSliderValue = m_chargeBars[0].sliderValue;
     }
     #endregion
 

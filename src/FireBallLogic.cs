@@ -167,6 +167,7 @@ public class FireBallLogic : MonoBehaviour
         // When the flight time is up DestroySelf runs whether the ball hit or not.
         m_FireBallTimer.CountDown(m_TimeToTarget, "DestroySelf");
         m_bIsUsedFlame = false;
+        collider.enabled = true;
         gameObject.SetActiveRecursively(true);
     }
 

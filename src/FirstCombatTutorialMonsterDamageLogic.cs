@@ -29,7 +29,7 @@ public class FirstCombatTutorialMonsterDamageLogic : TutorialMonsterDamageLogic
     public override void DealDamageToMonster(DamageData p_damage)
     {
         // Damage is cut so 1 HP is left, e.g. 30 HP and a 50 damage hit becomes 29 damage.
-        if ((m_isFreeBattle == false) && m_monster.Data.Hp < p_damage.finalDamage) {
+        if ((m_isFreeBattle == false) && m_monster.Data.Hp <= p_damage.finalDamage) {
             p_damage.finalDamage = m_monster.Data.Hp - 1.0f;
         }
         base.DealDamageToMonster(p_damage);

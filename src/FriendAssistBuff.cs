@@ -98,7 +98,7 @@ public abstract class FriendAssistBuff : FriendAssistSkill {
 
     protected virtual void OnBattleEnd() {
         // A disabled buff with time left keeps its timer; otherwise the timer is stopped, and
-        // ResetBuff is not called.
+        // its end callback OnBuffExpire resets the buff.
         if (!enabled && buffTimer.Counter > 0) { 
             return; 
         }

@@ -90,6 +90,7 @@ public class FriendAssistButton : MonoBehaviour
                 m_button.normalSprite = m_skill.spriteName;
                 m_button.pressedSprite = m_skill.spriteName;
                 m_button.target.spriteName = m_skill.spriteName;
+                if (!gameObject.active) gameObject.SetActiveRecursively(true);
             }
             else if(!m_skill.enabled && !string.IsNullOrEmpty(m_skill.darkSpriteName))
             {
@@ -97,6 +98,7 @@ public class FriendAssistButton : MonoBehaviour
                 m_button.normalSprite = m_skill.darkSpriteName;
                 m_button.pressedSprite = m_skill.darkSpriteName;
                 m_button.target.spriteName = m_skill.darkSpriteName;
+                if (!gameObject.active) gameObject.SetActiveRecursively(true);
             }
             else
             {

@@ -341,7 +341,7 @@ public class FriendCell : NBUIGridCell<PlayerData>
 
 				m_buttonShowDetails.SetActiveRecursively(false);
 				m_buttonRemove.SetActiveRecursively(false);
-				m_ignoreRequest.SetActiveRecursively(false);
+				m_ignoreRequest.SetActiveRecursively(true);
 				m_acceptRequest.SetActiveRecursively(true);
 				m_fbInviteObj.SetActiveRecursively(false);
 				m_singlePlayObj.SetActiveRecursively(false);

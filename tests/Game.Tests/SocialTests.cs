@@ -87,6 +87,22 @@ public class SocialTests : GameTest
         Assert.Equal("Bob", Choose(social, SocialMenuScreen.Choice.FRIENDLIST).cells.Single().labelPlayerName.text);
     }
 
+    [Fact]
+    public void IgnoringAFriendRequestDeniesItAfterTheQuestion()
+    {
+        Account bob = null;
+        Account player = MenuScaffold.Boot(m_folder, a => bob = GameStart.Server.AddAccount("200000002", "device-b", "Bob"));
+        PostAs(bob, "api/friend/add", "to_vallador_id", player.ValladorId);
+        SocialMenuScreen social = OpenSocial();
+
+        FriendCell request = Choose(social, SocialMenuScreen.Choice.FRIENDREQUEST).cells.Single();
+        Assert.True(request.m_ignoreRequest.activeInHierarchy);
+        UICamera.Notify(request.m_ignoreRequest, "OnClick", null);
+        MenuScaffold.Press("BTN_YES");
+        Assert.True(GameStart.RunUntil(() => player.Pending.Count == 0, 100));
+        Assert.Empty(player.Friends.Concat(bob.Friends));
+    }
+
     [Theory]
     [InlineData("bob", "Friend request sent.")]
     [InlineData("nobody", "No player has this ID.")]

@@ -671,11 +671,13 @@ public class FriendSelectPanel : NBUIMenuPanel {
 
     void PopulateList(bool useCooldown = false)
     {
-        // An empty list also enters the dungeon directly. This path is taken for every cell type,
-        // not just friend selection.
+        // An empty list also enters the dungeon directly, but only for friend selection.
         if (m_friends == null || m_friends.Count <= 0)
         {
-            OnEnterDungeonYes();
+            if (m_friendCellType == FriendCell.CellType.FRIEND_SELECT)
+            {
+                OnEnterDungeonYes();
+            }
 
             m_popupController.HideLoadingPopup(true);
             m_scrollBar.SetActiveRecursively(false);
@@ -801,6 +803,7 @@ public class FriendSelectPanel : NBUIMenuPanel {
     /// </summary>
     void RefreshList(bool useCooldown = false)
     {
+        m_retryCount = 0;
         m_friends.Clear();
 
         foreach (FriendAccountDetails data in m_socialFriends)
@@ -866,9 +869,9 @@ public class FriendSelectPanel : NBUIMenuPanel {
         // then skip the confirm popup and call the server again directly.
         bool isRetry = m_retryCount > 0;
 
-        // Only the first event is stored, so retries replay the original action; it is cleared
-        // only by ResetEventRetry.
-        if (m_friendCellEvent == null)
+        // Each new user event is stored, so retries replay the action that failed; it is cleared
+        // by ResetEventRetry.
+        if (!isRetry)
         {
             m_friendCellEvent = evt;
         }

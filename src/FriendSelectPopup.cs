@@ -39,7 +39,7 @@ public class FriendSelectPopup : MonoBehaviour
 	
 	/// <summary>
 	/// Returns before touching any label when localization is missing or the weapon has no item
-	/// details or skill, so the widgets keep whatever they showed before.
+	/// details, so the widgets keep whatever they showed before.
 	/// </summary>
 	public void SetData( PlayerData p_playerData )
 	{
@@ -50,7 +50,7 @@ public class FriendSelectPopup : MonoBehaviour
 		}
 		
 		Equipment.Data weaponData = p_playerData.GetEquipmentData( Equipment.Part.Weapon );
-		if( weaponData == null || weaponData.itemDetails == null || weaponData.itemDetails.skill == null )
+		if( weaponData == null || weaponData.itemDetails == null )
 		{
 			return;
 		}
@@ -83,10 +83,12 @@ public class FriendSelectPopup : MonoBehaviour
 			if( m_weaponSkillName != null )
 			{
 				m_weaponSkillName.text = localization.Get( skillVisual.label_assist );
+				m_weaponSkillName.enabled = true;
 			}
 			
 			if( m_weaponSkillDesc != null )
 			{
+				m_weaponSkillDesc.enabled = true;
 				string desc = SingletonComponent<NBLocalization>.Instance.Get( skillVisual.description_assist );
 				// The description is formatted only when it has a placeholder, which gets the
 				// assist value wrapped in green tags; otherwise the label text is left unchanged.
@@ -111,6 +113,11 @@ public class FriendSelectPopup : MonoBehaviour
 			if( m_weaponSkillDesc != null )
 			{
 				m_weaponSkillDesc.enabled = false;
+			}
+			
+			if( m_noSkillLabel != null )
+			{
+				m_noSkillLabel.enabled = true;
 			}
 		}
 	}

@@ -76,6 +76,7 @@ public class FusionLevelup : MonoBehaviour {
     // Stopping by name only affects coroutines started by name, and PlayFX is started with the
     // IEnumerator.
     StopCoroutine("PlayFX");
+    m_playing = false;
 
     m_spriteSuccess.enabled = false;
     m_itemInfo.ShowItem(ItemManager.s_NULL_DATA, true, true);

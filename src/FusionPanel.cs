@@ -640,12 +640,12 @@ public class FusionPanel : NBUIMenuPanel
         }
 		else
 		{
-            if (baseCell.data.Level < baseCell.data.MaxLevelInTier || !baseCell.data.IsMaxXP)
+            if (baseCell.data != null && baseCell.data.DB_ID != "-5" && (baseCell.data.Level < baseCell.data.MaxLevelInTier || !baseCell.data.IsMaxXP))
             {
                 Dbg.Log("Base item level is still able to level up", Dbg.NBLogType.COMMON_LOG);
                 ShowMaterialSelectionInventory();
             }
-            else if (baseCell.data.DB_ID == "-5" || baseCell.data == null)
+            else if (baseCell.data == null || baseCell.data.DB_ID == "-5")
             {
                 Dbg.Log("There is no base item, just show the inventory", Dbg.NBLogType.COMMON_LOG);
                 if (null != UIPopupController.Instance)

@@ -9,6 +9,8 @@ public class FxAura : PlayerBuffFx
 
 	private Shader m_defaultShader;
 
+	private Shader[] m_defaultShaders;
+
 	public Color m_auraTintColor = Color.white;
 
 	public FxAura()
@@ -22,12 +24,13 @@ public class FxAura : PlayerBuffFx
 		{
 			return;
 		}
-		// Only the first material's shader is saved, and OnDisable gives that shader back to every
-		// material.
+		// Each material's shader is saved, and OnDisable gives each material its own shader back.
 		this.m_defaultShader = this.player.renderer.material.shader;
+		this.m_defaultShaders = new Shader[this.player.renderer.materials.Length];
 		for (int i = 0; i < (int)this.player.renderer.materials.Length; i++)
 		{
 			Material material = this.player.renderer.materials[i];
+			this.m_defaultShaders[i] = material.shader;
 			material.shader = this.m_tintShader;
 			if (material.HasProperty("_TintColor"))
 			{
@@ -46,7 +49,7 @@ public class FxAura : PlayerBuffFx
 		for (int i = 0; i < (int)this.player.renderer.materials.Length; i++)
 		{
 			Material material = this.player.renderer.materials[i];
-			material.shader = this.m_defaultShader;
+			material.shader = (this.m_defaultShaders != null && i < this.m_defaultShaders.Length) ? this.m_defaultShaders[i] : this.m_defaultShader;
 		}
 	}
 }

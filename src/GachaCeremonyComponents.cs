@@ -35,6 +35,7 @@ public class CountingNumber : MonoBehaviour
     {
         m_newValue = p_value;
         // Started by name so that OnDisable can stop it by name.
+        StopCoroutine("Count");
         StartCoroutine("Count");
     }
 

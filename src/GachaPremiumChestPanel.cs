@@ -252,6 +252,12 @@ public class GachaPremiumChestPanel : NBUIMenuPanel
 		
 		// The first item is shown by the opening itself. Later items are shown from
 		// OnGachaItemPopupClose.
+		if (_items.Count == 0)
+		{
+			UIPopupController.Instance.EnableUI();
+			OnGachaItemPopupClose();
+			yield break;
+		}
 		ServerInventoryItem item = _items[0];
 		StartCoroutine(DoGachaResultAnimation(item));
 		// The item is removed only after its animation is started. The coroutine already holds the

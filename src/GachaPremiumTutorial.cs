@@ -144,9 +144,9 @@ public class GachaPremiumTutorial : Tutorial
             
             // restore button locks
             m_homePanel.LockButton(0, m_homePanelButtonLocks[0]);
-            // Only home buttons 0 and 1 are restored here; button 2's stored lock is not
-            // reapplied.
+            // All three home buttons get their stored locks reapplied here.
             m_homePanel.LockButton(1, m_homePanelButtonLocks[1]);
+            m_homePanel.LockButton(2, m_homePanelButtonLocks[2]);
             // get premium panel
             m_premiumPanel = gachaMenu.menuPanels[2] as GachaPremiumOptionsPanel;
             Dbg.Assert (m_premiumPanel, "Missing reference.");

@@ -452,7 +452,7 @@ public class GachaResult : MonoBehaviour
 	/// <param name="p_startTime">The start time of the reveal animation (normalised from 0-1)</param>
 	public void SetAnimationStartTime(float p_startTime)
 	{
-		animation["Anim_Reveal"].time = p_startTime;
+		animation["Anim_Reveal"].normalizedTime = p_startTime;
 	}
 	
 	/// <summary>

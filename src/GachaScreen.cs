@@ -331,6 +331,7 @@ public class GachaScreen : NBUIMenuScreen
         }
 
         ClearStack();
+        _currState = ScreenState.NONE;
         
         socialSection.SetActiveRecursively(false);
         premiumSection.SetActiveRecursively(false);

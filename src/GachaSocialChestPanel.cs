@@ -99,6 +99,7 @@ public class GachaSocialChestPanel : NBUIMenuPanel
             // The first item's tier picks the chest that ShowGachaCave shows. With no items, the
             // previous tier (initially 1) is kept and no models are loaded.
             m_lastChestTier = _items[0].tier;
+            _characterBase = null;
             Singleton<CharacterGenerator>.Instance.LoadMainMenuCharacterBase(OnCharacterBaseModelCreated);
         }
 
@@ -345,8 +346,8 @@ public class GachaSocialChestPanel : NBUIMenuPanel
 		key = item.DB_ID;
 
 		GameObject im;
-		// The slot stays null until generation finishes, so this polls every frame behind a
-		// loading popup; m_bLoading blocks closing meanwhile.
+		// Polls every frame behind a loading popup until the base has loaded and generation has
+		// finished or failed; m_bLoading blocks closing meanwhile.
 		if (!_3DModels.TryGetValue(key, out im) || im == null) 
 		{
 			m_bLoading = true;
@@ -354,17 +355,20 @@ public class GachaSocialChestPanel : NBUIMenuPanel
 			do 
 			{
 				yield return null;
-			} while(!_3DModels.TryGetValue(key, out im) || im == null);
+			} while(_characterBase == null || (_3DModels.TryGetValue(key, out im) && im == null));
 			UIPopupController.Instance.HideLoadingPopup();
 			m_bLoading = false;
 		}
 
 
-		im.active = true;
+		if (im != null)
+		{
+			im.active = true;
+			m_resultAnim.Show3DModel(item, _characterBase, im.GetComponent<SkinnedMeshRenderer>());
+		}
 		// Starts the 1-second window in which close requests are ignored.
 		this.m_lastShowItemTime = Time.realtimeSinceStartup;
 
-		m_resultAnim.Show3DModel(item, _characterBase, im.GetComponent<SkinnedMeshRenderer>());
 		_prevItem = im;
 
 		m_resultAnim.m_itemInfo.ShowItem(item);
@@ -437,8 +441,16 @@ public class GachaSocialChestPanel : NBUIMenuPanel
                                 keyTemp = details.DB_ID;
                                 _3DModels[keyTemp] = _obj;
                             }
+                            else
+                            {
+                                _3DModels.Remove(details.DB_ID);
+                            }
                         },
                                                                          details.equipment.characterElement);
+                    }
+                    else
+                    {
+                        _3DModels.Remove(key);
                     }
                 }
             }

@@ -439,7 +439,7 @@ public class GameManager : SingletonComponent<GameManager>
     {
         // After a restart, the new scene creates a new manager, so this one destroys itself once
         // loading completes.
-        if (m_restartingApp)
+        if (m_restartingApp && Application.loadedLevelName == "Startup")
         {
             GameObject.Destroy(this.gameObject);
             m_restartingApp = false;
@@ -495,6 +495,7 @@ public class GameManager : SingletonComponent<GameManager>
                 }
             }
         }
+        m_sceneLoaderState = LoadSceneStates.Nothing;
         this.LoadScene("Startup", true, false);
     }
 

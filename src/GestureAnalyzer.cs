@@ -196,9 +196,9 @@ public class GestureAnalyzer : MonoBehaviour
                 p_info.timeTotal += p_touch.deltaTime;
                 p_info.currentPosition = p_touch.position;
                 p_info.deltaPosition = p_touch.deltaPosition;
-                // Stationary is recorded as Moved, so a held finger that has passed the Began
-                // frame is classed as a swipe or pan, not a long press.
-                p_info.phase = GestureTouchPhase.Moved;
+                // Stationary is recorded as Stationary, so a held finger that has passed the Began
+                // frame is classed as a tap or long press.
+                p_info.phase = GestureTouchPhase.Stationary;
             }
         }
     }
@@ -209,8 +209,8 @@ public class GestureAnalyzer : MonoBehaviour
 
         GestureTouchInfo touchInfo = p_info;
 
-        // Tap and long press are only reachable while the phase is still Began, which happens when
-        // the touch ends before any Moved or Stationary update.
+        // Tap and long press are only reachable while the phase is Began or Stationary, which happens
+        // when the touch ends before any Moved update or was last held still.
         if((touchInfo.phase == GestureTouchPhase.Began || touchInfo.phase == GestureTouchPhase.Stationary) && 
             touchInfo.timeTotal <= m_howLongIsTap)
         {

@@ -25,6 +25,7 @@ public class HydraArmorPlayerSkill : PlayerSkill, ArmorSetSkill {
     private PlayerBuffFx m_buffFx;
     private NBTimer m_skillTimer;
     private bool m_skillEffectOn;
+    private bool m_triggerPending;
 
     public override SkillEnum.SelfSkill selfSkillType {
         get {
@@ -204,8 +205,9 @@ public class HydraArmorPlayerSkill : PlayerSkill, ArmorSetSkill {
         else {
             // m_skillTriggered is never cleared except on a failed cutscene, so the skill fires
             // once per component lifetime.
-            if(!m_skillTriggered && triggerCondition >= player.Data.HpPercent) {
+            if(!m_skillTriggered && !m_triggerPending && triggerCondition >= player.Data.HpPercent) {
                 if(null != SingletonComponent<CutsceneController>.Instance) {
+                    m_triggerPending = true;
                     StartCoroutine(TriggerSkill());
                 }
             }
@@ -218,6 +220,8 @@ public class HydraArmorPlayerSkill : PlayerSkill, ArmorSetSkill {
         while(!player.animation.enabled) {
             yield return null;
         }
+
+        m_triggerPending = false;
 
         if(null == player || player.Data == null || player.Data.Hp == 0F) {
             yield break;

@@ -39,9 +39,9 @@ public class HydraDamageLogic : MonsterDamageLogic
             if (p_absAngle > m_centerAngle && p_absAngle < m_criticalAngle) {
                 Vector3 p_crossResult = Vector3.Cross(m_monster.transform.forward, p_attackerTrans.position - m_monster.transform.position);
 		
-                // The sign of the cross product tells which side the attacker is on, and only a
-                // value over 3 counts as the right.
-                if(p_crossResult.y > 3.0f)
+                // The sign of the cross product tells which side the attacker is on, and a
+                // positive value counts as the right.
+                if(p_crossResult.y > 0.0f)
     		{
                     if(!m_hydra.Heads[1].IsCutOff) // 右
     			    m_damageHead = HydraHead.HeadEnum.Right;

@@ -109,9 +109,8 @@ public class HydraSpecialFx : MonsterSpecialFx
 
 	public override void EnableTrailRenderer(string p_name)
 	{
-		// Searching TrailRenderer entries for a string never matches, so index stays -1 and no
-		// trail is enabled here.
-		int index = System.Array.IndexOf(m_headTrails, p_name);
+		// Find the head trail whose object name matches the requested name.
+		int index = System.Array.FindIndex(m_headTrails, p_trail => p_trail != null && p_trail.name == p_name);
 		if (index >= 0)
 		{
 			if (!m_heads[index].IsCutOff)

@@ -86,6 +86,10 @@ public class InventoryCell : NBUIGridCell<ItemDetails>
 				{
 					m_characterElement = m_data.equipment.characterElement;
 				}
+				else
+				{
+					m_characterElement = null;
+				}
 			}
 			// The amount label goes off even for empty data; ShowIgc and ShowPgc turn it back on
 			// after assigning data.

@@ -1009,6 +1009,10 @@ public class InventoryPanel : NBUIMenuPanel
                 grid.ShuffleWithinCategory(filter);
             }
             
+            if (buttonOk != null) {
+                buttonOk.isEnabled = true;
+            }
+
             // After reordering, the selection and the excess marks are recomputed, because both
             // depend on cell order.
             SelectFirstActiveCell();

@@ -153,7 +153,8 @@ public class ItemEnum
 		{
 			return Category.LOOT;
 		}
-		if (LootTypeString(_string) != LootType.Max)
+		LootType lootType = LootTypeString(_string);
+		if (lootType != LootType.Max && lootType != LootType.NONE)
 		{
 			return Category.LOOT;
 		}

@@ -244,6 +244,7 @@ public class ItemInfo : MonoBehaviour
 
     public void ShowItem(string _db_id, bool showCell = true, bool showSkillDescriptions = true)
     {
+        if (m_inventoryMgr == null) { m_inventoryMgr = SingletonComponent<InventoryManager>.Instance; }
         ItemDetails pcItemData = m_inventoryMgr.GetByDBID(_db_id);
         ShowItem(pcItemData, showCell, showSkillDescriptions);
     }
@@ -347,8 +348,7 @@ public class ItemInfo : MonoBehaviour
                 string descriptionSelf = SingletonComponent<NBLocalization>.Instance.Get(skillVisual.description_self);
                 // Green is opened just before the first "{" placeholder. It is closed at the next
                 // space after it, so the tag wraps only the number token. If there is no "{",
-                // index is -1, the search starts at 0, and a close tag can be put in with no
-                // opening tag.
+                // no tag is put in.
                 int index = descriptionSelf.IndexOf("{");
                 if (index >= 0)
                 {
@@ -356,7 +356,7 @@ public class ItemInfo : MonoBehaviour
                 }
                 // The text here has already grown by the open tag, which comes before the
                 // placeholder, so the space search still lands after the placeholder.
-                int enIndex = descriptionSelf.IndexOf(" ", index);
+                int enIndex = index >= 0 ? descriptionSelf.IndexOf(" ", index) : -1;
                 if (enIndex > index)
                 {
                     descriptionSelf = descriptionSelf.Insert(enIndex, NBColorTags.TAG_END);
@@ -390,7 +390,7 @@ public class ItemInfo : MonoBehaviour
                     {
                         descriptionAssist = descriptionAssist.Insert(index2, NBColorTags.TAG_GREEN);
                     }
-                    int enIndex2 = descriptionAssist.IndexOf(" ", index2);
+                    int enIndex2 = index2 >= 0 ? descriptionAssist.IndexOf(" ", index2) : -1;
                     if (enIndex2 > index2)
                     {
                         descriptionAssist = descriptionAssist.Insert(enIndex2, NBColorTags.TAG_END);
@@ -583,12 +583,12 @@ public class ItemInfo : MonoBehaviour
         } else
         {
             this.ShowEssence(_item);
-            if (_item.IsEssence)
+            if (m_tiers != null && _item.IsEssence)
             {
                 // Essence items remove the tier stars object for good. m_tiers becomes null
                 // afterwards, and the next ShowItem or alpha change builds it again.
                 DestroyImmediate(m_tiers.gameObject);
-            } else
+            } else if (m_tiers != null)
             {
                 m_tiers.SetEmptyTier();
             }

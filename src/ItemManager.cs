@@ -508,6 +508,7 @@ public class ItemManager : SingletonComponent<ItemManager>
         TierRange tr = TierRange.DEFAULT_TIER_RANGE;
         if (!m_tierRange.TryGetValue(_tier , out tr))
         {
+            tr = TierRange.DEFAULT_TIER_RANGE;
             Dbg.LogError("Could not find this TierRange for tier number : " + _tier + ". Return Default one.", Dbg.NBLogType.INVENTORY);
         }
         return tr;
@@ -589,8 +590,8 @@ public class ItemManager : SingletonComponent<ItemManager>
     /// </summary>
     private bool InitItem(string _itemID , int _tier , int _baseLevel)
     {
-        // Every cache is keyed by the upper-case id, while CreateItemDetails looks up the base
-        // item with the id as given. Mixed-case ids therefore fail that later lookup.
+        // Every cache is keyed by the upper-case id, and CreateItemDetails upper-cases the id
+        // before its own lookups.
         string _upperItemID = _itemID.ToUpper();
         // --------------------------------------------
         if (!InitBaseItem(_upperItemID))
@@ -687,12 +688,17 @@ public class ItemManager : SingletonComponent<ItemManager>
         }
         // An item's tier rows must sit one after another in the equipment table, starting at the
         // first row carrying its id, and there are at most TIER_MAX of them. For example, first
-        // row 40 with TIER_MAX 5 scans rows 40 to 44. Row names are not re-checked inside this
-        // loop.
-        int _indexRowMax = _indexInCsv + TierRange.TIER_MAX;
+        // row 40 with TIER_MAX 5 scans rows 40 to 44. The scan stops at the table end or at the
+        // first row carrying another id.
+        int _indexRowMax = Math.Min(_indexInCsv + TierRange.TIER_MAX, rowsNames.Count);
         // Let Say _tier = TierRange.TIER_UNDEFINED : this is a shop geneartion or a unity test. Tier is not important but we need an item.
         for (_indexInCsv = _rowIndexFind; _indexInCsv < _indexRowMax; ++_indexInCsv)
         {
+            if (rowsNames[_indexInCsv] != _upperItemID)
+            {
+                _indexInCsv = _indexRowMax;
+                break;
+            }
             int _itemTier = m_csvEquips.GetDataGeneric<int>(_indexInCsv, 0);
             // A tier of -1 means any tier will do. The first row's tier is written back through
             // the ref parameter, so later skill and type lookups use a real tier.
@@ -1128,6 +1134,7 @@ public class ItemManager : SingletonComponent<ItemManager>
             Dbg.LogError("Could not load this item from CSV : " + _itemID, Dbg.NBLogType.INVENTORY);
             return s_NULL_DATA;
         }
+        _itemID = _itemID.ToUpper();
         ItemBase _itemBase = GetItemBase(_itemID);
         ItemEquipment _equip = null;
         ItemSkill _skil = null;

@@ -508,5 +508,6 @@ public class ItemVisualManager : SingletonComponent<ItemVisualManager>
 		System.GC.Collect();
 
 		m_loaded	= false;
+		m_equipLoaded	= false;
 	}
 }

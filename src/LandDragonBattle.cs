@@ -69,6 +69,9 @@ public class LandDragonBattle : BattleLogic
 
             if (Mathf.Abs(distSq) > 0.001f) {
                 StartCoroutine(PlayEmergeSequence());
+            } else {
+                BattleUtils.EnableSkills(true, this);
+                BlockSystem.enablePerfectBlock = true;
             }
         }
     }

@@ -520,14 +520,10 @@ public class LeaderboardManager : SingletonComponent<LeaderboardManager>
             this.m_TotalDamage += p_damage.finalDamage - (p_damage.defender.MaxHp - p_damage.defender.Hp);
         }
         // A hit of exactly 999999 is not counted as battle damage for the current battle; any
-        // other value replaces, not adds to, the current-battle figure.
-        if (Mathf.Approximately(p_damage.finalDamage, 999999f))
+        // other value adds to the current-battle figure.
+        if (!Mathf.Approximately(p_damage.finalDamage, 999999f))
         {
-            this.m_CurrentBattleDamage = 0f;
-        }
-        else
-        {
-            this.m_CurrentBattleDamage = p_damage.finalDamage;
+            this.m_CurrentBattleDamage += p_damage.finalDamage;
         }
     }
 

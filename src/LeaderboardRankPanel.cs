@@ -136,12 +136,14 @@ public class LeaderboardRankPanel : NBUIMenuPanel
             if (show_top)
             {
                 m_fakeColumn.gameObject.SetActiveRecursively(false);
+                m_fakeColumnTop.gameObject.SetActiveRecursively(true);
                 m_TopFakeColumnShow = true;
                 m_BottomFakeColumnShow = false;
             }
             else
             {
                 m_fakeColumnTop.gameObject.SetActiveRecursively(false);
+                m_fakeColumn.gameObject.SetActiveRecursively(true);
                 m_BottomFakeColumnShow = true;
                 m_TopFakeColumnShow = false;
             }
@@ -392,9 +394,7 @@ public class LeaderboardRankPanel : NBUIMenuPanel
 
     private void SetupCharacter()
     {
-        // With no template, this returns early and the loading popup opened in OnEnable stays up.
-        if (SingletonComponent<StageManager>.Instance.PlayerTemplate == null) return;
-
+        // With no template, the loading popup opened in OnEnable is hidden and a notice is shown.
         GameObject templateGO = SingletonComponent<StageManager>.Instance.PlayerTemplate;
         if (null == templateGO)
         {

@@ -48,7 +48,7 @@ public class MascotPopup : MonoBehaviour {
 		// Split the string by \n, and then store it in an array
 		this.m_bufferStrings 			= this.m_description.processedText.Split('\n');
 		// Calculate total pages
-		this.m_totalPages				= this.m_bufferStrings.Length / this.m_descMaxLines + 1;
+		this.m_totalPages				= (this.m_bufferStrings.Length + this.m_descMaxLines - 1) / this.m_descMaxLines;
 		
 		Dbg.Log(string.Format("[Info] There're {0} lines, {1} page(s) for the subtitle",this.m_bufferStrings.Length, this.m_totalPages), Dbg.NBLogType.COMMON_LOG);
 		
@@ -59,7 +59,7 @@ public class MascotPopup : MonoBehaviour {
 		}
 		
  		// Returns true when more pages remain after the one now shown.
- 		if(this.m_currentPage >= this.m_totalPages){
+ 		if(this.m_totalPages <= 1 || this.m_currentPage >= this.m_totalPages){
 			return false;
 		}
 		

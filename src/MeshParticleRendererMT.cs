@@ -135,12 +135,12 @@ public class MeshParticleRendererMT : MonoBehaviour {
 	{
 		// A new source mesh or new energy or emission limits change the buffer sizes, so the
 		// buffers are rebuilt.
-		if (previousParticleMesh != particleMesh
+		if (!threadProcessing && (previousParticleMesh != particleMesh
 		    || emitMinEnergy != emit.minEnergy
 		    || emitMaxEnergy != emit.maxEnergy
 		    || emitMinEmission != emit.minEmission
 		    || emitMaxEmission != emit.maxEmission
-		    )
+		    ))
 		{
 			SetupSystem();
 		}

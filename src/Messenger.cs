@@ -51,12 +51,16 @@ static public class Messenger
     //invoke
     public static void Invoke(string eventType)
     {
-        // Invoke reads the table without the lock. A delegate stored under the same key with
+        // Invoke reads the table under the lock and calls the handlers after releasing it. A delegate stored under the same key with
         // another signature fails the cast and is skipped without an error.
         System.Delegate d;
+        lock (eventTable)
+        {
+            eventTable.TryGetValue(eventType, out d);
+        }
 
         //Get the event
-        if (eventTable.TryGetValue(eventType, out d))
+        if (d != null)
         {
             Callback callback = d as Callback;
             //Invoke event
@@ -80,9 +84,12 @@ static public class Messenger<T>
     public static Delegate GetListener(string eventType)
     {
         // Returns null both for an unknown key and when no handler is stored.
-        if (!eventTable.ContainsKey(eventType))
-            return null;
-        return eventTable[eventType];
+        lock (eventTable)
+        {
+            if (!eventTable.ContainsKey(eventType))
+                return null;
+            return eventTable[eventType];
+        }
     }
 
     //Adds the listener        
@@ -124,9 +131,13 @@ static public class Messenger<T>
     {
 
         Delegate d;
+        lock (eventTable)
+        {
+            eventTable.TryGetValue(eventType, out d);
+        }
 
         //Get the event
-        if (eventTable.TryGetValue(eventType, out d))
+        if (d != null)
         {
             Callback<T> callback = d as Callback<T>;
 
@@ -184,9 +195,13 @@ static public class Messenger<T, U>
         // Handlers run in the order they were added; an exception in one stops the handlers after
         // it.
         Delegate d;
+        lock (eventTable)
+        {
+            eventTable.TryGetValue(eventType, out d);
+        }
 
         //Get the event
-        if (eventTable.TryGetValue(eventType, out d))
+        if (d != null)
         {
             Callback<T, U> callback = d as Callback<T, U>;
 

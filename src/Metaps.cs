@@ -35,12 +35,12 @@ public class Metaps : MonoBehaviour
 		m_services = SingletonComponent<Services>.Instance;
 	}
 
-	void Awake()
+	void OnEnable()
 	{
-		writeLog("Awake");
+		writeLog("OnEnable");
 		
-		// Handlers are added in Awake and removed in OnDisable, so re-enabling the object does not
-		// add them again.
+		// Handlers are added in OnEnable and removed in OnDisable, so re-enabling the object adds
+		// them again.
 		MetapsPluginAndroid.retrievePoints += MetapsRetrivePoints;
 		MetapsPluginAndroid.finalizeOfferOnError += MetapsFinalizeOfferOnError;
 		

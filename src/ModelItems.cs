@@ -85,7 +85,7 @@ public class ItemEquipment
 	public override string ToString()
 	{
 		return string.Format("[Equipment]\nIID:{0}    T:{1}    setName:{2}    AssetBundle:{3}    CatalystCount:{4}    part:{5}\tcanEvolve:{6}\tmaxTier:{7}\n",
-			this.itemID, this.tier, this.setID, this.assetBundle, this.catalysts.Count, this.part,
+			this.itemID, this.tier, this.setID, this.assetBundle, this.catalysts == null ? 0 : this.catalysts.Count, this.part,
 			this.canEvolve, this.maxTier);
 	}
 }

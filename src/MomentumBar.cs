@@ -122,17 +122,18 @@ public class MomentumBar : MonoBehaviour
             slider.sliderValue = m_sliderValue;
         }
 
-        if (m_oldSliderValue < 1.0f && m_chargeBars[0].sliderValue == 1.0f)
+        if (m_oldSliderValue < 1.0f && m_sliderValue == 1.0f)
         {
             m_blinkTimer.CountDown(m_blinkTime, "OnBlinkTimeEnded");
             ShowText(0);
         }
-        else if (m_oldSliderValue >= 1.0f && m_chargeBars[0].sliderValue < 1.0f)
+        else if (m_oldSliderValue >= 1.0f && m_sliderValue < 1.0f)
         {
             m_blinkTimer.Reset();
             ShowBar(0);
             ShowText(-1);
         }
+        m_oldSliderValue = m_sliderValue;
     }
     #endregion
 

@@ -103,9 +103,9 @@ public class Monster : StateMachine
     }
 
     /// <summary>
-    /// Refuses every change until Data is assigned. Once Hp is exactly zero, only Cutscene, Death
+    /// Refuses every change until Data is assigned. Once Hp is zero or below, only Cutscene, Death
     /// and NoMore are allowed, so a dead monster cannot be sent back to Idle or Attack. A negative
-    /// Hp does not trigger this lock.
+    /// Hp triggers this lock too.
     /// </summary>
     override public bool ChangeState(System.Enum p_next)
     {
@@ -114,7 +114,7 @@ public class Monster : StateMachine
             return false;
         }
 
-        if( m_data.Hp == 0.0f
+        if( m_data.Hp <= 0.0f
             && false == p_next.Equals(State.Cutscene)
             && false == p_next.Equals(State.Death)
             && false == p_next.Equals(State.NoMore) )
@@ -518,17 +518,6 @@ public class Monster : StateMachine
         m_moveScript = gameObject.AddComponent<CharacterMovement>();
         m_rotor = gameObject.AddComponent<Rotor>();
 
-        // SHADOW
-        m_shadow = gameObject.GetComponentInChildren<ShadowProjector>();
-        if( m_shadow == null )
-        {
-            Dbg.LogError("This monster doesn't have 'ShadowProjector'.", Dbg.NBLogType.COMMON_ERROR);
-            // Returning early also skips creating the timer and subscribing to messages.
-            // UpdateDeath would then have no timer to read, and battle or cutscene events would
-            // never reach this monster.
-            return;
-        }
-
         // TIMER
         m_timer = gameObject.AddComponent<NBTimer>();
         m_timer.Name = "General";
@@ -538,6 +527,16 @@ public class Monster : StateMachine
         Messenger.AddListener("battle_end", OnBattleEnd);
         Messenger<CutsceneController.CutsceneType>.AddListener(CutsceneMessage.CUTSCENE_START, OnCutsceneStart);
         Messenger<CutsceneController.CutsceneType>.AddListener(CutsceneMessage.CUTSCENE_END, OnCutsceneEnd);
+
+        // SHADOW
+        m_shadow = gameObject.GetComponentInChildren<ShadowProjector>();
+        if( m_shadow == null )
+        {
+            Dbg.LogError("This monster doesn't have 'ShadowProjector'.", Dbg.NBLogType.COMMON_ERROR);
+            // The timer and message listeners are already set up above, so returning early here
+            // leaves only the shadow missing.
+            return;
+        }
     }
 
     virtual protected void Start()
@@ -789,7 +788,7 @@ public class Monster : StateMachine
     }
 
     /// <summary>
-    /// No clamp at zero. ChangeState's dead lock only applies when Hp ends up at exactly zero.
+    /// No clamp at zero. ChangeState's dead lock applies once Hp ends up at zero or below.
     /// </summary>
     virtual public void TakeDamage( float p_damage  )
     {

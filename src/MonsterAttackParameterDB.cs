@@ -1,5 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
+using System.Globalization;
 
 /// <summary>
 /// Per-animation attack timing read once from a parameter table, keyed by row name.
@@ -72,19 +73,19 @@ public class MonsterAttackParameterDB
 				zones.Add(zone);
 
 				// A cell that does not parse becomes 0 rather than failing the whole table.
-				if (float.TryParse(pm.GetParameter(p_dbFile, key, "WIND_UP", i), out tmp)) {
+				if (float.TryParse(pm.GetParameter(p_dbFile, key, "WIND_UP", i), NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out tmp)) {
 					windupTime.Add(tmp);
 				} else {
 					windupTime.Add(0.0f);
 				}
 
-				if (float.TryParse(pm.GetParameter(p_dbFile, key, "DAMAGE_WINDOW", i), out tmp)) {
+				if (float.TryParse(pm.GetParameter(p_dbFile, key, "DAMAGE_WINDOW", i), NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out tmp)) {
 					damageTime.Add(tmp);
 				} else {
 					damageTime.Add(0.0f);
 				}
 
-				if (float.TryParse(pm.GetParameter(p_dbFile, key, "WIND_DOWN", i), out tmp)) {
+				if (float.TryParse(pm.GetParameter(p_dbFile, key, "WIND_DOWN", i), NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out tmp)) {
 					windownTime.Add(tmp);
 				} else {
 					windownTime.Add(0.0f);
@@ -93,7 +94,7 @@ public class MonsterAttackParameterDB
 				//This value is not in DB. Do not delete.
 				dogdeStartTime.Add(0.0f);
 
-				if (float.TryParse(pm.GetParameter(p_dbFile, key, "DODGE_WINDOW_END", i), out tmp)) {
+				if (float.TryParse(pm.GetParameter(p_dbFile, key, "DODGE_WINDOW_END", i), NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out tmp)) {
 					dodgeEndTime.Add(tmp);
 				} else {
 					dodgeEndTime.Add(0.0f);
@@ -102,13 +103,13 @@ public class MonsterAttackParameterDB
 				//This value is not in DB. Do not delete.
 				perfectDodgeStartTime.Add(dodgeEndTime[i] - DodgeSystem.perfectDodgePeriod);
 
-				if (float.TryParse(pm.GetParameter(p_dbFile, key, "START_TRACK", i), out tmp)) {
+				if (float.TryParse(pm.GetParameter(p_dbFile, key, "START_TRACK", i), NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out tmp)) {
 					trackStartTime.Add(tmp);
 				} else {
 					trackStartTime.Add(0.0f);
 				}
 
-				if (float.TryParse(pm.GetParameter(p_dbFile, key, "END_TRACK", i), out tmp)) {
+				if (float.TryParse(pm.GetParameter(p_dbFile, key, "END_TRACK", i), NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out tmp)) {
 					trackEndTime.Add(tmp);
 				} else {
 					trackEndTime.Add(0.0f);

@@ -79,11 +79,13 @@ public class MonsterPetrifiedLogic : PetrifiedLogic
       // Pushes the countdown back by the paused time, e.g. counter 10 with 2 seconds paused
       // becomes 8.
       timer.ResetCounterTo(timer.Counter - m_pausedTime);
+      m_pausedTime = 0.0f;
 		}
   }
   
 	public override void OnPetrified(float p_duration, float p_armourMod, Callback p_onBreak)    {
 		base.OnPetrified(p_duration, p_armourMod, p_onBreak);
+		m_pausedTime = 0.0f;
 
 		if (null == m_monster || null == m_monsterAI)
 			return;

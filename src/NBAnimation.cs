@@ -96,9 +96,9 @@ public class NBAnimation : MonoBehaviour
             {
                 return 0.0f;
             }
-            // Remaining time in seconds at the effective rate. Example: length 2, time 0.5, speed
-            // 1, scale 2 gives 1.5 / 2 = 0.75.
-            return (m_currentAnim.length - m_currentAnim.time) / (m_currentAnim.speed * m_timeScale);
+            // Remaining time in seconds at the effective rate. The state speed already includes
+            // the scale. Example: length 2, time 0.5, configured speed 1, scale 2 gives 1.5 / 2 = 0.75.
+            return (m_currentAnim.length - m_currentAnim.time) / m_currentAnim.speed;
         }
     }
 
@@ -622,7 +622,7 @@ public class NBAnimation : MonoBehaviour
                         thisState = this[animName];
                         // Unlike wrap modes, unknown names and bad numbers here are not guarded
                         // and throw.
-                        thisState.speed = float.Parse(vars[1]);
+                        thisState.speed = float.Parse(vars[1], System.Globalization.CultureInfo.InvariantCulture);
                     }
                     else if (state == "lyr")
                     {
@@ -705,6 +705,7 @@ public class NBAnimation : MonoBehaviour
             animation.Rewind(p_anim);
         }
         m_isPlaying = true;
+        m_fixedUpdate = false;
         // PlayNow with a queued cross-fade returns a new state to drive, which is not necessarily
         // the registered state itself. Its speed is therefore set from the registered state's
         // speed times the scale.

@@ -267,9 +267,9 @@ public class NBBinaryFormat
 		}
 		
 		ArrayList al = m_listTableData[p_rowIndex][p_columnIndex];
-		// A cell with no values throws on al[0]. Cells with several values are joined with commas.
+		// A cell with no values gives an empty string. Cells with several values are joined with commas.
 		// For example, values 1, 2 and 3 give "1,2,3".
-		string szRet = al[0].ToString();
+		string szRet = al.Count > 0 ? al[0].ToString() : string.Empty;
 		for (int i = 1; i < al.Count; i++) {
 			szRet += "," + al[i].ToString();
 		}
@@ -396,7 +396,7 @@ public class NBBinaryFormat
 	{	
 		// This check covers null rows and cells and also catches the -1 index that a failed name
 		// lookup passes in.
-		if (p_rowIndex < 0 || p_columnIndex < 0 || null == m_listTableData || p_rowIndex >= m_listTableData.Count || null == m_listTableData[p_rowIndex] || p_columnIndex >= m_listTableData[p_rowIndex].Count || null == m_listTableData[p_rowIndex][p_columnIndex]) 
+		if (p_rowIndex < 0 || p_columnIndex < 0 || null == m_listTableData || p_rowIndex >= m_listTableData.Count || null == m_listTableData[p_rowIndex] || p_columnIndex >= m_listTableData[p_rowIndex].Count || null == m_listTableData[p_rowIndex][p_columnIndex] || 0 == m_listTableData[p_rowIndex][p_columnIndex].Count) 
 		{
 			Dbg.LogError("[NBBinaryFormat::GetDataGeneric<T>] data is not initialised or not initialise properly Or wrong indexes row: " + p_rowIndex + " column: " + p_columnIndex, Dbg.NBLogType.COMMON_ERROR);
 			return default(T); 
@@ -814,8 +814,7 @@ public class NBBinaryFormat
 			for (int j = 0; j < columnsCount; ++j) 
 			{
 				// Each cell starts with a 1-byte value count, 0 to 255, and then that many values
-				// of the column's type. A count of 0 leaves an empty list, which GetData and
-				// GetDataGeneric later index at [0].
+				// of the column's type. A count of 0 leaves an empty list.
 				int valueCount = bytes[offset++];
 				ArrayList values = new ArrayList();
 				

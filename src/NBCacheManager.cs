@@ -587,8 +587,8 @@ public class NBCacheManager
             {
                 writer.Write(entry.Key);
                 writer.Write(entry.Value.LastAccess.ToBinary());
-                // BinaryWriter.Write(string) throws on null, so a null directory cannot be saved.
-                writer.Write(entry.Value.Dir);
+                // BinaryWriter.Write(string) throws on null, so a null directory is saved as empty.
+                writer.Write(entry.Value.Dir ?? string.Empty);
                 writer.Write(entry.Value.Hash);
                 writer.Write(entry.Value.ValidPeriod);
             }

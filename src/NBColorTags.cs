@@ -12,14 +12,14 @@ public class NBColorTags : MonoBehaviour
     public const string TAG_LIGHTBLUE = "[5998FF]";
 
     /// <summary>
-    /// Channels are floored, so 0.999 maps to FE. The returned tag lacks the closing ']' that the
-    /// constants above have.
+    /// Channels are floored, so 0.999 maps to FE. The returned tag ends with the closing ']' like the
+    /// constants above.
     /// </summary>
     public string ColorToTag( Color col )
     {
         int actualColor32r = Mathf.FloorToInt(col.r * 255.0f);
         int actualColor32g = Mathf.FloorToInt(col.g * 255.0f);
         int actualColor32b = Mathf.FloorToInt(col.b * 255.0f);
-        return "[" + actualColor32r.ToString("X2") + actualColor32g.ToString("X2") + actualColor32b.ToString("X2");
+        return "[" + actualColor32r.ToString("X2") + actualColor32g.ToString("X2") + actualColor32b.ToString("X2") + "]";
     }
 }

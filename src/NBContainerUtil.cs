@@ -31,20 +31,19 @@ public static class NBContainerUtil
     }
 
     /// <summary>
-    /// Matches by the found element being non-null, so a match on a null or value-type default is
-    /// reported as not contained.
+    /// Reports whether any element of the array equals the given value.
     /// </summary>
     public static bool IsContain<T> (T[] p_array, T p_value)
     {
-        return Find<T>(p_array, p_value) != null;
+        return Array.IndexOf<T>(p_array, p_value) >= 0;
     }
 
     public static T Find<T> (T[] p_array, T p_value)
     {
         return Array.Find<T>(p_array, delegate (T content)
         {
-            // Throws if the array holds a null element, since Equals is called on it.
-            return content.Equals(p_value);
+            // Null elements are compared safely through the default comparer.
+            return EqualityComparer<T>.Default.Equals(content, p_value);
         });
     }
 

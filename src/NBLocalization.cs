@@ -85,7 +85,6 @@ public class NBLocalization : SingletonComponent<NBLocalization>
 		NBProfiler.BeginTask( "[NB_LOCALIZATION][SET_CURRENT_LANGUAGE]" );
         if (m_textAssetInfo.ContainsKey(languageKey))
 		{
-			m_dictionary.Clear();
 			string path = m_textAssetInfo[languageKey];
             // The full text path is redirected from Resources/ to the DLC cache base path.
             path = path.Replace("Resources/", DLC.CacheAssetsBasePath);

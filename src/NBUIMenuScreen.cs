@@ -94,6 +94,8 @@ public class NBUIMenuScreen : MonoBehaviour
         // enabled again.
         if (currentPanel)
             currentPanel.show = false;
+        _currentPanelInTransition = null;
+        inputEnabled = true;
     }
     public virtual void Start(){}
     protected virtual void Reset(){}
@@ -162,6 +164,12 @@ public class NBUIMenuScreen : MonoBehaviour
                 inputEnabled = true;
                 _currentPanelInTransition = null;
             } 
+        } else if (_currentPanelInTransition == newPanel) {
+            inputEnabled = true;
+            _currentPanelInTransition = null;
+
+            if (m_enterTransitionCallback != null)
+                m_enterTransitionCallback();
         }
 	}
 
@@ -216,7 +224,7 @@ public class NBUIMenuScreen : MonoBehaviour
                 oldPanel.OnExitTransition();
 
                 // Coroutines cannot start on an inactive object. In that case the push is dropped
-                // and the callback fires. Input stays off and the new panel is never shown.
+                // and the callback fires. Input is turned back on and the new panel is never shown.
                 if (base.gameObject.active)
                 {
                     StartCoroutine(DoPush(oldPanel.exitTransitionDuration, newPanel));
@@ -224,6 +232,7 @@ public class NBUIMenuScreen : MonoBehaviour
                 else
                 {
                     _currentPanelInTransition = null;
+                    inputEnabled = true;
 
                     if (m_enterTransitionCallback != null)
                         m_enterTransitionCallback();
@@ -321,10 +330,12 @@ public class NBUIMenuScreen : MonoBehaviour
 			}
 		}
         
-        // Fires on every pop, including each one during ClearStack, until a later
-        // PopPanelWithTransitions replaces it.
-        if (m_exitTransitionCallback != null)
-            m_exitTransitionCallback();
+        // Fires once, on the first pop after PopPanelWithTransitions set it.
+        if (m_exitTransitionCallback != null) {
+            Callback exitCallback = m_exitTransitionCallback;
+            m_exitTransitionCallback = null;
+            exitCallback();
+        }
 	}
     
     private Callback m_exitTransitionCallback;

@@ -78,7 +78,7 @@ public class NameLabel : MonoBehaviour
 
     private void Update()
     {
-        if (m_label == null || !m_label.enabled)
+        if (m_label == null || !m_label.enabled || m_referencePoint == null)
         {
             return;
         }

@@ -32,7 +32,7 @@ public class OmniSlashCameraEvent : MonoBehaviour
 				
 				Transform child = cameraTweenTargetRoot.GetChild( i );
 				
-				if( null != child && child.gameObject.camera.enabled ) {
+				if( null != child && null != child.gameObject.camera && child.gameObject.camera.enabled ) {
 					
 					child.gameObject.camera.enabled = false;
 				}

@@ -63,8 +63,7 @@ public class OptionMenuPanel : StandardMenuPanel
 				continue;
 			// With promo codes off, each button moves right by m_offset, e.g. 150 units.
 			float tmpX = tmpEnable ? buttonOrigin[idx].x : buttonOrigin[idx].x + m_offset;
-			// buttonOrigin is filled skipping null buttons, so indices line up only when no entry
-			// is null.
+			// buttonOrigin holds one entry per slot, so indices line up with buttons.
 			tmpButton.transform.SetLocalX(tmpX);
 		}
 	}
@@ -81,9 +80,12 @@ public class OptionMenuPanel : StandardMenuPanel
 		{
 			GameObject tmpButton = buttons[idx];
 			if(null == tmpButton)
+			{
+				buttonOrigin.Add(Vector3.zero);
 				continue;
-			// World positions are stored, but EnablePromoCode applies them as local x.
-			buttonOrigin.Add(tmpButton.transform.position);
+			}
+			// Local positions are stored, matching how EnablePromoCode applies them.
+			buttonOrigin.Add(tmpButton.transform.localPosition);
 		}
 	}
 	
@@ -102,11 +104,14 @@ public class OptionMenuPanel : StandardMenuPanel
 	{
 		// With fewer than two buttons the origins captured in Awake are kept.
 		if(buttons.Length < 2) return;
-		buttonOrigin = new List<Vector3>();
-		for(int i=0;i<buttons.Length;i++)
+		if(null == buttonOrigin)
 		{
-			GameObject go = buttons[i];
-			if(null != go) buttonOrigin.Add(go.transform.position);
+			buttonOrigin = new List<Vector3>();
+			for(int i=0;i<buttons.Length;i++)
+			{
+				GameObject go = buttons[i];
+				buttonOrigin.Add(null != go ? go.transform.localPosition : Vector3.zero);
+			}
 		}
 		// Hides the first button and shows the second.
 		buttons[0].SetActiveRecursively(false);

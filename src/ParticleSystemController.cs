@@ -206,8 +206,6 @@ public class ParticleSystemController : MonoBehaviour
 	{
 		if( playOnStart )
 			Play();
-		else
-			Stop(false);
 	}
 	
 	/// <summary>

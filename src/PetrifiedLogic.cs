@@ -115,9 +115,10 @@ public abstract class PetrifiedLogic : BattleLogic
 		}
 		if (charData != null)
 		{
-			// Petrifying again before a break overwrites this with the already-multiplied Def, so
-			// the earlier value is lost.
-			m_defaultDef = charData.Def;
+			// Only the first petrification saves Def, so petrifying again before a break keeps the
+			// original value.
+			if (!petrified)
+				m_defaultDef = charData.Def;
 			// e.g. Def 100 with p_armourMod 1.05 becomes 105 while petrified.
 			charData.Def *= p_armourMod;
 		}

@@ -184,6 +184,8 @@ public class PetrifyEffect : MonoBehaviour
 			
 			for( int i=0; i<m_faders.Length; i++ )
 			{
+				if( null == m_faders[i] )
+					continue;
 				// The fader's enabled state is recorded so OnBreak can restore it.
 				m_fading[i] = m_faders[i].enabled; // book keep the fading status
 				m_faders[i].enabled = false;
@@ -234,7 +236,8 @@ public class PetrifyEffect : MonoBehaviour
 		// Fader states are restored before the shaders are reset and the shatter effect spawns.
 		for( int i=0; i<m_faders.Length; i++ )
 		{
-			m_faders[i].enabled = m_fading[i];
+			if( null != m_faders[i] )
+				m_faders[i].enabled = m_fading[i];
 		}
 		
 		ResetShader();

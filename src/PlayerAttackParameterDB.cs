@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 
 /// <summary>
 /// Timing for one animation row; the arrays run parallel, one entry per combo step.
@@ -59,7 +60,7 @@ public class PlayerAttackParameterDB : Singleton<PlayerAttackParameterDB>
                 {
                     // A cell that will not parse becomes 0 so the arrays stay the same length as
                     // directions.
-                    if (float.TryParse(manager.GetParameter(PARAMETER_FILE, rowName, DAMAGE_WINDOW, i), out tempFloat))
+                    if (float.TryParse(manager.GetParameter(PARAMETER_FILE, rowName, DAMAGE_WINDOW, i), NumberStyles.Float, CultureInfo.InvariantCulture, out tempFloat))
                     {
                       damageWindowsList.Add(tempFloat);   
                     }
@@ -70,7 +71,7 @@ public class PlayerAttackParameterDB : Singleton<PlayerAttackParameterDB>
                 }
 
                 {
-                    if (float.TryParse(manager.GetParameter(PARAMETER_FILE, rowName, WIND_DOWN, i), out tempFloat))
+                    if (float.TryParse(manager.GetParameter(PARAMETER_FILE, rowName, WIND_DOWN, i), NumberStyles.Float, CultureInfo.InvariantCulture, out tempFloat))
                     {
                         windowWindowsList.Add(tempFloat);
                     }
@@ -83,7 +84,7 @@ public class PlayerAttackParameterDB : Singleton<PlayerAttackParameterDB>
             }
 
             // On a failed parse TryParse leaves attackEnd at 0.
-            float.TryParse(manager.GetParameter(PARAMETER_FILE, rowName, ATTACK_END), out attackEnd);
+            float.TryParse(manager.GetParameter(PARAMETER_FILE, rowName, ATTACK_END), NumberStyles.Float, CultureInfo.InvariantCulture, out attackEnd);
             PlayerAttackParameter parameter = new PlayerAttackParameter(directionList.ToArray(),
                                                             damageWindowsList.ToArray(), windowWindowsList.ToArray(), attackEnd);
             // A duplicate row name would make Add throw.

@@ -117,6 +117,10 @@ public class PlayerData : IPlayer
         // Wear current equipments
         foreach (Equipment.Data equipment in p_playerData.Equipments)
         {
+            if (equipment == null || equipment.itemDetails == null)
+            {
+                continue;
+            }
 
             ItemDetails t_item = SingletonComponent<InventoryManager>.Instance.CreateItem(equipment.itemDetails.ItemID,
                                                                                           equipment.itemDetails.Tier,

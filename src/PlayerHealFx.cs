@@ -10,6 +10,7 @@ public class PlayerHealFx : MonoBehaviour {
 		Object p = Resources.Load("FX/Prefabs/FX_Heal");
 		GameObject go = Instantiate(p) as GameObject;
 		go.transform.parent = transform;
+		go.transform.localPosition = Vector3.zero;
 		m_particle = go.GetComponent<ParticleSystemController>();
 		m_particle.Stop();
 	}

@@ -23,6 +23,11 @@ public class Preloader : MonoBehaviour
 		GLOBAL.Init();
 	}
 
+	private void Start ()
+	{
+		StartCoroutine(InitializeManagers());
+	}
+
 	#region Preloader
 	/// <summary>
 	/// Checks each manager singleton, one per frame. Every check runs even after a failure, so all

@@ -41,6 +41,7 @@ public class PromoClaimPopup : MonoBehaviour {
 			m_blackSprite.gameObject.SetActiveRecursively(false);
 		}
 		
+		m_cell.gameObject.SetActiveRecursively(true);
 		m_cell.data = p_data;
 		if(null != m_itemName) {
 			NBUILocalize localize = m_itemName.GetComponent<NBUILocalize>();

@@ -135,8 +135,8 @@ public class PromoCodePopup : MonoBehaviour
     }
 
     /// <summary>
-    /// Only the single item in the reward is added; a null reward returns without hiding the
-    /// loading popup.
+    /// Only the single item in the reward is added; a null reward hides the loading popup and
+    /// returns.
     /// </summary>
     private void OnClaimPromoCodeSuccess(Services.ServiceHandle p_handle)
     {
@@ -145,6 +145,10 @@ public class PromoCodePopup : MonoBehaviour
 
         if (null == claim)
         {
+            if (null != m_popupController)
+            {
+                m_popupController.HideLoadingPopup();
+            }
             return;
         }
 
@@ -196,6 +200,10 @@ public class PromoCodePopup : MonoBehaviour
                     m_popupController.ShowOKPopupMSG("common_error", strErr, new PopupCallback(OnFailPopupClosed), null);
                 }
             }
+        }
+        else if (null != m_popupController)
+        {
+            m_popupController.HideLoadingPopup();
         }
     }
 

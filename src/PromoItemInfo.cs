@@ -62,17 +62,17 @@ public class PromoItemInfo : MonoBehaviour
                 InitTiers();
             tiers.SetTier(item);
             ItemName.text = SingletonComponent<NBLocalization>.Instance.Get(item.Name);
-            SetBaseAbilityValue(ref HealthLabel, item.itemTypeWithSkill.hp, itemDetailsEquipped.itemTypeWithSkill.hp);
-            SetBaseAbilityValue(ref ArmorLabel, item.itemTypeWithSkill.armour, itemDetailsEquipped.itemTypeWithSkill.armour);
+            SetBaseAbilityValue(ref HealthLabel, item.itemTypeWithSkill.hp, null != itemDetailsEquipped ? itemDetailsEquipped.itemTypeWithSkill.hp : 0f);
+            SetBaseAbilityValue(ref ArmorLabel, item.itemTypeWithSkill.armour, null != itemDetailsEquipped ? itemDetailsEquipped.itemTypeWithSkill.armour : 0f);
             // Critical is shown as a percentage, so 0.125 reads as 12.50%.
-            SetBaseAbilityValue(ref CriticalLabel, item.itemTypeWithSkill.critical, itemDetailsEquipped.itemTypeWithSkill.critical, true);
+            SetBaseAbilityValue(ref CriticalLabel, item.itemTypeWithSkill.critical, null != itemDetailsEquipped ? itemDetailsEquipped.itemTypeWithSkill.critical : 0f, true);
 
             if (item.IsWeapon)
             {
                 // Damage is rounded before comparing, so 10.4 and 10.2 both become 10 and get the
                 // same colour.
                 int minDamage = Mathf.RoundToInt(item.itemTypeWithSkill.minDamage);
-                int equippedMinDamage = Mathf.RoundToInt(itemDetailsEquipped.itemTypeWithSkill.minDamage);
+                int equippedMinDamage = null != itemDetailsEquipped ? Mathf.RoundToInt(itemDetailsEquipped.itemTypeWithSkill.minDamage) : 0;
 
                 AttackLabel.color = SingletonComponent<ItemManager>.Instance.GetCompareColor(minDamage, equippedMinDamage);
                 AttackLabel.text = minDamage + "-"

@@ -56,7 +56,7 @@ public class PromotionPopup : MonoBehaviour
 			curPage = Mathf.FloorToInt(x / -m_screenWidth);
 			if(curPage < 0)
 				curPage = 0;
-			if(curPage >= pageDots.Count)
+			if(curPage >= pageDots.Count && pageDots.Count > 0)
 				curPage = pageDots.Count - 1;
 			Dbg.Log("[Info] Page: " + curPage + " , current scroll view pos: " + m_scrollView.transform.localPosition.x + " ,target pos: " + curPage * -m_screenWidth, Dbg.NBLogType.COMMON_LOG);
 			isSnapped = false;

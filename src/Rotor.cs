@@ -85,13 +85,14 @@ public class Rotor : MonoBehaviour {
         transform.rotation = Quaternion.Slerp(m_startRotation, m_targetRotation, m_lerp);
 
         if (m_lerp >= 1) {
-            // The callback runs before StopRotate, so a callback that calls BeginRotate has its
-            // new turn cancelled right after it returns.
-            if( m_endCallback != null) {
-                m_endCallback();
-            }
-
+            // The callback runs after StopRotate, so a callback that calls BeginRotate starts a
+            // new turn that stays active.
+            VoidCallback callback = m_endCallback;
             StopRotate();
+
+            if( callback != null) {
+                callback();
+            }
         }
     }
 }

@@ -280,9 +280,9 @@ public class SaveData : SingletonComponent<SaveData>
             m_deviceId = PlayerPrefs.GetString("MsData::m_deviceId");
             m_nameCharacter = PlayerPrefs.GetString("MsData::m_nameCharacter", GLOBAL.CHARACTER_DEFAULT_NAME);
             m_nameGiven = PlayerPrefs.GetInt("MsData::m_nameGiven") > 0;
-            // A missing key reads as 0 here, so a fresh install loads m_firstTimeToRun as false.
-            // This overrides the true set by the field initializer.
-            m_firstTimeToRun = PlayerPrefs.GetInt("MsData::m_firstTimeToRun") > 0;
+            // A missing key reads as 1 here, so a fresh install loads m_firstTimeToRun as true.
+            // This matches the true set by the field initializer.
+            m_firstTimeToRun = PlayerPrefs.GetInt("MsData::m_firstTimeToRun", 1) > 0;
             m_characterCreated = PlayerPrefs.GetInt("MsData::m_characterCreated") > 0;
             m_needVibrate = PlayerPrefs.GetInt("MsData::m_needVibrate", 0) > 0;
 

@@ -483,6 +483,7 @@ public class SecondCombatTutorial : Tutorial
         }
         Time.timeScale = 0;
 
+        m_playerController.enabled = true;
         m_playerController.AttackEnable = true;
 
         // enable friend skill

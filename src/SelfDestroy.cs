@@ -14,7 +14,7 @@ public class SelfDestroy : MonoBehaviour {
 	void Start () {
 		m_particlesSystem	= this.gameObject.GetComponentsInChildren<ParticleSystem>();
         m_legacyEmitters    = this.gameObject.GetComponentsInChildren<ParticleEmitter>();
-        if (m_particlesSystem != null || m_legacyEmitters != null)
+        if ((m_particlesSystem != null && m_particlesSystem.Length > 0) || (m_legacyEmitters != null && m_legacyEmitters.Length > 0))
             this.enabled		= true;
         else 
         {
@@ -48,9 +48,9 @@ public class SelfDestroy : MonoBehaviour {
         
         if(m_legacyEmitters != null){
             foreach (ParticleEmitter lEmitter in m_legacyEmitters) {
-                // Legacy emitters count through the ParticleSystem on the same GameObject.
+                // Legacy emitters count while emitting or still holding particles.
                 if(lEmitter != null && lEmitter.gameObject.active && 
-                        lEmitter.particleSystem != null && lEmitter.particleSystem.IsAlive())
+                        (lEmitter.emit || lEmitter.particleCount > 0))
                 {
                     active = true;
                     break;

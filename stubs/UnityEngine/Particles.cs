@@ -109,6 +109,11 @@ namespace UnityEngine
             get { return new Particle[0]; }
         }
 
+        public int particleCount
+        {
+            get { return particles.Length; }
+        }
+
         public void Emit()
         {
         }

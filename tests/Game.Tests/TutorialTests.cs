@@ -417,6 +417,8 @@ public class TutorialTests : GameTest
         // The hint pulses the block button: block, block, slash up.
         Assert.True(GameStart.RunUntil(() => UnityEngine.Object.FindObjectOfType(typeof(TutorialPowerMoveHint)) != null, 30));
         GameStart.RunUntil(() => false, 30);
+        // Its "Block!" text rises for 3 s before it goes.
+        Assert.Contains(UnityEngine.Object.FindObjectsOfType(typeof(UILabel)), l => ((UILabel)l).text == "Block!");
         BattleScaffold.Tap("Block");
         BattleScaffold.Tap("Block");
         BattleScaffold.Press(KeyCode.X, 20);

@@ -44,7 +44,7 @@ public class ServerCheck : MonoBehaviour {
 				return;
 			}
 		}
-		else if( string.Compare(  check.minimum_version, GLOBAL.CLIENT_VERSION ) > 0 )
+		else if( CompareVersions(  check.minimum_version, GLOBAL.CLIENT_VERSION ) > 0 )
 		{
 			if( null != UIPopupController.Instance )
 			{
@@ -82,6 +82,24 @@ public class ServerCheck : MonoBehaviour {
 	private void RetryStartupCheck()
 	{
 		StartupCheck( m_callback );
+	}
+
+	// Compares dot-separated versions part by part, numerically where both parts are numbers.
+	private static int CompareVersions( string p_a, string p_b )
+	{
+		string[] a	= ( p_a ?? "" ).Split( '.' );
+		string[] b	= ( p_b ?? "" ).Split( '.' );
+
+		for( int i = 0; i < Mathf.Max( a.Length, b.Length ); ++i )
+		{
+			string pa	= i < a.Length ? a[i] : "0";
+			string pb	= i < b.Length ? b[i] : "0";
+			int na, nb;
+			int c	= ( int.TryParse( pa, out na ) && int.TryParse( pb, out nb ) ) ? na.CompareTo( nb ) : string.Compare( pa, pb );
+			if( c != 0 )
+				return c;
+		}
+		return 0;
 	}
 
 	private void CloseTheApplication()

@@ -63,6 +63,7 @@ public class BootTests : GameTest
     [InlineData(false, "1.0.0", true)]
     [InlineData(true, "1.0.0", false)]
     [InlineData(false, "1.3.0", false)]
+    [InlineData(false, "1.10.0", false)]
     public void ServerCheckLetsTheTitleAcceptATapUnlessMaintenanceOrForcedUpdate(bool p_maintenance, string p_minimumVersion, bool p_accepted)
     {
         GameStart.Begin(m_folder, new GameServerSettings { Maintenance = p_maintenance, MinimumVersion = p_minimumVersion });

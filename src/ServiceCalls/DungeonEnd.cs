@@ -73,10 +73,10 @@ namespace ServiceCalls
 			}
 
 			JSONObject payload = jsonObj ["payload"];
-			Dbg.LogWarn (" --> DungeonEnd Server Payload <--\n" + payload.ToString(), Dbg.NBLogType.SERVICES);
+			Dbg.LogWarn (" --> DungeonEnd Server Payload <--\n" + (payload != null ? payload.ToString() : "null"), Dbg.NBLogType.SERVICES);
 
 			// A null payload gives a null returnValue but is still reported as success.
-			if (payload.type != JSONObject.Type.NULL) {
+			if (payload != null && payload.type != JSONObject.Type.NULL) {
 				ServerBattleEndDetails details = new ServerBattleEndDetails ();
 
 				// Win is derived only from the endStatus this client sent, not from the server

@@ -82,7 +82,7 @@ namespace ServiceCalls
 				fusionResult.item = item; 
 			}
 
-			JSONObject jsonChar = payload.GetField("character");
+			JSONObject jsonChar = (payload != null) ? payload.GetField("character") : null;
 			// characterDetails is created only when the payload contains a character.
 			if(jsonChar != null) {
 				fusionResult.characterDetails = new CharacterAccountDetails();

@@ -79,10 +79,14 @@ namespace ServiceCalls
             // Check the actual result
             if ("OK" == jsonObj["message"].str)
             {
-                // This point is reached only when the message is "OK". Any other message ends the
-                // coroutine without calling PerformSuccess or PerformFail.
+                // This point is reached only when the message is "OK". Any other message is
+                // reported through PerformFail.
                 returnValue = null;
                 PerformSuccess();
+            }
+            else
+            {
+                PerformFail(jsonObj["message"].str);
             }
         } // Execute()
     } // SaveScore

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Text;
+using System.Globalization;
 using Models;
 using ServiceHandle = Services.ServiceHandle;
 using ConnectionResults = Services.ConnectionResults;
@@ -986,9 +987,9 @@ namespace ServiceCalls
             p_gameSettings.session_timeout = GetField<int>(p_payload, "core_game_setting_session_timeout");
             p_gameSettings.hunt_15m_max_igc = GetField<int>(p_payload, "core_game_setting_hunt_15m_max_igc");
             p_gameSettings.play_pet_limit = GetField<int>(p_payload, "core_game_setting_play_pet_limit");
-            p_gameSettings.play_pet_happiness = GetField<int>(p_payload, "core_game_setting_play_pet_limit");
+            p_gameSettings.play_pet_happiness = GetField<int>(p_payload, "core_game_setting_play_pet_happiness");
             p_gameSettings.stamina_reset_time = GetField<float>(p_payload, "core_game_setting_stamina_reset_time");
-            p_gameSettings.loot_level_multiplier= GetField<float>(p_payload, "core_game_setting_play_pet_happiness");
+            p_gameSettings.loot_level_multiplier= GetField<float>(p_payload, "core_game_setting_loot_level_multiplier");
             p_gameSettings.shields_reset_time = GetField<int>(p_payload, "core_game_setting_shields_reset_time");
             p_gameSettings.already_unlocked_pet_xp = GetField<int>(p_payload, "core_game_setting_already_unlocked_pet_xp");
             p_gameSettings.hunt_12h_igc_chance = GetField<int>(p_payload, "core_game_setting_hunt_12h_igc_chance");
@@ -1085,11 +1086,11 @@ namespace ServiceCalls
                 serverStoreItem.type = System.Int32.Parse(storeObject["store_item_type_id"].str);
                 serverStoreItem.name = storeObject["name"].str;
                 serverStoreItem.denomination = System.Int32.Parse(storeObject["denomination"].str);
-                // float.Parse follows the current culture, so a decimal point may be rejected
-                // under locales that use a comma.
-                serverStoreItem.price = float.Parse(storeObject["price"].str);
+                // Prices are parsed with the invariant culture, so a decimal point is read the
+                // same under every locale.
+                serverStoreItem.price = float.Parse(storeObject["price"].str, CultureInfo.InvariantCulture);
                 serverStoreItem.isActive = System.Int32.Parse(storeObject["is_active"].str) > 0;
-                serverStoreItem.percentDiscount = float.Parse(storeObject["percent_discount"].str);
+                serverStoreItem.percentDiscount = float.Parse(storeObject["percent_discount"].str, CultureInfo.InvariantCulture);
                 // percent_discount is a fraction: price 10 with discount 0.2 gives 10 - 2 = 8.
                 serverStoreItem.discountedPrice = serverStoreItem.price - (serverStoreItem.price * serverStoreItem.percentDiscount);
                 serverStoreItem.spriteName = storeObject["sprite_name"].str;
@@ -1258,7 +1259,7 @@ namespace ServiceCalls
 
         /// <summary>
         /// Clears p_sets, then adds one list per set that has "items". Items are enumerated from
-        /// set.list, the set's own children, not from set["items"].
+        /// set["items"].
         /// </summary>
         private static void ParseCollections(JSONObject p_jsonObj, ref List<List<ChestDetails>> p_sets)
         {
@@ -1270,7 +1271,7 @@ namespace ServiceCalls
                 {
                     List<ChestDetails> gachaSetItems = new List<ChestDetails>();
 
-                    foreach (JSONObject item in set.list)
+                    foreach (JSONObject item in set["items"].list)
                     {
                         ChestDetails chestDetails = new ChestDetails();
 
@@ -1748,6 +1749,8 @@ namespace ServiceCalls
                         {
                             foreach (JSONObject itemObj in chestJSONObj.list)
                             {
+                                newChest = new ChestDetails();
+
                                 if (itemObj != null)
                                 {
                                     // Monster Id
@@ -1769,9 +1772,8 @@ namespace ServiceCalls
                                     newChest.chest_type = GetStringField(itemObj, "chest_type", string.Empty);
                                 }
 
-                                // One chest is added per item node. The same ChestDetails instance
-                                // is reused and added for each item, so a multi-item chest ends up
-                                // holding the last item's values in every entry.
+                                // One chest is added per item node. A fresh ChestDetails instance
+                                // is made for each item, so every entry keeps its own values.
                                 p_battleDetails.chest_list.Add(newChest);
                             }
                         }

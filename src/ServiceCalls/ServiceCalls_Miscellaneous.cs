@@ -652,6 +652,7 @@ namespace ServiceCalls
 					yield return null;
 				}
 				NBProfiler.BeginTask("STARTUP_SEQUENCE_UNLOCK_TUTORIAL");
+				bool combatProgressApplied = false;
 				if(payload.HasField("finished_tutorials"))
 				{
 					JSONObject finishedTutorial = payload.GetField("finished_tutorials");
@@ -662,6 +663,7 @@ namespace ServiceCalls
 					if (finishedTutorial != null && !finishedTutorial.IsEmptyArray())
 					{
 						ServiceCallUtils.UpdateCombatTutorialProgress(finishedTutorial);
+						combatProgressApplied = true;
 					}
 					else
 					{				
@@ -692,8 +694,11 @@ namespace ServiceCalls
 					}
 					else
 					{				
-						SingletonComponent<TutorialManager>.Instance.ClearProgress();
-						SingletonComponent<TutorialManager>.Instance.SaveProgress();
+						if (!combatProgressApplied)
+						{
+							SingletonComponent<TutorialManager>.Instance.ClearProgress();
+							SingletonComponent<TutorialManager>.Instance.SaveProgress();
+						}
 						Dbg.LogWarn("Unable to get field \"finished_tutorials\" or it's an empty array", Dbg.NBLogType.COMMON_WARNING);
 					}
 				}

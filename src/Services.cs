@@ -1225,12 +1225,11 @@ public class Services : SingletonComponent<Services>
 			Services.ServiceHandle handle = m_handles[i];
 			if (handle.result == ConnectionResults.None)
 			{
-				// Calls that need an account are dropped, not deferred, while the id or device id
-				// is empty. Their callbacks never run, so a caller waiting on one will wait
-				// forever.
+				// Calls that need an account are deferred, not dropped, while the id or device id
+				// is empty. They stay at result None and are looked at again on a later frame.
 				if(handle.IsValladorAccountRequired() && HasValladorAccount() == false)
 				{
-					ReleaseServiceHandle(handle);
+					++i;
 					continue;
 				}
                 // A handle that needs a key is held back while the key is expired. At most one key

@@ -100,15 +100,16 @@ public class ShadowProjector : MonoBehaviour
 		}
 		
 		float l_maxMeshAlpha = 1.0f;
-		if( m_meshRenderers != null )
+		if( m_meshRenderers != null && m_meshRenderers.Length > 0 )
 		{
+			l_maxMeshAlpha = 0.0f;
 			for( int iter = 0; iter < m_meshRenderers.Length; ++iter )
 			{
 				if( null == m_meshRenderers[iter] )
 					continue;
 				
-				// The starting value of 1 means only alpha above 1 changes the result, so after
-				// the inversion below the model term is 0 unless a material has alpha over 1.
+				// Takes the highest alpha of the model's materials, so after the inversion below
+				// the model term grows as the whole model becomes more transparent.
 				Color l_color = m_meshRenderers[iter].material.GetColor("_Color");
 				if( l_color.a > l_maxMeshAlpha )
 				{

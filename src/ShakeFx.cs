@@ -79,7 +79,7 @@ public class ShakeFx : MonoBehaviour
 	
 	void OnDisable()
 	{
-		transform.localPosition = Vector3.zero;
+		transform.localPosition = m_startPos;
 		transform.localRotation = Quaternion.identity;
 	}
 	

@@ -776,6 +776,7 @@ public class ShowAssetBundleContents : MonoBehaviour
 			www.assetBundle.Unload(unloadeAllAssets);
 
 			www.Dispose();
+			www = null;
 
 			Resources.UnloadUnusedAssets();
 			Dbg.Log(" Resources.UnloadUnusedAssets() for www.assetBundle.Unload( " + unloadeAllAssets + " ); ", Dbg.NBLogType.COMMON_LOG);
@@ -869,8 +870,8 @@ public class ShowAssetBundleContents : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Destroyed entries stay in m_characterList; Unity reports them as null afterwards, so the
-	/// first entry may be null when animations are played.
+	/// Destroyed entries are removed from m_characterList, so the next created character becomes
+	/// the first entry used when animations are played.
 	/// </summary>
 	void DeleteCharacters()
 	{
@@ -885,6 +886,7 @@ public class ShowAssetBundleContents : MonoBehaviour
 				gao = null;
 			}
 		}
+		m_characterList.Clear();
 		m_characterCreatedCounter = 0;
 
 		Resources.UnloadUnusedAssets();
@@ -920,7 +922,7 @@ public class ShowAssetBundleContents : MonoBehaviour
 					tempGao = (GameObject)Instantiate(item);
 					tempGao.SetActiveRecursively(false);
 				}
-				else if (item.GetType() == typeof(Texture))
+				else if (item is Texture)
 				{
 					loadedTexture.Add((Texture)item);
 				}

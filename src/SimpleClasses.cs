@@ -428,24 +428,37 @@ public class Waiter
     /// <summary>
     /// Every constructed Waiter is registered here so PauseAll can reach it.
     /// </summary>
-    private static List<Waiter> ms_waiters = new List<Waiter>();
+    private static List<WeakReference> ms_waiters = new List<WeakReference>();
     public bool enabled = true;
 
     public  Waiter()
     {
-        ms_waiters.Add(this);
+        lock (ms_waiters)
+        {
+            ms_waiters.Add(new WeakReference(this));
+        }
     }
 
     ~Waiter()
     {
-        ms_waiters.Remove(this);
+        lock (ms_waiters)
+        {
+            ms_waiters.RemoveAll(r => !r.IsAlive);
+        }
     }
 
     public static void PauseAll(bool p_flag)
     {
-        foreach (Waiter waiter in ms_waiters)
+        lock (ms_waiters)
         {
-            waiter.enabled = !p_flag;
+            foreach (WeakReference reference in ms_waiters)
+            {
+                Waiter waiter = reference.Target as Waiter;
+                if (waiter != null)
+                {
+                    waiter.enabled = !p_flag;
+                }
+            }
         }
     }
 

@@ -114,7 +114,7 @@ public class SliderSmoothExpand : MonoBehaviour
 				{
 					// With acceleration 0.2 the rate is 0.2 after 1 s and reaches the 0.4 cap
 					// after 2 s.
-					m_expandRate += m_sign * m_expandAccel * Time.deltaTime;
+					m_expandRate += m_expandAccel * Time.deltaTime;
 					m_expandRate = Mathf.Max(m_expandRate, -m_maxExpandRate);
 					m_expandRate = Mathf.Min(m_expandRate, m_maxExpandRate);
 				}

@@ -50,10 +50,14 @@ public class SlowMotionSystem : SingletonComponent<SlowMotionSystem>
 
 	private void Update()
 	{
+		// skip the fade while the time is paused.
+		if( Time.timeScale.Equals(0.0f) )
+			return;
+
 		// The period is counted in unscaled time, since deltaTime is divided by the current time
 		// scale.
 		m_period -= Time.deltaTime/Time.timeScale;
-		Time.timeScale += Time.deltaTime * m_lerpStep;
+		Time.timeScale += Time.deltaTime/Time.timeScale * m_lerpStep;
 
 		if (m_period <= 0.0f)
 		{

@@ -59,6 +59,12 @@ public class SocialMenuPanel : StandardMenuPanel
 				UIButton btn = buttons[i].GetComponent<UIButton>();
 				btn.isLocked = true;
 			}
+			else
+			{
+				UIButton btn = buttons[i].GetComponent<UIButton>();
+				if (btn != null)
+					btn.isLocked = false;
+			}
 		}
 	}
 }

@@ -405,7 +405,7 @@ public class SocialMenuScreen : NBUIMenuScreen
 		}
 		
 		//Hide red icon number of gift button when there is no gift.
-		if (playerData.m_userData.giftGacha <= 0)
+		if (m_gachaGift != null && playerData.m_userData != null && playerData.m_userData.giftGacha <= 0)
 		{
 			m_gachaGift.cachedTransform.parent.gameObject.SetActiveRecursively(false);
 		}

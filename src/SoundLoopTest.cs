@@ -28,9 +28,9 @@ public class SoundLoopTest : MonoBehaviour {
 	// Update is called once per frame
 	void Update () {
 
-		// A held touch advances the track every frame, while the mouse advances once per click.
+		// A touch advances the track once when it begins, and the mouse advances once per click.
 		// The first advance stops source 0 and plays source 1.
-		if(Input.touchCount > 0 || Input.GetMouseButtonDown(0)){
+		if((Input.touchCount > 0 && Input.GetTouch(0).phase == TouchPhase.Began) || Input.GetMouseButtonDown(0)){
 			
 			m_musics[m_currIndex].Stop();
 			

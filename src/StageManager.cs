@@ -192,6 +192,7 @@ public class StageManager : SingletonComponent<StageManager> {
         }
         
         _friendGameObject = Instantiate (p_go) as GameObject;
+        Destroy (p_go);
         _friendGameObject.name = "FriendTemplate_" + p_index;
         
         _friendGameObject.SetActiveRecursively (false);
@@ -233,6 +234,8 @@ public class StageManager : SingletonComponent<StageManager> {
     void LoadStage () {
         if (m_switching && m_loaded) {
             UnloadStage ();
+        } else if (m_loaded && m_levelGameObject != null) {
+            return;
         }
         m_loaded = true;
         m_currentStage = m_stageToSwitch;

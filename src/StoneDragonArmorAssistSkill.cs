@@ -13,6 +13,7 @@ public class StoneDragonArmorAssistSkill : FriendAssistNormalAttack, ArmorSetSki
   private FriendAssistSkill m_friendAssistLogic;
   
   private bool m_skillTriggered = false;
+  private float m_durationBonus = 0;
   
   [SerializeField]
   private float m_duration = 15;
@@ -106,6 +107,7 @@ public class StoneDragonArmorAssistSkill : FriendAssistNormalAttack, ArmorSetSki
 			m_skillLogic.shakeInterval = 3.0f;
 		}
 		
+		m_durationBonus = 0;
 		var skillSystem = SingletonComponent<SkillSystem>.Instance;
 		if (null != skillSystem)
 		{
@@ -119,8 +121,8 @@ public class StoneDragonArmorAssistSkill : FriendAssistNormalAttack, ArmorSetSki
           if (m_friendAssistLogic.assistSkillType == SkillEnum.AssistSkill.Stun)
           {
             // A Stun friend skill extends petrification by the friend's assist value, e.g. 15 plus
-            // 5 gives 20 seconds. A later battle_ready adds it again.
-            m_duration += friendData.FriendAssistValue;
+            // 5 gives 20 seconds. Each battle_ready sets it afresh.
+            m_durationBonus = friendData.FriendAssistValue;
           }
           break;
 				}
@@ -144,7 +146,7 @@ public class StoneDragonArmorAssistSkill : FriendAssistNormalAttack, ArmorSetSki
         m_friendAssistLogic.OnSkillTrigger();
       }
     }
-    m_skillLogic.OnPetrified(m_duration, m_armourMultiplier, null);
+    m_skillLogic.OnPetrified(m_duration + m_durationBonus, m_armourMultiplier, null);
     m_skillTriggered = true;
   }
 }

@@ -40,7 +40,7 @@ public class StoneDragonArmorInEpicDragonBattle : BattleLogic
 		
 		if (null == m_dragonAI)
 		{
-			m_dragonAI = (EpicDragonAI)m_monsterAI;
+			m_dragonAI = m_monsterAI as EpicDragonAI;
 		}
 	}
 	

@@ -141,9 +141,11 @@ public class SuperButton : MonoBehaviour
     #region Unity Method
     private void OnEnable()
     {
-        // Initialised lazily on enable, because the super attack system may not exist yet at
-        // Awake.
-        if (null == m_superAttackLogic)
+        // Initialised lazily on enable, and refreshed when the active logic has changed, because
+        // the super attack system may not exist yet at Awake.
+        if (null == m_superAttackLogic ||
+            (null != SuperAttackSystem.Instance &&
+             m_superAttackLogic != SuperAttackSystem.Instance.superAttackLogic))
         {
             InitData();
         }

@@ -26,6 +26,7 @@ public class SystemInitScene : MonoBehaviour
 	string m_valladorId = string.Empty;
 	string m_deviceId = string.Empty;
 	bool m_bValladorPlatformConnected;
+	private bool m_dungeonManagerInitialized = false;
 
 	void Awake()
 	{
@@ -462,8 +463,9 @@ public class SystemInitScene : MonoBehaviour
 					SingletonComponent<DailyManager>.Instance.m_BattleHelpData.SocialPointsGained > 0)
 			{
 				SingletonComponent<DailyManager>.Instance.NeedToShowBattleHelp = true;
+			}else{
+				SingletonComponent<DailyManager>.Instance.NeedToShowBattleHelp = false;
 			}
-			SingletonComponent<DailyManager>.Instance.NeedToShowBattleHelp = false;
 		}
 		
 		Dbg.Log("---------> OnGameInitializationSuccess <---------", Dbg.NBLogType.COMMON_LOG);
@@ -585,14 +587,12 @@ public class SystemInitScene : MonoBehaviour
 	}
 
 	/// <summary>
-	/// ProceedToGame is started right after the inventory init call, without waiting for
-	/// OnInventoryCreated.
+	/// ProceedToGame is started from OnInventoryCreated once the inventory init succeeds.
 	/// </summary>
 	private void InitInventory()
 	{
 		NBProfiler.BeginTask("INITIALIZE_INVENTORY");
 		SingletonComponent<InventoryManager>.Instance.InitManager(m_gameInit.inventoryItems, OnInventoryCreated);
-		StartCoroutine(ProceedToGame());
 	}
 
 	private void OnInventoryCreated(bool _success, string _error)
@@ -600,6 +600,7 @@ public class SystemInitScene : MonoBehaviour
 		if(_success)
 		{
 			Messenger<LoadingProgressManager.LoadProgress>.Invoke("progress_bar", LoadingProgressManager.LoadProgress.InventoryCreate);
+			StartCoroutine(ProceedToGame());
 		}else{
 			Dbg.LogError("OnInventoryCreated failed", Dbg.NBLogType.SYSTEM_INIT);
 			// A failed inventory init offers a retry of InitInventory through the generic error
@@ -648,15 +649,19 @@ public class SystemInitScene : MonoBehaviour
 		Messenger<LoadingProgressManager.LoadProgress>.Invoke("progress_bar", LoadingProgressManager.LoadProgress.TutorialManager);
 		yield return null;
 	
-		SingletonComponent<DungeonManager>.Instance.InitManager(m_gameInit.unlockedCitiesJson, m_gameInit.dungeonEvents);
-		SingletonComponent<DungeonManager>.Instance.MainEventID = m_gameInit.mainEventID;
+		if(!m_dungeonManagerInitialized)
+		{
+			SingletonComponent<DungeonManager>.Instance.InitManager(m_gameInit.unlockedCitiesJson, m_gameInit.dungeonEvents);
+			SingletonComponent<DungeonManager>.Instance.MainEventID = m_gameInit.mainEventID;
+			
+			// These are dropped from m_gameInit once DungeonManager has them, so later steps must not
+			// read them.
+			m_gameInit.unlockedCitiesJson = null;
+			m_gameInit.dungeonEvents = null;
+			m_gameInit.mainEventID = null;
+			m_dungeonManagerInitialized = true;
+		}
 		Messenger<LoadingProgressManager.LoadProgress>.Invoke("progress_bar", LoadingProgressManager.LoadProgress.DungeonManager);
-		
-		// These are dropped from m_gameInit once DungeonManager has them, so later steps must not
-		// read them.
-		m_gameInit.unlockedCitiesJson = null;
-		m_gameInit.dungeonEvents = null;
-		m_gameInit.mainEventID = null;
 		yield return null;
 		SingletonComponent<CharacterElementManager>.Instance.InitManager(new CharacterElementManager.CompletedCB(ItemVisualMgrCB));
 		yield return null;

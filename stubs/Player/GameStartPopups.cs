@@ -34,6 +34,7 @@ public static partial class GameStart
         { PopupName.PROMO_CLAIM_POPUP, PromoClaimPopupPrefab },
         { PopupName.HOLY_DIAMOND_POPUP, HolyDiamondsPopupPrefab },
         { PopupName.COLLECTION_VIEWER_POPUP, CollectionViewerPopupPrefab },
+        { PopupName.BATTLE_HELP_POPUP, BattleHelpPopupPrefab },
     };
 
     // The yes/no question popup: InfoPopup shows its close button (OK) only when the question has a close answer.
@@ -371,6 +372,15 @@ public static partial class GameStart
             Message(button, go);
             Set(popup, buttons[i], button);
         }
+        return go;
+    }
+
+    // The friends' hunts with the player as their ally since the last start: the social points gained and the number
+    // of friends, and OK.
+    static GameObject BattleHelpPopupPrefab()
+    {
+        GameObject go = TextPopup(PopupName.BATTLE_HELP_POPUP, typeof(BattleHelpPopup));
+        Fields(go.GetComponent<BattleHelpPopup>(), "m_socialPointsDesc", "m_userNumDesc");
         return go;
     }
 

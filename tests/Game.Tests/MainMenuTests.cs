@@ -31,6 +31,20 @@ public class MainMenuTests : GameTest
         Assert.Equal(Mathf.FloorToInt(300f / player.TargetXp * 100f) + "%", top.labelXPPercentage.text);
     }
 
+    // Friends took the player along as their ally since the last start: the home screen first tells how many and the
+    // friend points that earned, then shows the day's promotion.
+    [Fact]
+    public void HomeScreenTellsOfTheHuntsFriendsTookThePlayerAlongOn()
+    {
+        Boot(m_folder, p_account => { p_account.BattleHelped = 2; p_account.BattleHelpedReward = 20; }, true);
+
+        BattleHelpPopup popup = Shown(UIPopupController.PopupName.BATTLE_HELP_POPUP).GetComponent<BattleHelpPopup>();
+        Assert.Equal("[00FF00]2[-] players hunted with you as their ally.", GameStart.Get<UILabel>(popup, "m_userNumDesc").text);
+        Assert.Equal("20 friend points", GameStart.Get<UILabel>(popup, "m_socialPointsDesc").text);
+        Press("BTN_OK");
+        Assert.NotNull(Shown(UIPopupController.PopupName.PROMOTION_POPUP));
+    }
+
     [Theory]
     [InlineData(false)]
     [InlineData(true)]

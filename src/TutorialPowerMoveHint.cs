@@ -103,6 +103,7 @@ public class TutorialPowerMoveHint : MonoBehaviour
 	private void Stop()
 	{
 		iTween.Stop( m_blockButton.gameObject );
+		m_blockButton.transform.localScale = Vector3.one;
 		StopCoroutine("DoWait");
 		m_showing = false;
 	}

@@ -33,10 +33,11 @@ public class TweenPopup : MonoBehaviour
 	IEnumerator FadeIn(float duration)
 	{
 		float fadeTime = 0f;
+		float startTime = Time.realtimeSinceStartup;
 		while(fadeTime <= duration) {
 			yield return null;
 			m_window.alpha = Mathf.Lerp(0f, 1f, fadeTime / duration);
-			fadeTime += Time.fixedDeltaTime;
+			fadeTime = Time.realtimeSinceStartup - startTime;
 		}
 		m_window.alpha = 1f;
 	}
@@ -44,10 +45,11 @@ public class TweenPopup : MonoBehaviour
 	IEnumerator FadeOut(float duration)
 	{
 		float fadeTime = 0f;
+		float startTime = Time.realtimeSinceStartup;
 		while(fadeTime <= duration) {
 			yield return null;
 			m_window.alpha = Mathf.Lerp(1f, 0f, fadeTime / duration);
-			fadeTime += Time.fixedDeltaTime;
+			fadeTime = Time.realtimeSinceStartup - startTime;
 		}
 		m_window.alpha = 0f;
 		

@@ -16,11 +16,14 @@ public class UIBadge : MonoBehaviour
             // Appending the empty string turns the number into text.
             m_label.text = m_number + string.Empty;
         }
-        // Only exactly zero hides the badge. Nothing here shows it again for a later non-zero
-        // value.
+        // Only exactly zero hides the badge. A later non-zero value shows it again.
         if (disableWhenZero && m_number  == 0)
         {
             gameObject.SetActiveRecursively(false);
+        }
+        else if (disableWhenZero)
+        {
+            gameObject.SetActiveRecursively(true);
         }
     }
 }

@@ -108,6 +108,11 @@ public class UniWeibo : MonoBehaviour
     {
         Debug.Log(string.Format("[WEBVIEW] URL : {0}", url));
         PlayerLogedIn(url);
+        if (_web_view != null)
+        {
+            _web_view.SetVisibility(false);
+            Destroy(_web_view.gameObject);
+        }
         _web_view = null;
     }
 

@@ -83,8 +83,8 @@ public class UpdateComboCounter : MonoBehaviour
             m_comboText2.spriteName = "text_combo_" + tens + ".png";
         }
 
-        // The ones digit is always set, even for zero, but its colour is never set here, so it
-        // stays at the alpha it was given in Start.
+        // The ones digit is always set and shown, even for zero.
+        m_comboText3.color = m_normalColor;
         m_comboText3.spriteName = "text_combo_" + ones + ".png";
     }
 }

@@ -114,7 +114,7 @@ public class VideoSettingsInfo : MonoBehaviour
 		// Small side mode: with a 480x320 start and 16:10, height stays 320 and width becomes 512.
 		if (this.m_useSmallSideAsReference) // 극단적으로 긴 모니터인 경우 Width 를 폭이 좁은걸 참조하고 height는 expectedRatio로 계산
 		{
-			this.m_screenHeight = this.m_startHeight;
+			this.m_screenHeight = Mathf.Min(this.m_startWidth, this.m_startHeight);
 			this.m_screenWidth = (int)((this.m_screenHeight * this.m_expectedAspectRatio));
 		}
 		else

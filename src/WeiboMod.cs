@@ -114,6 +114,11 @@ public class WeiboMod : MonoBehaviour
         Debug.Log (String.Format ("[WEBVIEW] URL : {0}", url));
 
         PlayerLogedIn (url);
+        if (_web_view != null)
+        {
+            _web_view.SetVisibility (false);
+            Destroy (_web_view.gameObject);
+        }
         _web_view = null;
     }
 
@@ -227,14 +232,14 @@ public class WeiboMod : MonoBehaviour
             return;
         }
 
-        status.Entity e = _client.API.Statuses.Show(m_userWeiboID);
-        if (e == null || _client.API.Statuses.Show(m_userWeiboID).User == null)
+        user.Entity e = _client.API.Users.Show(m_userWeiboID);
+        if (e == null)
         {
-            Dbg.LogError("Cannot find User ID in Weibo Statuses.", Dbg.NBLogType.COMMON_ERROR);
+            Dbg.LogError("Cannot find User ID in Weibo Users.", Dbg.NBLogType.COMMON_ERROR);
             return;
         }
 
-        SaveData.Instance.GameData.CharacterName = _client.API.Statuses.Show(m_userWeiboID).User.Name;
+        SaveData.Instance.GameData.CharacterName = e.Name;
 
         // Update the character name on the HUD
         m_playerDetails.name = SaveData.Instance.GameData.CharacterName;
@@ -341,13 +346,13 @@ public class WeiboMod : MonoBehaviour
 
         string uid = _client.API.Account.GetUID();
 
-        user.Collection user_entity = collection(uid, string.Empty, 20, start_index, true);
+        user.Collection user_entity = collection(uid, string.Empty, entities_per_page, start_index, true);
 
         // Get next cursor
         int next_cursor = 0;
         Int32.TryParse(user_entity.NextCursor, out next_cursor);
-        if (next_cursor == 0)
-        {   // if cursor is 0 - no more users
+        if (next_cursor == 0 && user_entity.Users == null)
+        {   // if cursor is 0 and nothing was returned - no more users
             return false;
         }
 

@@ -20,6 +20,7 @@ namespace NetDimension.Weibo
             public AccountAPI Account = new AccountAPI();
             public FriendshipsAPI Friendships = new FriendshipsAPI();
             public StatusesAPI Statuses = new StatusesAPI();
+            public UsersAPI Users = new UsersAPI();
         }
 
         public class AccountAPI
@@ -43,6 +44,14 @@ namespace NetDimension.Weibo
                 collection.Users = new List<user.Entity>();
                 collection.NextCursor = "0";
                 return collection;
+            }
+        }
+
+        public class UsersAPI
+        {
+            public user.Entity Show(string uid)
+            {
+                return null;
             }
         }
 

@@ -10,6 +10,7 @@ public class WingChickenArmorPlayerSkill : PlayerSkill, ArmorSetSkill {
 
 	private WingChickenArmorSkillLogic m_skillLogic;
 	private bool m_isSkillTriggered = false;
+	private bool m_isTriggerPending = false;
 	private PlayerBuffFx m_buffFx;
 
 	private float m_igniteChance = 0.12f;
@@ -119,9 +120,10 @@ public class WingChickenArmorPlayerSkill : PlayerSkill, ArmorSetSkill {
 
 		// Fires once HP is at or below 18% of max; the flag stops repeat triggers while HP stays
 		// low.
-		if (!m_isSkillTriggered && player.Data.HpPercent <= m_skillTriggerParam) {
+		if (!m_isSkillTriggered && !m_isTriggerPending && player.Data.HpPercent <= m_skillTriggerParam) {
 			CutsceneController cutsceneController = SingletonComponent<CutsceneController>.Instance;
 			if (null != cutsceneController && cutsceneController.enabled) {
+				m_isTriggerPending = true;
 				StartCoroutine(TriggerSkill());
 			}
 		}
@@ -135,6 +137,7 @@ public class WingChickenArmorPlayerSkill : PlayerSkill, ArmorSetSkill {
 		while (!player.animation.enabled) {
 			yield return null;
 		}
+		m_isTriggerPending = false;
 
 		if (null == player || player.Data == null || player.Data.Hp == 0f) {
 			yield break;

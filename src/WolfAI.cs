@@ -183,7 +183,7 @@ public class WolfAI : AIController
 	private void UpdateCustomBehavior()
 	{
 		// No phase changes once the player has no health left.
-		if (this.m_player.Data.Hp == 0f)
+		if (this.m_player == null || this.m_player.Data.Hp == 0f)
 		{
 			return;
 		}

@@ -222,6 +222,7 @@ public class WolfArmorPlayerSkill : ArmorSetPlayerSkill {
 		if( monster.collider != null ) {
 			monster.collider.enabled=true;
 		}
+		monsterAI.enabled=true;
 		
 		BattleManager bmgr = SingletonComponent<BattleManager>.Instance;
 		if( bmgr != null ){

@@ -14,6 +14,7 @@ public class HalfDungeonLandDragonCutscene : HalfDungeonCutscene
 		base.Awake();
 		if (this.m_playerGameObject != null)
 		{
+			this.m_playerGameObject.SetActiveRecursively(true);
 			this.m_playerGameObject.animation.Play("Runloop");
 		}
 	}

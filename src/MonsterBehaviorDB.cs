@@ -67,7 +67,7 @@ public class MonsterBehaviorDB : Singleton<MonsterBehaviorDB>
 			// float.Parse throws on a malformed trigger value, unlike the attack table which falls
 			// back to 0.
 			float parameter = float.Parse(pm.GetParameter(m_triggerDbKey, cellName,
-			                                              m_triggersColumn, i));
+			                                              m_triggersColumn, i), System.Globalization.CultureInfo.InvariantCulture);
 			string behavior = pm.GetParameter(m_triggerDbKey, cellName, m_behaviorsColumn, i);
 			
 			output[i] = new MonsterBehavior.Trigger(parameter, behavior);

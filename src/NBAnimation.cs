@@ -247,7 +247,7 @@ public class NBAnimation : MonoBehaviour
             float eventTime = 0.0f;
 
             animEvent.functionName = funcName;
-            if (!float.TryParse(strs[3], out eventTime))
+            if (!float.TryParse(strs[3], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out eventTime))
             {
                 debugStr += " Invalid event time!";
                 break;
@@ -283,7 +283,7 @@ public class NBAnimation : MonoBehaviour
             else if (paraType == "float")
             {
                 float floatPara = 0.0f;
-                if (!float.TryParse(para, out floatPara))
+                if (!float.TryParse(para, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out floatPara))
                 {
                     debugStr += " Invalid parameter!";
                     break;

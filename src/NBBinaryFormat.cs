@@ -269,9 +269,9 @@ public class NBBinaryFormat
 		ArrayList al = m_listTableData[p_rowIndex][p_columnIndex];
 		// A cell with no values gives an empty string. Cells with several values are joined with commas.
 		// For example, values 1, 2 and 3 give "1,2,3".
-		string szRet = al.Count > 0 ? al[0].ToString() : string.Empty;
+		string szRet = al.Count > 0 ? Convert.ToString(al[0], System.Globalization.CultureInfo.InvariantCulture) : string.Empty;
 		for (int i = 1; i < al.Count; i++) {
-			szRet += "," + al[i].ToString();
+			szRet += "," + Convert.ToString(al[i], System.Globalization.CultureInfo.InvariantCulture);
 		}
 		
 		return szRet;

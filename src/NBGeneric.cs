@@ -44,7 +44,7 @@ public static class NBGeneric
 	{
 		p_outResult = 0;
 		if (string.IsNullOrEmpty(p_value)) { return false; }
-		return float.TryParse(p_value, out p_outResult);
+		return float.TryParse(p_value, System.Globalization.NumberStyles.Float | System.Globalization.NumberStyles.AllowThousands, System.Globalization.CultureInfo.InvariantCulture, out p_outResult);
 	}
 	/// <summary>
 	/// Attempts to parse the string into a long value.

@@ -46,7 +46,7 @@ namespace ServiceCalls
 
 			// A null payload, a zero count or an empty array each give an empty list. Every
 			// element is read as a plain string.
-			if (payload.type != JSONObject.Type.NULL && payload.Count > 0 && !payload.IsEmptyArray ()) {
+			if (payload != null && payload.type != JSONObject.Type.NULL && payload.Count > 0 && !payload.IsEmptyArray ()) {
 				foreach (JSONObject name in payload.list) {
 					giftSenders.Add (name.str);
 				}

@@ -38,7 +38,7 @@ namespace ServiceCalls
 
 			// A null payload, a zero count or an empty array give an empty list. Each element must
 			// carry city_id.
-			if (payload.type != JSONObject.Type.NULL && payload.Count > 0 && !payload.IsEmptyArray ()) {
+			if (payload != null && payload.type != JSONObject.Type.NULL && payload.Count > 0 && !payload.IsEmptyArray ()) {
 				foreach (JSONObject city in payload.list) {
 					dungeonIds.Add (city ["city_id"].str);
 				}

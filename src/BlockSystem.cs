@@ -144,6 +144,9 @@ public class BlockSystem : BattleLogic {
             // reset state
             m_player.enabled = true;
             m_playerController.enabled = true;
+            if (m_player.ComboRecognitionTimer != null) {
+                m_player.ComboRecognitionTimer.Pause(false);
+            }
             m_player.Idle();
         }
         

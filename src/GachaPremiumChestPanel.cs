@@ -197,7 +197,15 @@ public class GachaPremiumChestPanel : NBUIMenuPanel
 										key2 = itemDetails.DB_ID;
 								        _3DModels[key2] = _obj;
 							        }
+							        else
+							        {
+								        _3DModels.Remove(itemDetails.DB_ID);
+							        }
 						      }, itemDetails.equipment.characterElement);
+                    }
+                    else
+                    {
+                        _3DModels.Remove(key);
                     }
 				}
 			}
@@ -216,6 +224,7 @@ public class GachaPremiumChestPanel : NBUIMenuPanel
 			m_lastChestTier = w;
 			GachaCave.Instance.ShowChest(w, GachaScreen.Choice.PREMIUM);
 			
+			_characterBase = null;
 			CharacterGenerator.CreatedCallBack cb = new CharacterGenerator.CreatedCallBack(OnCharacterBaseModelCreated);
 			CharacterGenerator.Instance.LoadMainMenuCharacterBase(cb);   
 		}
@@ -375,20 +384,22 @@ public class GachaPremiumChestPanel : NBUIMenuPanel
         {
 			m_bLoading = true;
 			UIPopupController.Instance.ShowLoadingPopup(string.Empty, string.Empty, true);
-			// Polls once per frame until the model callback fills this key. The loading popup
-			// blocks input meanwhile.
+			// Polls once per frame until the base has loaded and this key's model is filled or dropped.
+			// The loading popup blocks input meanwhile.
 			do 
 			{
 				yield return null;
-			} while(!_3DModels.TryGetValue(key, out model) || model == null);
+			} while(_characterBase == null || (_3DModels.TryGetValue(key, out model) && model == null));
 			UIPopupController.Instance.HideLoadingPopup(true);
 			m_bLoading = false;
         }
-        model.active = true;
+        if (model != null)
+            model.active = true;
         
 		// Real time is used, so the tap cooldown is not affected by Time.timeScale.
 		m_lastShowItemTime = Time.realtimeSinceStartup;
-		m_resultAnim.Show3DModel(item, _characterBase, model.GetComponent<SkinnedMeshRenderer>() );
+		if (model != null)
+			m_resultAnim.Show3DModel(item, _characterBase, model.GetComponent<SkinnedMeshRenderer>() );
 		_prevItem = model;
 		m_resultAnim.m_itemInfo.ShowItem(item, false, true, false);
 	}

@@ -40,7 +40,8 @@ public class ArmorCollectionsHomePanel : NBUIMenuPanel
 	{
 		if (null != p_button)
 		{
-			UIBadge badge = p_button.GetComponentInChildren<UIBadge>();
+			UIBadge[] badges = p_button.GetComponentsInChildren<UIBadge>(true);
+			UIBadge badge = badges.Length > 0 ? badges[0] : null;
 			if (null != badge)
 			{
 				// Any count of zero or less hides the badge completely instead of showing 0.

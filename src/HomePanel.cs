@@ -295,7 +295,8 @@ public class HomePanel : NBUIMenuPanel
 	{
 		if (null != p_button)
 		{
-			UIBadge badge = p_button.GetComponentInChildren<UIBadge>();
+			UIBadge[] badges = p_button.GetComponentsInChildren<UIBadge>(true);
+			UIBadge badge = badges.Length > 0 ? badges[0] : null;
 			if (null != badge)
 			{
 				Component comp = badge;

@@ -81,12 +81,12 @@ public class EpicDragonBattle : BattleLogic
 
         if(null == m_dragon)
         {
-            m_dragon = (EpicDragon)m_monster;
+            m_dragon = m_monster as EpicDragon;
         }
 
         if(null == m_dragonAI)
         {
-            m_dragonAI = (EpicDragonAI)m_monsterAI;
+            m_dragonAI = m_monsterAI as EpicDragonAI;
         }
     }
 

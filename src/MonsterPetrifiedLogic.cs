@@ -84,6 +84,7 @@ public class MonsterPetrifiedLogic : PetrifiedLogic
   }
   
 	public override void OnPetrified(float p_duration, float p_armourMod, Callback p_onBreak)    {
+		bool wasPetrified = petrified;
 		base.OnPetrified(p_duration, p_armourMod, p_onBreak);
 		m_pausedTime = 0.0f;
 
@@ -102,7 +103,8 @@ public class MonsterPetrifiedLogic : PetrifiedLogic
 		if (!enableDeathCutscene)
 		{
 			// Saved before clearing so that OnBreak restores the value the monster had, not false.
-			m_hasDeathCutscene = m_monster.hasDeathCutscene;
+			if (!wasPetrified)
+				m_hasDeathCutscene = m_monster.hasDeathCutscene;
 			m_monster.hasDeathCutscene = false;
 		}
 

@@ -1070,6 +1070,8 @@ public class GachaScreen : NBUIMenuScreen
 		Messenger<int>.RemoveListener("exchange_update_points", OnHolyDiamondsUpdated);
 
         Reset();
+        _currentPanelInTransition = null;
+        inputEnabled = true;
     }
 
 	private void OnHolyDiamondsUpdated(int p_points)

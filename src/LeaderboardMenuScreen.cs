@@ -111,6 +111,8 @@ public class LeaderboardMenuScreen : NBUIMenuScreen
     /// </summary>
     public override void OnDisable()
     {
+        _currentPanelInTransition = null;
+        inputEnabled = true;
         if (backButton)
         {
             Vector3 backBtnPos = backButton.transform.localPosition;

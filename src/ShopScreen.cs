@@ -77,6 +77,8 @@ public class ShopScreen : NBUIMenuScreen
 	public override void OnDisable()
 	{
 		ClearStack();
+		_currentPanelInTransition = null;
+		inputEnabled = true;
 	}
 	
 	private void OnCompleted(bool _completed)

@@ -43,8 +43,8 @@ namespace ServiceCalls
                 yield break;
             }
 
-            // Success and a list are produced only for an "OK" message. Otherwise the coroutine
-            // ends without a result callback.
+            // Success and a list are produced only for an "OK" message. Otherwise the message is
+            // reported through PerformFail.
             if ("OK" == jsonObj["message"].str)
             {
                 JSONObject payload = jsonObj["payload"];
@@ -62,6 +62,10 @@ namespace ServiceCalls
                 }
 	            returnValue = tempDataList; 
                 PerformSuccess();
+            }
+            else
+            {
+                PerformFail(jsonObj["message"].str);
             }
         } // Execute()
     } // DailyLoginBonus

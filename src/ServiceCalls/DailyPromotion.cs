@@ -68,6 +68,10 @@ namespace ServiceCalls
                 returnValue = null;
                 PerformSuccess();
             }
+            else
+            {
+                PerformFail(jsonObj["message"].str);
+            }
         } // Execute()
 
         /// <summary>

@@ -118,6 +118,10 @@ namespace ServiceCalls
 				returnValue = null;
 				PerformSuccess();
 			}
+			else
+			{
+				PerformFail(jsonObj["message"].str);
+			}
 			//------------------------------------------------------------------------------------
 		}
 
@@ -264,6 +268,10 @@ namespace ServiceCalls
 
 				returnValue = null;
 				PerformSuccess();
+			}
+			else
+			{
+				PerformFail(jsonObj["message"].str);
 			}
 			//------------------------------------------------------------------------------------
 		}

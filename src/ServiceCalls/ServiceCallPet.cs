@@ -75,12 +75,16 @@ namespace ServiceCalls
 				yield break;
 			}
 			
-			// Success is only reported when message is exactly "OK"; any other message ends with
-			// neither success nor fail.
+			// Success is only reported when message is exactly "OK"; any other message is reported
+			// through PerformFail.
 			if ("OK" == jsonObj["message"].str)
 			{
 				returnValue = null;
 				PerformSuccess();
+			}
+			else
+			{
+				PerformFail(jsonObj["message"].str);
 			}
 			//------------------------------------------------------------------------------------
 		}
@@ -150,7 +154,7 @@ namespace ServiceCalls
 				yield break;
 			}
 			
-			// As with UnlockPet, a message other than "OK" fires no callback.
+			// As with UnlockPet, a message other than "OK" is reported through PerformFail.
 			if ("OK" == jsonObj["message"].str)
 			{
 				var payload = jsonObj["payload"];
@@ -166,6 +170,10 @@ namespace ServiceCalls
 				}
 				
 				PerformSuccess();
+			}
+			else
+			{
+				PerformFail(jsonObj["message"].str);
 			}
 			//------------------------------------------------------------------------------------
 		}

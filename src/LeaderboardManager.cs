@@ -70,10 +70,10 @@ public class LeaderboardManager : SingletonComponent<LeaderboardManager>
             this.m_playerColumnPosY = value;
             // Height-to-width ratio of the screen; a 2:3 portrait screen gives 1.5, which selects
             // the first band of thresholds.
-            float num = (float)UnityEngine.Screen.height / (float)UnityEngine.Screen.width;
+            float aspectRatio = (float)UnityEngine.Screen.height / (float)UnityEngine.Screen.width;
             // Treats ratios within 0.1 of 1.5 (e.g. 1.45 or 1.55) as the same layout, so the fake
             // column switches at -270 instead of the general threshold.
-            if (num - 1.5f < 0.1f && num - 1.5f > -0.1f)
+            if (aspectRatio - 1.5f < 0.1f && aspectRatio - 1.5f > -0.1f)
             {
                 // Above 0 the real player row has scrolled above the view, so the fake column is
                 // shown pinned at the top; between 0 and the lower threshold it is hidden; below
@@ -93,22 +93,22 @@ public class LeaderboardManager : SingletonComponent<LeaderboardManager>
             }
             else
             {
-                float num2 = -300f;
+                float bottomThreshold = -300f;
                 // A 1536-pixel-high screen gets twice the lower threshold (-600 rather than -300)
                 // before the fake column appears at the bottom.
                 if (UnityEngine.Screen.height == 1536)
                 {
-                    num2 = -600f;
+                    bottomThreshold = -600f;
                 }
                 else
                 {
-                    num2 = -300f;
+                    bottomThreshold = -300f;
                 }
                 if (this.m_PlayerColumnPosY > 0f)
                 {
                     this.m_LeaderboardRankPanelRef.ShowFakeColumn(true, true);
                 }
-                else if (this.m_PlayerColumnPosY > num2)
+                else if (this.m_PlayerColumnPosY > bottomThreshold)
                 {
                     this.m_LeaderboardRankPanelRef.ShowFakeColumn(false, false);
                 }
@@ -128,20 +128,20 @@ public class LeaderboardManager : SingletonComponent<LeaderboardManager>
     {
         if (!string.IsNullOrEmpty(this.ExpiryTimeStr))
         {
-            long num = 0L;
-            // An unparsable string leaves num at 0, so the difference is negative and clamps to 0.
-            long.TryParse(this.ExpiryTimeStr, out num);
-            long num2 = num - TimeUtil.GetUnixEpochTime();
+            long expiryTime = 0L;
+            // An unparsable string leaves expiryTime at 0, so the difference is negative and clamps to 0.
+            long.TryParse(this.ExpiryTimeStr, out expiryTime);
+            long remaining = expiryTime - TimeUtil.GetUnixEpochTime();
             Dbg.LogEx("Local GetUnixEpochTime() : {0}, ExpiryTime: {1}", Dbg.NBLogType.COMMON_LOG, new string[]
             {
                 TimeUtil.GetUnixEpochTime().ToString(),
                 this.ExpiryTimeStr
             });
-            if (num2 < 0L)
+            if (remaining < 0L)
             {
-                num2 = 0L;
+                remaining = 0L;
             }
-            return num2;
+            return remaining;
         }
         return TimeUtil.GetUnixEpochTime();
     }
@@ -337,12 +337,12 @@ public class LeaderboardManager : SingletonComponent<LeaderboardManager>
     {
         // Every special (power move, perfect block, perfect dodge) is weighted equally: e.g. 3
         // moves, 2 blocks, 1 dodge with multiplier 10 at monster level 5 gives 6 * 10 * 5 = 300.
-        int num = this.m_CurrentPowerMoveCount + this.m_CurrentPerfectBlockCount + this.m_CurrentPerfectDodgeCount;
-        if (num > 1000)
+        int specialCount = this.m_CurrentPowerMoveCount + this.m_CurrentPerfectBlockCount + this.m_CurrentPerfectDodgeCount;
+        if (specialCount > 1000)
         {
-            Dbg.LogWarn("Impossible, the special count is over 1000! specialCount: " + num, Dbg.NBLogType.COMMON_WARNING);
+            Dbg.LogWarn("Impossible, the special count is over 1000! specialCount: " + specialCount, Dbg.NBLogType.COMMON_WARNING);
         }
-        return num * GLOBAL.GAME_SETTINGS.multiplier_specials * monsterLevel;
+        return specialCount * GLOBAL.GAME_SETTINGS.multiplier_specials * monsterLevel;
     }
 
     public float CalculateTimeScore(string p_monsterId, int timeSpend)
@@ -373,11 +373,11 @@ public class LeaderboardManager : SingletonComponent<LeaderboardManager>
         Dbg.Log("Damage Dealt: " + this.m_TotalDamage, Dbg.NBLogType.COMMON_LOG);
         Dbg.Log("Damage Received: " + this.m_TotalTakenDamage, Dbg.NBLogType.COMMON_LOG);
         // Splits seconds into h/m/s: 3725 s gives 1h 2m 5s.
-        long num = (long)this.m_battleTime;
-        long num2 = num / 3600L;
-        long num3 = num % 3600L / 60L;
-        long num4 = num % 60L;
-        Dbg.Log("Time Taken: " + num2 + "h " + num3 + "m " + num4 + "s", Dbg.NBLogType.COMMON_LOG);
+        long totalSeconds = (long)this.m_battleTime;
+        long hours = totalSeconds / 3600L;
+        long minutes = totalSeconds % 3600L / 60L;
+        long seconds = totalSeconds % 60L;
+        Dbg.Log("Time Taken: " + hours + "h " + minutes + "m " + seconds + "s", Dbg.NBLogType.COMMON_LOG);
     }
 
     /// <summary>
@@ -431,34 +431,34 @@ public class LeaderboardManager : SingletonComponent<LeaderboardManager>
         Dbg.Log("[Info] The total score: " + p_score + " total score max: " + p_maxScore, Dbg.NBLogType.COMMON_LOG);
         // A p_maxScore of 0 makes the ratio infinite or NaN; infinity grades "AAA" and NaN falls
         // through every test to "F".
-        float num = p_score / p_maxScore;
-        if (num >= 1f)
+        float ratio = p_score / p_maxScore;
+        if (ratio >= 1f)
         {
             return "AAA";
         }
         // Bands are 0.1 wide with inclusive lower bounds: 0.85 is "A", exactly 0.9 is "AA",
         // anything below 0.4 is "F".
-        if (num >= 0.9f && num < 1f)
+        if (ratio >= 0.9f && ratio < 1f)
         {
             return "AA";
         }
-        if (num >= 0.8f && num < 0.9f)
+        if (ratio >= 0.8f && ratio < 0.9f)
         {
             return "A";
         }
-        if (num >= 0.7f && num < 0.8f)
+        if (ratio >= 0.7f && ratio < 0.8f)
         {
             return "B";
         }
-        if (num >= 0.6f && num < 0.7f)
+        if (ratio >= 0.6f && ratio < 0.7f)
         {
             return "C";
         }
-        if (num >= 0.5f && num < 0.6f)
+        if (ratio >= 0.5f && ratio < 0.6f)
         {
             return "D";
         }
-        if (num >= 0.4f && num < 0.5f)
+        if (ratio >= 0.4f && ratio < 0.5f)
         {
             return "E";
         }
@@ -546,45 +546,44 @@ public class LeaderboardManager : SingletonComponent<LeaderboardManager>
     {
         // Medals are stored as '|'-separated integers; the last segment is always dropped, so
         // "3|1|2|" yields 3, 1 and 2 with lowest 1.
-        string @string = PlayerPrefs.GetString("Ms:Medals", string.Empty);
+        string medals = PlayerPrefs.GetString("Ms:Medals", string.Empty);
         Dbg.LogEx("GetLowestMedalFromDungeon, medals string : {0}", Dbg.NBLogType.COMMON_LOG, new string[]
         {
-            @string
+            medals
         });
-        if (@string == string.Empty)
+        if (medals == string.Empty)
         {
             return 0;
         }
-        string[] array = @string.Split(new char[]
+        string[] segments = medals.Split(new char[]
         {
             '|'
         });
         // With fewer than two segments there is no complete entry, so 0 (no medal) is returned.
-        if (array.Length < 2)
+        if (segments.Length < 2)
         {
             return 0;
         }
-        int[] array2 = new int[array.Length - 1];
-        for (int i = 0; i < array.Length - 1; i++)
+        int[] medalValues = new int[segments.Length - 1];
+        for (int i = 0; i < segments.Length - 1; i++)
         {
             // int.Parse throws on any non-numeric segment, including an empty one between two '|'.
-            array2[i] = int.Parse(array[i]);
+            medalValues[i] = int.Parse(segments[i]);
         }
-        int num = array2[0];
-        int[] array3 = array2;
-        for (int j = 0; j < array3.Length; j++)
+        int lowest = medalValues[0];
+        for (int j = 0; j < medalValues.Length; j++)
         {
-            int num2 = array3[j];
-            if (num2 < num)
+            int medal = medalValues[j];
+            if (medal < lowest)
             {
-                num = num2;
+                lowest = medal;
             }
         }
         Dbg.LogEx("GetLowestMedalFromDungeon, lowest : {0}", Dbg.NBLogType.COMMON_LOG, new string[]
         {
-            num.ToString()
+            lowest.ToString()
         });
-        return num;
+        return lowest;
     }
 
     /// <summary>

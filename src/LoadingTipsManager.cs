@@ -78,15 +78,15 @@ public class LoadingTipsManager : SingletonComponent<LoadingTipsManager>
         {
             level = playerData.Level;
         }
-        List<LoadingTipsManager.TipsData> list = new List<LoadingTipsManager.TipsData>();
-        foreach (LoadingTipsManager.TipsData current in this.m_tipsList)
+        List<LoadingTipsManager.TipsData> candidates = new List<LoadingTipsManager.TipsData>();
+        foreach (LoadingTipsManager.TipsData tip in this.m_tipsList)
         {
-            if (p_tipCategory == current.category && level >= current.startingLevel)
+            if (p_tipCategory == tip.category && level >= tip.startingLevel)
             {
-                list.Add(current);
+                candidates.Add(tip);
             }
         }
-        if (list.Count < 1)
+        if (candidates.Count < 1)
         {
             if (p_tipCategory != LoadingTipsManager.TIPS_DEFAULT)
             {
@@ -96,14 +96,14 @@ public class LoadingTipsManager : SingletonComponent<LoadingTipsManager>
         }
         else
         {
-            if (list.Count == 1)
+            if (candidates.Count == 1)
             {
-                return list[0];
+                return candidates[0];
             }
             // Random.Range with int bounds excludes the upper bound, so every index 0..Count-1 can
             // be chosen.
-            int index = UnityEngine.Random.Range(0, list.Count);
-            return list[index];
+            int index = UnityEngine.Random.Range(0, candidates.Count);
+            return candidates[index];
         }
     }
 
@@ -114,41 +114,41 @@ public class LoadingTipsManager : SingletonComponent<LoadingTipsManager>
     /// </summary>
     public GameObject GetTipGameObject()
     {
-        GameObject gameObject = null;
+        GameObject tipObject = null;
         LoadingTipsManager.TipsData randomTip = this.GetRandomTip(this.m_nextTipCategory);
         if (randomTip != null)
         {
-            GameObject gameObject2 = UnityEngine.Resources.Load(LoadingTipsManager.TIPS_PATH + randomTip.prefabName) as GameObject;
-            if (gameObject2 != null)
+            GameObject tipPrefab = UnityEngine.Resources.Load(LoadingTipsManager.TIPS_PATH + randomTip.prefabName) as GameObject;
+            if (tipPrefab != null)
             {
-                gameObject = (UnityEngine.Object.Instantiate(gameObject2) as GameObject);
-                if (gameObject != null)
+                tipObject = (UnityEngine.Object.Instantiate(tipPrefab) as GameObject);
+                if (tipObject != null)
                 {
                     // Missing label children or localize components are skipped, leaving the
                     // prefab's own keys in place.
-                    Transform transform = gameObject.transform.FindChild("LabelTipsHeader");
-                    if (transform)
+                    Transform headerLabel = tipObject.transform.FindChild("LabelTipsHeader");
+                    if (headerLabel)
                     {
-                        NBUILocalize component = transform.GetComponent<NBUILocalize>();
-                        if (component)
+                        NBUILocalize headerLocalize = headerLabel.GetComponent<NBUILocalize>();
+                        if (headerLocalize)
                         {
-                            component.key = randomTip.locKeyHeader;
+                            headerLocalize.key = randomTip.locKeyHeader;
                         }
                     }
-                    Transform transform2 = gameObject.transform.FindChild("LabelTipsDescription");
-                    if (transform2)
+                    Transform descLabel = tipObject.transform.FindChild("LabelTipsDescription");
+                    if (descLabel)
                     {
-                        NBUILocalize component2 = transform2.GetComponent<NBUILocalize>();
-                        if (component2)
+                        NBUILocalize descLocalize = descLabel.GetComponent<NBUILocalize>();
+                        if (descLocalize)
                         {
-                            component2.key = randomTip.locKeyDesc;
+                            descLocalize.key = randomTip.locKeyDesc;
                         }
                     }
                 }
             }
         }
         this.m_nextTipCategory = string.Empty;
-        return gameObject;
+        return tipObject;
     }
 
     /// <summary>
@@ -162,23 +162,23 @@ public class LoadingTipsManager : SingletonComponent<LoadingTipsManager>
             this.m_tipsList = new List<LoadingTipsManager.TipsData>();
         }
         this.m_tipsList.Clear();
-        ParameterManager instance = SingletonComponent<ParameterManager>.Instance;
-        if (instance == null)
+        ParameterManager parameterManager = SingletonComponent<ParameterManager>.Instance;
+        if (parameterManager == null)
         {
             Dbg.LogError("Parameter Manager missing", Dbg.NBLogType.COMMON_ERROR);
             return;
         }
-        List<string> rowsNamesFor = instance.GetRowsNamesFor(this.TIPS_KEY);
-        foreach (string current in rowsNamesFor)
+        List<string> rowNames = parameterManager.GetRowsNamesFor(this.TIPS_KEY);
+        foreach (string rowName in rowNames)
         {
-            string parameter = instance.GetParameter(this.TIPS_KEY, current, LoadingTipsManager.TIPS_COL_CAT);
-            string parameter2 = instance.GetParameter(this.TIPS_KEY, current, LoadingTipsManager.TIPS_COL_PREFAB_NAME);
-            string parameter3 = instance.GetParameter(this.TIPS_KEY, current, LoadingTipsManager.TIPS_COL_LOC_KEY_HEADER);
-            string parameter4 = instance.GetParameter(this.TIPS_KEY, current, LoadingTipsManager.TIPS_COL_LOC_KEY_DESC);
+            string category = parameterManager.GetParameter(this.TIPS_KEY, rowName, LoadingTipsManager.TIPS_COL_CAT);
+            string prefabName = parameterManager.GetParameter(this.TIPS_KEY, rowName, LoadingTipsManager.TIPS_COL_PREFAB_NAME);
+            string locKeyHeader = parameterManager.GetParameter(this.TIPS_KEY, rowName, LoadingTipsManager.TIPS_COL_LOC_KEY_HEADER);
+            string locKeyDesc = parameterManager.GetParameter(this.TIPS_KEY, rowName, LoadingTipsManager.TIPS_COL_LOC_KEY_DESC);
             // int.Parse throws on a missing or non-numeric starting level, which stops loading at
             // that row with earlier rows already added.
-            int startingLevel = int.Parse(instance.GetParameter(this.TIPS_KEY, current, LoadingTipsManager.TIPS_COL_START_LEVEL));
-            this.m_tipsList.Add(new LoadingTipsManager.TipsData(parameter, parameter2, parameter3, parameter4, startingLevel));
+            int startingLevel = int.Parse(parameterManager.GetParameter(this.TIPS_KEY, rowName, LoadingTipsManager.TIPS_COL_START_LEVEL));
+            this.m_tipsList.Add(new LoadingTipsManager.TipsData(category, prefabName, locKeyHeader, locKeyDesc, startingLevel));
         }
     }
 }

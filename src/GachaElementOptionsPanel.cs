@@ -272,7 +272,7 @@ public class GachaElementOptionsPanel : GachaOptionPanel
 	{
 		yield return new WaitForSeconds( enterTransitionDuration );
 		
-		// [Redmine #8608] Fix back button pos if back button is still moving
+		// Fix back button pos if back button is still moving
 		if( parentScreen.backButton.transform.localPosition.y > -100.0f || parentScreen.backButton.transform.localPosition.y < -102.0f )
 		{
 			Vector3 pos = parentScreen.backButton.transform.localPosition;
@@ -419,7 +419,7 @@ public class GachaElementOptionsPanel : GachaOptionPanel
 		}
 		parentScreen.backButton.SetActiveRecursively( true );
 
-		// [Redmine #8608] Fix back button pos if back button is still moving
+		// Fix back button pos if back button is still moving
 		if( parentScreen.backButton.transform.localPosition.y > -100.0f || parentScreen.backButton.transform.localPosition.y < -102.0f )
 		{
 			Vector3 pos = parentScreen.backButton.transform.localPosition;

@@ -411,7 +411,7 @@ public class MonsterSpecialFx : MonoBehaviour
 	public virtual void EnableTrailRenderer(string p_name)
 	{
 		// In BattleView, trails only turn on while the monster is attacking.
-		if ((Application.loadedLevelName == "BattleView")&&(m_monster.CurrentState != Monster.State.Attack)) return; // fix bug #108
+		if ((Application.loadedLevelName == "BattleView")&&(m_monster.CurrentState != Monster.State.Attack)) return;
 		TrailRenderer trailRenderer = GetTrailRenderer(p_name);
 		if (trailRenderer != null)
 		{

@@ -16,7 +16,7 @@ public class UIController : MonoBehaviour {
         {
             // Every UI camera's orthographic size is fixed at 360, whatever the screen size.
             if (camera.cachedCamera)
-                camera.cachedCamera.orthographicSize = 360f;
+                camera.cachedCamera.orthographicSize = GLOBAL.FIXED_ORTHO_SIZE;
         }
     }
 }

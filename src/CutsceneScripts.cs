@@ -193,3 +193,10 @@ public class CutscenePlaySequence : MonoBehaviour {
 		}
 	}
 }
+
+/// <summary>
+/// Has no members; being internal, it is visible only within this assembly.
+/// </summary>
+internal class CutsceneScripts {
+
+}

@@ -153,26 +153,26 @@ public class WolfAI : AIController
 
 	protected override string DetermineAttackAnim(MonsterAttack.Type p_attackType)
 	{
-		string text = string.Empty;
-		float num = UnityEngine.Random.Range(0f, 1f);
+		string anim = string.Empty;
+		float roll = UnityEngine.Random.Range(0f, 1f);
 		// With the player at least criticalAngle to one side, a dodge anim is picked 75% of the
 		// time; the branches test 40 directly, so they only match while criticalAngle stays 40.
-		if (Mathf.Abs(this.m_playerAngle) >= WolfAI.criticalAngle && num < 0.75f)
+		if (Mathf.Abs(this.m_playerAngle) >= WolfAI.criticalAngle && roll < 0.75f)
 		{
 			if (this.m_playerAngle >= 40f)
 			{
-				text = "Elusive_01";
+				anim = "Elusive_01";
 			}
 			else if (this.m_playerAngle <= -40f)
 			{
-				text = "Elusive_02";
+				anim = "Elusive_02";
 			}
 		}
 		else
 		{
-			text = base.DetermineAttackAnim(p_attackType);
+			anim = base.DetermineAttackAnim(p_attackType);
 		}
-		return text;
+		return anim;
 	}
 
 	protected override MonsterDebugGUI InitDebugGUI()
@@ -378,8 +378,8 @@ public class WolfAI : AIController
 		this.m_player.IsReady = true;
 		this.m_player.Idle();
 		this.m_player.KnockBack(WolfAI.knockbackSpeed, new VoidCallback(this.OnPlayerFinishKnockBack));
-		PlayerController component = this.m_player.gameObject.GetComponent<PlayerController>();
-		component.enabled = false;
+		PlayerController playerController = this.m_player.gameObject.GetComponent<PlayerController>();
+		playerController.enabled = false;
 		this.m_playerFinishKB = false;
 		if (this.m_fx != null)
 		{

@@ -24,8 +24,8 @@ public class HalfDungeonCutsceneManager : SingletonComponent<HalfDungeonCutscene
 
 	public string GetCurrentDungeonBossCutscene()
 	{
-		DungeonManager instance = SingletonComponent<DungeonManager>.Instance;
-		if (instance == null)
+		DungeonManager dungeonManager = SingletonComponent<DungeonManager>.Instance;
+		if (dungeonManager == null)
 		{
 			// Every path returns the land dragon cutscene scene name.
 			return this.landDragonCutscene;
@@ -36,7 +36,7 @@ public class HalfDungeonCutsceneManager : SingletonComponent<HalfDungeonCutscene
 	public void PlayHaflDungeonCutscene()
 	{
 		string currentDungeonBossCutscene = this.GetCurrentDungeonBossCutscene();
-		GameManager instance = SingletonComponent<GameManager>.Instance;
+		GameManager gameManager = SingletonComponent<GameManager>.Instance;
 		StageManager stageManager = SingletonComponent<StageManager>.Instance;
 		if (stageManager != null && stageManager.PlayerTemplate != null)
 		{
@@ -46,14 +46,14 @@ public class HalfDungeonCutsceneManager : SingletonComponent<HalfDungeonCutscene
 			this.playerTemplate.SetActiveRecursively(false);
 			UnityEngine.Object.DontDestroyOnLoad(this.playerTemplate);
 		}
-		if (instance != null)
+		if (gameManager != null)
 		{
 			// The cutscene scene name is loaded as a scene, so a scene with that name must exist.
-			instance.LoadScene(currentDungeonBossCutscene, true, false);
+			gameManager.LoadScene(currentDungeonBossCutscene, true, false);
 		}
 		else
 		{
-			instance.LoadScene("MainMenuInit", true, false);
+			gameManager.LoadScene("MainMenuInit", true, false);
 		}
 	}
 

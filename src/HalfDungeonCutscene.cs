@@ -19,12 +19,12 @@ public class HalfDungeonCutscene : MonoBehaviour
 
 	protected virtual void Awake()
 	{
-		HalfDungeonCutsceneManager instance = SingletonComponent<HalfDungeonCutsceneManager>.Instance;
-		if (instance != null)
+		HalfDungeonCutsceneManager cutsceneManager = SingletonComponent<HalfDungeonCutsceneManager>.Instance;
+		if (cutsceneManager != null)
 		{
 			// The template is kept across scene loads, so it can be gone by now. With no model to
 			// show, the scene falls back to the main menu.
-			if (instance.playerTemplate == null)
+			if (cutsceneManager.playerTemplate == null)
 			{
 				Dbg.LogWarn("Player template game-object has been destroyed!", Dbg.NBLogType.COMMON_WARNING);
 				this.m_gameMgr = SingletonComponent<GameManager>.Instance;
@@ -35,7 +35,7 @@ public class HalfDungeonCutscene : MonoBehaviour
 				return;
 			}
 			// Works on a copy, so the template stays available until CleanUp destroys it.
-			this.m_playerGameObject = (GameObject)UnityEngine.Object.Instantiate(instance.playerTemplate);
+			this.m_playerGameObject = (GameObject)UnityEngine.Object.Instantiate(cutsceneManager.playerTemplate);
 		}
 		this.m_gameMgr = SingletonComponent<GameManager>.Instance;
 		this.m_playingCutscene = base.gameObject.GetComponent<CutscenePlayer>();
@@ -53,11 +53,11 @@ public class HalfDungeonCutscene : MonoBehaviour
 
 	protected virtual void OnDestroy()
 	{
-		HalfDungeonCutsceneManager instance = SingletonComponent<HalfDungeonCutsceneManager>.Instance;
-		if (instance != null)
+		HalfDungeonCutsceneManager cutsceneManager = SingletonComponent<HalfDungeonCutsceneManager>.Instance;
+		if (cutsceneManager != null)
 		{
 			// Destroys the template kept across loads once this cutscene scene goes away.
-			instance.CleanUp();
+			cutsceneManager.CleanUp();
 		}
 		Messenger<object>.RemoveListener("cutscene_enabled", new Callback<object>(this.OnCutsceneEnabled));
 	}

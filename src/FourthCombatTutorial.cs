@@ -45,13 +45,13 @@ public class FourthCombatTutorial : Tutorial
 	{
 		base.Start();
 		SingletonComponent<BattleScreenUI>.Instance.Initialize();
-		BattleScreenUI instance = SingletonComponent<BattleScreenUI>.Instance;
-		if (instance != null)
+		BattleScreenUI battleScreenUI = SingletonComponent<BattleScreenUI>.Instance;
+		if (battleScreenUI != null)
 		{
-			instance.EnableAlertText = true;
+			battleScreenUI.EnableAlertText = true;
 		}
-		TutorialManager instance2 = SingletonComponent<TutorialManager>.Instance;
-		instance2.showDodgeInstructions = true;
+		TutorialManager tutorialManager = SingletonComponent<TutorialManager>.Instance;
+		tutorialManager.showDodgeInstructions = true;
 	}
 
 	private void OnBattleInit()
@@ -73,8 +73,8 @@ public class FourthCombatTutorial : Tutorial
 
 	private void OnBattleAnnounce()
 	{
-		DungeonManager instance = SingletonComponent<DungeonManager>.Instance;
-		if (null != instance)
+		DungeonManager dungeonManager = SingletonComponent<DungeonManager>.Instance;
+		if (null != dungeonManager)
 		{
 			BattleStruct currentBattle = SingletonComponent<DungeonManager>.Instance.GetCurrentBattle();
 			if (currentBattle != null)
@@ -86,8 +86,8 @@ public class FourthCombatTutorial : Tutorial
 				{
 					if (battleNumber == 1)
 					{
-						TutorialManager instance2 = SingletonComponent<TutorialManager>.Instance;
-						instance2.showDodgeInstructions = false;
+						TutorialManager tutorialManager = SingletonComponent<TutorialManager>.Instance;
+						tutorialManager.showDodgeInstructions = false;
 						AnalyticsManager.FirstInstallEvents("tut_landdragon");
 					}
 				}
@@ -129,8 +129,8 @@ public class FourthCombatTutorial : Tutorial
 		}
 		else if (battleNumber == 0)
 		{
-			BattleManager instance = SingletonComponent<BattleManager>.Instance;
-			if (null != instance && instance.IsPlayerWin)
+			BattleManager battleManager = SingletonComponent<BattleManager>.Instance;
+			if (null != battleManager && battleManager.IsPlayerWin)
 			{
 				AnalyticsManager.FirstInstallEvents("tut_freebattle4_end");
 			}

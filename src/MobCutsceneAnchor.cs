@@ -29,15 +29,15 @@ public class MobCutsceneAnchor : MonoBehaviour
 		{
 			return;
 		}
-		BattleManager instance = SingletonComponent<BattleManager>.Instance;
-		if (this.m_anchor != null && instance != null)
+		BattleManager battleManager = SingletonComponent<BattleManager>.Instance;
+		if (this.m_anchor != null && battleManager != null)
 		{
 			Vector3 position = this.m_anchor.position;
 			// Keeps the current direction from the anchor and changes only the distance. With the
 			// anchor at the origin, the monster at (0,0,20) and a distance of 10, it moves to
 			// (0,0,10).
-			Vector3 normalized = (base.transform.position - this.m_anchor.position).normalized;
-			position += normalized * instance.BattleReferenceDistance;
+			Vector3 direction = (base.transform.position - this.m_anchor.position).normalized;
+			position += direction * battleManager.BattleReferenceDistance;
 			base.transform.position = position;
 		}
 	}

@@ -45,12 +45,12 @@ public class CutsceneTimeScaleSq : MonoBehaviour
 			float timeScale = this.m_timeScale[this.m_index];
 			// Goes through the cutscene controller's global scale when one exists, and only
 			// otherwise writes Time.timeScale directly.
-			CutsceneController instance = SingletonComponent<CutsceneController>.Instance;
-			if (instance != null)
+			CutsceneController cutsceneController = SingletonComponent<CutsceneController>.Instance;
+			if (cutsceneController != null)
 			{
 				if (this.m_index < (int)this.m_sequenceTime.Length)
 				{
-					instance.globalTimeScale = timeScale;
+					cutsceneController.globalTimeScale = timeScale;
 				}
 			}
 			else if (this.m_index < (int)this.m_sequenceTime.Length)

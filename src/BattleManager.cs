@@ -754,18 +754,18 @@ public class BattleManager : SingletonComponent<BattleManager>
 		data.score = (int)m_battleScore;
 		data.scorePerc = rating;
 		
-		DungeonManager instance = SingletonComponent<DungeonManager>.Instance;
-		if (instance != null)
+		DungeonManager dungeonManager = SingletonComponent<DungeonManager>.Instance;
+		if (dungeonManager != null)
 		{
-			if (instance.BattleType == Battle.Type.DungeonEvent)
+			if (dungeonManager.BattleType == Battle.Type.DungeonEvent)
 			{
-				data.totalNumBattle = instance.CurrentDungeonEvent.battleCount;
+				data.totalNumBattle = dungeonManager.CurrentDungeonEvent.battleCount;
 			}
 			else
 			{
-				data.totalNumBattle = instance.CurrentDungeon.battleCount;
+				data.totalNumBattle = dungeonManager.CurrentDungeon.battleCount;
 			}
-			data.numBattle = instance.GetCurrentBattleCounter() + 1;
+			data.numBattle = dungeonManager.GetCurrentBattleCounter() + 1;
 		}
 		else
 		{

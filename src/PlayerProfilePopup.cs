@@ -98,12 +98,12 @@ public class PlayerProfilePopup : MonoBehaviour {
 	}
 
 	private void SetProfilePictureFromFacebook() {
-		PlayerDataManager instance = PlayerDataManager.Instance;
+		PlayerDataManager playerDataManager = PlayerDataManager.Instance;
 		// Each missing piece ends this silently and leaves the current texture as it is.
-		if (null == m_profilePictureTexture || null == instance)
+		if (null == m_profilePictureTexture || null == playerDataManager)
 			return;
 		
-		PlayerData playerData = instance.GetPlayerData();
+		PlayerData playerData = playerDataManager.GetPlayerData();
 		if (playerData == null)
 			return;
 		

@@ -29,11 +29,11 @@ public class HalfDungeonWolfCutscene : HalfDungeonCutscene
 		{
 			return;
 		}
-		GameObject gameObject = GameObject.Find((string)p_objectName);
-		if (gameObject != null)
+		GameObject anchorObject = GameObject.Find((string)p_objectName);
+		if (anchorObject != null)
 		{
-			Transform transform = gameObject.transform.FindInHierarchy("Male");
-			this.m_playerGameObject.transform.parent = transform;
+			Transform maleBone = anchorObject.transform.FindInHierarchy("Male");
+			this.m_playerGameObject.transform.parent = maleBone;
 			this.m_playerGameObject.transform.localPosition = Vector3.zero;
 			this.m_playerGameObject.transform.localRotation = Quaternion.identity;
 		}

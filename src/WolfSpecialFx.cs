@@ -32,23 +32,23 @@ public class WolfSpecialFx : MonsterSpecialFx
 
 	private Texture GetTexture(int p_index)
 	{
-		NBBinaryFormat parametersFor = SingletonComponent<ParameterManager>.Instance.GetParametersFor("MonsterSetup");
-		if (parametersFor == null)
+		NBBinaryFormat monsterSetup = SingletonComponent<ParameterManager>.Instance.GetParametersFor("MonsterSetup");
+		if (monsterSetup == null)
 		{
 			return null;
 		}
-		string data = parametersFor.GetData(base.gameObject.name, "DIFFUSE_MAP");
+		string diffuseMapPath = monsterSetup.GetData(base.gameObject.name, "DIFFUSE_MAP");
 		// Index 1 swaps the last "_T01" for "_T02"; the path must contain "_T01" or Remove throws
 		// on index -1.
 		if (p_index == 1)
 		{
-			data = data.Remove(data.LastIndexOf("_T01"));
-			data += "_T02";
+			diffuseMapPath = diffuseMapPath.Remove(diffuseMapPath.LastIndexOf("_T01"));
+			diffuseMapPath += "_T02";
 		}
-		Texture texture = Resources.Load(data) as Texture;
+		Texture texture = Resources.Load(diffuseMapPath) as Texture;
 		if (texture == null)
 		{
-			Debug.LogError("Invalid texture path: " + data);
+			Debug.LogError("Invalid texture path: " + diffuseMapPath);
 		}
 		return texture;
 	}

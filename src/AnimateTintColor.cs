@@ -45,35 +45,35 @@ public class AnimateTintColor : MonoBehaviour
 
 	private void GetMaterials()
 	{
-		MeshRenderer[] componentsInChildren = base.gameObject.GetComponentsInChildren<MeshRenderer>();
-		List<Material> list = new List<Material>();
-		for (int i = 0; i < (int)componentsInChildren.Length; i++)
+		MeshRenderer[] renderers = base.gameObject.GetComponentsInChildren<MeshRenderer>();
+		List<Material> tintMaterials = new List<Material>();
+		for (int i = 0; i < (int)renderers.Length; i++)
 		{
 			// Only materials that have a _TintColor property are collected.
-			if (!(null == componentsInChildren[i]) && !(null == componentsInChildren[i].sharedMaterial))
+			if (!(null == renderers[i]) && !(null == renderers[i].sharedMaterial))
 			{
-				if (componentsInChildren[i].sharedMaterial.HasProperty("_TintColor"))
+				if (renderers[i].sharedMaterial.HasProperty("_TintColor"))
 				{
 					// Shared mode edits the asset materials, so the change reaches every renderer
 					// using them; each distinct material is listed only once.
 					if (this.m_useSharedMaterial)
 					{
-						bool flag = list.IndexOf(componentsInChildren[i].sharedMaterial) < 0;
+						bool flag = tintMaterials.IndexOf(renderers[i].sharedMaterial) < 0;
 						if (flag)
 						{
-							list.Add(componentsInChildren[i].sharedMaterial);
+							tintMaterials.Add(renderers[i].sharedMaterial);
 						}
 					}
 					else
 					{
 						// Renderer.material makes a per-renderer copy, so only this object
 						// changes.
-						list.Add(componentsInChildren[i].material);
+						tintMaterials.Add(renderers[i].material);
 					}
 				}
 			}
 		}
-		this.m_materials = list.ToArray();
+		this.m_materials = tintMaterials.ToArray();
 	}
 
 	public void SetColor(Color p_color)

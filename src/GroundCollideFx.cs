@@ -36,12 +36,11 @@ public class GroundCollideFx : MonoBehaviour
 		// Dust is skipped at the Low quality setting; the sound still plays.
 		if (this.m_fxFootDustPrefab != null && GameManager.qualitySetting != GameManager.QualitySetting.Low)
 		{
-			GameObject gameObject = (GameObject)UnityEngine.Object.Instantiate(this.m_fxFootDustPrefab);
-			if (gameObject != null)
+			GameObject dust = (GameObject)UnityEngine.Object.Instantiate(this.m_fxFootDustPrefab);
+			if (dust != null)
 			{
-				ParticleSystem componentInChildren = gameObject.GetComponentInChildren<ParticleSystem>();
 				// Dust appears at the centre of the foot collider's bounds.
-				gameObject.transform.position = p_other.bounds.center;
+				dust.transform.position = p_other.bounds.center;
 			}
 		}
 		if (this.m_sounMgr != null && !string.IsNullOrEmpty(this.m_stepSoundFx))

@@ -91,17 +91,17 @@ public class FlameFx : MonoBehaviour
 	/// </summary>
 	public static T FindOrCreateFlameFx<T>(GameObject p_root, GameObject p_prefab) where T : FlameFx
 	{
-		T t = p_root.GetComponentInChildren<T>();
-		if (null == t)
+		T flameFx = p_root.GetComponentInChildren<T>();
+		if (null == flameFx)
 		{
 			// The new instance is not parented under p_root.
-			GameObject gameObject = (GameObject)UnityEngine.Object.Instantiate(p_prefab);
-			t = gameObject.GetComponent<T>();
-			if (null == t)
+			GameObject instance = (GameObject)UnityEngine.Object.Instantiate(p_prefab);
+			flameFx = instance.GetComponent<T>();
+			if (null == flameFx)
 			{
-				UnityEngine.Object.Destroy(gameObject);
+				UnityEngine.Object.Destroy(instance);
 			}
 		}
-		return t;
+		return flameFx;
 	}
 }

@@ -64,7 +64,7 @@ public class CinematicBar : MonoBehaviour
 			return;
 		}
 		this.m_currTime += Time.deltaTime;
-		float num = 0f;
+		float barFraction = 0f;
 		if (this.m_state == CinematicBar.BarState.FADEIN)
 		{
 			// Clamp to the full time so the last frame lands exactly at 1 (in) or 0 (out).
@@ -74,7 +74,7 @@ public class CinematicBar : MonoBehaviour
 				this.m_state = CinematicBar.BarState.NONE;
 			}
 			// E.g. 0.25 s into a 0.5 s fade gives 0.5, moving the bars 25 units with offset 50.
-			num = (this.m_fadeInTime > 0f) ? (this.m_currTime / this.m_fadeInTime) : 1f;
+			barFraction = (this.m_fadeInTime > 0f) ? (this.m_currTime / this.m_fadeInTime) : 1f;
 		}
 		else
 		{
@@ -84,10 +84,10 @@ public class CinematicBar : MonoBehaviour
 				this.m_state = CinematicBar.BarState.NONE;
 				base.gameObject.SetActiveRecursively(false);
 			}
-			num = (this.m_fadeOutTime > 0f) ? (1f - this.m_currTime / this.m_fadeOutTime) : 0f;
+			barFraction = (this.m_fadeOutTime > 0f) ? (1f - this.m_currTime / this.m_fadeOutTime) : 0f;
 		}
 		// Top moves down and bottom moves up by the same amount, mirroring each other.
-		this.m_topBar.transform.localPosition = new Vector3(0f, -(num * this.m_offset), 0f);
-		this.m_bototmBar.transform.localPosition = new Vector3(0f, num * this.m_offset, 0f);
+		this.m_topBar.transform.localPosition = new Vector3(0f, -(barFraction * this.m_offset), 0f);
+		this.m_bototmBar.transform.localPosition = new Vector3(0f, barFraction * this.m_offset, 0f);
 	}
 }

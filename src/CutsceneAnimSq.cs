@@ -94,13 +94,13 @@ public class CutsceneAnimSq : CutsceneSq
 			return;
 		}
 		// m_index already points past the step started last, so the step playing now is one less.
-		int num = this.m_index - 1;
-		if (this.m_playingAnim != null && this.m_holdFrames != null && num >= 0 && num < this.m_holdFrames.Length && this.m_holdFrames[num] >= 0)
+		int currentStep = this.m_index - 1;
+		if (this.m_playingAnim != null && this.m_holdFrames != null && currentStep >= 0 && currentStep < this.m_holdFrames.Length && this.m_holdFrames[currentStep] >= 0)
 		{
 			int frame = this.m_playingAnim.GetFrame();
-			if (frame >= this.m_holdFrames[num])
+			if (frame >= this.m_holdFrames[currentStep])
 			{
-				this.m_playingAnim.SetFrame(this.m_holdFrames[num]);
+				this.m_playingAnim.SetFrame(this.m_holdFrames[currentStep]);
 				// Speed 0 plus Sample holds the pose at the hold frame.
 				this.m_playingAnim.speed = 0f;
 				base.animation.Sample();

@@ -114,29 +114,29 @@ public class ModelFader : MonoBehaviour
 				this.renderer.materials[i].shader = this.fadeShader;
 			}
 		}
-		float num = this.m_fadeSpeed * Time.deltaTime;
-		Color white = Color.white;
-		white.r = 0f;
-		white.g = 0f;
-		white.b = 0f;
+		float alphaStep = this.m_fadeSpeed * Time.deltaTime;
+		Color color = Color.white;
+		color.r = 0f;
+		color.g = 0f;
+		color.b = 0f;
 		// The alpha is read from the first material and then written to all of them, so they end
 		// with the same colour.
-		white = this.renderer.material.GetColor(this.colorPropertyName);
+		color = this.renderer.material.GetColor(this.colorPropertyName);
 		if (this.m_incremental)
 		{
-			white.a += num;
-			if (white.a >= this.m_fadeTo)
+			color.a += alphaStep;
+			if (color.a >= this.m_fadeTo)
 			{
-				white.a = this.m_fadeTo;
+				color.a = this.m_fadeTo;
 				base.enabled = false;
 			}
 		}
 		else
 		{
-			white.a -= num;
-			if (white.a <= this.m_fadeTo)
+			color.a -= alphaStep;
+			if (color.a <= this.m_fadeTo)
 			{
-				white.a = this.m_fadeTo;
+				color.a = this.m_fadeTo;
 				base.enabled = false;
 			}
 		}
@@ -144,7 +144,7 @@ public class ModelFader : MonoBehaviour
 		for (int j = 0; j < (int)materials.Length; j++)
 		{
 			Material material = materials[j];
-			material.SetColor(this.colorPropertyName, white);
+			material.SetColor(this.colorPropertyName, color);
 		}
 		// Disabling this frame means the target was reached.
 		if (!base.enabled && this.m_endCallback != null)

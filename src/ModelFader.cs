@@ -115,13 +115,9 @@ public class ModelFader : MonoBehaviour
 			}
 		}
 		float alphaStep = this.m_fadeSpeed * Time.deltaTime;
-		Color color = Color.white;
-		color.r = 0f;
-		color.g = 0f;
-		color.b = 0f;
 		// The alpha is read from the first material and then written to all of them, so they end
 		// with the same colour.
-		color = this.renderer.material.GetColor(this.colorPropertyName);
+		Color color = this.renderer.material.GetColor(this.colorPropertyName);
 		if (this.m_incremental)
 		{
 			color.a += alphaStep;

@@ -348,25 +348,25 @@ public class DungeonSelectPanel : NBUIMenuPanel
 	{
 		m_currentCell = cell;
         GameObject go = dungeonList.transform.parent.gameObject;
-        Vector3 vector = go.transform.localPosition;
+        Vector3 target = go.transform.localPosition;
         // The target x places the cell at the panel origin: index times (cell width + hSpace),
         // negated. Example: index 3, width 180, hSpace 20 gives -600.
-        int num = Mathf.Clamp(cell.cellIndex, 0, dungeonList.cells.Count - 1);
-        vector.x = -(float)num * (cell.width + dungeonList.hSpace);
+        int index = Mathf.Clamp(cell.cellIndex, 0, dungeonList.cells.Count - 1);
+        target.x = -(float)index * (cell.width + dungeonList.hSpace);
 
         if (immediate)
         {
-            UIPanel component = go.GetComponent<UIPanel>();
-            Vector3 offset = vector - component.transform.localPosition;
-            Vector4 clipRange = component.clipRange;
+            UIPanel panel = go.GetComponent<UIPanel>();
+            Vector3 offset = target - panel.transform.localPosition;
+            Vector4 clipRange = panel.clipRange;
             clipRange.x -= offset.x;
             clipRange.y -= offset.y;
-            component.clipRange = clipRange;
-            component.transform.localPosition = vector;
+            panel.clipRange = clipRange;
+            panel.transform.localPosition = target;
         }
-        else if (Mathf.Abs(vector.x - go.transform.localPosition.x) >= (cell.width))
+        else if (Mathf.Abs(target.x - go.transform.localPosition.x) >= (cell.width))
         {
-            m_spring = SpringPanel.Begin(go, vector, 13f);
+            m_spring = SpringPanel.Begin(go, target, 13f);
         }
     }
 	

@@ -167,12 +167,12 @@ public class Hydra : Monster
 
 	public int GetNumHeadLeft()
 	{
-		int num = 0;
+		int headsLeft = 0;
 		for (int i = 0; i < 3; i++)
 		{
-			num += m_heads[i].IsCutOff ? 0 : 1;
+			headsLeft += m_heads[i].IsCutOff ? 0 : 1;
 		}
-		return num;
+		return headsLeft;
 
 	}
 

@@ -115,24 +115,24 @@ public class SystemInitScene : MonoBehaviour
 	/// </summary>
 	private string ToNumberString(string p_string)
 	{
-		int stupidTemp = 0;
-		int ever = 0;
+		int secondHalfSum = 0;
+		int firstHalfSum = 0;
 		p_string.Trim();
 		p_string = p_string.Replace(" ", "0");
 		for(int i=0;i<p_string.Length;i++)
 		{
 			if(i>=(p_string.Length/2))
 			{
-				stupidTemp +=  p_string[i];
+				secondHalfSum +=  p_string[i];
 			}else{
-				ever +=  p_string[i];
+				firstHalfSum +=  p_string[i];
 			}
 		}
 		// This keeps the modulo from dividing by zero, for example on an empty string.
-		if(ever<=0){
-			ever = 1;
+		if(firstHalfSum<=0){
+			firstHalfSum = 1;
 		}
-		return (stupidTemp%ever).ToString();
+		return (secondHalfSum%firstHalfSum).ToString();
 	}
 
 	private void ConnectToValladorPlatform()

@@ -15,11 +15,11 @@ public class CutsceneHydraFade : MonoBehaviour
 
 	float time = 0;
 	/// <summary>
-	/// Seconds from start at which each entry in fadeHades begins to fade: the middle head at 0,
+	/// Seconds from start at which each entry in fadeOrder begins to fade: the middle head at 0,
 	/// the left at 1, the right at 2.
 	/// </summary>
 	float[] delay = new float[]{0, 1, 2};
-	Head[] fadeHades = new Head[]{Head.Middle, Head.Left, Head.Right};
+	Head[] fadeOrder = new Head[]{Head.Middle, Head.Left, Head.Right};
 	/// <summary>
 	/// Indexed by the Head enum value: Left 0, Right 1, Middle 2, matching the lookups in Start.
 	/// </summary>
@@ -65,9 +65,9 @@ public class CutsceneHydraFade : MonoBehaviour
 		// resets so it can run again.
 		if (time > delay[index])
 		{
-			DisableHead(fadeHades[index]);
+			DisableHead(fadeOrder[index]);
 			index++;
-			if (index >= fadeHades.Length)
+			if (index >= fadeOrder.Length)
 			{
 				enabled = false;
 				time = 0;

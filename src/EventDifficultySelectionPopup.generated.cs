@@ -44,18 +44,18 @@ public class EventDifficultySelectionPopup : MonoBehaviour {
   }
   
   public void OnEasyClick() {
-    MockOnDifficultyButtonClick((int)Models.DungeonDifficulty.EASY);
+    ChooseDifficulty((int)Models.DungeonDifficulty.EASY);
   }
   
   public void OnNormalClick() {
-    MockOnDifficultyButtonClick((int)Models.DungeonDifficulty.NORMAL);
+    ChooseDifficulty((int)Models.DungeonDifficulty.NORMAL);
   }
   
   public void OnHardClick() {
-    MockOnDifficultyButtonClick((int)Models.DungeonDifficulty.HARD);
+    ChooseDifficulty((int)Models.DungeonDifficulty.HARD);
   }
   
-  private void MockOnDifficultyButtonClick(int p_difficulty) {
+  private void ChooseDifficulty(int p_difficulty) {
     // Not enough points closes this popup and opens the battle point shop instead.
     if (CheckBattlePointEnough(p_difficulty) == true) {
       SetDifficulty(p_difficulty);

@@ -80,12 +80,12 @@ public class WingDragonSpecialFx : MonsterSpecialFx {
 			return;
 		}
 		// A new ground explosion is made per call, unlike the shared hit and delay instances.
-		GameObject		m_GedgeExplosionInstance = Instantiate(m_GroundExplosion_Prefab) as GameObject;
+		GameObject		groundExplosion = Instantiate(m_GroundExplosion_Prefab) as GameObject;
 		
-		if (m_GedgeExplosionInstance != null)
+		if (groundExplosion != null)
 		{
-			m_GedgeExplosionInstance.transform.parent = null;
-			m_GedgeExplosionInstance.transform.localPosition = trans.position;
+			groundExplosion.transform.parent = null;
+			groundExplosion.transform.localPosition = trans.position;
 		}
 	}
 	

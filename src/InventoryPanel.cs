@@ -151,22 +151,22 @@ public class InventoryPanel : NBUIMenuPanel
             localizedString = localization.Get("bag_slots_label");
         }
 
-        string foo = string.Empty;
+        string slotsText = string.Empty;
 
-        // An empty or missing localization leaves foo empty, so the max label keeps its previous
+        // An empty or missing localization leaves slotsText empty, so the max label keeps its previous
         // text.
         if (localizedString != string.Empty)
         {
-            foo = string.Format(localizedString, 0, max);
+            slotsText = string.Format(localizedString, 0, max);
         }
 
         // The format string receives 0 in place of the occupied count, and the first character is
         // then dropped, so this label shows only what follows the count. The count itself is shown
         // in m_labelSlotsFilled. For example, if the string is "{0}/{1}" and max is 40, the
         // formatted text is "0/40" and the label shows "/40".
-        if (foo.Length > 1)
+        if (slotsText.Length > 1)
         {
-            m_labelSlotsMax.text = foo.Substring(1);
+            m_labelSlotsMax.text = slotsText.Substring(1);
         }
         
         var warning = m_labelSlotsFilled.GetComponent<UIWidgetBlink>();

@@ -72,8 +72,8 @@ public class NBUIGridFX : IgnoreTimeScale {
 			// Momentum is cleared so that drag inertia does not fight the spring.
 			m_scrollView.currentMomentum = Vector3.zero;
 			m_release = false;
-			Vector3 temp2 = m_scrollView.transform.localPosition;
-			temp2.y = m_originalPos.y;
+			Vector3 snapPosition = m_scrollView.transform.localPosition;
+			snapPosition.y = m_originalPos.y;
 
 			var currentX = m_scrollView.transform.localPosition.x;
 
@@ -85,17 +85,17 @@ public class NBUIGridFX : IgnoreTimeScale {
 			// are assumed to be ordered left to right.
 			for(var i = 1; i < max; i++) {
 				var currleft = Mathf.Abs(currentX + m_cells[i - 1].transform.localPosition.x);
-				var currrightt = Mathf.Abs(currentX + m_cells[i].transform.localPosition.x);
+				var currRight = Mathf.Abs(currentX + m_cells[i].transform.localPosition.x);
 				
-				if(currrightt < currleft) {
+				if(currRight < currleft) {
 					numToSnap = i;
 
 				}
 			}
 			// Negating the cell's x moves that cell to the panel origin.
-			temp2.x = -m_cells[numToSnap].transform.localPosition.x;
+			snapPosition.x = -m_cells[numToSnap].transform.localPosition.x;
 
-			SpringPanel.Begin(m_scrollView.gameObject, temp2, 5f);
+			SpringPanel.Begin(m_scrollView.gameObject, snapPosition, 5f);
 		}
 	}
 

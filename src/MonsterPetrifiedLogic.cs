@@ -116,8 +116,8 @@ public class MonsterPetrifiedLogic : PetrifiedLogic
 		// same key releases it.
 		EnableFriendAssist(false);
 		
-		var temp = SingletonComponent<StunLogic>.Instance;
-		if(null != temp)temp.enabled = false;
+		var stunLogic = SingletonComponent<StunLogic>.Instance;
+		if(null != stunLogic)stunLogic.enabled = false;
 
 		// Lets listeners end any attack the monster had in progress when it turned to stone.
 		Messenger.Invoke("monster_end_atk");
@@ -148,8 +148,8 @@ public class MonsterPetrifiedLogic : PetrifiedLogic
 			m_monsterTimers[i].Pause(false);
 		}
 
-		var temp = SingletonComponent<StunLogic>.Instance;
-		if(null != temp)temp.enabled = true;
+		var stunLogic = SingletonComponent<StunLogic>.Instance;
+		if(null != stunLogic)stunLogic.enabled = true;
 		EnableFriendAssist(true);
 	}
 	
@@ -174,8 +174,8 @@ public class MonsterPetrifiedLogic : PetrifiedLogic
 		if (SingletonComponent<SlowMotionSystem>.Instance != null)
 			SingletonComponent<SlowMotionSystem>.Instance.LinearFade(4.0f, 1.5f, null);
 		
-		var temp = SingletonComponent<StunLogic>.Instance;
-		if(null != temp)temp.enabled = true;
+		var stunLogic = SingletonComponent<StunLogic>.Instance;
+		if(null != stunLogic)stunLogic.enabled = true;
 		EnableFriendAssist(true);
 	}
 	

@@ -47,7 +47,7 @@ public class AnimateTintColor : MonoBehaviour
 	{
 		MeshRenderer[] renderers = base.gameObject.GetComponentsInChildren<MeshRenderer>();
 		List<Material> tintMaterials = new List<Material>();
-		for (int i = 0; i < (int)renderers.Length; i++)
+		for (int i = 0; i < renderers.Length; i++)
 		{
 			// Only materials that have a _TintColor property are collected.
 			if (!(null == renderers[i]) && !(null == renderers[i].sharedMaterial))
@@ -84,7 +84,7 @@ public class AnimateTintColor : MonoBehaviour
 		{
 			return;
 		}
-		for (int i = 0; i < (int)this.m_materials.Length; i++)
+		for (int i = 0; i < this.m_materials.Length; i++)
 		{
 			if (null != this.m_materials[i])
 			{

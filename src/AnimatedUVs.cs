@@ -27,7 +27,7 @@ public class AnimatedUVs : MonoBehaviour
 		this.uvOffset += this.uvAnimationRate * Time.deltaTime;
 		if (this.renderer.enabled)
 		{
-			if (this.material == null && this.renderer != null && this.materialIndex < (int)this.renderer.materials.Length)
+			if (this.material == null && this.renderer != null && this.materialIndex < this.renderer.materials.Length)
 			{
 				// Caches one per-renderer material copy, taken on first use.
 				this.material = this.renderer.materials[this.materialIndex];

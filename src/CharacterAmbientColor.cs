@@ -18,7 +18,7 @@ public class CharacterAmbientColor : MonoBehaviour
 		{
 			this.m_renderers = base.gameObject.GetComponentsInChildren<SkinnedMeshRenderer>();
 			SkinnedMeshRenderer[] array = this.m_renderers;
-			for (int i = 0; i < (int)array.Length; i++)
+			for (int i = 0; i < array.Length; i++)
 			{
 				SkinnedMeshRenderer skinnedMeshRenderer = array[i];
 				// Writes to the shared material, so every renderer using that material gets the

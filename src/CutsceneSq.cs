@@ -105,7 +105,7 @@ public class CutsceneSq : MonoBehaviour
 		this.m_time += Time.deltaTime;
 		// Once every step has fired without looping, time keeps growing but nothing more happens
 		// until Play rewinds it.
-		if (this.m_index >= (int)this.m_sequenceTime.Length)
+		if (this.m_index >= this.m_sequenceTime.Length)
 		{
 			return;
 		}
@@ -114,7 +114,7 @@ public class CutsceneSq : MonoBehaviour
 		while (this.m_time > this.m_sequenceTime[this.m_index])
 		{
 			this.PlayNextSequence(this.m_index);
-			if (++this.m_index >= (int)this.m_sequenceTime.Length)
+			if (++this.m_index >= this.m_sequenceTime.Length)
 			{
 				// Looping resets the time and breaks out, so the wrapped sequence waits for later
 				// frames instead of firing again in this one.

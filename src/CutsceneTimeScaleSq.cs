@@ -33,7 +33,7 @@ public class CutsceneTimeScaleSq : MonoBehaviour
 			Dbg.LogWarn("m_timeScale is null.", Dbg.NBLogType.COMMON_WARNING);
 			return;
 		}
-		if (this.m_index >= (int)this.m_sequenceTime.Length)
+		if (this.m_index >= this.m_sequenceTime.Length)
 		{
 			base.enabled = false;
 			return;
@@ -48,12 +48,12 @@ public class CutsceneTimeScaleSq : MonoBehaviour
 			CutsceneController cutsceneController = SingletonComponent<CutsceneController>.Instance;
 			if (cutsceneController != null)
 			{
-				if (this.m_index < (int)this.m_sequenceTime.Length)
+				if (this.m_index < this.m_sequenceTime.Length)
 				{
 					cutsceneController.globalTimeScale = timeScale;
 				}
 			}
-			else if (this.m_index < (int)this.m_sequenceTime.Length)
+			else if (this.m_index < this.m_sequenceTime.Length)
 			{
 				Time.timeScale = timeScale;
 			}
@@ -61,7 +61,7 @@ public class CutsceneTimeScaleSq : MonoBehaviour
 			this.m_index = previousIndex + 1;
 			// After the last step it rewinds and disables itself, leaving the last scale in
 			// effect.
-			if (this.m_index >= (int)this.m_sequenceTime.Length)
+			if (this.m_index >= this.m_sequenceTime.Length)
 			{
 				base.enabled = false;
 				this.m_index = 0;

@@ -25,7 +25,7 @@ public class FlameFx : MonoBehaviour
 		this.targetRenderers = null;
 		// Includes inactive children, because the whole object is deactivated just below.
 		this.m_flameParticles = base.gameObject.GetComponentsInChildren<ParticleSystem>(true);
-		for (int i = 0; i < (int)this.m_flameParticles.Length; i++)
+		for (int i = 0; i < this.m_flameParticles.Length; i++)
 		{
 			this.m_flameParticles[i].Stop();
 			// Flames start only through Burn.
@@ -41,13 +41,13 @@ public class FlameFx : MonoBehaviour
 	public virtual void Burn()
 	{
 		base.gameObject.SetActiveRecursively(true);
-		for (int i = 0; i < (int)this.m_flameParticles.Length; i++)
+		for (int i = 0; i < this.m_flameParticles.Length; i++)
 		{
 			this.m_flameParticles[i].Play();
 		}
 		if (this.targetRenderers != null)
 		{
-			for (int j = 0; j < (int)this.targetRenderers.Length; j++)
+			for (int j = 0; j < this.targetRenderers.Length; j++)
 			{
 				// Renderer.material gives a per-renderer copy, so the tint does not reach other
 				// users of the material.
@@ -67,13 +67,13 @@ public class FlameFx : MonoBehaviour
 	/// </summary>
 	public virtual void OnBurnOut()
 	{
-		for (int i = 0; i < (int)this.m_flameParticles.Length; i++)
+		for (int i = 0; i < this.m_flameParticles.Length; i++)
 		{
 			this.m_flameParticles[i].Stop();
 		}
 		if (this.targetRenderers != null)
 		{
-			for (int j = 0; j < (int)this.targetRenderers.Length; j++)
+			for (int j = 0; j < this.targetRenderers.Length; j++)
 			{
 				Material material = this.targetRenderers[j].material;
 				if (material.HasProperty("_Color"))

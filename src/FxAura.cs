@@ -27,7 +27,7 @@ public class FxAura : PlayerBuffFx
 		// Each material's shader is saved, and OnDisable gives each material its own shader back.
 		this.m_defaultShader = this.player.renderer.material.shader;
 		this.m_defaultShaders = new Shader[this.player.renderer.materials.Length];
-		for (int i = 0; i < (int)this.player.renderer.materials.Length; i++)
+		for (int i = 0; i < this.player.renderer.materials.Length; i++)
 		{
 			Material material = this.player.renderer.materials[i];
 			this.m_defaultShaders[i] = material.shader;
@@ -46,7 +46,7 @@ public class FxAura : PlayerBuffFx
 		{
 			return;
 		}
-		for (int i = 0; i < (int)this.player.renderer.materials.Length; i++)
+		for (int i = 0; i < this.player.renderer.materials.Length; i++)
 		{
 			Material material = this.player.renderer.materials[i];
 			material.shader = (this.m_defaultShaders != null && i < this.m_defaultShaders.Length) ? this.m_defaultShaders[i] : this.m_defaultShader;

@@ -24,7 +24,7 @@ public class HighQualityFxSetting : MonoBehaviour
 		{
 			return;
 		}
-		for (int i = 0; i < (int)p_list.Length; i++)
+		for (int i = 0; i < p_list.Length; i++)
 		{
 			// Deactivated objects are not switched back on if the quality rises.
 			if (null != p_list[i] && p_list[i].active)

@@ -66,7 +66,7 @@ public class ModelFader : MonoBehaviour
 	public void Fade(float p_from, float p_to, float p_speed, ModelFader.FadeCallback p_endCallback = null)
 	{
 		Material[] materials = this.renderer.materials;
-		for (int i = 0; i < (int)materials.Length; i++)
+		for (int i = 0; i < materials.Length; i++)
 		{
 			Material material = materials[i];
 			// The fade shader replaces each material's own shader and is kept until something else
@@ -106,7 +106,7 @@ public class ModelFader : MonoBehaviour
 			base.enabled = false;
 			return;
 		}
-		for (int i = 0; i < (int)this.renderer.materials.Length; i++)
+		for (int i = 0; i < this.renderer.materials.Length; i++)
 		{
 			// Reapplies the fade shader if it has been changed during the fade.
 			if (this.renderer.materials[i].shader != this.fadeShader)
@@ -137,7 +137,7 @@ public class ModelFader : MonoBehaviour
 			}
 		}
 		Material[] materials = this.renderer.materials;
-		for (int j = 0; j < (int)materials.Length; j++)
+		for (int j = 0; j < materials.Length; j++)
 		{
 			Material material = materials[j];
 			material.SetColor(this.colorPropertyName, color);

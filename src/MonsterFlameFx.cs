@@ -32,7 +32,7 @@ public class MonsterFlameFx : FlameFx
 	public override void Burn()
 	{
 		base.gameObject.SetActiveRecursively(true);
-		for (int i = 0; i < (int)this.m_flameParticles.Length; i++)
+		for (int i = 0; i < this.m_flameParticles.Length; i++)
 		{
 			this.m_flameParticles[i].Play();
 		}
@@ -45,7 +45,7 @@ public class MonsterFlameFx : FlameFx
 
 	public override void OnBurnOut()
 	{
-		for (int i = 0; i < (int)this.m_flameParticles.Length; i++)
+		for (int i = 0; i < this.m_flameParticles.Length; i++)
 		{
 			this.m_flameParticles[i].Stop();
 		}

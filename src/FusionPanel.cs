@@ -496,7 +496,7 @@ public class FusionPanel : NBUIMenuPanel
         }
 
         // "-5" as DB_ID marks the no-base placeholder.
-        if ("-5" == (string)baseCell.data.DB_ID)
+        if ("-5" == baseCell.data.DB_ID)
         {
             p_reason = "fusion_no_base_item";
             return false;

@@ -46,8 +46,7 @@ public class CutsceneAnimSq : CutsceneSq
 
 	public override bool CanPlay()
 	{
-		bool flag = base.CanPlay() && this.m_animationList != null && this.m_sequenceTime != null && base.animation != null;
-		return flag;
+		return base.CanPlay() && this.m_animationList != null && this.m_sequenceTime != null && base.animation != null;
 	}
 
 	protected override void OnBeginSequence()

@@ -58,8 +58,7 @@ public class AnimateTintColor : MonoBehaviour
 					// using them; each distinct material is listed only once.
 					if (this.m_useSharedMaterial)
 					{
-						bool flag = tintMaterials.IndexOf(renderers[i].sharedMaterial) < 0;
-						if (flag)
+						if (tintMaterials.IndexOf(renderers[i].sharedMaterial) < 0)
 						{
 							tintMaterials.Add(renderers[i].sharedMaterial);
 						}

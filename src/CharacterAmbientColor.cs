@@ -17,10 +17,9 @@ public class CharacterAmbientColor : MonoBehaviour
 		if (SingletonComponent<LevelSetting>.Instance != null)
 		{
 			this.m_renderers = base.gameObject.GetComponentsInChildren<SkinnedMeshRenderer>();
-			SkinnedMeshRenderer[] array = this.m_renderers;
-			for (int i = 0; i < array.Length; i++)
+			for (int i = 0; i < this.m_renderers.Length; i++)
 			{
-				SkinnedMeshRenderer skinnedMeshRenderer = array[i];
+				SkinnedMeshRenderer skinnedMeshRenderer = this.m_renderers[i];
 				// Writes to the shared material, so every renderer using that material gets the
 				// colour.
 				skinnedMeshRenderer.sharedMaterial.SetColor("_AmbientColor", SingletonComponent<LevelSetting>.Instance.ambientLight);

@@ -65,15 +65,23 @@ public class SocialTests : GameTest
         }
     }
 
+    // Bob asks the player to be friends, and the player opens the social screen's requests: Bob's request.
+    FriendCell RequestFromBob(out Account p_player, out Account p_bob, out SocialMenuScreen p_social)
+    {
+        Account bob = null;
+        p_player = MenuScaffold.Boot(m_folder, a => bob = GameStart.Server.AddAccount("200000002", "device-b", "Bob"));
+        p_bob = bob;
+        PostAs(bob, "api/friend/add", "to_vallador_id", p_player.ValladorId);
+        p_social = OpenSocial();
+        return Choose(p_social, SocialMenuScreen.Choice.FRIENDREQUEST).cells.Single();
+    }
+
     [Fact]
     public void FriendRequestIsPendingForTheOtherAndApprovingListsBothAsFriends()
     {
-        Account bob = null;
-        Account player = MenuScaffold.Boot(m_folder, a => bob = GameStart.Server.AddAccount("200000002", "device-b", "Bob"));
-        PostAs(bob, "api/friend/add", "to_vallador_id", player.ValladorId);
-        SocialMenuScreen social = OpenSocial();
-
-        FriendCell request = Choose(social, SocialMenuScreen.Choice.FRIENDREQUEST).cells.Single();
+        Account player, bob;
+        SocialMenuScreen social;
+        FriendCell request = RequestFromBob(out player, out bob, out social);
         Assert.Equal("Bob", request.labelPlayerName.text);
         Assert.True(request.m_acceptRequest.activeInHierarchy);
         UICamera.Notify(request.m_acceptRequest, "OnClick", null);
@@ -90,12 +98,9 @@ public class SocialTests : GameTest
     [Fact]
     public void IgnoringAFriendRequestDeniesItAfterTheQuestion()
     {
-        Account bob = null;
-        Account player = MenuScaffold.Boot(m_folder, a => bob = GameStart.Server.AddAccount("200000002", "device-b", "Bob"));
-        PostAs(bob, "api/friend/add", "to_vallador_id", player.ValladorId);
-        SocialMenuScreen social = OpenSocial();
-
-        FriendCell request = Choose(social, SocialMenuScreen.Choice.FRIENDREQUEST).cells.Single();
+        Account player, bob;
+        SocialMenuScreen social;
+        FriendCell request = RequestFromBob(out player, out bob, out social);
         Assert.True(request.m_ignoreRequest.activeInHierarchy);
         UICamera.Notify(request.m_ignoreRequest, "OnClick", null);
         MenuScaffold.Press("BTN_YES");

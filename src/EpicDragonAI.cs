@@ -372,9 +372,9 @@ public class EpicDragonAI : AIController
 		if (m_player.Data.Hp > 0 && phase == Phase.GROUND)
 		{
 			m_monster.Idle();
-			m_monster.Invincible = false;
 			phase = Phase.FLYING;
 		}
+		m_monster.Invincible = false;
 
 		if (null != cutsceneController)
 		{

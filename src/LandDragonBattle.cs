@@ -16,6 +16,7 @@ public class LandDragonBattle : BattleLogic
 
         m_battleUI = SingletonComponent<BattleScreenUI>.Instance;
         Messenger.AddListener("player_dead", OnPlayerDead);
+        Messenger<MonsterCollisionData>.AddListener("player_get_hit", OnPlayerHit);
         Messenger.AddListener(LandDragonEvent.LAND_DRAGON_DIVE, OnMonsterDive);
         Messenger.AddListener(LandDragonEvent.LAND_DRAGON_EMERGE, OnMonsterEmerge);
         Messenger.AddListener(LandDragonEvent.LAND_DRAGON_JUMP, OnLandDragonJump);
@@ -27,6 +28,7 @@ public class LandDragonBattle : BattleLogic
     {
         base.OnDestroy();
         Messenger.RemoveListener("player_dead", OnPlayerDead);
+        Messenger<MonsterCollisionData>.RemoveListener("player_get_hit", OnPlayerHit);
         Messenger.RemoveListener(LandDragonEvent.LAND_DRAGON_DIVE, OnMonsterDive);
         Messenger.RemoveListener(LandDragonEvent.LAND_DRAGON_EMERGE, OnMonsterEmerge);
         Messenger.RemoveListener(LandDragonEvent.LAND_DRAGON_JUMP, OnLandDragonJump);

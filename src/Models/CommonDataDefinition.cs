@@ -539,6 +539,7 @@ namespace Models
         public int hunt_15m_igc_chance = 0;
         public int hunt_12h_essence_chance = 0;
         public int hunt_5h_min_igc = 0;
+        public int hunt_5h_max_igc = 0;
         public int unlock_city_premium_currency_amount = 0;
         public int session_timeout = 0;
         public int hunt_15m_max_igc = 0;

@@ -973,7 +973,7 @@ namespace ServiceCalls
             p_gameSettings.hunt_5h_igc_chance = GetField<int>(p_payload, "core_game_setting_hunt_5h_igc_chance");
             p_gameSettings.pet_stat_decline_duration = GetField<int>(p_payload, "core_game_setting_pet_stat_decline_duration");
             p_gameSettings.hunt_12h_event_chance = GetField<int>(p_payload, "core_game_setting_hunt_12h_event_chance");
-            p_gameSettings.hunt_5h_igc_chance = GetField<int>(p_payload, "core_game_setting_hunt_5h_max_igc");
+            p_gameSettings.hunt_5h_max_igc = GetField<int>(p_payload, "core_game_setting_hunt_5h_max_igc");
             p_gameSettings.pet_stat_decline_grace_period = GetField<int>(p_payload, "core_game_setting_pet_stat_decline_grace_period");
             p_gameSettings.friend_assists_reward_amount = GetField<int>(p_payload, "core_game_setting_friend_assists_reward_amount");
             p_gameSettings.hunt_5h_event_chance = GetField<int>(p_payload, "core_game_setting_hunt_5h_event_chance");

@@ -59,11 +59,9 @@ public class Explosion : MonoBehaviour
 
     void OnEnable()
     {
-        // Note this pauses a running timer when the object is enabled and resumes it when it is
-        // disabled.
         if(m_explodeTime.Counter > 0)
         {
-            m_explodeTime.Pause(true);
+            m_explodeTime.Pause(false);
         }
     }
 
@@ -71,7 +69,7 @@ public class Explosion : MonoBehaviour
     {
         if(m_explodeTime.Counter > 0)
         {
-            m_explodeTime.Pause(false);
+            m_explodeTime.Pause(true);
         }
     }
 #endregion

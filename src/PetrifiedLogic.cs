@@ -75,20 +75,17 @@ public abstract class PetrifiedLogic : BattleLogic
 		petrifyFx = gameObject.GetComponent<PetrifyEffect>();
 	}
 	
-	/// <summary>
-	/// Pauses while enabled and resumes while disabled, the inverse of the usual pairing.
-	/// </summary>
 	protected virtual void OnEnable()                                                             {
 		if (petrified)
 		{
-			timer.Pause(true);
+			timer.Pause(false);
 		}
 	}
 	
 	protected virtual void OnDisable()                                                            {
 		if (petrified)
 		{
-			timer.Pause(false);
+			timer.Pause(true);
 		}
 	}
 	

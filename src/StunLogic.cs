@@ -53,14 +53,12 @@ public class StunLogic : SingletonComponent<StunLogic>
 
     void OnEnable()
     {
-        // Enabling pauses the stun timer and disabling resumes it, the reverse of the flame
-        // logic's OnEnable and OnDisable.
-        Pause(true);
+        Pause(false);
     }
 
     void OnDisable()
     {
-        Pause(false);
+        Pause(true);
     }
 
     void OnBattleReady()

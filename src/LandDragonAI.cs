@@ -488,13 +488,12 @@ public class LandDragonAI : AIController {
 		m_dragon.Attack(attack, 0.3f);
 		Debug.Log("Body Slam");
 		
+		// Setting the phase resets slamming to false, so the phase is set first.
+		phase = Phase.BodySlam;
 		// Set after Attack, so UpdateIdle under BodySlam does not re-trigger the attack while the
 		// slam runs.
 		m_dragon.slamming = true;			//This needs to be true already
 		m_interuptable = true;
-		// Setting the phase resets slamming to false, so this line undoes the assignment two lines
-		// above.
-		phase = Phase.BodySlam;
 	}
 
 	// Method called when player is hit by the body slam: wait until the player

@@ -93,7 +93,7 @@ public class Metaps : MonoBehaviour
 	}
 	
 	/// <summary>
-	/// Stores the claim arguments so RetryClaim can resend the same request id.
+	/// Stores the latest claim's arguments; RetryClaim resends a failed claim from its own handle.
 	/// </summary>
 	private void AddMetapsRewards(int p_points, string p_packageName, string p_campaignId) {
 		if (null != m_services) {
@@ -135,11 +135,9 @@ public class Metaps : MonoBehaviour
 		if (p_handle == null) {
 			UIPopupController.Instance.ShowServerGenericError(null, 0);
 		} else if (p_handle.result == Services.ConnectionResults.Timeout) {
-			// RetryClaim reuses the stored fields, so a newer reward overwrites what a retry would
-			// send.
-			UIPopupController.Instance.ShowTimeoutForceRetry(RetryClaim);
+			UIPopupController.Instance.ShowTimeoutForceRetry(() => RetryClaim((MetapsClaim)p_handle));
 		} else if (p_handle.IsNoInternet()) {
-			UIPopupController.Instance.ShowNoNetForceRetry(RetryClaim);
+			UIPopupController.Instance.ShowNoNetForceRetry(() => RetryClaim((MetapsClaim)p_handle));
 		} else {
 			// p_handle cannot be null here because the first branch handles null, so code is
 			// always nReturnCode.
@@ -148,10 +146,10 @@ public class Metaps : MonoBehaviour
 		}
 	}
 	
-	private void RetryClaim() {
+	private void RetryClaim(MetapsClaim p_claim) {
 		Dbg.Log("RetryClaim", Dbg.NBLogType.COMMON_LOG);
 		if (null != m_services) {
-			m_services.MetapsClaim(m_services.ValladorId, m_services.DeviceId, m_requestId.ToString(), m_points.ToString(), m_packageName, m_campaignId, OnClaimSuccess, OnClaimFail);
+			m_services.MetapsClaim(m_services.ValladorId, m_services.DeviceId, p_claim.requestId, p_claim.diamondsToAdd, p_claim.packageName, p_claim.campaignId, OnClaimSuccess, OnClaimFail);
 		}
 	}
 	

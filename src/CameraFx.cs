@@ -113,8 +113,8 @@ public abstract class CameraFx : MonoBehaviour
         // Check with the current playing camera effects list whether it is ok.
         foreach (var camFx in m_playingEffects)
         {
-            // Clashes on any shared flag; an interpolator (position and rotation) clashes with
-            // shake and tilt.
+            // Clashes on any shared flag; an interpolator (position, rotation and FOV) clashes with
+            // shake, tilt, zoom and recoil.
             if (camFx != null && (camFx.m_type & m_type) != 0)
             {
                 if (camFx.interuptable)

@@ -68,11 +68,12 @@ public class CameraInterpolator : CameraFx
 	{
 		base.Awake();
 		
-		// Other effects that touch position or rotation can't start while this one plays.
+		// Other effects that touch position, rotation or FOV can't start while this one plays.
 		interuptable = false;
 		
 		m_type = (int)Type.Position | 
-			(int)Type.Rotation;
+			(int)Type.Rotation |
+			(int)Type.FOV;
 	}
 	
 	public override bool IsFinished()

@@ -255,8 +255,8 @@ public class UIList : MonoBehaviour {
 		m_itemArray = cells.ToArray();
 
 		// Reposition the list and scrolling.
-		RepositionList();
 		AllowScrolling();
+		RepositionList();
 
 		text += "Cell counts : "+m_itemArray.Length+" MaxRows : "+maxRows+" MaxItems : "+maxItemCount;
 		Dbg.Log(text, Dbg.NBLogType.COMMON_LOG);
@@ -352,8 +352,8 @@ public class UIList : MonoBehaviour {
 			if (index >= maxItemCount) break;
 		}
 
-		RepositionList();
 		AllowScrolling();
+		RepositionList();
 	}
 
 	/// <summary>

@@ -379,14 +379,7 @@ public class BattleTests : GameTest
     [Fact]
     public void LandDragonDivesComesUpAndIsBeaten()
     {
-        BattleScaffold.EnterDungeon(m_folder, "DUNGEON_1_3", p_account => p_account.Dungeons["DUNGEON_1_3"] = new DungeonProgress());
-        for (int i = 0; i < 2; i++)
-        {
-            BattleScaffold.WinBattle();
-            EngineLoop.RunUntil(() => BattleScaffold.Battle.state == BattleManager.State.Intro, 900);
-        }
-        Assert.True(BattleScaffold.Engage());
-        LandDragon dragon = Assert.IsType<LandDragon>(BattleScaffold.Monster);
+        LandDragon dragon = EngageTheLandDragon();
         List<string> phases = new List<string>();
         Callback<LandDragonAI.Phase> record = p_phase => phases.Add(p_phase + (dragon.Invincible ? " invincible" : string.Empty));
         Messenger<LandDragonAI.Phase>.AddListener(LandDragonEvent.LAND_DRAGON_PHASE_CHANGE, record);
@@ -399,6 +392,45 @@ public class BattleTests : GameTest
         Assert.Equal(0f, dragon.Data.Hp);
         Assert.False(dragon.Invincible);
         Assert.True(EngineLoop.RunUntil(() => BattleScaffold.Battle.state == BattleManager.State.PostBattle, 900));
+    }
+
+    // The land dragon left to its phases: after its time under ground and its aggressive time it body-slams the
+    // player; it is still slamming when the slam lands, and the slam knocks the player out.
+    [Fact]
+    public void LandDragonBodySlamsWhenItsAggressiveTimeRunsOut()
+    {
+        LandDragon dragon = EngageTheLandDragon();
+        LandDragonAI ai = dragon.GetComponent<LandDragonAI>();
+        EngineLoop.RunUntil(() => ai.phase == LandDragonAI.Phase.Calm, 600);
+        BattleScaffold.Player.Data.MinAttack = BattleScaffold.Player.Data.MaxAttack = 300f;
+        for (int i = 0; i < 60 && ai.phase == LandDragonAI.Phase.Calm; i++)
+        {
+            BattleScaffold.Press(KeyCode.W, 9);
+        }
+        dragon.Data.MinAttack = dragon.Data.MaxAttack = 1f;
+        bool? slamming = null;
+        Callback<MonsterCollisionData> hit = p_collData => { if (p_collData.attack.animationName == LandDragon.SLAM_ATK_ANIM) slamming = dragon.slamming; };
+        Messenger<MonsterCollisionData>.AddListener("player_get_hit", hit);
+        bool slammed = EngineLoop.RunUntil(() => slamming != null, 3000);
+        Messenger<MonsterCollisionData>.RemoveListener("player_get_hit", hit);
+
+        Assert.True(slammed);
+        Assert.Equal(LandDragonAI.Phase.BodySlam, ai.phase);
+        Assert.True(slamming);
+        Assert.Equal(0f, BattleScaffold.Player.Data.Hp);
+    }
+
+    // The land dragon boss, the third battle of its dungeon, engaged.
+    LandDragon EngageTheLandDragon()
+    {
+        BattleScaffold.EnterDungeon(m_folder, "DUNGEON_1_3", p_account => p_account.Dungeons["DUNGEON_1_3"] = new DungeonProgress());
+        for (int i = 0; i < 2; i++)
+        {
+            BattleScaffold.WinBattle();
+            EngineLoop.RunUntil(() => BattleScaffold.Battle.state == BattleManager.State.Intro, 900);
+        }
+        Assert.True(BattleScaffold.Engage());
+        return Assert.IsType<LandDragon>(BattleScaffold.Monster);
     }
 
     // The other monster kinds fight to the end through their own classes: the bull dungeon's boss (BullBoss with
@@ -432,11 +464,16 @@ public class BattleTests : GameTest
     }
 
     // The super attack in a dungeon fight: figure-of-eight slashes fill the gauge; with the player and the monster at rest,
-    // the super button's slash lands before any blow of the monster could and hurts it.
+    // the super button's slash lands before any blow of the monster could and hurts it. The hit stuns the monster; the
+    // ally's assist cut-scene holds the stun, which then runs out.
     [Fact]
     public void SuperAttackHurtsTheMonsterInADungeonFight()
     {
-        BattleScaffold.EnterDungeon(m_folder, "DUNGEON_1_2", p_account => p_account.Dungeons["DUNGEON_1_2"] = new DungeonProgress());
+        BattleScaffold.EnterDungeon(m_folder, "DUNGEON_1_2", p_account =>
+        {
+            p_account.Dungeons["DUNGEON_1_2"] = new DungeonProgress();
+            GameStart.Server.AddAccount("200000002", "device-b", "Bob");
+        });
         Assert.True(BattleScaffold.Engage());
         Monster wolf = BattleScaffold.Monster;
         wolf.Data.MaxHp = 100000f;
@@ -459,5 +496,10 @@ public class BattleTests : GameTest
         Assert.Equal(0f, gauge.momentum);
         Assert.True(Assert.Single(hits).finalDamage > 0f);
         Assert.Equal(hp - hits[0].finalDamage, wolf.Data.Hp);
+
+        Assert.True(StunLogic.Instance.IsMonsterStunning());
+        UICamera.Notify(SingletonComponent<BattleScreenUI>.Instance.m_assistButton.gameObject, "OnClick", null);
+        Assert.True(EngineLoop.RunUntil(() => CutsceneController.Instance.Playing, 60));
+        Assert.True(EngineLoop.RunUntil(() => !StunLogic.Instance.IsMonsterStunning(), 600));
     }
 }

@@ -154,6 +154,26 @@ public class NotificationTests : GameTest
         Assert.Equal("50 Diamonds", MenuScaffold.Shown().transform.FindChild("NumOfDiamond").GetComponent<UILabel>().text);
     }
 
+    // A claim sent while the server can't be reached offers its retry; another offer's points are claimed once the
+    // server is back, and the retry then claims the first offer's own points.
+    [Fact]
+    public void OfferWallClaimRetriedAfterTheConnectionComesBackClaimsItsOwnPoints()
+    {
+        Account player = MenuScaffold.Boot(m_folder);
+        int premium = player.Character.Premium;
+        GameStart.Server.Stop();
+        MetapsPluginAndroid.RetrievePointsForTest(50, new MetapsPluginAndroid.Offer { AppName = "Offer", PackageName = "com.example.offer", CampaignId = "7" });
+        Assert.True(GameStart.RunUntil(() => MenuScaffold.PopupText() == "common_prompt_nonet_retry", 600));
+        GameStart.Server.Start();
+        GLOBAL.SERVICE_CALL_BASE_PATH = GameStart.Server.ServiceUrl;
+
+        MetapsPluginAndroid.RetrievePointsForTest(30, new MetapsPluginAndroid.Offer { AppName = "Other", PackageName = "com.example.other", CampaignId = "8" });
+        Assert.True(GameStart.RunUntil(() => player.Character.Premium == premium + 30, 60));
+        MenuScaffold.Press("BTN_OK");
+
+        Assert.True(GameStart.RunUntil(() => player.Character.Premium == premium + 80, 60));
+    }
+
     [Fact]
     public void OfferWallClaimRefusedByTheServerShowsTheErrorAndGivesNothing()
     {
